@@ -1,9 +1,6 @@
 using Encore.Security;
 using System;
-using Encore.DataContainers;
-using Encore.Exception;
 using Encore.DataContainers.Security;
-using Encore.DataParsing.FileProcessor;
 using Microsoft.Practices.EnterpriseLibrary.Validation;
 
 namespace Encore.BL.Facades

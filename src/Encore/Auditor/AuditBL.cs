@@ -1,0 +1,23 @@
+using System.Threading;
+using Encore.DAL.Interface;
+using Encore.DataContainers;
+using Encore.DI;
+
+namespace Encore.Auditor
+{
+    /// <summary>
+    /// Writes the audit trail of user actions.
+    /// </summary>
+    public static class AuditBL
+    {
+        /// <summary>
+        /// Writes an audit row for the action with the current user and the UTC time.
+        /// </summary>
+        public static void LogAudit(UserAction action, int companyId, int officeId, int userId, int patientId, string details)
+        {
+            string userName = Thread.CurrentPrincipal != null ? Thread.CurrentPrincipal.Identity.Name : null;
+            IAuditLogDataAccess auditLog = (IAuditLogDataAccess)DIContext.GetObject("AuditLogDataAccess");
+            auditLog.InsertAudit(action, companyId, officeId, userId, patientId, userName, details);
+        }
+    }
+}

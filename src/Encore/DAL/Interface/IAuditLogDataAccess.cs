@@ -1,0 +1,13 @@
+using Encore.DataContainers;
+
+namespace Encore.DAL.Interface
+{
+    /// <summary>
+    /// Data access of the audit log.
+    /// </summary>
+    public interface IAuditLogDataAccess
+    {
+        /// <summary>Writes one audit row stamped with the UTC time.</summary>
+        void InsertAudit(UserAction action, int companyId, int officeId, int userId, int patientId, string userName, string details);
+    }
+}

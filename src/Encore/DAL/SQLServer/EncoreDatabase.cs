@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Microsoft.Data.Sqlite;
+
+namespace Encore.DAL.SQLServer
+{
+    /// <summary>
+    /// Opens connections to the Encore database, the SQLite file named by the setting ENCORE_DB
+    /// (default encore.db in the working folder), and applies Schema.sql the first time a file is opened.
+    /// </summary>
+    public static class EncoreDatabase
+    {
+        #region Fields
+
+        private static readonly HashSet<string> _prepared = new HashSet<string>();
+        private static readonly object _lock = new object();
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// The full path of the database file in use.
+        /// </summary>
+        public static string FilePath
+        {
+            get
+            {
+                string path = Environment.GetEnvironmentVariable("ENCORE_DB");
+                return Path.GetFullPath(string.IsNullOrEmpty(path) ? "encore.db" : path);
+            }
+        }
+
+        /// <summary>
+        /// Opens a new connection; the caller disposes it.
+        /// </summary>
+        public static SqliteConnection Open()
+        {
+            string path = FilePath;
+            SqliteConnection connection = new SqliteConnection("Data Source=" + path);
+            connection.Open();
+            lock (_lock)
+            {
+                if (!_prepared.Contains(path))
+                {
+                    using (SqliteCommand command = connection.CreateCommand())
+                    {
+                        command.CommandText = ReadSchema();
+                        command.ExecuteNonQuery();
+                    }
+                    _prepared.Add(path);
+                }
+            }
+            return connection;
+        }
+
+        private static string ReadSchema()
+        {
+            using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Encore.DAL.SQLServer.Schema.sql"))
+            using (StreamReader reader = new StreamReader(stream))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,198 @@
+-- Encore database schema, applied (CREATE TABLE IF NOT EXISTS) the first time a database file is opened.
+-- Seeds: the roles and their permission contexts, the first company with its system administrator
+-- (sysadmin / Encore#2026) and one product-support user (psupport / Support#2026).
+
+CREATE TABLE IF NOT EXISTS SchemaVersion (
+    Id INTEGER PRIMARY KEY CHECK (Id = 1),
+    Version TEXT NOT NULL
+);
+INSERT OR REPLACE INTO SchemaVersion (Id, Version) VALUES (1, '1.0.0');
+
+CREATE TABLE IF NOT EXISTS SystemSetting (
+    Name TEXT PRIMARY KEY,
+    Value TEXT NOT NULL
+);
+INSERT OR IGNORE INTO SystemSetting (Name, Value) VALUES
+    ('MaxFailedLogins', '3'),
+    ('PasswordExpirationDays', '90'),
+    ('WindowsAuthentication', 'false');
+
+CREATE TABLE IF NOT EXISTS Company (
+    CompanyId INTEGER PRIMARY KEY,
+    Name TEXT NOT NULL UNIQUE COLLATE NOCASE,
+    CompanyType INTEGER NOT NULL,
+    Country INTEGER NOT NULL,
+    IsActive INTEGER NOT NULL DEFAULT 1
+);
+INSERT OR IGNORE INTO Company (CompanyId, Name, CompanyType, Country) VALUES
+    (1, 'Encore Sleep Care', 1, 840);
+
+CREATE TABLE IF NOT EXISTS Office (
+    OfficeId INTEGER PRIMARY KEY,
+    CompanyId INTEGER NOT NULL REFERENCES Company (CompanyId),
+    Name TEXT NOT NULL,
+    OfficeType INTEGER NOT NULL
+);
+INSERT OR IGNORE INTO Office (OfficeId, CompanyId, Name, OfficeType) VALUES
+    (1, 1, 'Main Office', 1);
+
+CREATE TABLE IF NOT EXISTS Users (
+    UserId INTEGER PRIMARY KEY,
+    UserName TEXT NOT NULL UNIQUE COLLATE NOCASE,
+    PasswordHash BLOB NOT NULL,
+    CompanyId INTEGER NOT NULL REFERENCES Company (CompanyId),
+    OfficeId INTEGER NOT NULL,
+    IsActive INTEGER NOT NULL DEFAULT 1,
+    IsLocked INTEGER NOT NULL DEFAULT 0,
+    FailedLogins INTEGER NOT NULL DEFAULT 0,
+    PasswordChanged TEXT NOT NULL,
+    WindowsAccount TEXT NULL COLLATE NOCASE
+);
+INSERT OR IGNORE INTO Users (UserId, UserName, PasswordHash, CompanyId, OfficeId, PasswordChanged) VALUES
+    (1, 'sysadmin', X'787D542C010733EE86E22B0F25449A4A450D8BF93C142D1D1D8D2FB6F8CF9B21', 1, 1, datetime('now')),
+    (2, 'psupport', X'3DE10BA12EE5BB074F8F333A3DE2C45C88C5B2E30E27AA90D318F92B5506BAA4', 1, 1, datetime('now'));
+
+CREATE TABLE IF NOT EXISTS Role (
+    RoleId INTEGER PRIMARY KEY,
+    Name TEXT NOT NULL UNIQUE
+);
+INSERT OR IGNORE INTO Role (RoleId, Name) VALUES
+    (1, 'SystemAdministrator'),
+    (2, 'Clinician'),
+    (3, 'ProductSupport');
+
+CREATE TABLE IF NOT EXISTS UserRole (
+    UserId INTEGER NOT NULL REFERENCES Users (UserId),
+    RoleId INTEGER NOT NULL REFERENCES Role (RoleId),
+    PRIMARY KEY (UserId, RoleId)
+);
+INSERT OR IGNORE INTO UserRole (UserId, RoleId) VALUES
+    (1, 1),
+    (2, 3);
+
+CREATE TABLE IF NOT EXISTS RoleContext (
+    RoleId INTEGER NOT NULL REFERENCES Role (RoleId),
+    Context TEXT NOT NULL,
+    PRIMARY KEY (RoleId, Context)
+);
+INSERT OR IGNORE INTO RoleContext (RoleId, Context) VALUES
+    (1, 'AccessoryPrescription.Edit'),
+    (1, 'AccessoryPrescription.View'),
+    (1, 'DevicePrescription.Edit'),
+    (1, 'DevicePrescription.View'),
+    (1, 'EncoreEntity'),
+    (1, 'EncoreLegacyDataImport'),
+    (1, 'EntitySettings.CompanySettings.Edit'),
+    (1, 'EntitySettings.OfficeSettings.Edit'),
+    (1, 'EntitySettings.PatientSettings.Edit'),
+    (1, 'EntitySettings.UserSettings.Edit'),
+    (1, 'EntitySettings.View'),
+    (1, 'HumidifierPrescription.Edit'),
+    (1, 'HumidifierPrescription.View'),
+    (1, 'InitializeMedia.View'),
+    (1, 'MaskPrescription.Edit'),
+    (1, 'MaskPrescription.View'),
+    (1, 'MyDay.Attention'),
+    (1, 'MyDay.Attention.Edit'),
+    (1, 'MyDay.Reminders'),
+    (1, 'Patient.TherapyData.ReassignTherapyDownload'),
+    (1, 'PatientDetail.Contacts'),
+    (1, 'PatientDetail.Contacts.Edit'),
+    (1, 'PatientDetail.Edit'),
+    (1, 'PatientDetail.History'),
+    (1, 'PatientDetail.Notes'),
+    (1, 'PatientDetail.Notes.Edit'),
+    (1, 'PatientDetail.Questionnaires.Edit'),
+    (1, 'PatientDetail.Reminders'),
+    (1, 'PatientDetail.Reminders.Edit'),
+    (1, 'PatientDetail.TherapyData'),
+    (1, 'PatientDetail.TherapyData.IncludeExclude'),
+    (1, 'PatientDetail.View'),
+    (1, 'Resupply'),
+    (1, 'Resupply.Configuration'),
+    (1, 'Resupply.ContactManagement'),
+    (1, 'Resupply.ContactStatus'),
+    (1, 'Resupply.Dashboard'),
+    (1, 'Resupply.Orders'),
+    (1, 'Resupply.Reports'),
+    (1, 'Resupply.Settings'),
+    (1, 'SystemSettings.Backup'),
+    (1, 'SystemSettings.Backup.Edit'),
+    (1, 'SystemSettings.FacilityInfo'),
+    (1, 'SystemSettings.FacilityInfo.Edit'),
+    (1, 'SystemSettings.FacilityInfo.MoveUsers'),
+    (1, 'SystemSettings.MaintainLists.AddDevice'),
+    (1, 'SystemSettings.MaintainLists.AddInsuranceProvider'),
+    (1, 'SystemSettings.MaintainLists.AddPhysician'),
+    (1, 'SystemSettings.MaintainLists.AddSleepLab'),
+    (1, 'SystemSettings.MaintainLists.Edit'),
+    (1, 'SystemSettings.MaintainLists.GetInsuranceProvider'),
+    (1, 'SystemSettings.MaintainLists.GetPhysician'),
+    (1, 'SystemSettings.MaintainLists.GetSleepLab'),
+    (1, 'SystemSettings.MaintainLists.UpdateInsuranceProvider'),
+    (1, 'SystemSettings.MaintainLists.UpdatePhysician'),
+    (1, 'SystemSettings.MaintainLists.UpdateSleepLab'),
+    (1, 'SystemSettings.MaintainUsers'),
+    (1, 'SystemSettings.MaintainViews'),
+    (1, 'SystemSettings.MaintainViews.Edit'),
+    (1, 'SystemSettings.PatientAssignment'),
+    (1, 'SystemSettings.Preferences'),
+    (1, 'SystemSettings.Preferences.Edit'),
+    (1, 'ViewLists'),
+    (2, 'AccessoryPrescription.Edit'),
+    (2, 'AccessoryPrescription.View'),
+    (2, 'DevicePrescription.Edit'),
+    (2, 'DevicePrescription.View'),
+    (2, 'HumidifierPrescription.Edit'),
+    (2, 'HumidifierPrescription.View'),
+    (2, 'InitializeMedia.View'),
+    (2, 'MaskPrescription.Edit'),
+    (2, 'MaskPrescription.View'),
+    (2, 'MyDay.Attention'),
+    (2, 'MyDay.Attention.Edit'),
+    (2, 'MyDay.Reminders'),
+    (2, 'Patient.TherapyData.ReassignTherapyDownload'),
+    (2, 'PatientDetail.Contacts'),
+    (2, 'PatientDetail.Contacts.Edit'),
+    (2, 'PatientDetail.Edit'),
+    (2, 'PatientDetail.History'),
+    (2, 'PatientDetail.Notes'),
+    (2, 'PatientDetail.Notes.Edit'),
+    (2, 'PatientDetail.Questionnaires.Edit'),
+    (2, 'PatientDetail.Reminders'),
+    (2, 'PatientDetail.Reminders.Edit'),
+    (2, 'PatientDetail.TherapyData'),
+    (2, 'PatientDetail.TherapyData.IncludeExclude'),
+    (2, 'PatientDetail.View'),
+    (2, 'Resupply'),
+    (2, 'Resupply.Configuration'),
+    (2, 'Resupply.ContactManagement'),
+    (2, 'Resupply.ContactStatus'),
+    (2, 'Resupply.Dashboard'),
+    (2, 'Resupply.Orders'),
+    (2, 'Resupply.Reports'),
+    (2, 'Resupply.Settings'),
+    (2, 'ViewLists'),
+    (3, 'ProductSupport.CompanyView'),
+    (3, 'ProductSupport.CompanySearch'),
+    (3, 'ProductSupport.CompanyUpdate'),
+    (3, 'ProductSupport.CreateCompany'),
+    (3, 'ProductSupport.ResetPassword'),
+    (3, 'ProductSupport.ShipModem'),
+    (3, 'ProductSupport.DecommissionModem'),
+    (3, 'ProductSupport.ModemManagement'),
+    (3, 'ProductSupport.UserManagement'),
+    (3, 'ProductSupport.OfficeManagement'),
+    (3, 'ProductSupport.AuditLog');
+
+CREATE TABLE IF NOT EXISTS AuditLog (
+    AuditId INTEGER PRIMARY KEY,
+    UserAction INTEGER NOT NULL,
+    CompanyId INTEGER NOT NULL,
+    OfficeId INTEGER NOT NULL,
+    UserId INTEGER NOT NULL,
+    PatientId INTEGER NOT NULL,
+    UserName TEXT NULL,
+    Details TEXT NULL,
+    AuditTime TEXT NOT NULL
+);

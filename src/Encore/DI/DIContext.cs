@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Generic;
+using Encore.DAL.SQLServer;
+
+namespace Encore.DI
+{
+    /// <summary>
+    /// The registry of the objects the business layer asks for by name; a new object per call.
+    /// </summary>
+    public static class DIContext
+    {
+        #region Fields
+
+        private static readonly Dictionary<string, Func<object>> _registry = new Dictionary<string, Func<object>>
+        {
+            { "AppConfigDataAccess", () => new AppConfigDataAccess() },
+            { "AuditLogDataAccess", () => new AuditLogDataAccess() },
+            { "SecurityDataAccess", () => new SecurityDataAccess() },
+            { "UserDataAccess", () => new UserDataAccess() },
+        };
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// Creates the object registered under the name.
+        /// </summary>
+        /// <param name="name">The registered name, e.g. "UserDataAccess".</param>
+        public static object GetObject(string name)
+        {
+            Func<object> create;
+            if (!_registry.TryGetValue(name, out create))
+            {
+                throw new ArgumentException("No object is registered under the name " + name + ".", "name");
+            }
+            return create();
+        }
+
+        #endregion
+    }
+}

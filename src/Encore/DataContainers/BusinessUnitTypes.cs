@@ -1,0 +1,28 @@
+namespace Encore.DataContainers
+{
+    /// <summary>
+    /// The kinds of company an Encore installation serves.
+    /// </summary>
+    public enum CompanyTypes
+    {
+        Unassigned = 0,
+        DME = 1,
+        ASP = 2,
+        SPC = 3,
+        Production = 4,
+        Simulation = 5,
+        SiteSpecific = 6,
+        Trial = 7
+    }
+
+    /// <summary>
+    /// The kinds of office within a company.
+    /// </summary>
+    public enum OfficeTypes
+    {
+        Unassigned = 0,
+        DME = 1,
+        SleepCenter = 2,
+        Production = 3
+    }
+}

@@ -1,0 +1,14 @@
+namespace Encore.DataContainers.Security
+{
+    /// <summary>
+    /// The outcome of a sign-in.
+    /// </summary>
+    public enum AuthenticationResult
+    {
+        Successful = 0,
+        NotFound = 1,
+        InvalidPassword = 2,
+        AccountLocked = 3,
+        AccountInactive = 4
+    }
+}

@@ -1,0 +1,44 @@
+using System.Security.Principal;
+
+namespace Encore.DataContainers.Security
+{
+    /// <summary>
+    /// The signed-in Encore user: who, in which company and office, of which type and country.
+    /// </summary>
+    public class EncoreIdentity : IIdentity
+    {
+        #region Properties
+
+        /// <summary>The user name.</summary>
+        public string Name { get; set; }
+
+        /// <summary>How the user was signed in ("Encore" or "Windows").</summary>
+        public string AuthenticationType { get; set; }
+
+        /// <summary>True once the user has been signed in.</summary>
+        public bool IsAuthenticated
+        {
+            get { return !string.IsNullOrEmpty(AuthenticationType); }
+        }
+
+        /// <summary>The user's id.</summary>
+        public int UserId { get; set; }
+
+        /// <summary>The user's company.</summary>
+        public int CompanyId { get; set; }
+
+        /// <summary>The user's office.</summary>
+        public int OfficeId { get; set; }
+
+        /// <summary>The type of the user's office.</summary>
+        public OfficeTypes OfficeType { get; set; }
+
+        /// <summary>The type of the user's company.</summary>
+        public CompanyTypes CompanyType { get; set; }
+
+        /// <summary>The numeric (ISO 3166) country code of the user's company.</summary>
+        public int CompanyCountry { get; set; }
+
+        #endregion
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+
+namespace Encore.DataContainers.Security
+{
+    /// <summary>
+    /// What sign-in checks of a user account: its password hash and its state.
+    /// </summary>
+    public class UserCredential
+    {
+        /// <summary>The user name.</summary>
+        public string UserName { get; set; }
+
+        /// <summary>The SHA-256 hash of the password (UTF-8).</summary>
+        public byte[] PasswordHash { get; set; }
+
+        /// <summary>False when the account has been deactivated.</summary>
+        public bool IsActive { get; set; }
+
+        /// <summary>True when the account has been locked.</summary>
+        public bool IsLocked { get; set; }
+
+        /// <summary>When the password was last set (UTC).</summary>
+        public DateTime PasswordChanged { get; set; }
+    }
+}

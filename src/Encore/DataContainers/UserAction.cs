@@ -1,0 +1,10 @@
+namespace Encore.DataContainers
+{
+    /// <summary>
+    /// The user actions written to the audit log.
+    /// </summary>
+    public enum UserAction
+    {
+        ChangePassword = 1
+    }
+}

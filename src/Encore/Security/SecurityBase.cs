@@ -1,0 +1,113 @@
+using System.Security.Cryptography;
+using System.Security.Principal;
+using System.Text;
+using System.Threading;
+using Encore.DataContainers.Security;
+using Encore.Exception;
+using Microsoft.Practices.EnterpriseLibrary.Validation;
+
+namespace Encore.Security
+{
+    /// <summary>
+    /// Signs users in and out and answers who is signed in and what they may do.
+    /// </summary>
+    public abstract class SecurityBase
+    {
+        #region Current user
+
+        /// <summary>The signed-in principal; null when nobody is signed in.</summary>
+        public EncorePrincipal CurrentPrincipal
+        {
+            get { return Thread.CurrentPrincipal as EncorePrincipal; }
+        }
+
+        /// <summary>The signed-in identity; null when nobody is signed in.</summary>
+        public EncoreIdentity CurrentIdentity
+        {
+            get { return CurrentPrincipal != null ? CurrentPrincipal.EncoreIdentity : null; }
+        }
+
+        /// <summary>The company of the signed-in user.</summary>
+        /// <exception cref="SecurityException">when nobody is signed in.</exception>
+        public int CurrentUserCompanyID
+        {
+            get
+            {
+                if (CurrentIdentity == null)
+                {
+                    throw new SecurityException("No user is signed in.", typeof(SecurityBase));
+                }
+                return CurrentIdentity.CompanyId;
+            }
+        }
+
+        #endregion
+
+        #region Authentication
+
+        /// <summary>True when users sign in with their Windows account.</summary>
+        public abstract bool IsWindowsAuthentication();
+
+        /// <summary>Signs in the Encore user mapped to the current Windows account.</summary>
+        public abstract AuthenticationResult Authenticate();
+
+        /// <summary>Signs a user in by name and the SHA-256 hash of the password.</summary>
+        public abstract AuthenticationResult Authenticate(string userName, byte[] hashedPassword);
+
+        /// <summary>Signs a user in by name and password.</summary>
+        public AuthenticationResult Authenticate(string userName, string password)
+        {
+            return Authenticate(userName, HashPassword(password));
+        }
+
+        /// <summary>Signs the current user out.</summary>
+        public void LogOff()
+        {
+            Thread.CurrentPrincipal = new GenericPrincipal(new GenericIdentity(string.Empty), new string[0]);
+        }
+
+        /// <summary>The SHA-256 hash of a password's UTF-8 bytes, as passwords are stored.</summary>
+        public static byte[] HashPassword(string password)
+        {
+            return SHA256.HashData(Encoding.UTF8.GetBytes(password ?? string.Empty));
+        }
+
+        #endregion
+
+        #region Authorization
+
+        /// <summary>True when a role of the signed-in user holds the context.</summary>
+        public bool IsAuthorized(string context)
+        {
+            return IsAuthorized(context, CurrentPrincipal);
+        }
+
+        /// <summary>True when a role of the principal holds the context.</summary>
+        public abstract bool IsAuthorized(string context, EncorePrincipal principal);
+
+        #endregion
+
+        #region Accounts
+
+        /// <summary>Checks and stores a new password; the broken rules come back, keyed.</summary>
+        public abstract ValidationResults ChangePassword(string userName, string oldPassword,
+            string newPassword, string newPasswordConfirm, bool enhancedPassword);
+
+        /// <summary>Locks an account.</summary>
+        public abstract void LockUserAccount(string userName);
+
+        /// <summary>Unlocks an account and clears its failed sign-ins.</summary>
+        public abstract void UnlockUserAccount(string userName);
+
+        /// <summary>True when the account is locked.</summary>
+        public abstract bool IsUserAccountLocked(string userName);
+
+        /// <summary>True when the account has been deactivated.</summary>
+        public abstract bool IsUserAccountInactive(string userName);
+
+        /// <summary>The days left before the user's password expires.</summary>
+        public abstract int GetDaysUntilPasswordExpires(string userName);
+
+        #endregion
+    }
+}

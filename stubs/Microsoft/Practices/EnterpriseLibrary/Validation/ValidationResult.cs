@@ -1,0 +1,37 @@
+// Stand-in for the Enterprise Library Validation Application Block's ValidationResult,
+// which no package registry serves for .NET: written from Encore's callers, members they use only.
+namespace Microsoft.Practices.EnterpriseLibrary.Validation
+{
+    /// <summary>
+    /// One broken rule: its message, the object it concerns and the key that names the rule.
+    /// </summary>
+    public class ValidationResult
+    {
+        /// <summary>
+        /// Creates a result for a broken rule.
+        /// </summary>
+        public ValidationResult(string message, object target, string key, string tag, object validator)
+        {
+            Message = message;
+            Target = target;
+            Key = key;
+            Tag = tag;
+            Validator = validator;
+        }
+
+        /// <summary>The text that describes the broken rule.</summary>
+        public string Message { get; private set; }
+
+        /// <summary>The value or object that broke the rule.</summary>
+        public object Target { get; private set; }
+
+        /// <summary>The name of the rule or of the member that broke it.</summary>
+        public string Key { get; private set; }
+
+        /// <summary>A free tag for grouping results.</summary>
+        public string Tag { get; private set; }
+
+        /// <summary>The validator that produced the result, if any.</summary>
+        public object Validator { get; private set; }
+    }
+}

@@ -1,0 +1,70 @@
+using System;
+using System.IO;
+using Dapper;
+using Encore.BL.Facades;
+using Encore.DAL.SQLServer;
+using Microsoft.Data.Sqlite;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Encore.Tests
+{
+    /// <summary>
+    /// One fresh database file for the whole test run, set in ENCORE_DB before any facade is touched.
+    /// </summary>
+    public class DatabaseFixture
+    {
+        public const string AdminName = "sysadmin";
+        public const string AdminPassword = "Encore#2026";
+        public const string SupportName = "psupport";
+        public const string SupportPassword = "Support#2026";
+
+        private static int _counter;
+
+        public DatabaseFixture()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "encore-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("ENCORE_DB", Path.Combine(folder, "encore.db"));
+        }
+
+        /// <summary>A name no other test row has.</summary>
+        public static string UniqueName(string prefix)
+        {
+            return prefix + System.Threading.Interlocked.Increment(ref _counter) + Guid.NewGuid().ToString("N").Substring(0, 6);
+        }
+
+        /// <summary>Runs SQL of a test's own set-up against the test database.</summary>
+        public static T Sql<T>(string sql, object parameters = null)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.ExecuteScalar<T>(sql, parameters);
+            }
+        }
+
+        /// <summary>Adds a user of the first company with the given role, as the user screens will.</summary>
+        public static string AddUser(string password, int roleId = 1)
+        {
+            string userName = UniqueName("user");
+            Sql<int>(@"INSERT INTO Users (UserName, PasswordHash, CompanyId, OfficeId, PasswordChanged)
+                       VALUES (@userName, @hash, 1, 1, datetime('now'));
+                       INSERT INTO UserRole (UserId, RoleId) VALUES (last_insert_rowid(), @roleId);",
+                new { userName, hash = Encore.Security.SecurityBase.HashPassword(password), roleId });
+            return userName;
+        }
+
+        /// <summary>Signs in as the seeded system administrator.</summary>
+        public static void SignInAsAdmin()
+        {
+            Assert.Equal(Encore.DataContainers.Security.AuthenticationResult.Successful,
+                SecurityFacade.Authenticate(AdminName, AdminPassword));
+        }
+    }
+
+    [CollectionDefinition("Database")]
+    public class DatabaseCollection : ICollectionFixture<DatabaseFixture>
+    {
+    }
+}
