@@ -15,6 +15,7 @@ namespace Encore.DI
         {
             { "AppConfigDataAccess", () => new AppConfigDataAccess() },
             { "AuditLogDataAccess", () => new AuditLogDataAccess() },
+            { "OfficeDataAccess", () => new OfficeDataAccess() },
             { "SecurityDataAccess", () => new SecurityDataAccess() },
             { "UserDataAccess", () => new UserDataAccess() },
         };

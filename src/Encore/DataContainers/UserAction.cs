@@ -5,6 +5,9 @@ namespace Encore.DataContainers
     /// </summary>
     public enum UserAction
     {
-        ChangePassword = 1
+        ChangePassword = 1,
+        OfficeCreated = 2,
+        ChangedOfficeInformation = 3,
+        OfficeDeleted = 4
     }
 }

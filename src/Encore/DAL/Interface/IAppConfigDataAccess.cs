@@ -1,3 +1,8 @@
+using System;
+using System.Collections.Generic;
+using Encore.DataContainers.Entity;
+using Encore.DataContainers.Entity.EntitySettingDefinition;
+
 namespace Encore.DAL.Interface
 {
     /// <summary>
@@ -10,5 +15,17 @@ namespace Encore.DAL.Interface
 
         /// <summary>The value of a system setting; null when it is not set.</summary>
         string GetSystemSetting(string name);
+
+        Guid GetCompanyGuidById(int companyId);
+
+        /// <summary>
+        /// The settings in effect for an entity: each at the entity's own level, else the nearest level above,
+        /// else the application default; with getAntecedentValues the values of the levels above come too, nearest first.
+        /// </summary>
+        EntitySettings GetEntitySettings(IEnumerable<SettingDefinition> settingDefinitions, EntityHierarchyLevel level,
+            int entityId, bool getAntecedentValues);
+
+        /// <summary>Stores the new and changed settings.</summary>
+        void SaveEntitySettings(EntitySettings entitySettings);
     }
 }

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Reflection;
+using Dapper;
 using Microsoft.Data.Sqlite;
 
 namespace Encore.DAL.SQLServer
@@ -16,6 +18,18 @@ namespace Encore.DAL.SQLServer
 
         private static readonly HashSet<string> _prepared = new HashSet<string>();
         private static readonly object _lock = new object();
+
+        #endregion
+
+        #region Constructors
+
+        static EncoreDatabase()
+        {
+            // guids are stored as text
+            SqlMapper.RemoveTypeMap(typeof(Guid));
+            SqlMapper.RemoveTypeMap(typeof(Guid?));
+            SqlMapper.AddTypeHandler(new GuidTextHandler());
+        }
 
         #endregion
 
@@ -66,5 +80,18 @@ namespace Encore.DAL.SQLServer
         }
 
         #endregion
+
+        private class GuidTextHandler : SqlMapper.TypeHandler<Guid>
+        {
+            public override void SetValue(IDbDataParameter parameter, Guid value)
+            {
+                parameter.Value = value.ToString();
+            }
+
+            public override Guid Parse(object value)
+            {
+                return Guid.Parse((string)value);
+            }
+        }
     }
 }

@@ -19,22 +19,33 @@ INSERT OR IGNORE INTO SystemSetting (Name, Value) VALUES
 
 CREATE TABLE IF NOT EXISTS Company (
     CompanyId INTEGER PRIMARY KEY,
+    CompanyGuid TEXT NOT NULL UNIQUE,
     Name TEXT NOT NULL UNIQUE COLLATE NOCASE,
     CompanyType INTEGER NOT NULL,
     Country INTEGER NOT NULL,
     IsActive INTEGER NOT NULL DEFAULT 1
 );
-INSERT OR IGNORE INTO Company (CompanyId, Name, CompanyType, Country) VALUES
-    (1, 'Encore Sleep Care', 1, 840);
+INSERT OR IGNORE INTO Company (CompanyId, CompanyGuid, Name, CompanyType, Country) VALUES
+    (1, '6f1c3e2a-5b7d-4c8e-9a10-2b3c4d5e6f70', 'Encore Sleep Care', 1, 840);
 
 CREATE TABLE IF NOT EXISTS Office (
     OfficeId INTEGER PRIMARY KEY,
     CompanyId INTEGER NOT NULL REFERENCES Company (CompanyId),
+    OfficeGuid TEXT NOT NULL UNIQUE,
     Name TEXT NOT NULL,
-    OfficeType INTEGER NOT NULL
+    ExternalId TEXT NULL,
+    OfficeType INTEGER NOT NULL,
+    Address TEXT NULL,
+    City TEXT NULL,
+    State TEXT NULL,
+    PostalCode TEXT NULL,
+    Phone TEXT NULL,
+    IsActive INTEGER NOT NULL DEFAULT 1,
+    IsRegistered INTEGER NOT NULL DEFAULT 1,
+    Logo BLOB NULL
 );
-INSERT OR IGNORE INTO Office (OfficeId, CompanyId, Name, OfficeType) VALUES
-    (1, 1, 'Main Office', 1);
+INSERT OR IGNORE INTO Office (OfficeId, CompanyId, OfficeGuid, Name, OfficeType) VALUES
+    (1, 1, '0a4d8b9e-3c21-4f6a-8e5d-7c9b1a2d3e40', 'Main Office', 1);
 
 CREATE TABLE IF NOT EXISTS Users (
     UserId INTEGER PRIMARY KEY,
@@ -196,3 +207,26 @@ CREATE TABLE IF NOT EXISTS AuditLog (
     Details TEXT NULL,
     AuditTime TEXT NOT NULL
 );
+
+-- Settings per level: 0 application (entity 0), 1 company, 2 office, 3 user, 4 patient.
+CREATE TABLE IF NOT EXISTS EntitySetting (
+    Level INTEGER NOT NULL,
+    EntityId INTEGER NOT NULL,
+    SettingId INTEGER NOT NULL,
+    Value TEXT NOT NULL,
+    PRIMARY KEY (Level, EntityId, SettingId)
+);
+-- The application defaults, one per definition in EntitySettingDefinitions.
+INSERT OR IGNORE INTO EntitySetting (Level, EntityId, SettingId, Value) VALUES
+    (0, 0, 1, 'False'),
+    (0, 0, 2, 'False'),
+    (0, 0, 3, 'False'),
+    (0, 0, 4, '4'),
+    (0, 0, 5, '30'),
+    (0, 0, 6, 'False'),
+    (0, 0, 7, 'False'),
+    (0, 0, 8, '12'),
+    (0, 0, 9, '0'),
+    (0, 0, 10, '0'),
+    (0, 0, 11, '0'),
+    (0, 0, 12, 'False');

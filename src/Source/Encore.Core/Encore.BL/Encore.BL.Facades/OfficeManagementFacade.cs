@@ -2,20 +2,17 @@ using System.Collections.Generic;
 using System.Reflection;
 using Encore.Auditor;
 using Encore.BL.Wrappers;
-using Encore.BulkImport.SelfReg;
 using Encore.DAL.Interface;
 using Encore.DataContainers;
-using Encore.DataContainers.Audits;
-using Encore.DI.Services;
 using Encore.Exception;
 using Encore.DataContainers.BusinessUnits;
 using Encore.DataContainers.Entity;
 using Encore.DataContainers.Security;
 using Encore.DataContainers.Settings;
-using Encore.ScheduleMgmt.DataContainers;
 using Microsoft.Practices.EnterpriseLibrary.Validation;
 using System;
 using Encore.DI;
+using static Encore.BL.Facades.OfficeFacade;
 
 namespace Encore.BL.Facades
 {

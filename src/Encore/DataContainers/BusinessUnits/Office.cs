@@ -1,0 +1,15 @@
+namespace Encore.DataContainers.BusinessUnits
+{
+    /// <summary>
+    /// An office (facility) with its address and logo, as the older screens and reports read it.
+    /// </summary>
+    public class Office
+    {
+        public int Id { get; set; }
+        public int CompanyId { get; set; }
+        public string FacilityName { get; set; }
+        public OfficeTypes Type { get; set; }
+        public AddressDC OfficeAddress { get; set; }
+        public byte[] FacilityLogo { get; set; }
+    }
+}
