@@ -44,15 +44,29 @@ namespace Encore.Tests
             }
         }
 
-        /// <summary>Adds a user of the first company with the given role, as the user screens will.</summary>
-        public static string AddUser(string password, int roleId = 1)
+        /// <summary>Adds a user of a company and office with the given role, as the user screens will.</summary>
+        public static string AddUser(string password, int roleId = 1, int companyId = 1, int officeId = 1)
         {
             string userName = UniqueName("user");
             Sql<int>(@"INSERT INTO Users (UserName, PasswordHash, CompanyId, OfficeId, PasswordChanged)
-                       VALUES (@userName, @hash, 1, 1, datetime('now'));
+                       VALUES (@userName, @hash, @companyId, @officeId, datetime('now'));
                        INSERT INTO UserRole (UserId, RoleId) VALUES (last_insert_rowid(), @roleId);",
-                new { userName, hash = Encore.Security.SecurityBase.HashPassword(password), roleId });
+                new { userName, hash = Encore.Security.SecurityBase.HashPassword(password), roleId, companyId, officeId });
             return userName;
+        }
+
+        /// <summary>Adds a DME company with one office and signs in as its system administrator.</summary>
+        public static int SignInAsAdminOfNewCompany()
+        {
+            int companyId = Sql<int>(
+                @"INSERT INTO Company (CompanyGuid, Name, CompanyType, Country) VALUES (@companyGuid, @name, 1, 840) RETURNING CompanyId",
+                new { companyGuid = Guid.NewGuid().ToString(), name = UniqueName("Company ") });
+            int officeId = Sql<int>(
+                @"INSERT INTO Office (CompanyId, OfficeGuid, Name, OfficeType) VALUES (@companyId, @officeGuid, 'Head Office', 1) RETURNING OfficeId",
+                new { companyId, officeGuid = Guid.NewGuid().ToString() });
+            string userName = AddUser("Company#01", 1, companyId, officeId);
+            Assert.Equal(Encore.DataContainers.Security.AuthenticationResult.Successful, SecurityFacade.Authenticate(userName, "Company#01"));
+            return companyId;
         }
 
         /// <summary>Signs in as the seeded system administrator.</summary>

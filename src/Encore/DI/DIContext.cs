@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Encore.BL.Validation;
 using Encore.DAL.SQLServer;
 
 namespace Encore.DI
@@ -15,8 +16,12 @@ namespace Encore.DI
         {
             { "AppConfigDataAccess", () => new AppConfigDataAccess() },
             { "AuditLogDataAccess", () => new AuditLogDataAccess() },
+            { "DALTransaction", () => new DALTransaction() },
+            { "EntitySettingsValidator", () => new EntitySettingsValidator() },
             { "OfficeDataAccess", () => new OfficeDataAccess() },
+            { "SampleNLMDataDataAccess", () => new SampleNLMDataDataAccess() },
             { "SecurityDataAccess", () => new SecurityDataAccess() },
+            { "SettingsDataAccess", () => new SettingsDataAccess() },
             { "UserDataAccess", () => new UserDataAccess() },
         };
 

@@ -8,6 +8,11 @@ namespace Encore.DataContainers
         ChangePassword = 1,
         OfficeCreated = 2,
         ChangedOfficeInformation = 3,
-        OfficeDeleted = 4
+        OfficeDeleted = 4,
+        ChangeCompanyInfo = 5,
+        ChangeGridDefault = 6,
+        DeleteGridView = 7,
+        UpdateGridView = 8,
+        AddNewGridView = 9
     }
 }

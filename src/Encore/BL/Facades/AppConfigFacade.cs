@@ -1,10 +1,9 @@
-using System;
 using System.Collections.Generic;
-using System.Globalization;
-using System.Linq;
+using Encore.BL.Validation.Interface;
 using Encore.DAL.Interface;
 using Encore.DataContainers.Entity;
 using Encore.DataContainers.Entity.EntitySettingDefinition;
+using Encore.DataContainers.Settings;
 using Encore.DI;
 using Microsoft.Practices.EnterpriseLibrary.Validation;
 
@@ -33,6 +32,36 @@ namespace Encore.BL.Facades
             return _appConfigDataAccess.GetCurrentDatabaseVersion();
         }
 
+        /// <summary>
+        /// Stores a company's backup settings when they keep the rules: an enabled backup has a folder,
+        /// runs every 1 to 365 days at an hour of the day, and keeps 1 to 99 copies.
+        /// </summary>
+        public ValidationResults SetCompanyBackupSettings(BackupSettingsData backupSettings)
+        {
+            ValidationResults results = new ValidationResults();
+            if (backupSettings.BackupEnabled && string.IsNullOrWhiteSpace(backupSettings.BackupPath))
+            {
+                results.AddResult(new ValidationResult("errBackupPathRequired", backupSettings, "errBackupPathRequired", null, null));
+            }
+            if (backupSettings.IntervalDays < 1 || backupSettings.IntervalDays > 365)
+            {
+                results.AddResult(new ValidationResult("errBackupIntervalInvalid", backupSettings.IntervalDays, "errBackupIntervalInvalid", null, null));
+            }
+            if (backupSettings.BackupHour < 0 || backupSettings.BackupHour > 23)
+            {
+                results.AddResult(new ValidationResult("errBackupHourInvalid", backupSettings.BackupHour, "errBackupHourInvalid", null, null));
+            }
+            if (backupSettings.CopiesToKeep < 1 || backupSettings.CopiesToKeep > 99)
+            {
+                results.AddResult(new ValidationResult("errBackupCopiesInvalid", backupSettings.CopiesToKeep, "errBackupCopiesInvalid", null, null));
+            }
+            if (results.IsValid)
+            {
+                _appConfigDataAccess.SetCompanyBackupSettings(backupSettings);
+            }
+            return results;
+        }
+
         #region Entity settings
 
         /// <summary>
@@ -54,31 +83,11 @@ namespace Encore.BL.Facades
         }
 
         /// <summary>
-        /// Checks that each new or changed value is of its definition's type; null settings are valid.
-        /// </summary>
-        public ValidationResults ValidateEntitySettings(EntitySettings entitySettings)
-        {
-            ValidationResults results = new ValidationResults();
-            foreach (EntitySetting setting in (entitySettings ?? new EntitySettings()).Where(s => s.IsNew || s.WasModified))
-            {
-                try
-                {
-                    Convert.ChangeType(setting.Value, setting.Definition.ValueType, CultureInfo.InvariantCulture);
-                }
-                catch (FormatException)
-                {
-                    results.AddResult(new ValidationResult("errInvalidSettingValue", setting.Value, setting.Definition.Name, null, null));
-                }
-            }
-            return results;
-        }
-
-        /// <summary>
         /// Stores the new and changed settings when each value is of its definition's type.
         /// </summary>
         public ValidationResults SaveEntitySettings(EntitySettings entitySettings)
         {
-            ValidationResults results = ValidateEntitySettings(entitySettings);
+            ValidationResults results = ((IEntitySettingsValidator)DIContext.GetObject("EntitySettingsValidator")).Validate(entitySettings);
             if (results.IsValid)
             {
                 _appConfigDataAccess.SaveEntitySettings(entitySettings);

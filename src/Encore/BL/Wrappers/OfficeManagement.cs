@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Encore.BL.Facades;
+using Encore.BL.Validation.Interface;
 using Encore.DAL.Interface;
 using Encore.DataContainers;
 using Encore.DataContainers.BusinessUnits;
@@ -122,7 +123,7 @@ namespace Encore.BL.Wrappers
         {
             officeId = 0;
             ValidationResults results = ValidateOffice(officeDetail);
-            results.AddAllResults(_appConfig.ValidateEntitySettings(officeSettings));
+            results.AddAllResults(((IEntitySettingsValidator)DIContext.GetObject("EntitySettingsValidator")).Validate(officeSettings));
             if (results.IsValid)
             {
                 officeId = _officeDataAccess.AddOffice(officeDetail);

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Encore.BL.Facades;
+using Encore.BL.Validation.Interface;
 using Encore.DAL.Interface;
 using Encore.DataContainers;
 using Encore.DataContainers.BusinessUnits;
@@ -33,7 +34,7 @@ namespace Encore.BL.Wrappers
         public ValidationResults UpdateDMEOffice(OfficeDetail officeDetail, EntitySettings officeSettings, byte[] officeLogo)
         {
             ValidationResults results = _officeManagement.ValidateOffice(officeDetail);
-            results.AddAllResults(AppConfigFacade.Factory().ValidateEntitySettings(officeSettings));
+            results.AddAllResults(((IEntitySettingsValidator)DIContext.GetObject("EntitySettingsValidator")).Validate(officeSettings));
             if (results.IsValid)
             {
                 _officeDataAccess.UpdateOffice(officeDetail);

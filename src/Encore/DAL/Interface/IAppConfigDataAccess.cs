@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using Encore.DataContainers.Entity;
 using Encore.DataContainers.Entity.EntitySettingDefinition;
+using Encore.DataContainers.Settings;
+using Encore.DataContainers.UserFields;
 
 namespace Encore.DAL.Interface
 {
@@ -17,6 +19,50 @@ namespace Encore.DAL.Interface
         string GetSystemSetting(string name);
 
         Guid GetCompanyGuidById(int companyId);
+
+        #region Company
+
+        /// <summary>The name of the signed-in user's company.</summary>
+        string GetCompanyName();
+
+        /// <summary>The company of that name; 0 when there is none.</summary>
+        int GetCompanyIdByName(string companyName);
+
+        /// <summary>The highest company id.</summary>
+        int GetLastCompanyId();
+
+        /// <summary>Renames the signed-in user's company.</summary>
+        void SetCompanyName(string companyName, string companyName2);
+
+        /// <summary>The company's backup settings, else the installation's defaults.</summary>
+        BackupSettingsData GetCompanyBackupSettings(int companyId);
+
+        void SetCompanyBackupSettings(BackupSettingsData backupSettings);
+
+        #endregion
+
+        #region User-defined fields
+
+        /// <summary>The company's own fields of a kind of record, by name.</summary>
+        IDictionary<string, UserFieldDefinition> GetUserFieldDefinitions(int companyID, UserFieldDefinitionEntity entity);
+
+        void AddUserFieldDefinition(int companyID, UserFieldDefinition ufd);
+
+        /// <summary>Stores the changes of the company's field now named ufdName.</summary>
+        void UpdateUserFieldDefinition(string ufdName, UserFieldDefinition ufd);
+
+        void DeleteUserFieldDefinition(int companyID, string ufdName);
+
+        /// <summary>Encore's own fields of a kind of record with the company's default values.</summary>
+        IList<SystemFieldDefinition> GetSystemFieldDefinitions(int companyID, UserFieldDefinitionEntity entity);
+
+        /// <summary>Stores the company's default value of a system field.</summary>
+        void UpdateSystemFieldDefinition(SystemFieldDefinition systemFieldDef);
+
+        /// <summary>Stores a person's values of user-defined fields, keyed by the fields' key guids.</summary>
+        void SetUserDefinedFieldValues(string userName, UserFieldDefinitionEntity entity, int personID, IDictionary<string, object> keyguidValuePairs);
+
+        #endregion
 
         /// <summary>
         /// The settings in effect for an entity: each at the entity's own level, else the nearest level above,

@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Dapper;
 using Encore.DAL.Interface;
 using Encore.DataContainers.Entity;
 using Encore.DataContainers.Entity.EntitySettingDefinition;
+using Encore.DataContainers.Settings;
+using Encore.DataContainers.UserFields;
+using Encore.Security;
 using Microsoft.Data.Sqlite;
 
 namespace Encore.DAL.SQLServer
@@ -37,6 +41,159 @@ namespace Encore.DAL.SQLServer
                 return connection.ExecuteScalar<Guid>("SELECT CompanyGuid FROM Company WHERE CompanyId = @companyId", new { companyId });
             }
         }
+
+        #region Company
+
+        private static int CurrentCompanyId
+        {
+            get { return SecurityFactory.GetSecurityBaseInstance().CurrentUserCompanyID; }
+        }
+
+        public string GetCompanyName()
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.ExecuteScalar<string>("SELECT Name FROM Company WHERE CompanyId = @companyId", new { companyId = CurrentCompanyId });
+            }
+        }
+
+        public int GetCompanyIdByName(string companyName)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.ExecuteScalar<int>("SELECT CompanyId FROM Company WHERE Name = @companyName", new { companyName });
+            }
+        }
+
+        public int GetLastCompanyId()
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.ExecuteScalar<int>("SELECT MAX(CompanyId) FROM Company");
+            }
+        }
+
+        public void SetCompanyName(string companyName, string companyName2)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                connection.Execute("UPDATE Company SET Name = @companyName, Name2 = @companyName2 WHERE CompanyId = @companyId",
+                    new { companyName, companyName2, companyId = CurrentCompanyId });
+            }
+        }
+
+        public BackupSettingsData GetCompanyBackupSettings(int companyId)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                BackupSettingsData settings = connection.QueryFirst<BackupSettingsData>(
+                    @"SELECT CompanyId, BackupEnabled, BackupPath, IntervalDays, BackupHour, CopiesToKeep FROM CompanyBackupSettings
+                      WHERE CompanyId IN (@companyId, 0) ORDER BY CompanyId DESC",
+                    new { companyId });
+                settings.CompanyId = companyId;
+                return settings;
+            }
+        }
+
+        public void SetCompanyBackupSettings(BackupSettingsData backupSettings)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                connection.Execute(
+                    @"INSERT OR REPLACE INTO CompanyBackupSettings (CompanyId, BackupEnabled, BackupPath, IntervalDays, BackupHour, CopiesToKeep)
+                      VALUES (@CompanyId, @BackupEnabled, @BackupPath, @IntervalDays, @BackupHour, @CopiesToKeep)",
+                    backupSettings);
+            }
+        }
+
+        #endregion
+
+        #region User-defined fields
+
+        public IDictionary<string, UserFieldDefinition> GetUserFieldDefinitions(int companyID, UserFieldDefinitionEntity entity)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.Query<UserFieldDefinition>(
+                    "SELECT KeyGuid, CompanyId, Entity, Name, DefaultValue FROM UserFieldDefinition WHERE CompanyId = @companyID AND Entity = @entity ORDER BY Name",
+                    new { companyID, entity = (int)entity }).ToDictionary(d => d.Name);
+            }
+        }
+
+        public void AddUserFieldDefinition(int companyID, UserFieldDefinition ufd)
+        {
+            ufd.CompanyId = companyID;
+            if (ufd.KeyGuid == Guid.Empty)
+            {
+                ufd.KeyGuid = Guid.NewGuid();
+            }
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                connection.Execute(
+                    "INSERT INTO UserFieldDefinition (KeyGuid, CompanyId, Entity, Name, DefaultValue) VALUES (@KeyGuid, @CompanyId, @Entity, @Name, @DefaultValue)",
+                    new { ufd.KeyGuid, ufd.CompanyId, Entity = (int)ufd.Entity, ufd.Name, ufd.DefaultValue });
+            }
+        }
+
+        public void UpdateUserFieldDefinition(string ufdName, UserFieldDefinition ufd)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                connection.Execute(
+                    "UPDATE UserFieldDefinition SET Name = @Name, DefaultValue = @DefaultValue WHERE CompanyId = @CompanyId AND Name = @ufdName",
+                    new { ufd.Name, ufd.DefaultValue, ufd.CompanyId, ufdName });
+            }
+        }
+
+        public void DeleteUserFieldDefinition(int companyID, string ufdName)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                connection.Execute(
+                    @"DELETE FROM UserFieldValue WHERE KeyGuid IN (SELECT KeyGuid FROM UserFieldDefinition WHERE CompanyId = @companyID AND Name = @ufdName);
+                      DELETE FROM UserFieldDefinition WHERE CompanyId = @companyID AND Name = @ufdName;",
+                    new { companyID, ufdName });
+            }
+        }
+
+        public IList<SystemFieldDefinition> GetSystemFieldDefinitions(int companyID, UserFieldDefinitionEntity entity)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.Query<SystemFieldDefinition>(
+                    @"SELECT @companyID AS CompanyId, d.Entity, d.FieldName, COALESCE(c.DefaultValue, d.DefaultValue) AS DefaultValue
+                      FROM SystemFieldDefinition d
+                      LEFT JOIN SystemFieldDefinition c ON c.CompanyId = @companyID AND c.Entity = d.Entity AND c.FieldName = d.FieldName
+                      WHERE d.CompanyId = 0 AND d.Entity = @entity ORDER BY d.FieldName",
+                    new { companyID, entity = (int)entity }).ToList();
+            }
+        }
+
+        public void UpdateSystemFieldDefinition(SystemFieldDefinition systemFieldDef)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                connection.Execute(
+                    "INSERT OR REPLACE INTO SystemFieldDefinition (CompanyId, Entity, FieldName, DefaultValue) VALUES (@CompanyId, @Entity, @FieldName, @DefaultValue)",
+                    new { systemFieldDef.CompanyId, Entity = (int)systemFieldDef.Entity, systemFieldDef.FieldName, systemFieldDef.DefaultValue });
+            }
+        }
+
+        public void SetUserDefinedFieldValues(string userName, UserFieldDefinitionEntity entity, int personID, IDictionary<string, object> keyguidValuePairs)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                foreach (KeyValuePair<string, object> pair in keyguidValuePairs)
+                {
+                    connection.Execute(
+                        @"INSERT OR REPLACE INTO UserFieldValue (KeyGuid, PersonId, Entity, Value, ModifiedBy, Modified)
+                          VALUES (@keyGuid, @personID, @entity, @value, @userName, datetime('now'))",
+                        new { keyGuid = new Guid(pair.Key), personID, entity = (int)entity, value = Convert.ToString(pair.Value, CultureInfo.InvariantCulture), userName });
+                }
+            }
+        }
+
+        #endregion
 
         #region Entity settings
 
@@ -107,16 +264,13 @@ namespace Encore.DAL.SQLServer
         public void SaveEntitySettings(EntitySettings entitySettings)
         {
             using (SqliteConnection connection = EncoreDatabase.Open())
-            using (SqliteTransaction transaction = connection.BeginTransaction())
             {
                 foreach (EntitySetting setting in entitySettings.Where(s => s.IsNew || s.WasModified))
                 {
                     connection.Execute(
                         "INSERT OR REPLACE INTO EntitySetting (Level, EntityId, SettingId, Value) VALUES (@level, @entityId, @settingId, @value)",
-                        new { level = (int)setting.Level, entityId = setting.EntityId, settingId = setting.Definition.Id, value = setting.Value },
-                        transaction);
+                        new { level = (int)setting.Level, entityId = setting.EntityId, settingId = setting.Definition.Id, value = setting.Value });
                 }
-                transaction.Commit();
                 foreach (EntitySetting setting in entitySettings)
                 {
                     setting.IsNew = false;

@@ -19,6 +19,9 @@ namespace Encore.DAL.SQLServer
         private static readonly HashSet<string> _prepared = new HashSet<string>();
         private static readonly object _lock = new object();
 
+        [ThreadStatic]
+        private static SqliteConnection _transactionConnection;
+
         #endregion
 
         #region Constructors
@@ -48,10 +51,14 @@ namespace Encore.DAL.SQLServer
         }
 
         /// <summary>
-        /// Opens a new connection; the caller disposes it.
+        /// Opens a new connection, or hands out the one of the thread's open DAL transaction; the caller disposes it.
         /// </summary>
         public static SqliteConnection Open()
         {
+            if (_transactionConnection != null)
+            {
+                return _transactionConnection;
+            }
             string path = FilePath;
             SqliteConnection connection = new SqliteConnection("Data Source=" + path);
             connection.Open();
@@ -70,6 +77,29 @@ namespace Encore.DAL.SQLServer
             return connection;
         }
 
+        /// <summary>
+        /// Starts a transaction that every connection the thread opens takes part in until it ends.
+        /// </summary>
+        internal static void BeginTransaction()
+        {
+            Open().Dispose();
+            SqliteConnection connection = new TransactionConnection("Data Source=" + FilePath);
+            connection.Open();
+            connection.Execute("BEGIN IMMEDIATE");
+            _transactionConnection = connection;
+        }
+
+        /// <summary>
+        /// Commits or rolls back the thread's transaction and closes its connection.
+        /// </summary>
+        internal static void EndTransaction(bool commit)
+        {
+            SqliteConnection connection = _transactionConnection;
+            _transactionConnection = null;
+            connection.Execute(commit ? "COMMIT" : "ROLLBACK");
+            connection.Dispose();
+        }
+
         private static string ReadSchema()
         {
             using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Encore.DAL.SQLServer.Schema.sql"))
@@ -80,6 +110,26 @@ namespace Encore.DAL.SQLServer
         }
 
         #endregion
+
+        /// <summary>
+        /// The connection of a DAL transaction: the data access classes dispose it after each call,
+        /// which leaves it open until the transaction ends.
+        /// </summary>
+        private class TransactionConnection : SqliteConnection
+        {
+            public TransactionConnection(string connectionString)
+                : base(connectionString)
+            {
+            }
+
+            protected override void Dispose(bool disposing)
+            {
+                if (_transactionConnection != this)
+                {
+                    base.Dispose(disposing);
+                }
+            }
+        }
 
         private class GuidTextHandler : SqlMapper.TypeHandler<Guid>
         {

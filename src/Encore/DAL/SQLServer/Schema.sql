@@ -21,6 +21,7 @@ CREATE TABLE IF NOT EXISTS Company (
     CompanyId INTEGER PRIMARY KEY,
     CompanyGuid TEXT NOT NULL UNIQUE,
     Name TEXT NOT NULL UNIQUE COLLATE NOCASE,
+    Name2 TEXT NULL,
     CompanyType INTEGER NOT NULL,
     Country INTEGER NOT NULL,
     IsActive INTEGER NOT NULL DEFAULT 1
@@ -230,3 +231,98 @@ INSERT OR IGNORE INTO EntitySetting (Level, EntityId, SettingId, Value) VALUES
     (0, 0, 10, '0'),
     (0, 0, 11, '0'),
     (0, 0, 12, 'False');
+
+CREATE TABLE IF NOT EXISTS CompanyBackupSettings (
+    CompanyId INTEGER PRIMARY KEY,
+    BackupEnabled INTEGER NOT NULL,
+    BackupPath TEXT NULL,
+    IntervalDays INTEGER NOT NULL,
+    BackupHour INTEGER NOT NULL,
+    CopiesToKeep INTEGER NOT NULL
+);
+-- company 0 holds the installation's defaults
+INSERT OR IGNORE INTO CompanyBackupSettings (CompanyId, BackupEnabled, BackupPath, IntervalDays, BackupHour, CopiesToKeep) VALUES
+    (0, 0, NULL, 1, 2, 7);
+
+-- Grids whose views can be named and saved (NLMSupportedGrids), and the columns each can show.
+CREATE TABLE IF NOT EXISTS GridSettings (
+    GridSettingsID INTEGER PRIMARY KEY,
+    GridName TEXT NOT NULL UNIQUE,
+    Columns TEXT NOT NULL
+);
+INSERT OR IGNORE INTO GridSettings (GridSettingsID, GridName, Columns) VALUES
+    (1, 'PatientSearch', 'LastName,FirstName,DateOfBirth,OfficeName,Compliant,LastUploadDate'),
+    (2, 'UserSearch', 'UserName,LastName,FirstName,OfficeName,Role'),
+    (3, 'OfficeSearch', 'Name,ExternalId,City,State,PostalCode');
+
+-- Views: company 0 holds each grid's own default view; user views carry their user.
+CREATE TABLE IF NOT EXISTS GridView (
+    GridViewID INTEGER PRIMARY KEY,
+    GridSettingsID INTEGER NOT NULL REFERENCES GridSettings (GridSettingsID),
+    CompanyId INTEGER NOT NULL,
+    UserId INTEGER NOT NULL DEFAULT 0,
+    GridViewName TEXT NOT NULL,
+    GridViewType INTEGER NOT NULL,
+    GridViewOwner INTEGER NOT NULL,
+    Columns TEXT NOT NULL,
+    SortColumn TEXT NULL,
+    SortDescending INTEGER NOT NULL DEFAULT 0
+);
+INSERT OR IGNORE INTO GridView (GridViewID, GridSettingsID, CompanyId, GridViewName, GridViewType, GridViewOwner, Columns, SortColumn) VALUES
+    (1, 1, 0, 'All patients', 1, -1, 'LastName,FirstName,DateOfBirth,OfficeName,Compliant,LastUploadDate', 'LastName'),
+    (2, 2, 0, 'All users', 1, -1, 'UserName,LastName,FirstName,OfficeName,Role', 'UserName'),
+    (3, 3, 0, 'All offices', 1, -1, 'Name,ExternalId,City,State,PostalCode', 'Name');
+
+CREATE TABLE IF NOT EXISTS CompanyGridDefault (
+    CompanyId INTEGER NOT NULL,
+    GridSettingsID INTEGER NOT NULL,
+    GridViewID INTEGER NOT NULL,
+    PRIMARY KEY (CompanyId, GridSettingsID)
+);
+
+-- Sample rows that preview the patient grid.
+CREATE TABLE IF NOT EXISTS SampleNLMPatient (
+    PatientID INTEGER PRIMARY KEY,
+    FirstName TEXT NOT NULL,
+    LastName TEXT NOT NULL,
+    DateOfBirth TEXT NOT NULL,
+    OfficeName TEXT NOT NULL,
+    Compliant INTEGER NOT NULL,
+    LastUploadDate TEXT NULL
+);
+INSERT OR IGNORE INTO SampleNLMPatient (PatientID, FirstName, LastName, DateOfBirth, OfficeName, Compliant, LastUploadDate) VALUES
+    (1, 'Jane', 'Sample', '1961-04-12', 'Main Office', 1, '2026-11-30'),
+    (2, 'John', 'Example', '1958-09-03', 'Main Office', 0, '2026-11-12'),
+    (3, 'Maria', 'Preview', '1972-01-27', 'North Office', 1, NULL);
+
+-- Fields a company defines for its records, and their values per person.
+CREATE TABLE IF NOT EXISTS UserFieldDefinition (
+    KeyGuid TEXT PRIMARY KEY,
+    CompanyId INTEGER NOT NULL,
+    Entity INTEGER NOT NULL,
+    Name TEXT NOT NULL,
+    DefaultValue TEXT NULL,
+    UNIQUE (CompanyId, Name)
+);
+CREATE TABLE IF NOT EXISTS UserFieldValue (
+    KeyGuid TEXT NOT NULL,
+    PersonId INTEGER NOT NULL,
+    Entity INTEGER NOT NULL,
+    Value TEXT NULL,
+    ModifiedBy TEXT NULL,
+    Modified TEXT NOT NULL,
+    PRIMARY KEY (KeyGuid, PersonId)
+);
+
+-- Encore's own fields per kind of record (company 0) and the companies' default values for them.
+CREATE TABLE IF NOT EXISTS SystemFieldDefinition (
+    CompanyId INTEGER NOT NULL,
+    Entity INTEGER NOT NULL,
+    FieldName TEXT NOT NULL,
+    DefaultValue TEXT NULL,
+    PRIMARY KEY (CompanyId, Entity, FieldName)
+);
+INSERT OR IGNORE INTO SystemFieldDefinition (CompanyId, Entity, FieldName, DefaultValue) VALUES
+    (0, 1, 'Gender', 'Unknown'),
+    (0, 1, 'Language', 'English'),
+    (0, 2, 'Title', '');
