@@ -6,7 +6,6 @@ namespace Encore.BL.Facades
     using Encore.DataContainers.BusinessUnits;
     using Encore.DataContainers.Insurance;
     using Encore.DataContainers.People;
-    using Encore.DataContainers.SaveConfirmation;
     using Encore.DataContainers.Security;
     using Encore.DI;
     using Encore.Exception;

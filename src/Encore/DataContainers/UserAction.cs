@@ -13,6 +13,23 @@ namespace Encore.DataContainers
         ChangeGridDefault = 6,
         DeleteGridView = 7,
         UpdateGridView = 8,
-        AddNewGridView = 9
+        AddNewGridView = 9,
+        AccessoryAdded = 10,
+        AccessoryUpdated = 11,
+        ContactReasonAdded = 12,
+        ContactReasonUpdated = 13,
+        ContactTypeAdded = 14,
+        ContactTypeUpdated = 15,
+        DeviceUpdated = 16,
+        HumidifierAdded = 17,
+        HumidifierUpdated = 18,
+        InsuranceProviderAdded = 19,
+        InsuranceProviderUpdated = 20,
+        MaskAdded = 21,
+        MaskUpdated = 22,
+        PhysicianAdded = 23,
+        PhysicianUpdated = 24,
+        LocationAdded = 25,
+        LocationUpdated = 26
     }
 }

@@ -1,10 +1,14 @@
 using System.Collections.Generic;
 using Encore.BL.Validation.Interface;
 using Encore.DAL.Interface;
+using Encore.DataContainers;
 using Encore.DataContainers.Entity;
 using Encore.DataContainers.Entity.EntitySettingDefinition;
+using Encore.DataContainers.Insurance;
+using Encore.DataContainers.People;
 using Encore.DataContainers.Settings;
 using Encore.DI;
+using Encore.Security;
 using Microsoft.Practices.EnterpriseLibrary.Validation;
 
 namespace Encore.BL.Facades
@@ -61,6 +65,109 @@ namespace Encore.BL.Facades
             }
             return results;
         }
+
+        #region Lists
+
+        /// <summary>Adds a contact reason to the company's list and returns its id.</summary>
+        public int AddContactReason(EncoreListItem item)
+        {
+            return ((IListDataAccess)DIContext.GetObject("ListDataAccess")).AddListItem(item, ListTypes.ContactReasonList);
+        }
+
+        /// <summary>Adds a contact type to the company's list and returns its id.</summary>
+        public int AddContactType(EncoreListItem item)
+        {
+            return ((IListDataAccess)DIContext.GetObject("ListDataAccess")).AddListItem(item, ListTypes.ContactTypeList);
+        }
+
+        /// <summary>Adds an insurance provider to the company's list when it keeps the rules; sets its id.</summary>
+        public ValidationResults ValidateAndAddInsuranceProvider(InsurancePlan insuranceProvider)
+        {
+            ValidationResults results = ValidateInsuranceProvider(insuranceProvider);
+            if (results.IsValid)
+            {
+                _appConfigDataAccess.AddInsuranceProvider(insuranceProvider);
+            }
+            return results;
+        }
+
+        /// <summary>Stores the changes of an insurance provider when they keep the rules.</summary>
+        public ValidationResults ValidateAndSetInsuranceProvider(InsurancePlan insuranceProvider)
+        {
+            ValidationResults results = ValidateInsuranceProvider(insuranceProvider);
+            if (results.IsValid)
+            {
+                _appConfigDataAccess.SetInsuranceProvider(insuranceProvider);
+            }
+            return results;
+        }
+
+        /// <summary>Adds a physician to the company's list when it keeps the rules; sets the id of its person.</summary>
+        public ValidationResults ValidateAndAddPhysician(Physician physician)
+        {
+            ValidationResults results = ValidatePhysician(physician);
+            if (results.IsValid)
+            {
+                _appConfigDataAccess.AddPhysician(physician);
+            }
+            return results;
+        }
+
+        /// <summary>Stores the changes of a physician when they keep the rules.</summary>
+        public ValidationResults ValidateAndUpdatePhysician(Physician physician)
+        {
+            ValidationResults results = ValidatePhysician(physician);
+            if (results.IsValid)
+            {
+                _appConfigDataAccess.UpdatePhysician(physician);
+            }
+            return results;
+        }
+
+        /// <summary>A provider has a name, and an external ID no other provider of the company has.</summary>
+        private ValidationResults ValidateInsuranceProvider(InsurancePlan insuranceProvider)
+        {
+            ValidationResults results = new ValidationResults();
+            if (string.IsNullOrWhiteSpace(insuranceProvider.Name))
+            {
+                results.AddResult(new ValidationResult("errInsuranceProviderNameRequired", insuranceProvider, "errInsuranceProviderNameRequired", null, null));
+            }
+            AddExternalIdResult(results, ListTypes.InsuranceProviderList, insuranceProvider.ProviderId, insuranceProvider.ExternalId);
+            return results;
+        }
+
+        /// <summary>A physician has a first and a last name, and an external ID no other physician of the company has.</summary>
+        private ValidationResults ValidatePhysician(Physician physician)
+        {
+            ValidationResults results = new ValidationResults();
+            if (string.IsNullOrWhiteSpace(physician.AssociatedPerson.FirstName))
+            {
+                results.AddResult(new ValidationResult("errPhysicianFirstNameRequired", physician, "errPhysicianFirstNameRequired", null, null));
+            }
+            if (string.IsNullOrWhiteSpace(physician.AssociatedPerson.LastName))
+            {
+                results.AddResult(new ValidationResult("errPhysicianLastNameRequired", physician, "errPhysicianLastNameRequired", null, null));
+            }
+            AddExternalIdResult(results, ListTypes.PhysicianList, physician.AssociatedPerson.Id, physician.ExternalId);
+            return results;
+        }
+
+        /// <summary>Adds errExternalIDExists when another record of the list has the record's new external ID.</summary>
+        private void AddExternalIdResult(ValidationResults results, ListTypes listType, int recordId, string externalId)
+        {
+            if (string.IsNullOrWhiteSpace(externalId))
+            {
+                return;
+            }
+            string userName = SecurityFactory.GetSecurityBaseInstance().CurrentIdentity.Name;
+            if (externalId != _appConfigDataAccess.GetExternalId((int)listType, recordId, userName)
+                && _appConfigDataAccess.ExternalIDExists(externalId, (int)listType, userName))
+            {
+                results.AddResult(new ValidationResult("errExternalIDExists", externalId, "errExternalIDExists", null, null));
+            }
+        }
+
+        #endregion
 
         #region Entity settings
 

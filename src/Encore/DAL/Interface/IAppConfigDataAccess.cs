@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using Encore.DataContainers.BusinessUnits;
 using Encore.DataContainers.Entity;
 using Encore.DataContainers.Entity.EntitySettingDefinition;
+using Encore.DataContainers.Insurance;
+using Encore.DataContainers.People;
 using Encore.DataContainers.Settings;
 using Encore.DataContainers.UserFields;
 
@@ -38,6 +41,43 @@ namespace Encore.DAL.Interface
         BackupSettingsData GetCompanyBackupSettings(int companyId);
 
         void SetCompanyBackupSettings(BackupSettingsData backupSettings);
+
+        #endregion
+
+        #region Insurance providers, physicians and sleep labs of the signed-in user's company
+
+        /// <summary>A provider; null when there is none.</summary>
+        InsurancePlan GetInsuranceProvider(int insuranceProviderId);
+
+        /// <summary>Stores a new provider and sets its id.</summary>
+        void AddInsuranceProvider(InsurancePlan insuranceProvider);
+
+        void SetInsuranceProvider(InsurancePlan insuranceProvider);
+
+        /// <summary>A physician; null when there is none.</summary>
+        Physician GetPhysician(int physicianId);
+
+        /// <summary>Stores a new physician and sets the id of its person.</summary>
+        void AddPhysician(Physician physician);
+
+        void UpdatePhysician(Physician physician);
+
+        /// <summary>A sleep lab that is not deleted; null when there is none.</summary>
+        Office GetSleepLab(int sleepLabId);
+
+        /// <summary>A sleep lab, deleted or not; null when there is none.</summary>
+        Office GetSleepLabWithDeletedState(int sleepLabId);
+
+        /// <summary>Stores a new sleep lab, sets its id and returns it.</summary>
+        int AddSleepLab(Office sleepLab);
+
+        void SetSleepLab(Office sleepLab);
+
+        /// <summary>True when a record of the list (a ListTypes value) in the user's company has the external ID.</summary>
+        bool ExternalIDExists(string externalID, int listTypeID, string userName);
+
+        /// <summary>The external ID of a record of the list in the user's company; null when it has none.</summary>
+        string GetExternalId(int listTypeID, int recordId, string userName);
 
         #endregion
 

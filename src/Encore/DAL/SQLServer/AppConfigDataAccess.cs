@@ -4,8 +4,12 @@ using System.Globalization;
 using System.Linq;
 using Dapper;
 using Encore.DAL.Interface;
+using Encore.DataContainers;
+using Encore.DataContainers.BusinessUnits;
 using Encore.DataContainers.Entity;
 using Encore.DataContainers.Entity.EntitySettingDefinition;
+using Encore.DataContainers.Insurance;
+using Encore.DataContainers.People;
 using Encore.DataContainers.Settings;
 using Encore.DataContainers.UserFields;
 using Encore.Security;
@@ -104,6 +108,181 @@ namespace Encore.DAL.SQLServer
                       VALUES (@CompanyId, @BackupEnabled, @BackupPath, @IntervalDays, @BackupHour, @CopiesToKeep)",
                     backupSettings);
             }
+        }
+
+        #endregion
+
+        #region Insurance providers, physicians and sleep labs
+
+        private const string ProviderColumns = "ProviderId, Name, Address, City, State, PostalCode, Phone, ExternalId, IsActive";
+
+        public InsurancePlan GetInsuranceProvider(int insuranceProviderId)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.QuerySingleOrDefault<InsurancePlan>(
+                    "SELECT " + ProviderColumns + " FROM InsuranceProvider WHERE ProviderId = @insuranceProviderId AND CompanyId = @companyId",
+                    new { insuranceProviderId, companyId = CurrentCompanyId });
+            }
+        }
+
+        public void AddInsuranceProvider(InsurancePlan insuranceProvider)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                insuranceProvider.ProviderId = connection.ExecuteScalar<int>(
+                    @"INSERT INTO InsuranceProvider (CompanyId, Name, Address, City, State, PostalCode, Phone, ExternalId, IsActive)
+                      VALUES (@companyId, @Name, @Address, @City, @State, @PostalCode, @Phone, @ExternalId, @IsActive) RETURNING ProviderId",
+                    new { companyId = CurrentCompanyId, insuranceProvider.Name, insuranceProvider.Address, insuranceProvider.City, insuranceProvider.State,
+                          insuranceProvider.PostalCode, insuranceProvider.Phone, insuranceProvider.ExternalId, insuranceProvider.IsActive });
+            }
+        }
+
+        public void SetInsuranceProvider(InsurancePlan insuranceProvider)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                connection.Execute(
+                    @"UPDATE InsuranceProvider SET Name = @Name, Address = @Address, City = @City, State = @State, PostalCode = @PostalCode,
+                             Phone = @Phone, ExternalId = @ExternalId, IsActive = @IsActive
+                      WHERE ProviderId = @ProviderId AND CompanyId = @companyId",
+                    new { companyId = CurrentCompanyId, insuranceProvider.ProviderId, insuranceProvider.Name, insuranceProvider.Address, insuranceProvider.City,
+                          insuranceProvider.State, insuranceProvider.PostalCode, insuranceProvider.Phone, insuranceProvider.ExternalId, insuranceProvider.IsActive });
+            }
+        }
+
+        public Physician GetPhysician(int physicianId)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.Query<Physician, Person, Physician>(
+                    @"SELECT ph.Title, ph.GroupPractice, ph.ExternalId, ph.IsActive, p.PersonId AS Id, p.FirstName, p.LastName
+                      FROM Physician ph JOIN Person p ON p.PersonId = ph.PersonId
+                      WHERE ph.PersonId = @physicianId AND ph.CompanyId = @companyId",
+                    (physician, person) =>
+                    {
+                        physician.AssociatedPerson = person;
+                        return physician;
+                    },
+                    new { physicianId, companyId = CurrentCompanyId }, splitOn: "Id").SingleOrDefault();
+            }
+        }
+
+        public void AddPhysician(Physician physician)
+        {
+            int companyId = CurrentCompanyId;
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                physician.AssociatedPerson.Id = connection.ExecuteScalar<int>(
+                    "INSERT INTO Person (CompanyId, FirstName, LastName) VALUES (@companyId, @FirstName, @LastName) RETURNING PersonId",
+                    new { companyId, physician.AssociatedPerson.FirstName, physician.AssociatedPerson.LastName });
+                connection.Execute(
+                    @"INSERT INTO Physician (PersonId, CompanyId, Title, GroupPractice, ExternalId, IsActive)
+                      VALUES (@personId, @companyId, @Title, @GroupPractice, @ExternalId, @IsActive)",
+                    new { personId = physician.AssociatedPerson.Id, companyId, physician.Title, physician.GroupPractice, physician.ExternalId, physician.IsActive });
+            }
+        }
+
+        public void UpdatePhysician(Physician physician)
+        {
+            var parameters = new
+            {
+                personId = physician.AssociatedPerson.Id, companyId = CurrentCompanyId, physician.AssociatedPerson.FirstName,
+                physician.AssociatedPerson.LastName, physician.Title, physician.GroupPractice, physician.ExternalId, physician.IsActive
+            };
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                connection.Execute(
+                    @"UPDATE Person SET FirstName = @FirstName, LastName = @LastName WHERE PersonId = @personId AND CompanyId = @companyId;
+                      UPDATE Physician SET Title = @Title, GroupPractice = @GroupPractice, ExternalId = @ExternalId, IsActive = @IsActive
+                      WHERE PersonId = @personId AND CompanyId = @companyId;",
+                    parameters);
+            }
+        }
+
+        public Office GetSleepLab(int sleepLabId)
+        {
+            return QuerySleepLab(sleepLabId, " AND IsDeleted = 0");
+        }
+
+        public Office GetSleepLabWithDeletedState(int sleepLabId)
+        {
+            return QuerySleepLab(sleepLabId, string.Empty);
+        }
+
+        private Office QuerySleepLab(int sleepLabId, string stateCondition)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.Query<Office, AddressDC, Office>(
+                    @"SELECT SleepLabId AS Id, CompanyId, Name AS FacilityName, @sleepCenter AS Type,
+                             Street1, Street2, City, State, PostalCode, Country
+                      FROM SleepLab WHERE SleepLabId = @sleepLabId AND CompanyId = @companyId" + stateCondition,
+                    (office, address) =>
+                    {
+                        office.OfficeAddress = address;
+                        return office;
+                    },
+                    new { sleepLabId, companyId = CurrentCompanyId, sleepCenter = (int)OfficeTypes.SleepCenter }, splitOn: "Street1").SingleOrDefault();
+            }
+        }
+
+        public int AddSleepLab(Office sleepLab)
+        {
+            AddressDC address = sleepLab.OfficeAddress ?? new AddressDC();
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                sleepLab.CompanyId = CurrentCompanyId;
+                sleepLab.Id = connection.ExecuteScalar<int>(
+                    @"INSERT INTO SleepLab (CompanyId, Name, Street1, Street2, City, State, PostalCode, Country)
+                      VALUES (@CompanyId, @FacilityName, @Street1, @Street2, @City, @State, @PostalCode, @Country) RETURNING SleepLabId",
+                    new { sleepLab.CompanyId, sleepLab.FacilityName, address.Street1, address.Street2, address.City, address.State, address.PostalCode, address.Country });
+                return sleepLab.Id;
+            }
+        }
+
+        public void SetSleepLab(Office sleepLab)
+        {
+            AddressDC address = sleepLab.OfficeAddress ?? new AddressDC();
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                connection.Execute(
+                    @"UPDATE SleepLab SET Name = @FacilityName, Street1 = @Street1, Street2 = @Street2, City = @City, State = @State,
+                             PostalCode = @PostalCode, Country = @Country
+                      WHERE SleepLabId = @Id AND CompanyId = @companyId",
+                    new { sleepLab.Id, companyId = CurrentCompanyId, sleepLab.FacilityName, address.Street1, address.Street2, address.City,
+                          address.State, address.PostalCode, address.Country });
+            }
+        }
+
+        public bool ExternalIDExists(string externalID, int listTypeID, string userName)
+        {
+            string table, idColumn, nameExpression;
+            ListDataAccess.GetListTable((ListTypes)listTypeID, out table, out idColumn, out nameExpression);
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.ExecuteScalar<bool>(
+                    "SELECT EXISTS (SELECT 1 FROM " + table + " WHERE " + ListDataAccess.ListCondition((ListTypes)listTypeID) +
+                    " AND ExternalId = @externalID)",
+                    new { externalID, listType = listTypeID, companyId = CompanyIdOf(connection, userName) });
+            }
+        }
+
+        public string GetExternalId(int listTypeID, int recordId, string userName)
+        {
+            string table, idColumn, nameExpression;
+            ListDataAccess.GetListTable((ListTypes)listTypeID, out table, out idColumn, out nameExpression);
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.ExecuteScalar<string>(
+                    "SELECT ExternalId FROM " + table + " WHERE " + ListDataAccess.ListCondition((ListTypes)listTypeID) + " AND " + idColumn + " = @recordId",
+                    new { recordId, listType = listTypeID, companyId = CompanyIdOf(connection, userName) });
+            }
+        }
+
+        private static int CompanyIdOf(SqliteConnection connection, string userName)
+        {
+            return connection.ExecuteScalar<int>("SELECT CompanyId FROM Users WHERE UserName = @userName", new { userName });
         }
 
         #endregion

@@ -326,3 +326,81 @@ INSERT OR IGNORE INTO SystemFieldDefinition (CompanyId, Entity, FieldName, Defau
     (0, 1, 'Gender', 'Unknown'),
     (0, 1, 'Language', 'English'),
     (0, 2, 'Title', '');
+
+-- The simple lists of a company (ListTypes: 1 accessories, 2 contact reasons, 3 contact types, 4 devices,
+-- 5 humidifiers, 7 masks). Company 0 holds the starting items a new company gets; the first company has them.
+CREATE TABLE IF NOT EXISTS ListItem (
+    ListItemId INTEGER PRIMARY KEY,
+    CompanyId INTEGER NOT NULL,
+    ListType INTEGER NOT NULL,
+    Name TEXT NOT NULL,
+    ExternalId TEXT NULL,
+    IsActive INTEGER NOT NULL DEFAULT 1,
+    IsDeleted INTEGER NOT NULL DEFAULT 0
+);
+INSERT OR IGNORE INTO ListItem (ListItemId, CompanyId, ListType, Name) VALUES
+    (1, 0, 1, 'Tubing'),
+    (2, 0, 1, 'Filters'),
+    (3, 0, 2, 'Compliance follow-up'),
+    (4, 0, 2, 'Equipment problem'),
+    (5, 0, 2, 'Resupply'),
+    (6, 0, 3, 'Phone'),
+    (7, 0, 3, 'Email'),
+    (8, 0, 3, 'Office visit'),
+    (9, 0, 4, 'REMstar Pro'),
+    (10, 0, 4, 'REMstar Auto'),
+    (11, 0, 4, 'BiPAP Auto'),
+    (12, 0, 5, 'Heated humidifier'),
+    (13, 0, 7, 'Nasal mask'),
+    (14, 0, 7, 'Full face mask'),
+    (15, 0, 7, 'Nasal pillows');
+INSERT INTO ListItem (CompanyId, ListType, Name)
+    SELECT 1, ListType, Name FROM ListItem
+    WHERE CompanyId = 0 AND NOT EXISTS (SELECT 1 FROM ListItem WHERE CompanyId = 1)
+    ORDER BY ListItemId;
+
+CREATE TABLE IF NOT EXISTS InsuranceProvider (
+    ProviderId INTEGER PRIMARY KEY,
+    CompanyId INTEGER NOT NULL,
+    Name TEXT NOT NULL,
+    Address TEXT NULL,
+    City TEXT NULL,
+    State TEXT NULL,
+    PostalCode TEXT NULL,
+    Phone TEXT NULL,
+    ExternalId TEXT NULL,
+    IsActive INTEGER NOT NULL DEFAULT 1,
+    IsDeleted INTEGER NOT NULL DEFAULT 0
+);
+
+-- People Encore knows; physicians are people of a company's physician list.
+CREATE TABLE IF NOT EXISTS Person (
+    PersonId INTEGER PRIMARY KEY,
+    CompanyId INTEGER NOT NULL,
+    FirstName TEXT NULL,
+    LastName TEXT NULL
+);
+CREATE TABLE IF NOT EXISTS Physician (
+    PersonId INTEGER PRIMARY KEY REFERENCES Person (PersonId),
+    CompanyId INTEGER NOT NULL,
+    Title TEXT NULL,
+    GroupPractice TEXT NULL,
+    ExternalId TEXT NULL,
+    IsActive INTEGER NOT NULL DEFAULT 1,
+    IsDeleted INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS SleepLab (
+    SleepLabId INTEGER PRIMARY KEY,
+    CompanyId INTEGER NOT NULL,
+    Name TEXT NOT NULL,
+    Street1 TEXT NULL,
+    Street2 TEXT NULL,
+    City TEXT NULL,
+    State TEXT NULL,
+    PostalCode TEXT NULL,
+    Country TEXT NULL,
+    ExternalId TEXT NULL,
+    IsActive INTEGER NOT NULL DEFAULT 1,
+    IsDeleted INTEGER NOT NULL DEFAULT 0
+);

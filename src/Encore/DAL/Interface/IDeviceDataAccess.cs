@@ -1,0 +1,9 @@
+namespace Encore.DAL.Interface
+{
+    /// <summary>
+    /// Data access of therapy devices.
+    /// </summary>
+    public interface IDeviceDataAccess
+    {
+    }
+}

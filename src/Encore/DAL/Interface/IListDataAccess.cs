@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using Encore.DataContainers;
+
+namespace Encore.DAL.Interface
+{
+    /// <summary>
+    /// Data access of the signed-in user's company's lists.
+    /// </summary>
+    public interface IListDataAccess
+    {
+        /// <summary>The items of a list that are not deleted, active or not.</summary>
+        IList<EncoreListItem> GetListItems(ListTypes listType);
+
+        /// <summary>The active items of a list.</summary>
+        IList<EncoreListItem> GetActiveListItems(ListTypes listType);
+
+        /// <summary>Adds an item to one of the simple lists (accessories, contact reasons and types, humidifiers, masks) and returns its id.</summary>
+        int AddListItem(EncoreListItem item, ListTypes listType);
+
+        /// <summary>Stores an item's name, external ID and state; providers, physicians and sleep labs keep their names.</summary>
+        void SetListItem(EncoreListItem item, ListTypes listType);
+    }
+}

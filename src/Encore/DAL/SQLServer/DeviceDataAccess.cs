@@ -1,0 +1,11 @@
+using Encore.DAL.Interface;
+
+namespace Encore.DAL.SQLServer
+{
+    /// <summary>
+    /// Data access of therapy devices.
+    /// </summary>
+    public class DeviceDataAccess : IDeviceDataAccess
+    {
+    }
+}

@@ -1,0 +1,112 @@
+using System.Collections.Generic;
+using System.Linq;
+using Dapper;
+using Encore.DAL.Interface;
+using Encore.DataContainers;
+using Encore.Security;
+using Microsoft.Data.Sqlite;
+
+namespace Encore.DAL.SQLServer
+{
+    /// <summary>
+    /// Data access of the signed-in user's company's lists: the simple lists share the ListItem table,
+    /// insurance providers, physicians and sleep labs are read from their own tables.
+    /// </summary>
+    public class ListDataAccess : IListDataAccess
+    {
+        #region List tables
+
+        /// <summary>The table, id column and name expression of a list; the simple lists also filter on ListType.</summary>
+        internal static void GetListTable(ListTypes listType, out string table, out string idColumn, out string nameExpression)
+        {
+            switch (listType)
+            {
+                case ListTypes.InsuranceProviderList:
+                    table = "InsuranceProvider";
+                    idColumn = "ProviderId";
+                    nameExpression = "Name";
+                    break;
+                case ListTypes.PhysicianList:
+                    table = "Physician JOIN Person USING (PersonId, CompanyId)";
+                    idColumn = "PersonId";
+                    nameExpression = "LastName || ', ' || FirstName";
+                    break;
+                case ListTypes.SleepLabList:
+                    table = "SleepLab";
+                    idColumn = "SleepLabId";
+                    nameExpression = "Name";
+                    break;
+                default:
+                    table = "ListItem";
+                    idColumn = "ListItemId";
+                    nameExpression = "Name";
+                    break;
+            }
+        }
+
+        /// <summary>The condition that picks a list's rows of a company (@companyId, @listType).</summary>
+        internal static string ListCondition(ListTypes listType)
+        {
+            string table, idColumn, nameExpression;
+            GetListTable(listType, out table, out idColumn, out nameExpression);
+            return table == "ListItem" ? "CompanyId = @companyId AND ListType = @listType" : "CompanyId = @companyId";
+        }
+
+        private static int CurrentCompanyId
+        {
+            get { return SecurityFactory.GetSecurityBaseInstance().CurrentUserCompanyID; }
+        }
+
+        #endregion
+
+        public IList<EncoreListItem> GetListItems(ListTypes listType)
+        {
+            return QueryItems(listType, "IsDeleted = 0");
+        }
+
+        public IList<EncoreListItem> GetActiveListItems(ListTypes listType)
+        {
+            return QueryItems(listType, "IsDeleted = 0 AND IsActive = 1");
+        }
+
+        private static IList<EncoreListItem> QueryItems(ListTypes listType, string stateCondition)
+        {
+            string table, idColumn, nameExpression;
+            GetListTable(listType, out table, out idColumn, out nameExpression);
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.Query<EncoreListItem>(
+                    "SELECT " + idColumn + " AS DataID, " + nameExpression + " AS Name, ExternalId AS ExternalID, IsActive, IsDeleted FROM " + table +
+                    " WHERE " + ListCondition(listType) + " AND " + stateCondition + " ORDER BY 2",
+                    new { companyId = CurrentCompanyId, listType = (int)listType }).ToList();
+            }
+        }
+
+        public int AddListItem(EncoreListItem item, ListTypes listType)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                item.DataID = connection.ExecuteScalar<int>(
+                    @"INSERT INTO ListItem (CompanyId, ListType, Name, ExternalId, IsActive, IsDeleted)
+                      VALUES (@companyId, @listType, @Name, @ExternalID, @IsActive, @IsDeleted) RETURNING ListItemId",
+                    new { companyId = CurrentCompanyId, listType = (int)listType, item.Name, item.ExternalID, item.IsActive, item.IsDeleted });
+                return item.DataID;
+            }
+        }
+
+        public void SetListItem(EncoreListItem item, ListTypes listType)
+        {
+            string table, idColumn, nameExpression;
+            GetListTable(listType, out table, out idColumn, out nameExpression);
+            string setName = table == "ListItem" ? "Name = @Name, " : string.Empty;
+            string updated = table.Split(' ')[0];
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                connection.Execute(
+                    "UPDATE " + updated + " SET " + setName + "ExternalId = @ExternalID, IsActive = @IsActive, IsDeleted = @IsDeleted" +
+                    " WHERE " + idColumn + " = @DataID AND " + ListCondition(listType),
+                    new { item.DataID, item.Name, item.ExternalID, item.IsActive, item.IsDeleted, companyId = CurrentCompanyId, listType = (int)listType });
+            }
+        }
+    }
+}

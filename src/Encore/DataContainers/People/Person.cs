@@ -1,0 +1,14 @@
+namespace Encore.DataContainers.People
+{
+    /// <summary>
+    /// A person Encore knows: a physician, a user or a patient.
+    /// </summary>
+    public class Person
+    {
+        /// <summary>The person's id; -1 until the person is stored.</summary>
+        public int Id { get; set; } = -1;
+
+        public string FirstName { get; set; }
+        public string LastName { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace Encore.Exception
+{
+    /// <summary>
+    /// Thrown when the business layer is asked for something its rules do not allow.
+    /// </summary>
+    public class EncoreNetException : System.Exception
+    {
+        /// <summary>Creates the exception with its message.</summary>
+        public EncoreNetException(string message)
+            : base(message)
+        {
+        }
+    }
+}
