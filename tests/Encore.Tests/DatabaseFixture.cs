@@ -48,8 +48,9 @@ namespace Encore.Tests
         public static string AddUser(string password, int roleId = 1, int companyId = 1, int officeId = 1)
         {
             string userName = UniqueName("user");
-            Sql<int>(@"INSERT INTO Users (UserName, PasswordHash, CompanyId, OfficeId, PasswordChanged)
-                       VALUES (@userName, @hash, @companyId, @officeId, datetime('now'));
+            Sql<int>(@"INSERT INTO Person (CompanyId, FirstName, LastName) VALUES (@companyId, 'Test', @userName);
+                       INSERT INTO Users (UserId, UserName, PasswordHash, CompanyId, OfficeId, PasswordChanged)
+                       VALUES (last_insert_rowid(), @userName, @hash, @companyId, @officeId, datetime('now'));
                        INSERT INTO UserRole (UserId, RoleId) VALUES (last_insert_rowid(), @roleId);",
                 new { userName, hash = Encore.Security.SecurityBase.HashPassword(password), roleId, companyId, officeId });
             return userName;

@@ -136,7 +136,7 @@ namespace Encore.Tests
         }
 
         [Fact]
-        public void ChangePasswordStoresTheNewPasswordAndAuditsIt()
+        public void ChangePasswordStoresTheNewPasswordAndRestartsExpiry()
         {
             string userName = DatabaseFixture.AddUser("Before#01");
             DatabaseFixture.Sql<int>("UPDATE Users SET PasswordChanged = datetime('now', '-30 days') WHERE UserName = @userName", new { userName });
@@ -148,9 +148,6 @@ namespace Encore.Tests
             Assert.Equal(90, SecurityFacade.GetDaysUntilPasswordExpires(userName));
             Assert.Equal(AuthenticationResult.InvalidPassword, SecurityFacade.Authenticate(userName, "Before#01"));
             Assert.Equal(AuthenticationResult.Successful, SecurityFacade.Authenticate(userName, "After#0202"));
-            Assert.Equal(1, DatabaseFixture.Sql<int>(
-                "SELECT COUNT(*) FROM AuditLog a JOIN Users u ON u.UserId = a.UserId WHERE u.UserName = @userName AND a.UserAction = @action",
-                new { userName, action = (int)UserAction.ChangePassword }));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Encore.BL.Notification;
 using Encore.BL.Validation;
 using Encore.DAL.SQLServer;
 
@@ -20,7 +21,11 @@ namespace Encore.DI
             { "DeviceDataAccess", () => new DeviceDataAccess() },
             { "EntitySettingsValidator", () => new EntitySettingsValidator() },
             { "ListDataAccess", () => new ListDataAccess() },
+            { "NotificationDataAccess", () => new NotificationDataAccess() },
+            { "Notifications", () => new Notifications() },
             { "OfficeDataAccess", () => new OfficeDataAccess() },
+            { "PatientDataAccess", () => new PatientDataAccess() },
+            { "PersonDataAccess", () => new PersonDataAccess() },
             { "SampleNLMDataDataAccess", () => new SampleNLMDataDataAccess() },
             { "SecurityDataAccess", () => new SecurityDataAccess() },
             { "SettingsDataAccess", () => new SettingsDataAccess() },

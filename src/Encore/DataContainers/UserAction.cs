@@ -30,6 +30,16 @@ namespace Encore.DataContainers
         PhysicianAdded = 23,
         PhysicianUpdated = 24,
         LocationAdded = 25,
-        LocationUpdated = 26
+        LocationUpdated = 26,
+        ChangeUserPasswordReason = 27,
+        ResetPassword = 28,
+        UpdateUser = 29,
+        ModifyEntitySettings = 30,
+        AddUser = 31,
+        AcknowledgeNotificationsItems = 32,
+        TransferPatientAway = 33,
+        TransferPatientToUser = 34,
+        AddGridView = 35,
+        EditGridView = 36
     }
 }

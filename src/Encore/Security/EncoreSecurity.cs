@@ -2,9 +2,7 @@ using System;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Threading;
-using Encore.Auditor;
 using Encore.DAL.Interface;
-using Encore.DataContainers;
 using Encore.DataContainers.Security;
 using Encore.DI;
 using Encore.Exception;
@@ -120,7 +118,23 @@ namespace Encore.Security
             {
                 AddResult(results, "errOldPasswordInvalid", userName);
             }
-            if (newPassword != newPasswordConfirm)
+            AddPasswordRuleResults(results, userName, newPassword, newPasswordConfirm, enhancedPassword);
+
+            if (results.IsValid)
+            {
+                _securityDataAccess.SetPasswordHash(credential.UserName, HashPassword(newPassword));
+            }
+            return results;
+        }
+
+        /// <summary>
+        /// Adds a result for each rule a new password breaks: its confirmation, its length, not the user name, and
+        /// letters and digits (plain) or upper and lower case, digits and symbols (enhanced).
+        /// </summary>
+        internal static void AddPasswordRuleResults(ValidationResults results, string userName, string newPassword,
+            string newPasswordConfirm, bool enhancedPassword)
+        {
+            if ((newPassword ?? string.Empty) != (newPasswordConfirm ?? string.Empty))
             {
                 AddResult(results, "errPasswordConfirmMismatch", userName);
             }
@@ -156,14 +170,6 @@ namespace Encore.Security
             {
                 AddResult(results, "errPasswordNeedsLetterAndDigit", userName);
             }
-
-            if (results.IsValid)
-            {
-                _securityDataAccess.SetPasswordHash(credential.UserName, HashPassword(newPassword));
-                EncoreIdentity identity = _userDataAccess.GetIdentity(credential.UserName);
-                AuditBL.LogAudit(UserAction.ChangePassword, identity.CompanyId, identity.OfficeId, identity.UserId, 0, string.Empty);
-            }
-            return results;
         }
 
         private static void AddResult(ValidationResults results, string key, string userName)

@@ -6,6 +6,8 @@ using Encore.DAL.Interface;
 using Encore.DataContainers;
 using Encore.DataContainers.BusinessUnits;
 using Encore.DataContainers.Entity;
+using Encore.DataContainers.People;
+using Encore.DataContainers.Security;
 using Encore.DataContainers.Settings;
 using Encore.DI;
 using Encore.Security;
@@ -22,6 +24,7 @@ namespace Encore.BL.Wrappers
 
         private readonly IOfficeDataAccess _officeDataAccess = (IOfficeDataAccess)DIContext.GetObject("OfficeDataAccess");
         private readonly AppConfigFacade _appConfig = AppConfigFacade.Factory();
+        private readonly IUserDataAccess _userDataAccess = (IUserDataAccess)DIContext.GetObject("UserDataAccess");
 
         #endregion
 
@@ -106,6 +109,24 @@ namespace Encore.BL.Wrappers
         {
             return _officeDataAccess.GetOfficeSearchResultsOfSameType(officeId, companyId, registered, officeType, page,
                 pageSize, view, out results);
+        }
+
+        /// <summary>The users of an office of the signed-in user's company in the state asked for.</summary>
+        public IList<UserBrief> GetUserBriefsByOffice(int officeId, UserStatus userStatus)
+        {
+            return _userDataAccess.GetUserBriefs(SecurityFactory.GetSecurityBaseInstance().CurrentUserCompanyID, officeId, null, null, userStatus);
+        }
+
+        /// <summary>The profiles of an office's users in the state asked for.</summary>
+        public IList<UserPersonProfile> GetUsersByOffice(int officeId, UserStatus userStatus)
+        {
+            return _userDataAccess.GetProfiles(SecurityFactory.GetSecurityBaseInstance().CurrentUserCompanyID, officeId, null, null, userStatus);
+        }
+
+        /// <summary>The profiles of an office's users that hold the role.</summary>
+        public IList<UserPersonProfile> GetUsersByOffice(int officeId, EncoreRoleType roleTypeFilter)
+        {
+            return _userDataAccess.GetProfiles(SecurityFactory.GetSecurityBaseInstance().CurrentUserCompanyID, officeId, roleTypeFilter, null, UserStatus.All);
         }
 
         #endregion

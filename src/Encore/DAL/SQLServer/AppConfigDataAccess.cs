@@ -155,16 +155,8 @@ namespace Encore.DAL.SQLServer
         {
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
-                return connection.Query<Physician, Person, Physician>(
-                    @"SELECT ph.Title, ph.GroupPractice, ph.ExternalId, ph.IsActive, p.PersonId AS Id, p.FirstName, p.LastName
-                      FROM Physician ph JOIN Person p ON p.PersonId = ph.PersonId
-                      WHERE ph.PersonId = @physicianId AND ph.CompanyId = @companyId",
-                    (physician, person) =>
-                    {
-                        physician.AssociatedPerson = person;
-                        return physician;
-                    },
-                    new { physicianId, companyId = CurrentCompanyId }, splitOn: "Id").SingleOrDefault();
+                return UserDataAccess.QueryPhysicians(connection, "WHERE ph.PersonId = @physicianId AND ph.CompanyId = @companyId",
+                    new { physicianId, companyId = CurrentCompanyId }).SingleOrDefault();
             }
         }
 

@@ -71,7 +71,8 @@ CREATE TABLE IF NOT EXISTS Role (
 INSERT OR IGNORE INTO Role (RoleId, Name) VALUES
     (1, 'SystemAdministrator'),
     (2, 'Clinician'),
-    (3, 'ProductSupport');
+    (3, 'ProductSupport'),
+    (4, 'Physician');
 
 CREATE TABLE IF NOT EXISTS UserRole (
     UserId INTEGER NOT NULL REFERENCES Users (UserId),
@@ -403,4 +404,84 @@ CREATE TABLE IF NOT EXISTS SleepLab (
     ExternalId TEXT NULL,
     IsActive INTEGER NOT NULL DEFAULT 1,
     IsDeleted INTEGER NOT NULL DEFAULT 0
+);
+
+-- The persons of the seeded users: a user's id is its person's id.
+INSERT OR IGNORE INTO Person (PersonId, CompanyId, FirstName, LastName) VALUES
+    (1, 1, 'System', 'Administrator'),
+    (2, 1, 'Product', 'Support');
+
+-- Which roles a creator's role may hand out, and which roles users of each office type may hold.
+CREATE TABLE IF NOT EXISTS RoleAssignment (
+    CreatorRoleId INTEGER NOT NULL,
+    RoleId INTEGER NOT NULL,
+    PRIMARY KEY (CreatorRoleId, RoleId)
+);
+INSERT OR IGNORE INTO RoleAssignment (CreatorRoleId, RoleId) VALUES
+    (1, 1), (1, 2), (1, 4),
+    (3, 1), (3, 3);
+CREATE TABLE IF NOT EXISTS RoleOfficeType (
+    RoleId INTEGER NOT NULL,
+    OfficeType INTEGER NOT NULL,
+    PRIMARY KEY (RoleId, OfficeType)
+);
+INSERT OR IGNORE INTO RoleOfficeType (RoleId, OfficeType) VALUES
+    (1, 0), (1, 1), (1, 2), (1, 3),
+    (2, 1), (2, 2),
+    (3, 3),
+    (4, 2);
+
+CREATE TABLE IF NOT EXISTS UserPreference (
+    UserId INTEGER NOT NULL,
+    PreferenceKey INTEGER NOT NULL,
+    Value TEXT NULL,
+    ValueType TEXT NOT NULL,
+    PRIMARY KEY (UserId, PreferenceKey)
+);
+
+-- The physicians a user may see, and the invitations to physicians to become users.
+CREATE TABLE IF NOT EXISTS UserPhysician (
+    UserId INTEGER NOT NULL,
+    PhysicianId INTEGER NOT NULL,
+    PRIMARY KEY (UserId, PhysicianId)
+);
+CREATE TABLE IF NOT EXISTS PhysicianInvitation (
+    InvitationGuid TEXT PRIMARY KEY,
+    CompanyId INTEGER NOT NULL,
+    PhysicianId INTEGER NOT NULL,
+    Email TEXT NULL,
+    InvitedBy TEXT NULL,
+    Confirmed INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS PatientGroup (
+    PatientGroupId INTEGER PRIMARY KEY,
+    CompanyId INTEGER NOT NULL,
+    Name TEXT NOT NULL
+);
+CREATE TABLE IF NOT EXISTS UserPatientGroup (
+    UserId INTEGER NOT NULL,
+    PatientGroupId INTEGER NOT NULL,
+    PRIMARY KEY (UserId, PatientGroupId)
+);
+
+-- Patients: a patient's id is its person's id; the clinician is a user.
+CREATE TABLE IF NOT EXISTS Patient (
+    PatientId INTEGER PRIMARY KEY REFERENCES Person (PersonId),
+    CompanyId INTEGER NOT NULL,
+    OfficeId INTEGER NOT NULL,
+    ClinicianId INTEGER NULL,
+    PatientGroupId INTEGER NULL,
+    IsActive INTEGER NOT NULL DEFAULT 1
+);
+
+-- Notifications about patients; priority ones ask for attention until acknowledged.
+CREATE TABLE IF NOT EXISTS PatientNotification (
+    NotificationId INTEGER PRIMARY KEY,
+    PatientId INTEGER NOT NULL,
+    Category INTEGER NOT NULL,
+    Message TEXT NOT NULL,
+    IsPriority INTEGER NOT NULL DEFAULT 0,
+    Acknowledged INTEGER NOT NULL DEFAULT 0,
+    Created TEXT NOT NULL
 );

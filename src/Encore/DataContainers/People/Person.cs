@@ -1,3 +1,5 @@
+using Encore.DataContainers.BusinessUnits;
+
 namespace Encore.DataContainers.People
 {
     /// <summary>
@@ -10,5 +12,8 @@ namespace Encore.DataContainers.People
 
         public string FirstName { get; set; }
         public string LastName { get; set; }
+
+        /// <summary>The office the person belongs to.</summary>
+        public Office PersonsOffice { get; set; } = new Office();
     }
 }

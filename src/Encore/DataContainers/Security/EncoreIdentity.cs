@@ -39,6 +39,25 @@ namespace Encore.DataContainers.Security
         /// <summary>The numeric (ISO 3166) country code of the user's company.</summary>
         public int CompanyCountry { get; set; }
 
+        /// <summary>True when the company limits users to the patients of their patient groups.</summary>
+        public bool IsPatientGroupFilterEnabled { get; set; }
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>True when the identity names a stored user.</summary>
+        public bool IsValid()
+        {
+            return UserId > 0 && !string.IsNullOrEmpty(Name);
+        }
+
+        /// <summary>Marks the identity signed in by the given means.</summary>
+        public void MarkAuthenticated(string authenticationType)
+        {
+            AuthenticationType = string.IsNullOrEmpty(authenticationType) ? "Encore" : authenticationType;
+        }
+
         #endregion
     }
 }

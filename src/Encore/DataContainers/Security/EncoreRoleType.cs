@@ -7,6 +7,7 @@ namespace Encore.DataContainers.Security
     {
         SystemAdministrator = 1,
         Clinician = 2,
-        ProductSupport = 3
+        ProductSupport = 3,
+        Physician = 4
     }
 }

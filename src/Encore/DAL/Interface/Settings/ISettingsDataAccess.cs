@@ -16,7 +16,7 @@ namespace Encore.DAL.Interface.Settings
         GridSettings GetGridSettings(string gridName);
 
         /// <summary>The views of a grid the user may pick, by id: the company's, the user's own, or both.</summary>
-        IDictionary<int, string> GetGridViewList(string gridName, GridViewType type);
+        IDictionary<int, string> GetGridViewList(string gridName, GridViewType type = GridViewType.All);
 
         /// <summary>The company's default view of the grid, else the grid's own default view.</summary>
         int GetCompanyGridViewDefault(NLMSupportedGrids nlmSupportedGrid);

@@ -1,0 +1,15 @@
+namespace Encore.DataContainers.People
+{
+    /// <summary>
+    /// A user found by a user search.
+    /// </summary>
+    public class UserSearchResult
+    {
+        public int UserId { get; set; }
+        public string UserName { get; set; }
+        public string FirstName { get; set; }
+        public string LastName { get; set; }
+        public string OfficeName { get; set; }
+        public bool IsActive { get; set; }
+    }
+}
