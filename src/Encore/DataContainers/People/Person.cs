@@ -12,8 +12,15 @@ namespace Encore.DataContainers.People
 
         public string FirstName { get; set; }
         public string LastName { get; set; }
+        public string MiddleName { get; set; }
 
         /// <summary>The office the person belongs to.</summary>
         public Office PersonsOffice { get; set; } = new Office();
+
+        /// <summary>The name laid out by a template such as "%FirstName% %LastName%" (also %MiddleName%).</summary>
+        public string GetFullName(string template)
+        {
+            return template.Replace("%FirstName%", FirstName).Replace("%MiddleName%", MiddleName).Replace("%LastName%", LastName).Trim();
+        }
     }
 }

@@ -1,0 +1,17 @@
+using Encore.DataContainers;
+using Microsoft.Practices.EnterpriseLibrary.Validation;
+
+namespace Encore.BL.Interface.ESS
+{
+    /// <summary>
+    /// The business object of a patient's ESSData questionnaire.
+    /// </summary>
+    public interface IESS
+    {
+        /// <summary>The questionnaire to save.</summary>
+        ESSData Data { get; set; }
+
+        /// <summary>Checks and scores the answers, and stores them when they are complete and in range.</summary>
+        ValidationResults Save();
+    }
+}

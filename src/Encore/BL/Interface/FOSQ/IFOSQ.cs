@@ -1,0 +1,17 @@
+using Encore.DataContainers;
+using Microsoft.Practices.EnterpriseLibrary.Validation;
+
+namespace Encore.BL.Interface.FOSQ
+{
+    /// <summary>
+    /// The business object of a patient's FOSQData questionnaire.
+    /// </summary>
+    public interface IFOSQ
+    {
+        /// <summary>The questionnaire to save.</summary>
+        FOSQData Data { get; set; }
+
+        /// <summary>Checks and scores the answers, and stores them when they are complete and in range.</summary>
+        ValidationResults Save();
+    }
+}

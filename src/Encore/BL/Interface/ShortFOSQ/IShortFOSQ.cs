@@ -1,0 +1,17 @@
+using Encore.DataContainers;
+using Microsoft.Practices.EnterpriseLibrary.Validation;
+
+namespace Encore.BL.Interface.ShortFOSQ
+{
+    /// <summary>
+    /// The business object of a patient's ShortFOSQData questionnaire.
+    /// </summary>
+    public interface IShortFOSQ
+    {
+        /// <summary>The questionnaire to save.</summary>
+        ShortFOSQData Data { get; set; }
+
+        /// <summary>Checks and scores the answers, and stores them when they are complete and in range.</summary>
+        ValidationResults Save();
+    }
+}

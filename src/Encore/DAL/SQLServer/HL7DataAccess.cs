@@ -1,0 +1,30 @@
+using Dapper;
+using Microsoft.Data.Sqlite;
+using Obtedex.HL7.HL7Encore.DAL.Interface;
+using Obtedex.HL7.HL7Encore.DataContainers;
+
+namespace Encore.DAL.SQLServer
+{
+    /// <summary>
+    /// Data access of the HL7 interface.
+    /// </summary>
+    public class HL7DataAccess : IHL7DataAccess
+    {
+        public HL7Settings GetHL7Settings(int companyId)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.QuerySingleOrDefault<HL7Settings>("SELECT CompanyId, HL7Enabled FROM HL7Settings WHERE CompanyId = @companyId", new { companyId })
+                    ?? new HL7Settings { CompanyId = companyId };
+            }
+        }
+
+        public bool IsInteractionPending(int interactionID)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.ExecuteScalar<bool>("SELECT EXISTS (SELECT 1 FROM HL7PendingInteraction WHERE InteractionId = @interactionID)", new { interactionID });
+            }
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using System;
+
+namespace Encore.DataContainers.People
+{
+    /// <summary>
+    /// What patient screens and reports show of a patient: the patient, its clinician, physicians, sleep lab and facility.
+    /// </summary>
+    public class PatientDemographics
+    {
+        public Guid PatientGUID { get; set; }
+        public string FacilityPatientID { get; set; }
+        public string FirstName { get; set; }
+        public string MiddleName { get; set; }
+        public string LastName { get; set; }
+        public DateTime BirthDate { get; set; }
+        public GenderType Gender { get; set; }
+        public MaritalStatusType MaritalStatus { get; set; }
+        public PreferredContactMethods PreferredContactMethod { get; set; }
+        public string Address { get; set; }
+        public string Address2 { get; set; }
+        public string City { get; set; }
+        public string State { get; set; }
+        public string PostalCode { get; set; }
+        public string Country { get; set; }
+        public string HomePhone { get; set; }
+        public string AlternatePhone { get; set; }
+        public string Email { get; set; }
+
+        /// <summary>Hours from UTC of the patient's time zone.</summary>
+        public double TimeZoneOffset { get; set; }
+
+        /// <summary>The hour a therapy day starts for the patient (the setting in effect).</summary>
+        public int StartOfDayHour { get; set; }
+
+        public string ClinicianFirstName { get; set; }
+        public string ClinicianLastName { get; set; }
+        public string PcpFirstName { get; set; }
+        public string PcpLastName { get; set; }
+        public string SleepDoctorFirstName { get; set; }
+        public string SleepDoctorLastName { get; set; }
+        public string SleepLab { get; set; }
+        public string FacilityName { get; set; }
+        public string FacilityAddress { get; set; }
+        public string FacilityCity { get; set; }
+        public string FacilityState { get; set; }
+        public string FacilityPostalCode { get; set; }
+    }
+}
