@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Encore.DAL.Interface
 {
     /// <summary>
@@ -5,5 +7,10 @@ namespace Encore.DAL.Interface
     /// </summary>
     public interface IDeviceDataAccess
     {
+        /// <summary>
+        /// The models of the signed-in user's company's active device list that run the mode, of the device category
+        /// and, when asked, dual mode; in the list's own order (the order the company entered them) or by device name.
+        /// </summary>
+        IList<string> GetSupportedDevice(string modeID, string deviceCategory, bool deviceSupportsDualMode, bool sortByUserDefinedOrder);
     }
 }

@@ -336,7 +336,8 @@ CREATE TABLE IF NOT EXISTS ListItem (
     Name TEXT NOT NULL,
     ExternalId TEXT NULL,
     IsActive INTEGER NOT NULL DEFAULT 1,
-    IsDeleted INTEGER NOT NULL DEFAULT 0
+    IsDeleted INTEGER NOT NULL DEFAULT 0,
+    Model TEXT NULL -- devices: the model of the device definitions (equipmentdefinition_en.xml)
 );
 INSERT OR IGNORE INTO ListItem (ListItemId, CompanyId, ListType, Name) VALUES
     (1, 0, 1, 'Tubing'),
@@ -404,3 +405,7 @@ CREATE TABLE IF NOT EXISTS SleepLab (
     IsActive INTEGER NOT NULL DEFAULT 1,
     IsDeleted INTEGER NOT NULL DEFAULT 0
 );
+
+-- The seeded devices of the device lists and their models in the device definitions.
+UPDATE ListItem SET Model = CASE Name WHEN 'REMstar Pro' THEN 'REMstarPro' WHEN 'REMstar Auto' THEN 'REMstarAuto' ELSE 'BiPAPAuto' END
+    WHERE CompanyId IN (0, 1) AND ListType = 4 AND Model IS NULL AND Name IN ('REMstar Pro', 'REMstar Auto', 'BiPAP Auto');

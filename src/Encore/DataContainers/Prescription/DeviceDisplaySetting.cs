@@ -1,0 +1,29 @@
+namespace Encore.DataContainers.Prescription
+{
+    /// <summary>
+    /// One setting of a device's prescription screen and the range of values it takes.
+    /// </summary>
+    public class DeviceDisplaySetting
+    {
+        /// <summary>The setting's name, e.g. CPAP Pressure.</summary>
+        public string Name { get; set; }
+
+        /// <summary>The unit of its values, e.g. cmH2O; empty when it has none.</summary>
+        public string Units { get; set; }
+
+        /// <summary>The smallest value.</summary>
+        public decimal Minimum { get; set; }
+
+        /// <summary>The largest value.</summary>
+        public decimal Maximum { get; set; }
+
+        /// <summary>The step between values.</summary>
+        public decimal Increment { get; set; }
+
+        /// <summary>The value a new prescription starts with.</summary>
+        public decimal DefaultValue { get; set; }
+
+        /// <summary>True when the screen shows the setting; the presentation rules change it.</summary>
+        public bool Visible { get; set; } = true;
+    }
+}

@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+using System.Workflow.Activities.Rules;
+
+namespace Encore.DataContainers.Prescription
+{
+    /// <summary>
+    /// The prescription screen of a device model in one circuit type, mode and mode attribute:
+    /// its display setting groups and the rules that shape their presentation.
+    /// </summary>
+    public class DeviceUIPrescriptionDefinition
+    {
+        /// <summary>The mode attribute (comfort type) the screen is for, e.g. C-Flex.</summary>
+        public string ModeAttribute { get; set; }
+
+        /// <summary>The display setting groups, keyed by group name, in screen order.</summary>
+        public Dictionary<string, DeviceDisplaySettingGroup> DisplaySettingsGroups { get; } = new Dictionary<string, DeviceDisplaySettingGroup>();
+
+        /// <summary>The presentation rules of the screen.</summary>
+        public RuleSet DevicePresentetionRules { get; } = new RuleSet();
+    }
+}
