@@ -14,6 +14,9 @@ namespace Encore.DAL.SQLServer
     /// </summary>
     public class DeviceDataAccess : IDeviceDataAccess
     {
+        /// <summary>
+        /// The models of the company's device list that the device definitions name for the mode, category and dual mode.
+        /// </summary>
         public IList<string> GetSupportedDevice(string modeID, string deviceCategory, bool deviceSupportsDualMode, bool sortByUserDefinedOrder)
         {
             List<string> models = DeviceDefinitionUtilities.GetModelsSupportingMode(modeID, deviceCategory, deviceSupportsDualMode);
