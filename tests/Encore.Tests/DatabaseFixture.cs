@@ -70,6 +70,22 @@ namespace Encore.Tests
             return companyId;
         }
 
+        /// <summary>Saves a patient of the signed-in user's office through the facade, as the patient screen does.</summary>
+        public static Encore.DataContainers.People.Patient AddPatient(int clinicianId = 0)
+        {
+            var patient = new Encore.DataContainers.People.Patient
+            {
+                FirstName = "Pat",
+                LastName = UniqueName("Jones"),
+                BirthDate = new DateTime(1960, 5, 17),
+                ClinicianId = clinicianId
+            };
+            patient.Office.Id = SecurityFacade.CurrentIdentity.OfficeId;
+            Microsoft.Practices.EnterpriseLibrary.Validation.ValidationResults results;
+            Assert.True(PatientManagementFacade.SavePatient(patient, null, out results));
+            return patient;
+        }
+
         /// <summary>Signs in as the seeded system administrator.</summary>
         public static void SignInAsAdmin()
         {

@@ -257,10 +257,8 @@ namespace Encore.Tests
         {
             int companyId = DatabaseFixture.SignInAsAdminOfNewCompany();
             int userId = SecurityFacade.CurrentIdentity.UserId;
-            int patientId = DatabaseFixture.Sql<int>(
-                @"INSERT INTO Person (CompanyId, FirstName, LastName) VALUES (@companyId, 'Pat', 'Jones');
-                  INSERT INTO Patient (PatientId, CompanyId, OfficeId, ClinicianId) VALUES (last_insert_rowid(), @companyId, @officeId, @userId) RETURNING PatientId",
-                new { companyId, officeId = SecurityFacade.CurrentIdentity.OfficeId, userId });
+            Patient patient = DatabaseFixture.AddPatient(userId);
+            int patientId = patient.PatientID;
             DatabaseFixture.Sql<int>(
                 @"INSERT INTO PatientNotification (PatientId, Category, Message, IsPriority, Created) VALUES
                   (@patientId, 1, 'Not compliant', 1, datetime('now')), (@patientId, 2, 'High leak', 1, datetime('now')), (@patientId, 2, 'Info', 0, datetime('now'))",
@@ -270,7 +268,7 @@ namespace Encore.Tests
             Assert.Equal(2, UserManagementFacade.GetPriorityItemsByUser(userName, NotificationCategory.All, PatientSearchType.MyPatients).Count);
             IList<PriorityItem> therapy = UserManagementFacade.GetPriorityItemsByUser(userName, NotificationCategory.Therapy, PatientSearchType.AllPatients);
             Assert.Equal("High leak", therapy.Single().Message);
-            Assert.Equal("Jones", therapy.Single().Patient.LastName);
+            Assert.Equal(patient.LastName, therapy.Single().Patient.LastName);
             Assert.Empty(UserManagementFacade.GetPriorityItemsByUser(userName, NotificationCategory.All, PatientSearchType.PatientGroupPatients));
 
             UserManagementFacade.MarkPriorityItemsAsAcknowledged(therapy);

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Encore.BL.Notification;
+using Encore.BL.Prescription;
+using Encore.BL.Questionnaires;
+using Encore.BL.TherapyData;
 using Encore.BL.Validation;
 using Encore.DAL.SQLServer;
 
@@ -19,16 +22,23 @@ namespace Encore.DI
             { "AuditLogDataAccess", () => new AuditLogDataAccess() },
             { "DALTransaction", () => new DALTransaction() },
             { "DeviceDataAccess", () => new DeviceDataAccess() },
+            { "DeviceRxBO", () => new DeviceRxBO() },
             { "EntitySettingsValidator", () => new EntitySettingsValidator() },
+            { "ESS", () => new ESS() },
+            { "FOSQ", () => new FOSQ() },
+            { "HL7DataAccess", () => new HL7DataAccess() },
             { "ListDataAccess", () => new ListDataAccess() },
+            { "MaskPrescription", () => new MaskPrescription() },
             { "NotificationDataAccess", () => new NotificationDataAccess() },
             { "Notifications", () => new Notifications() },
             { "OfficeDataAccess", () => new OfficeDataAccess() },
             { "PatientDataAccess", () => new PatientDataAccess() },
             { "PersonDataAccess", () => new PersonDataAccess() },
+            { "PrescriptionDataAccess", () => new PrescriptionDataAccess() },
             { "SampleNLMDataDataAccess", () => new SampleNLMDataDataAccess() },
             { "SecurityDataAccess", () => new SecurityDataAccess() },
             { "SettingsDataAccess", () => new SettingsDataAccess() },
+            { "ShortFOSQ", () => new ShortFOSQ() },
             { "UserDataAccess", () => new UserDataAccess() },
         };
 

@@ -40,6 +40,16 @@ namespace Encore.DataContainers
         TransferPatientAway = 33,
         TransferPatientToUser = 34,
         AddGridView = 35,
-        EditGridView = 36
+        EditGridView = 36,
+        ViewedPatientFOSQ = 37,
+        ViewedPatientSFOSQ = 38,
+        ViewedPatientESS = 39,
+        AdministrationPatientAdded = 40,
+        AdministrationPatientEdited = 41,
+        AdministrationPatientActivated = 42,
+        AdministrationPatientInactivated = 43,
+        AdministrationPatientNoteCreated = 44,
+        ViewedPatientMonthly = 45,
+        PatientContacted = 46
     }
 }

@@ -1,3 +1,11 @@
+using System.Collections.Generic;
+using System.Linq;
+using Encore.DAL.Interface;
+using Encore.DataContainers;
+using Encore.DataContainers.BusinessUnits;
+using Encore.DI;
+using Encore.Security;
+
 namespace Encore.BL.Facades
 {
     /// <summary>
@@ -13,6 +21,30 @@ namespace Encore.BL.Facades
             Active,
             Inactive,
             ActiveAndInactiveOffices
+        }
+
+        private readonly IOfficeDataAccess _officeDataAccess = (IOfficeDataAccess)DIContext.GetObject("OfficeDataAccess");
+
+        /// <summary>
+        /// Creates an OfficeFacade.
+        /// </summary>
+        public static OfficeFacade Factory()
+        {
+            return new OfficeFacade();
+        }
+
+        /// <summary>The signed-in user's company's offices of a type in the state asked for.</summary>
+        public List<Office> GetOffices(OfficeTypes officeType, OfficeStateFilter stateFilter)
+        {
+            return _officeDataAccess.GetOfficeBriefs(SecurityFactory.GetSecurityBaseInstance().CurrentUserCompanyID, officeType,
+                Wrappers.OfficeManagement.IsActive(stateFilter)).Select(b => _officeDataAccess.GetOfficeInfo(b.OfficeId)).ToList();
+        }
+
+        /// <summary>The office of a user; null when there is no such user.</summary>
+        public Office GetOfficeInfo(string userName)
+        {
+            var identity = ((IUserDataAccess)DIContext.GetObject("UserDataAccess")).GetIdentity(userName);
+            return identity != null ? _officeDataAccess.GetOfficeInfo(identity.OfficeId) : null;
         }
     }
 }

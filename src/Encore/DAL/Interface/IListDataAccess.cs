@@ -14,6 +14,9 @@ namespace Encore.DAL.Interface
         /// <summary>The active items of a list.</summary>
         IList<EncoreListItem> GetActiveListItems(ListTypes listType);
 
+        /// <summary>The active clinicians of the company, named "LastName, FirstName".</summary>
+        IList<GenericListItem> GetClinicians();
+
         /// <summary>Adds an item to one of the simple lists (accessories, contact reasons and types, humidifiers, masks) and returns its id.</summary>
         int AddListItem(EncoreListItem item, ListTypes listType);
 

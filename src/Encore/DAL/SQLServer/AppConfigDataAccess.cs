@@ -408,7 +408,18 @@ namespace Encore.DAL.SQLServer
             switch (level)
             {
                 case EntityHierarchyLevel.Patient:
+                    // a patient inherits from its clinician (the caregiver), its office and its company
+                    var patient = connection.QuerySingleOrDefault("SELECT ClinicianId, OfficeId, CompanyId FROM Patient WHERE PatientId = @entityId", new { entityId });
                     chain.Add(Tuple.Create(EntityHierarchyLevel.Patient, entityId));
+                    if (patient != null)
+                    {
+                        if (patient.ClinicianId != null)
+                        {
+                            chain.Add(Tuple.Create(EntityHierarchyLevel.User, (int)patient.ClinicianId));
+                        }
+                        chain.Add(Tuple.Create(EntityHierarchyLevel.Office, (int)patient.OfficeId));
+                        chain.Add(Tuple.Create(EntityHierarchyLevel.Company, (int)patient.CompanyId));
+                    }
                     break;
                 case EntityHierarchyLevel.User:
                     var user = connection.QuerySingleOrDefault("SELECT OfficeId, CompanyId FROM Users WHERE UserId = @entityId", new { entityId });

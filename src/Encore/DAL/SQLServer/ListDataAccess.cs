@@ -82,6 +82,18 @@ namespace Encore.DAL.SQLServer
             }
         }
 
+        public IList<GenericListItem> GetClinicians()
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.Query<GenericListItem>(
+                    @"SELECT u.UserId AS Id, p.LastName || ', ' || p.FirstName AS Text FROM Users u JOIN Person p ON p.PersonId = u.UserId
+                      WHERE u.CompanyId = @companyId AND u.IsActive = 1 AND EXISTS (SELECT 1 FROM UserRole r WHERE r.UserId = u.UserId AND r.RoleId = 2)
+                      ORDER BY 2",
+                    new { companyId = CurrentCompanyId }).ToList();
+            }
+        }
+
         public int AddListItem(EncoreListItem item, ListTypes listType)
         {
             using (SqliteConnection connection = EncoreDatabase.Open())

@@ -380,6 +380,7 @@ CREATE TABLE IF NOT EXISTS Person (
     PersonId INTEGER PRIMARY KEY,
     CompanyId INTEGER NOT NULL,
     FirstName TEXT NULL,
+    MiddleName TEXT NULL,
     LastName TEXT NULL
 );
 CREATE TABLE IF NOT EXISTS Physician (
@@ -466,14 +467,40 @@ CREATE TABLE IF NOT EXISTS UserPatientGroup (
     PRIMARY KEY (UserId, PatientGroupId)
 );
 
--- Patients: a patient's id is its person's id; the clinician is a user.
+-- Patients: a patient's id is its person's id; the clinician is a user; physicians are persons of the physician list.
 CREATE TABLE IF NOT EXISTS Patient (
     PatientId INTEGER PRIMARY KEY REFERENCES Person (PersonId),
+    PatientGuid TEXT NOT NULL UNIQUE,
     CompanyId INTEGER NOT NULL,
     OfficeId INTEGER NOT NULL,
     ClinicianId INTEGER NULL,
     PatientGroupId INTEGER NULL,
-    IsActive INTEGER NOT NULL DEFAULT 1
+    IsActive INTEGER NOT NULL DEFAULT 1,
+    FacilityPatientID TEXT NULL,
+    BirthDate TEXT NULL,
+    Gender TEXT NULL,
+    MaritalStatus TEXT NULL,
+    ContactPreference TEXT NULL,
+    Street1 TEXT NULL,
+    Street2 TEXT NULL,
+    City TEXT NULL,
+    State TEXT NULL,
+    PostalCode TEXT NULL,
+    Country TEXT NULL,
+    HomePhone TEXT NULL,
+    AlternatePhone TEXT NULL,
+    Email TEXT NULL,
+    TimeZoneOffset REAL NOT NULL DEFAULT 0,
+    SleepDoctorId INTEGER NULL,
+    PcpId INTEGER NULL,
+    ReferringPhysicianId INTEGER NULL,
+    SleepLabId INTEGER NULL,
+    Photo BLOB NULL,
+    ForceBiLevelTrial INTEGER NOT NULL DEFAULT 0,
+    ForceBiLevelTrialStart TEXT NULL,
+    AutoBiLevelTrial INTEGER NULL,
+    AutoIQTrialStart TEXT NULL,
+    Created TEXT NOT NULL
 );
 
 -- Notifications about patients; priority ones ask for attention until acknowledged.
@@ -489,3 +516,69 @@ CREATE TABLE IF NOT EXISTS PatientNotification (
 -- The seeded devices of the device lists and their models in the device definitions.
 UPDATE ListItem SET Model = CASE Name WHEN 'REMstar Pro' THEN 'REMstarPro' WHEN 'REMstar Auto' THEN 'REMstarAuto' ELSE 'BiPAPAuto' END
     WHERE CompanyId IN (0, 1) AND ListType = 4 AND Model IS NULL AND Name IN ('REMstar Pro', 'REMstar Auto', 'BiPAP Auto');
+
+CREATE TABLE IF NOT EXISTS PatientNote (
+    NoteId INTEGER PRIMARY KEY,
+    PatientId INTEGER NOT NULL,
+    Text TEXT NOT NULL,
+    CreatedBy TEXT NULL,
+    Created TEXT NOT NULL
+);
+CREATE TABLE IF NOT EXISTS PatientContact (
+    ContactId INTEGER PRIMARY KEY,
+    PatientId INTEGER NOT NULL,
+    ContactTypeId INTEGER NOT NULL,
+    ContactReasonId INTEGER NOT NULL,
+    ContactDate TEXT NOT NULL,
+    Comments TEXT NULL,
+    ContactedBy TEXT NULL
+);
+-- Scored questionnaires: QuestionnaireType FOSQ, ShortFOSQ or ESS; Answers comma-separated in question order.
+CREATE TABLE IF NOT EXISTS Questionnaire (
+    QuestionnaireId INTEGER PRIMARY KEY,
+    PatientId INTEGER NOT NULL,
+    QuestionnaireType TEXT NOT NULL,
+    DateTaken TEXT NOT NULL,
+    Answers TEXT NOT NULL,
+    Score REAL NOT NULL
+);
+
+-- Interactions of patients' devices with Encore (therapy data read, prescriptions sent).
+CREATE TABLE IF NOT EXISTS Interaction (
+    InteractionId INTEGER PRIMARY KEY,
+    InteractionGuid TEXT NOT NULL UNIQUE,
+    PatientId INTEGER NOT NULL,
+    InteractionType TEXT NOT NULL,
+    InteractionTime TEXT NOT NULL,
+    UserName TEXT NULL
+);
+
+CREATE TABLE IF NOT EXISTS HL7Settings (
+    CompanyId INTEGER PRIMARY KEY,
+    HL7Enabled INTEGER NOT NULL DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS HL7PendingInteraction (
+    InteractionId INTEGER PRIMARY KEY
+);
+
+-- Prescriptions: Settings is JSON (per mode, setting name to value) with its SHA-256 Checksum; one current prescription per patient.
+CREATE TABLE IF NOT EXISTS DevicePrescription (
+    PrescriptionId INTEGER PRIMARY KEY,
+    PatientId INTEGER NOT NULL,
+    InteractionId INTEGER NULL,
+    DeviceModel TEXT NULL,
+    SerialNumber TEXT NULL,
+    PrescriptionType INTEGER NOT NULL DEFAULT 0,
+    Settings TEXT NOT NULL,
+    Checksum TEXT NOT NULL,
+    IsCurrent INTEGER NOT NULL DEFAULT 1,
+    Created TEXT NOT NULL
+);
+CREATE TABLE IF NOT EXISTS MaskPrescription (
+    PrescriptionId INTEGER PRIMARY KEY,
+    PatientId INTEGER NOT NULL,
+    MaskId INTEGER NOT NULL,
+    MaskSize TEXT NULL,
+    IsCurrent INTEGER NOT NULL DEFAULT 1,
+    Created TEXT NOT NULL
+);

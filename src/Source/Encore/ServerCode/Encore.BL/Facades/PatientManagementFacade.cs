@@ -15,7 +15,6 @@ using Encore.BL.Interface.FOSQ;
 using Encore.BL.Interface.ShortFOSQ;
 using Encore.BL.Interface.Prescription;
 using Encore.BL.Security;
-using Encore.BL.Infrastructure;
 using Encore.BL.Wrappers;
 using Encore.DAL.Interface;
 using Encore.Auditor;
