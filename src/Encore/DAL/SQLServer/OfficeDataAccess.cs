@@ -112,7 +112,8 @@ namespace Encore.DAL.SQLServer
         {
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
-                return connection.ExecuteScalar<int>("SELECT OfficeId FROM Users WHERE UserId = @personId", new { personId });
+                return connection.ExecuteScalar<int>(
+                    "SELECT OfficeId FROM Users WHERE UserId = @personId UNION ALL SELECT OfficeId FROM Patient WHERE PatientId = @personId", new { personId });
             }
         }
 
