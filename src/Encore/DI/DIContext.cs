@@ -20,6 +20,7 @@ namespace Encore.DI
         {
             { "AppConfigDataAccess", () => new AppConfigDataAccess() },
             { "AuditLogDataAccess", () => new AuditLogDataAccess() },
+            { "CustomQuestionnaireDataAccess", () => new CustomQuestionnaireDataAccess() },
             { "DALTransaction", () => new DALTransaction() },
             { "DeviceDataAccess", () => new DeviceDataAccess() },
             { "DeviceRxBO", () => new DeviceRxBO() },
@@ -35,6 +36,7 @@ namespace Encore.DI
             { "PatientDataAccess", () => new PatientDataAccess() },
             { "PersonDataAccess", () => new PersonDataAccess() },
             { "PrescriptionDataAccess", () => new PrescriptionDataAccess() },
+            { "ReminderDataAccess", () => new ReminderDataAccess() },
             { "SampleNLMDataDataAccess", () => new SampleNLMDataDataAccess() },
             { "SecurityDataAccess", () => new SecurityDataAccess() },
             { "SettingsDataAccess", () => new SettingsDataAccess() },

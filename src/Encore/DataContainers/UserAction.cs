@@ -50,6 +50,10 @@ namespace Encore.DataContainers
         AdministrationPatientInactivated = 43,
         AdministrationPatientNoteCreated = 44,
         ViewedPatientMonthly = 45,
-        PatientContacted = 46
+        PatientContacted = 46,
+        RemainderCreated = 47,
+        RemainderUpdated = 48,
+        RemainderDeleted = 49,
+        RemainderCompleted = 50
     }
 }

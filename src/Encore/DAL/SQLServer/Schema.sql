@@ -500,6 +500,7 @@ CREATE TABLE IF NOT EXISTS Patient (
     ForceBiLevelTrialStart TEXT NULL,
     AutoBiLevelTrial INTEGER NULL,
     AutoIQTrialStart TEXT NULL,
+    CMSNotificationRequired INTEGER NOT NULL DEFAULT 0,
     Created TEXT NOT NULL
 );
 
@@ -508,10 +509,61 @@ CREATE TABLE IF NOT EXISTS PatientNotification (
     NotificationId INTEGER PRIMARY KEY,
     PatientId INTEGER NOT NULL,
     Category INTEGER NOT NULL,
+    Event INTEGER NOT NULL DEFAULT 0,
     Message TEXT NOT NULL,
+    Data TEXT NULL,
     IsPriority INTEGER NOT NULL DEFAULT 0,
     Acknowledged INTEGER NOT NULL DEFAULT 0,
+    Deleted INTEGER NOT NULL DEFAULT 0,
     Created TEXT NOT NULL
+);
+CREATE TABLE IF NOT EXISTS PhysicianNotification (
+    NotificationId INTEGER PRIMARY KEY,
+    PhysicianId INTEGER NOT NULL,
+    PatientId INTEGER NOT NULL,
+    Message TEXT NOT NULL,
+    Created TEXT NOT NULL
+);
+-- Company notifications: NotificationType 2 modem, 3 EDI.
+CREATE TABLE IF NOT EXISTS CompanyNotification (
+    NotificationId INTEGER PRIMARY KEY,
+    CompanyId INTEGER NOT NULL,
+    NotificationType INTEGER NOT NULL,
+    Event INTEGER NOT NULL,
+    SerialNumber TEXT NULL,
+    PatientName TEXT NULL,
+    Message TEXT NOT NULL,
+    Created TEXT NOT NULL
+);
+
+-- Reminders about patients, assigned to users (UserId) and/or roles (RoleId).
+CREATE TABLE IF NOT EXISTS Reminder (
+    ReminderId INTEGER PRIMARY KEY,
+    PatientId INTEGER NOT NULL,
+    Text TEXT NOT NULL,
+    DueDate TEXT NOT NULL,
+    CreatedBy TEXT NULL,
+    Completed INTEGER NOT NULL DEFAULT 0,
+    Deleted INTEGER NOT NULL DEFAULT 0,
+    Created TEXT NOT NULL
+);
+CREATE TABLE IF NOT EXISTS ReminderAssignment (
+    ReminderId INTEGER NOT NULL,
+    UserId INTEGER NULL,
+    RoleId INTEGER NULL
+);
+
+CREATE TABLE IF NOT EXISTS QuestionnaireTemplate (
+    QuestionnaireTemplateID INTEGER PRIMARY KEY,
+    CompanyId INTEGER NOT NULL,
+    Name TEXT NOT NULL,
+    Active INTEGER NOT NULL DEFAULT 1
+);
+CREATE TABLE IF NOT EXISTS QuestionnaireQuestion (
+    QuestionId INTEGER PRIMARY KEY,
+    QuestionnaireTemplateID INTEGER NOT NULL,
+    Text TEXT NOT NULL,
+    QuestionOrder INTEGER NOT NULL
 );
 -- The seeded devices of the device lists and their models in the device definitions.
 UPDATE ListItem SET Model = CASE Name WHEN 'REMstar Pro' THEN 'REMstarPro' WHEN 'REMstar Auto' THEN 'REMstarAuto' ELSE 'BiPAPAuto' END

@@ -2,15 +2,11 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Security;
 using Encore.Auditor;
-using Encore.BL.DataParsing;
 using Encore.DAL.Interface;
 using Encore.DataContainers;
-using Encore.DataContainers.Comments;
 using Encore.DataContainers.Communications;
 using Encore.DataContainers.Security;
 using Encore.DI;
-using Encore.DI.Services;
-using Encore.ScheduleMgmt.DataContainers;
 using Microsoft.Practices.EnterpriseLibrary.Validation;
 
 namespace Encore.BL.Facades
