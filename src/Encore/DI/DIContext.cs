@@ -23,6 +23,7 @@ namespace Encore.DI
             { "CustomQuestionnaireDataAccess", () => new CustomQuestionnaireDataAccess() },
             { "DALTransaction", () => new DALTransaction() },
             { "DeviceDataAccess", () => new DeviceDataAccess() },
+            { "DevicePerformanceCheckValidator", () => new DevicePerformanceCheckValidator() },
             { "DeviceRxBO", () => new DeviceRxBO() },
             { "EntitySettingsValidator", () => new EntitySettingsValidator() },
             { "ESS", () => new ESS() },
@@ -41,6 +42,7 @@ namespace Encore.DI
             { "SecurityDataAccess", () => new SecurityDataAccess() },
             { "SettingsDataAccess", () => new SettingsDataAccess() },
             { "ShortFOSQ", () => new ShortFOSQ() },
+            { "TherapyDataAccess", () => new TherapyDataAccess() },
             { "UserDataAccess", () => new UserDataAccess() },
         };
 

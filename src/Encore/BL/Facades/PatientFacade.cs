@@ -162,6 +162,12 @@ namespace Encore.BL.Facades
             return demographics != null ? demographics.FacilityPatientID : null;
         }
 
+        /// <summary>The patient of an interaction; 0 when there is none.</summary>
+        public int GetPatientIDByInteractionID(int interactionID)
+        {
+            return ((ITherapyDataAccess)DIContext.GetObject("TherapyDataAccess")).GetPatientIdByInteractionId(interactionID);
+        }
+
         public bool IsPatientStuckInAutoIQTrial(int patientID)
         {
             return _patientDataAccess.IsPatientStuckInAutoIQTrial(patientID);

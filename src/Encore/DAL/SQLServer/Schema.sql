@@ -602,7 +602,13 @@ CREATE TABLE IF NOT EXISTS Interaction (
     PatientId INTEGER NOT NULL,
     InteractionType TEXT NOT NULL,
     InteractionTime TEXT NOT NULL,
-    UserName TEXT NULL
+    UserName TEXT NULL,
+    TransportType INTEGER NULL,
+    SerialNumber TEXT NULL,
+    ModelNumber TEXT NULL,
+    FirmwareVersion TEXT NULL,
+    ModemEncoreID TEXT NULL,
+    CreatedByPersonId INTEGER NULL
 );
 
 CREATE TABLE IF NOT EXISTS HL7Settings (
@@ -632,5 +638,72 @@ CREATE TABLE IF NOT EXISTS MaskPrescription (
     MaskId INTEGER NOT NULL,
     MaskSize TEXT NULL,
     IsCurrent INTEGER NOT NULL DEFAULT 1,
+    Created TEXT NOT NULL
+);
+
+-- Therapy data: the sessions and waveforms (samples comma-separated) of each download, its raw bytes,
+-- downloads that could not be read (Kind SmartCard or UDF) with their errors, and device properties.
+CREATE TABLE IF NOT EXISTS TherapySession (
+    SessionId INTEGER PRIMARY KEY,
+    InteractionId INTEGER NOT NULL,
+    PatientId INTEGER NOT NULL,
+    Start TEXT NOT NULL,
+    UsageMinutes INTEGER NOT NULL,
+    BlowerMinutes INTEGER NOT NULL,
+    AveragePressure REAL NOT NULL,
+    Pressure90 REAL NOT NULL,
+    AverageLeak REAL NOT NULL,
+    ApneaCount INTEGER NOT NULL,
+    HypopneaCount INTEGER NOT NULL
+);
+CREATE TABLE IF NOT EXISTS Waveform (
+    WaveformId INTEGER PRIMARY KEY,
+    InteractionId INTEGER NOT NULL,
+    Name TEXT NOT NULL,
+    Start TEXT NOT NULL,
+    IntervalSeconds REAL NOT NULL,
+    Samples TEXT NOT NULL
+);
+CREATE TABLE IF NOT EXISTS RawTherapyData (
+    InteractionId INTEGER PRIMARY KEY,
+    DataType TEXT NOT NULL,
+    Data BLOB NOT NULL
+);
+CREATE TABLE IF NOT EXISTS InvalidDownload (
+    InvalidDownloadId INTEGER PRIMARY KEY,
+    Kind TEXT NOT NULL,
+    CompanyId INTEGER NULL,
+    PatientId INTEGER NOT NULL,
+    SerialNumber TEXT NULL,
+    ModelNumber TEXT NULL,
+    Data BLOB NULL,
+    Created TEXT NOT NULL
+);
+CREATE TABLE IF NOT EXISTS InvalidDownloadError (
+    InvalidDownloadId INTEGER NOT NULL,
+    IsFatal INTEGER NOT NULL,
+    Message TEXT NOT NULL
+);
+CREATE TABLE IF NOT EXISTS DeviceProperty (
+    PatientId INTEGER NOT NULL,
+    SerialNumber TEXT NOT NULL,
+    ModelNumber TEXT NULL,
+    FirmwareVersion TEXT NULL,
+    Name TEXT NOT NULL,
+    Value TEXT NULL,
+    Updated TEXT NOT NULL,
+    PRIMARY KEY (PatientId, SerialNumber, Name)
+);
+CREATE TABLE IF NOT EXISTS PerformanceCheckCode (
+    InteractionId INTEGER NOT NULL,
+    CodeNumber INTEGER NOT NULL,
+    Value INTEGER NOT NULL,
+    RawCode TEXT NOT NULL
+);
+-- Patients whose summarized therapy data is to be rebuilt.
+CREATE TABLE IF NOT EXISTS RecalculationQueue (
+    QueueItemId INTEGER PRIMARY KEY,
+    PatientId INTEGER NOT NULL,
+    Priority INTEGER NOT NULL,
     Created TEXT NOT NULL
 );

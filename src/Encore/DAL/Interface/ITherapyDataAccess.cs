@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Generic;
+using Encore.DataContainers;
+using Zentevik.Obtedex.TherapyDataContainers;
+using Zentevik.Obtedex.TherapyDataContainers.Base;
+using Zentevik.Obtedex.TherapyDataContainers.PTD;
+
+namespace Encore.DAL.Interface
+{
+    /// <summary>
+    /// Data access of stored therapy data: interactions with their sessions, waveforms and raw bytes,
+    /// downloads that could not be read, device properties and performance checks.
+    /// </summary>
+    public interface ITherapyDataAccess
+    {
+        /// <summary>
+        /// Stores a download of a patient as an interaction with its sessions, waveforms and raw bytes, and queues
+        /// the patient's summaries for recalculation; sessions already stored for the patient are left out when asked.
+        /// Returns the interaction's id.
+        /// </summary>
+        int InsertInteraction(int patientId, string interactionType, TransportTypes transportType, PatientTherapyDeviceData therapyData,
+            byte[] rawData, string modemEncoreID, string userName, bool skipStoredSessions);
+
+        /// <summary>The serial number of the patient's last download; null when there is none.</summary>
+        string GetLastSerialNumber(int patientId);
+
+        /// <summary>The patient of an interaction; 0 when there is none.</summary>
+        int GetPatientIdByInteractionId(int interactionId);
+
+        /// <summary>Keeps a download that could not be read (kind SmartCard or UDF) with its errors; returns its id.</summary>
+        int InsertInvalidDownload(string kind, int patientId, string serialNumber, string modelNumber, byte[] data, IList<UDFParserErrorType> errors);
+
+        IList<SmartCardDownloadStatistics> GetInvalidSmartCards(int? companyId, int? invalidSmartCardId, DateTime? startDate, DateTime? endDate);
+
+        IList<InvalidUDFDownload> GetInvalidUDFDownloads(int? companyId, int? invalidUDFDownloadId, DateTime? startDate, DateTime? endDate);
+
+        /// <summary>The device and sessions (without waveforms) of an interaction; null when there is none.</summary>
+        PatientTherapyDeviceData GetTherapyData(int interactionId);
+
+        IList<WaveformChannel> GetWaveforms(int interactionId);
+
+        /// <summary>The raw bytes of an interaction; null when none are stored.</summary>
+        PatientTherapyDeviceDataRaw GetRawData(int interactionId);
+
+        /// <summary>The patient's therapy-data interactions in the range (null: open), newest first.</summary>
+        IList<InteractionsSearchResult> GetTherapyInteractions(int patientId, DateTime? startDate, DateTime? endDate);
+
+        /// <summary>Stores the properties a patient's device reports.</summary>
+        void SetDeviceProperties(int patientId, string serialNumber, string modelNumber, string firmwareVersion, IDictionary<string, string> properties);
+
+        /// <summary>Stores the performance-check codes as an interaction of the patient; returns its id.</summary>
+        int InsertPerformanceCheck(DevicePerformanceCheckInteractionData data, string userName);
+
+        /// <summary>The performance-check interaction with its codes; null when there is none.</summary>
+        DevicePerformanceCheckInteractionData GetPerformanceCheck(int interactionId);
+
+        /// <summary>The id of the patient's last stored session of the device; 0 when there is none.</summary>
+        uint GetLatestSessionId(Guid patientGuid, string serialNumber);
+    }
+}
