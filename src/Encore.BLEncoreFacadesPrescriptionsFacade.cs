@@ -13,7 +13,6 @@ using Encore.Auditor;
 using Encore.BL.Validation.Interface;
 using Encore.BL.DeviceDefinition.Parser;
 using Encore.BL.Interface.Prescription;
-using Encore.BL.Infrastructure;
 using Encore.DataContainers;
 using Encore.DataContainers.Entity;
 using Encore.DataContainers.Entity.EntitySettingDefinition;
@@ -199,7 +198,7 @@ namespace Encore.BL.Facades
             }
 
             //Build Validator
-            ISerialNumberValidator validator = (ISerialNumberValidator)DIContext.GetObject("SerialNumberValidator", serialNumberType);
+            ISerialNumberValidator validator = (ISerialNumberValidator)DIContext.GetObject("SerialNumberValidator" + serialNumberType);
 
             //Validate
             ValidationResults results = validator.Validate(deviceSerialNumber);
@@ -1097,7 +1096,7 @@ namespace Encore.BL.Facades
                 throw new SecurityException(String.Format("{0} not authorized to access this method.", Thread.CurrentPrincipal.Identity.Name));
             }
 
-            IList<string> modes = DeviceDefinitionUtilities.GetUnitModes(deviceID);
+            IList<string> modes = DeviceDefinitionUtilities.GetUnitModes(deviceID, null);
             Dictionary<string, string> translations = GetTranslations(culture);
 
             IList<KeyValuePair<string, string>> toReturn = new List<KeyValuePair<string, string>>();
@@ -1348,7 +1347,7 @@ namespace Encore.BL.Facades
                 if (iser != null && iser.GetValue<bool>())
                 {
                     RuleType ruleType = new RuleType(typeof (DeviceDefinitionBO));
-                    RuleParser ruleParser = new RuleParser(ruleType.Type, ruleType.ParseSubstitutions);                  
+                    RuleParser ruleParser = new RuleParser(ruleType.Type);                  
                     string name = "Serial Number Changed PCM Check";
                     string condition = "GetIsSerialNumberValid()";
                     string onTrue = "SetSaveAble(true); SetSerialNumber(true)";                  
@@ -1398,7 +1397,7 @@ namespace Encore.BL.Facades
                     deviceDefinition.SerialNumberRequired = true;
                     deviceDefinition.SerialNumberAlwaysRequired = true;                  
                     RuleType ruleType = new RuleType(typeof(DeviceDefinitionBO));
-                    RuleParser ruleParser = new RuleParser(ruleType.Type, ruleType.ParseSubstitutions);
+                    RuleParser ruleParser = new RuleParser(ruleType.Type);
                     string name = "Serial Number Changed PCM Check";                 
                     string condition = "GetIsSerialNumberValid()";
                     string onTrue = "SetSaveAble(true); SetSerialNumber(true)";                  
@@ -1531,7 +1530,7 @@ namespace Encore.BL.Facades
         {
             string username = Thread.CurrentPrincipal.Identity.Name;
             Patient pt = _patientDataAccess.GetPatientDetail(patientID, username);
-            return pt.GUID;
+            return pt.PatientGuid;
         }
 
         /// <summary>

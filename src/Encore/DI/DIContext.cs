@@ -18,15 +18,19 @@ namespace Encore.DI
 
         private static readonly Dictionary<string, Func<object>> _registry = new Dictionary<string, Func<object>>
         {
+            { "AccessoryPrescription", () => new AccessoryPrescription() },
+            { "AccessoryPrescriptionDataAccess", () => new PrescriptionDataAccess() },
             { "AppConfigDataAccess", () => new AppConfigDataAccess() },
             { "AuditLogDataAccess", () => new AuditLogDataAccess() },
             { "DALTransaction", () => new DALTransaction() },
             { "DeviceDataAccess", () => new DeviceDataAccess() },
             { "DeviceRxBO", () => new DeviceRxBO() },
+            { "DeviceSupportDataAccess", () => new DeviceDataAccess() },
             { "EntitySettingsValidator", () => new EntitySettingsValidator() },
             { "ESS", () => new ESS() },
             { "FOSQ", () => new FOSQ() },
             { "HL7DataAccess", () => new HL7DataAccess() },
+            { "HumidifierPrescription", () => new HumidifierPrescription() },
             { "ListDataAccess", () => new ListDataAccess() },
             { "MaskPrescription", () => new MaskPrescription() },
             { "NotificationDataAccess", () => new NotificationDataAccess() },
@@ -37,8 +41,11 @@ namespace Encore.DI
             { "PrescriptionDataAccess", () => new PrescriptionDataAccess() },
             { "SampleNLMDataDataAccess", () => new SampleNLMDataDataAccess() },
             { "SecurityDataAccess", () => new SecurityDataAccess() },
+            { "SerialNumberValidator", () => new SerialNumberValidator(null) },
+            { "SerialNumberValidatorQSeries", () => new SerialNumberValidator("QSeries") },
             { "SettingsDataAccess", () => new SettingsDataAccess() },
             { "ShortFOSQ", () => new ShortFOSQ() },
+            { "TherapyDeviceDataAccess", () => new DeviceDataAccess() },
             { "UserDataAccess", () => new UserDataAccess() },
         };
 

@@ -50,6 +50,18 @@ namespace Encore.DataContainers
         AdministrationPatientInactivated = 43,
         AdministrationPatientNoteCreated = 44,
         ViewedPatientMonthly = 45,
-        PatientContacted = 46
+        PatientContacted = 46,
+        SaveDeviceRx = 47,
+        SaveDeviceRxEdit = 48,
+        SaveMaskRx = 49,
+        SaveMaskRxEdit = 50,
+        SaveHumidifierRx = 51,
+        SaveHumidifierRxEdit = 52,
+        SaveAccessoryRx = 53,
+        UpdateDeviceEquipment = 54,
+        SendRxToCompactFlash = 55,
+        SendRxToWriteDevice = 56,
+        SendRxToUSB = 57,
+        SendRxToInternet = 58
     }
 }

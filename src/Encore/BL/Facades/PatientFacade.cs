@@ -7,6 +7,7 @@ using Encore.DataContainers;
 using Encore.DataContainers.BusinessUnits;
 using Encore.DataContainers.Entity;
 using Encore.DataContainers.People;
+using Encore.DataContainers.Security;
 using Encore.DI;
 using Encore.Security;
 using Microsoft.Practices.EnterpriseLibrary.Validation;
@@ -160,6 +161,22 @@ namespace Encore.BL.Facades
         {
             PatientDemographics demographics = _patientDataAccess.GetPatientDemographics(patientId);
             return demographics != null ? demographics.FacilityPatientID : null;
+        }
+
+        /// <summary>
+        /// What the user may do with the patient's records: none for a patient outside the user's company,
+        /// else edit when a role of the user holds PatientDetail.Edit, view when one holds PatientDetail.View.
+        /// </summary>
+        public AccessLevelTypes GetUserAccessLevelByPatientID(string userName, int patientID)
+        {
+            if (_patientDataAccess.GetPatientDetail(patientID, userName) == null)
+            {
+                return AccessLevelTypes.None;
+            }
+            IList<EncoreRoleType> roles = ((IUserDataAccess)DIContext.GetObject("UserDataAccess")).GetUserRoles(userName);
+            ISecurityDataAccess securityDataAccess = (ISecurityDataAccess)DIContext.GetObject("SecurityDataAccess");
+            return securityDataAccess.RolesHoldContext(roles, "PatientDetail.Edit") ? AccessLevelTypes.Edit
+                : securityDataAccess.RolesHoldContext(roles, "PatientDetail.View") ? AccessLevelTypes.View : AccessLevelTypes.None;
         }
 
         public bool IsPatientStuckInAutoIQTrial(int patientID)

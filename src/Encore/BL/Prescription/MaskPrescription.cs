@@ -1,7 +1,9 @@
 using Encore.BL.Interface.Prescription;
 using Encore.DAL.Interface.Prescription;
+using Encore.DataContainers;
 using Encore.DataContainers.Prescription;
 using Encore.DI;
+using Microsoft.Practices.EnterpriseLibrary.Validation;
 
 namespace Encore.BL.Prescription
 {
@@ -12,11 +14,26 @@ namespace Encore.BL.Prescription
     {
         private readonly IPrescriptionDataAccess _prescriptionDataAccess = (IPrescriptionDataAccess)DIContext.GetObject("PrescriptionDataAccess");
 
-        public MaskPrescriptionData Data { get; private set; } = new MaskPrescriptionData();
+        public MaskPrescriptionData Data { get; set; } = new MaskPrescriptionData();
+
+        public ValidationResults ValidationResults
+        {
+            get { return PrescriptionRules.ValidateItem(Data.PatientID, Data.MaskId, ListTypes.MaskList, "errMaskRequired"); }
+        }
 
         public void LoadByPatientID(int patientID)
         {
             Data = _prescriptionDataAccess.GetCurrentMaskPrescription(patientID) ?? new MaskPrescriptionData { PatientID = patientID };
+        }
+
+        public ValidationResults Save()
+        {
+            ValidationResults results = ValidationResults;
+            if (results.IsValid)
+            {
+                _prescriptionDataAccess.SaveMaskPrescription(Data);
+            }
+            return results;
         }
     }
 }

@@ -22,5 +22,14 @@ namespace Encore.DAL.Interface
 
         /// <summary>Stores an item's name, external ID and state; providers, physicians and sleep labs keep their names.</summary>
         void SetListItem(EncoreListItem item, ListTypes listType);
+
+        /// <summary>The company's active masks: id and name.</summary>
+        IList<EncorePair<int, string>> GetAllMasks(int companyId);
+
+        /// <summary>The company's active humidifiers: id and name.</summary>
+        IList<EncorePair<int, string>> GetAllHumidifiers(int companyId);
+
+        /// <summary>The company's active accessories: id and name.</summary>
+        IList<EncorePair<int, string>> GetAllAccessories(int companyId);
     }
 }

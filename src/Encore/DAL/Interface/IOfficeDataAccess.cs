@@ -33,8 +33,11 @@ namespace Encore.DAL.Interface
 
         void SetOfficeLogo(int officeId, byte[] logo);
 
-        /// <summary>The office of a person (a user); 0 when there is none.</summary>
+        /// <summary>The office of a person (a user or a patient); 0 when there is none.</summary>
         int GetOfficeIdByPersonId(int personId);
+
+        /// <summary>The time zone of a patient.</summary>
+        EncoreTimeZone GetTzOffsetByPatient(int patientID);
 
         /// <summary>The office of that name in the company; 0 when there is none.</summary>
         int GetOfficeIdByName(int companyId, string officeName);

@@ -26,5 +26,23 @@ namespace Encore.DAL.SQLServer
                 return connection.ExecuteScalar<bool>("SELECT EXISTS (SELECT 1 FROM HL7PendingInteraction WHERE InteractionId = @interactionID)", new { interactionID });
             }
         }
+
+        public int GetActiveOrder(int patientID)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.ExecuteScalar<int>("SELECT OrderId FROM HL7Order WHERE PatientId = @patientID AND IsActive = 1 ORDER BY OrderDate DESC, OrderId DESC LIMIT 1",
+                    new { patientID });
+            }
+        }
+
+        public HL7Order GetOrder(int orderId)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.QuerySingleOrDefault<HL7Order>(
+                    "SELECT OrderId, PatientId, PlacerOrderNumber, OrderText, OrderDate, IsActive FROM HL7Order WHERE OrderId = @orderId", new { orderId });
+            }
+        }
     }
 }

@@ -82,6 +82,32 @@ namespace Encore.DAL.SQLServer
             }
         }
 
+        public IList<EncorePair<int, string>> GetAllMasks(int companyId)
+        {
+            return QueryPairs(companyId, ListTypes.MaskList);
+        }
+
+        public IList<EncorePair<int, string>> GetAllHumidifiers(int companyId)
+        {
+            return QueryPairs(companyId, ListTypes.HumidifierList);
+        }
+
+        public IList<EncorePair<int, string>> GetAllAccessories(int companyId)
+        {
+            return QueryPairs(companyId, ListTypes.AccessoryList);
+        }
+
+        /// <summary>The active items of a company's simple list: id and name, by name.</summary>
+        private static IList<EncorePair<int, string>> QueryPairs(int companyId, ListTypes listType)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.Query<EncorePair<int, string>>(
+                    "SELECT ListItemId AS First, Name AS Second FROM ListItem WHERE " + ListCondition(listType) + " AND IsDeleted = 0 AND IsActive = 1 ORDER BY Name",
+                    new { companyId, listType = (int)listType }).ToList();
+            }
+        }
+
         public IList<GenericListItem> GetClinicians()
         {
             using (SqliteConnection connection = EncoreDatabase.Open())

@@ -112,7 +112,16 @@ namespace Encore.DAL.SQLServer
         {
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
-                return connection.ExecuteScalar<int>("SELECT OfficeId FROM Users WHERE UserId = @personId", new { personId });
+                return connection.ExecuteScalar<int>("SELECT OfficeId FROM Users WHERE UserId = @personId UNION ALL SELECT OfficeId FROM Patient WHERE PatientId = @personId",
+                    new { personId });
+            }
+        }
+
+        public EncoreTimeZone GetTzOffsetByPatient(int patientID)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return new EncoreTimeZone { TimeZoneOffset = connection.ExecuteScalar<double>("SELECT TimeZoneOffset FROM Patient WHERE PatientId = @patientID", new { patientID }) };
             }
         }
 

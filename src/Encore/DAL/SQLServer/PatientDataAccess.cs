@@ -126,7 +126,7 @@ namespace Encore.DAL.SQLServer
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 dynamic row = connection.QuerySingleOrDefault(
-                    "SELECT p.FirstName, p.MiddleName, p.LastName, " + PatientColumns +
+                    "SELECT p.FirstName, p.MiddleName, p.LastName, EXISTS (SELECT 1 FROM SleepMapperLink WHERE PatientId = pa.PatientId) AS PCMLink, " + PatientColumns +
                     @" FROM Patient pa JOIN Person p ON p.PersonId = pa.PatientId
                        WHERE pa.PatientId = @patientId AND pa.CompanyId = (SELECT CompanyId FROM Users WHERE UserName = @userName)",
                     new { patientId, userName });
@@ -150,7 +150,8 @@ namespace Encore.DAL.SQLServer
                     ClinicianId = row.ClinicianId != null ? (int)row.ClinicianId : 0,
                     SleepLabId = row.SleepLabId != null ? (int)row.SleepLabId : 0,
                     PatientTimeZoneOffset = (double)row.TimeZoneOffset,
-                    IsActive = row.IsActive != 0
+                    IsActive = row.IsActive != 0,
+                    PCMLink = row.PCMLink != 0
                 };
                 patient.AssociatedPerson = new Person { Id = patientId, FirstName = row.FirstName, MiddleName = row.MiddleName, LastName = row.LastName };
                 patient.AssociatedPerson.PersonsOffice.Id = (int)row.OfficeId;
@@ -303,6 +304,18 @@ namespace Encore.DAL.SQLServer
                 return connection.ExecuteScalar<bool>(
                     "SELECT EXISTS (SELECT 1 FROM Patient WHERE PatientId = @patientId AND AutoBiLevelTrial = 1 AND AutoIQTrialStart < datetime('now', @trialLength))",
                     new { patientId, trialLength = "-" + AutoIQTrialDays + " days" });
+            }
+        }
+
+        public void GetPatientBiLevelTrialStatuses(int patientID, out bool forceBLTrial, out DateTime forceStartDate, out bool? autoBLTrial)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                dynamic row = connection.QuerySingleOrDefault(
+                    "SELECT ForceBiLevelTrial, ForceBiLevelTrialStart, AutoBiLevelTrial FROM Patient WHERE PatientId = @patientID", new { patientID });
+                forceBLTrial = row != null && row.ForceBiLevelTrial != 0;
+                forceStartDate = row != null && row.ForceBiLevelTrialStart != null ? DateTime.Parse((string)row.ForceBiLevelTrialStart, CultureInfo.InvariantCulture) : DateTime.MinValue;
+                autoBLTrial = row != null && row.AutoBiLevelTrial != null ? row.AutoBiLevelTrial != 0 : (bool?)null;
             }
         }
 

@@ -582,3 +582,38 @@ CREATE TABLE IF NOT EXISTS MaskPrescription (
     IsCurrent INTEGER NOT NULL DEFAULT 1,
     Created TEXT NOT NULL
 );
+
+-- Humidifier (ListType 5) and accessory (ListType 1) prescriptions: one current humidifier per patient, one current prescription per accessory.
+CREATE TABLE IF NOT EXISTS EquipmentPrescription (
+    PrescriptionId INTEGER PRIMARY KEY,
+    PatientId INTEGER NOT NULL,
+    ListType INTEGER NOT NULL,
+    ItemId INTEGER NOT NULL,
+    Quantity INTEGER NOT NULL DEFAULT 1,
+    IsCurrent INTEGER NOT NULL DEFAULT 1,
+    Created TEXT NOT NULL
+);
+-- Devices seen in therapy-data downloads: model, patient and firmware of the last download, auto trial,
+-- and Capabilities, the features the device is capable of (comma-separated).
+CREATE TABLE IF NOT EXISTS TherapyDevice (
+    SerialNumber TEXT PRIMARY KEY,
+    DeviceCode TEXT NOT NULL,
+    PatientId INTEGER NULL,
+    FirmwareVersion TEXT NULL,
+    Capabilities TEXT NULL,
+    AutoTrialActive INTEGER NOT NULL DEFAULT 0,
+    LastDownload TEXT NOT NULL
+);
+CREATE TABLE IF NOT EXISTS HL7Order (
+    OrderId INTEGER PRIMARY KEY,
+    PatientId INTEGER NOT NULL,
+    PlacerOrderNumber TEXT NULL,
+    OrderText TEXT NULL,
+    OrderDate TEXT NOT NULL,
+    IsActive INTEGER NOT NULL DEFAULT 1
+);
+-- Patients linked to SleepMapper, the patients' therapy app.
+CREATE TABLE IF NOT EXISTS SleepMapperLink (
+    PatientId INTEGER PRIMARY KEY,
+    Linked TEXT NOT NULL
+);

@@ -61,5 +61,8 @@ namespace Encore.DataContainers.People
         public double PatientTimeZoneOffset { get; set; }
 
         public bool IsActive { get; set; } = true;
+
+        /// <summary>True when the patient is linked to SleepMapper, the patients' therapy app.</summary>
+        public bool PCMLink { get; set; }
     }
 }

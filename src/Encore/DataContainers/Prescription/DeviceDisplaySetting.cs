@@ -25,5 +25,11 @@ namespace Encore.DataContainers.Prescription
 
         /// <summary>True when the screen shows the setting; the presentation rules change it.</summary>
         public bool Visible { get; set; } = true;
+
+        /// <summary>The prescription's value of the setting.</summary>
+        public decimal CurrentValue { get; set; }
+
+        /// <summary>True when the presentation rules changed how the setting is shown.</summary>
+        public bool Changed { get; set; }
     }
 }

@@ -17,5 +17,17 @@ namespace Encore.DataContainers.Prescription
 
         /// <summary>The presentation rules of the screen.</summary>
         public RuleSet DevicePresentetionRules { get; } = new RuleSet();
+
+        /// <summary>True when the prescription needs a device serial number.</summary>
+        public bool SerialNumberRequired { get; set; }
+
+        /// <summary>True when the company needs a serial number on every prescription.</summary>
+        public bool SerialNumberAlwaysRequired { get; set; }
+
+        /// <summary>True when the screen's prescription may be saved; the presentation rules and the user's access change it.</summary>
+        public bool SaveAble { get; set; } = true;
+
+        /// <summary>True when the screen only shows the prescription.</summary>
+        public bool ReadOnly { get; set; }
     }
 }

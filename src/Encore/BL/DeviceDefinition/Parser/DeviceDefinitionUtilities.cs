@@ -68,6 +68,14 @@ namespace Encore.BL.DeviceDefinition.Parser
         }
 
         /// <summary>
+        /// The presentation rules of a model's prescription screen, parsed against DeviceDefinitionBO, which they run on.
+        /// </summary>
+        public static RuleSet GetDeviceUIPresentationRules(string model, string circuitType, string mode, string comfortType)
+        {
+            return GetDeviceDefinition(typeof(DeviceDefinitionBO), model, circuitType, mode, comfortType).DevicePresentetionRules;
+        }
+
+        /// <summary>
         /// The modes of a model keyed by circuit type, each value the circuit type's modes separated by commas;
         /// empty for an unknown model.
         /// </summary>
@@ -85,6 +93,31 @@ namespace Encore.BL.DeviceDefinition.Parser
                 }
             }
             return unitModes;
+        }
+
+        /// <summary>
+        /// The modes of a model that run on the circuit type; all its modes for a circuit type it does not name (NA, Unknown, null).
+        /// </summary>
+        public static List<string> GetUnitModes(string model, string circuitType)
+        {
+            return FindModes(model, circuitType).Select(m => (string)m.Attribute("name")).ToList();
+        }
+
+        /// <summary>
+        /// The circuit types a model's modes run on; empty for an unknown model.
+        /// </summary>
+        public static List<string> GetCircuitTypes(string model)
+        {
+            return FindModes(model, null).SelectMany(m => Split(m, "circuits")).Distinct().ToList();
+        }
+
+        /// <summary>
+        /// The modes of the models of a device category, each once.
+        /// </summary>
+        public static List<string> GetCategoryModes(string deviceCategory)
+        {
+            return _definitions.Value.Elements("Device").Where(d => (string)d.Attribute("category") == deviceCategory)
+                .SelectMany(d => d.Elements("Mode")).Select(m => (string)m.Attribute("name")).Distinct().ToList();
         }
 
         /// <summary>

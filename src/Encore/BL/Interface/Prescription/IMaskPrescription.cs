@@ -1,4 +1,5 @@
 using Encore.DataContainers.Prescription;
+using Microsoft.Practices.EnterpriseLibrary.Validation;
 
 namespace Encore.BL.Interface.Prescription
 {
@@ -7,10 +8,16 @@ namespace Encore.BL.Interface.Prescription
     /// </summary>
     public interface IMaskPrescription
     {
-        /// <summary>The prescription loaded; an empty one (ID 0) when there is none.</summary>
-        MaskPrescriptionData Data { get; }
+        /// <summary>The prescription loaded or given; an empty one (ID 0) when there is none.</summary>
+        MaskPrescriptionData Data { get; set; }
+
+        /// <summary>The broken rules: a patient of the company and an active mask of its list.</summary>
+        ValidationResults ValidationResults { get; }
 
         /// <summary>Loads the patient's current mask prescription.</summary>
         void LoadByPatientID(int patientID);
+
+        /// <summary>Stores the prescription as the patient's current one when it keeps the rules.</summary>
+        ValidationResults Save();
     }
 }

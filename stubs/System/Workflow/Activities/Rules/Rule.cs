@@ -31,5 +31,11 @@ namespace System.Workflow.Activities.Rules
 
         /// <summary>The actions taken when the condition does not hold.</summary>
         public IList<RuleAction> ElseActions { get; private set; }
+
+        /// <summary>What the rule is about.</summary>
+        public string Description { get; set; }
+
+        /// <summary>Rules of higher priority run first.</summary>
+        public int Priority { get; set; }
     }
 }

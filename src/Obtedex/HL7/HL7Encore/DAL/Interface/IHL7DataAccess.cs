@@ -12,5 +12,11 @@ namespace Obtedex.HL7.HL7Encore.DAL.Interface
 
         /// <summary>True when the interaction waits to be sent over HL7.</summary>
         bool IsInteractionPending(int interactionID);
+
+        /// <summary>The patient's latest active order; 0 when there is none.</summary>
+        int GetActiveOrder(int patientID);
+
+        /// <summary>An order; null when there is none.</summary>
+        HL7Order GetOrder(int orderId);
     }
 }

@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using Encore.DataContainers;
+
+namespace Encore.DAL.Interface
+{
+    /// <summary>
+    /// Data access of the therapy devices seen in therapy-data downloads.
+    /// </summary>
+    public interface ITherapyDeviceDataAccess
+    {
+        /// <summary>The device of the serial number; null when none has been seen.</summary>
+        DeviceStatusDataContainer GetDeviceStatusBySerialNumber(string serialNumber);
+
+        /// <summary>The features the patient's last downloaded device of the model is capable of.</summary>
+        IDictionary<string, bool> GetDeviceCapableFlagsForPatient(string deviceCode, int patientID);
+
+        /// <summary>The firmware of the patient's last downloaded device of the model; empty when there is none.</summary>
+        string GetPatientDeviceFirmware(string deviceCode, int patientID);
+    }
+}
