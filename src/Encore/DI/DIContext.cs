@@ -18,6 +18,8 @@ namespace Encore.DI
 
         private static readonly Dictionary<string, Func<object>> _registry = new Dictionary<string, Func<object>>
         {
+            { "AccessoryPrescription", () => new AccessoryPrescription() },
+            { "AccessoryPrescriptionDataAccess", () => new PrescriptionDataAccess() },
             { "AppConfigDataAccess", () => new AppConfigDataAccess() },
             { "AuditLogDataAccess", () => new AuditLogDataAccess() },
             { "CustomQuestionnaireDataAccess", () => new CustomQuestionnaireDataAccess() },
@@ -25,10 +27,12 @@ namespace Encore.DI
             { "DeviceDataAccess", () => new DeviceDataAccess() },
             { "DevicePerformanceCheckValidator", () => new DevicePerformanceCheckValidator() },
             { "DeviceRxBO", () => new DeviceRxBO() },
+            { "DeviceSupportDataAccess", () => new DeviceDataAccess() },
             { "EntitySettingsValidator", () => new EntitySettingsValidator() },
             { "ESS", () => new ESS() },
             { "FOSQ", () => new FOSQ() },
             { "HL7DataAccess", () => new HL7DataAccess() },
+            { "HumidifierPrescription", () => new HumidifierPrescription() },
             { "ListDataAccess", () => new ListDataAccess() },
             { "MaskPrescription", () => new MaskPrescription() },
             { "NotificationDataAccess", () => new NotificationDataAccess() },
@@ -40,9 +44,12 @@ namespace Encore.DI
             { "ReminderDataAccess", () => new ReminderDataAccess() },
             { "SampleNLMDataDataAccess", () => new SampleNLMDataDataAccess() },
             { "SecurityDataAccess", () => new SecurityDataAccess() },
+            { "SerialNumberValidator", () => new SerialNumberValidator(null) },
+            { "SerialNumberValidatorQSeries", () => new SerialNumberValidator("QSeries") },
             { "SettingsDataAccess", () => new SettingsDataAccess() },
             { "ShortFOSQ", () => new ShortFOSQ() },
             { "TherapyDataAccess", () => new TherapyDataAccess() },
+            { "TherapyDeviceDataAccess", () => new DeviceDataAccess() },
             { "UserDataAccess", () => new UserDataAccess() },
         };
 

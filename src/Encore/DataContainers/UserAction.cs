@@ -54,6 +54,18 @@ namespace Encore.DataContainers
         RemainderCreated = 47,
         RemainderUpdated = 48,
         RemainderDeleted = 49,
-        RemainderCompleted = 50
+        RemainderCompleted = 50,
+        SaveDeviceRx = 51,
+        SaveDeviceRxEdit = 52,
+        SaveMaskRx = 53,
+        SaveMaskRxEdit = 54,
+        SaveHumidifierRx = 55,
+        SaveHumidifierRxEdit = 56,
+        SaveAccessoryRx = 57,
+        UpdateDeviceEquipment = 58,
+        SendRxToCompactFlash = 59,
+        SendRxToWriteDevice = 60,
+        SendRxToUSB = 61,
+        SendRxToInternet = 62
     }
 }

@@ -36,6 +36,9 @@ namespace Encore.DAL.Interface
         /// <summary>The office of a person (a user or a patient); 0 when there is none.</summary>
         int GetOfficeIdByPersonId(int personId);
 
+        /// <summary>The time zone of a patient.</summary>
+        EncoreTimeZone GetTzOffsetByPatient(int patientID);
+
         /// <summary>The office of that name in the company; 0 when there is none.</summary>
         int GetOfficeIdByName(int companyId, string officeName);
 

@@ -14,15 +14,4 @@ namespace Encore.DataContainers.Security
         public T Item { get; private set; }
         public AccessLevelTypes AccessLevel { get; set; }
     }
-
-    /// <summary>
-    /// What a user may do with an item, each level allowing the ones before it.
-    /// </summary>
-    public enum AccessLevelTypes
-    {
-        None = 0,
-        View = 1,
-        Edit = 2,
-        Delete = 3
-    }
 }
