@@ -1,9 +1,7 @@
-using System;
-
 namespace Encore.DataContainers
 {
     /// <summary>
-    /// What the last therapy-data download told of a device: its model, patient, firmware and auto trial.
+    /// What the last therapy-data download told of a device: its model, firmware and auto trial.
     /// </summary>
     public class DeviceStatusDataContainer
     {
@@ -12,12 +10,9 @@ namespace Encore.DataContainers
         /// <summary>The device model of the device definitions.</summary>
         public string DeviceCode { get; set; }
 
-        public int PatientID { get; set; }
         public string DeviceFirmwareVersion { get; set; }
 
         /// <summary>True while the device runs an auto bi-level trial.</summary>
         public bool AutoTrialActive { get; set; }
-
-        public DateTime LastDownload { get; set; }
     }
 }

@@ -112,8 +112,7 @@ namespace Encore.DAL.SQLServer
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 string model = connection.ExecuteScalar<string>("SELECT Model FROM ListItem WHERE ListItemId = @deviceID", new { deviceID });
-                List<string> transports = DeviceDefinitionUtilities.GetSupportedTransportTypes(model);
-                return transports.Contains("SD") ? DeviceMediaClass.SDCard : transports.Contains("CF") ? DeviceMediaClass.CompactFlash : DeviceMediaClass.None;
+                return DeviceDefinitionUtilities.GetSupportedTransportTypes(model).Contains("CF") ? DeviceMediaClass.CompactFlash : DeviceMediaClass.None;
             }
         }
 
@@ -126,7 +125,7 @@ namespace Encore.DAL.SQLServer
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 return connection.QuerySingleOrDefault<DeviceStatusDataContainer>(
-                    @"SELECT SerialNumber, DeviceCode, IFNULL(PatientId, 0) AS PatientID, FirmwareVersion AS DeviceFirmwareVersion, AutoTrialActive, LastDownload
+                    @"SELECT SerialNumber, DeviceCode, FirmwareVersion AS DeviceFirmwareVersion, AutoTrialActive
                       FROM TherapyDevice WHERE SerialNumber = @serialNumber", new { serialNumber });
             }
         }

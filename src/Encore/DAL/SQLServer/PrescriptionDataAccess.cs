@@ -78,8 +78,8 @@ namespace Encore.DAL.SQLServer
         {
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
-                string stored = connection.ExecuteScalar<string>("SELECT Checksum FROM DevicePrescription WHERE PrescriptionId = @ID", prescription);
-                return stored != Checksum(SettingsText(prescription));
+                dynamic row = connection.QuerySingleOrDefault("SELECT Settings, Checksum FROM DevicePrescription WHERE PrescriptionId = @ID", prescription);
+                return row == null || Checksum((string)row.Settings) != (string)row.Checksum || Checksum(SettingsText(prescription)) != (string)row.Checksum;
             }
         }
 
@@ -103,14 +103,15 @@ namespace Encore.DAL.SQLServer
 
         public void RecordPrescriptionSent(DeviceRxData prescription, string interactionType)
         {
+            string time = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
             prescription.InteractionGuid = Guid.NewGuid();
-            prescription.InteractionTime = DateTime.UtcNow.AddTicks(-(DateTime.UtcNow.Ticks % TimeSpan.TicksPerSecond));
+            prescription.InteractionTime = DateTime.Parse(time, CultureInfo.InvariantCulture);
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 prescription.InteractionID = connection.ExecuteScalar<int>(
                     @"INSERT INTO Interaction (InteractionGuid, PatientId, InteractionType, InteractionTime, UserName)
                       VALUES (@InteractionGuid, @PatientID, @interactionType, @time, @userName) RETURNING InteractionId",
-                    new { prescription.InteractionGuid, prescription.PatientID, interactionType, time = prescription.InteractionTime.ToString("yyyy-MM-dd HH:mm:ss"),
+                    new { prescription.InteractionGuid, prescription.PatientID, interactionType, time,
                           userName = System.Threading.Thread.CurrentPrincipal?.Identity.Name });
                 connection.Execute("UPDATE DevicePrescription SET InteractionId = @InteractionID WHERE PrescriptionId = @ID", prescription);
             }

@@ -24,7 +24,6 @@ namespace Encore.MediaController.Common
     public enum DeviceMediaClass
     {
         None,
-        CompactFlash,
-        SDCard
+        CompactFlash
     }
 }
