@@ -24,8 +24,7 @@ namespace Encore.MediaController.Common
     public enum DeviceMediaClass
     {
         None,
-        CompactFlash,
-        SDCard
+        CompactFlash
     }
 
     /// <summary>The device properties a card reader reads from the media.</summary>
