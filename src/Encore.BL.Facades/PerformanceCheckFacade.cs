@@ -1,5 +1,4 @@
 using Encore.DataContainers;
-using Encore.BL.Infrastructure;
 using Encore.BL.Validation.Interface;
 using Encore.DAL.Interface;
 using Encore.DI;

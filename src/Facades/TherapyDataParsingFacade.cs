@@ -73,7 +73,7 @@ namespace Encore.BL.Facades
                                                               ref int storedLogInteractionID, string modemEncoreID = null)
       {
          return DataStore.InsertUDFDeviceLog(transportType, patientId, serialNumber, modelNumber,
-                                             deviceFirmwareVersion, logData, storeErrorDataAndDeviceDiagnostics, ref storedLogInteractionID, null);
+                                             deviceFirmwareVersion, logData, storeErrorDataAndDeviceDiagnostics, ref storedLogInteractionID, modemEncoreID);
       }
 
       /// <summary>

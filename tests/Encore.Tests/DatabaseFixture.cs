@@ -86,6 +86,22 @@ namespace Encore.Tests
             return patient;
         }
 
+        /// <summary>
+        /// A download in the parser stand-in's form: one session a night from the first night at 22:00 UTC,
+        /// and a flow waveform in the first session.
+        /// </summary>
+        public static byte[] TherapyDownload(string serial, DateTime firstNight, int nights, int usageMinutes)
+        {
+            var text = new System.Text.StringBuilder("ENCORE-THERAPY 1\nDEVICE " + serial + " REMstarAuto 2.1\n");
+            for (int night = 0; night < nights; night++)
+            {
+                text.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "SESSION {0:yyyy-MM-dd}T22:00 {1} {2} 9.5 11.5 24 {3} 6\n",
+                    firstNight.AddDays(night), usageMinutes, usageMinutes + 10, night);
+            }
+            text.AppendFormat("WAVE Flow {0:yyyy-MM-dd}T22:30:00 0.2 10,20,15\n", firstNight);
+            return System.Text.Encoding.UTF8.GetBytes(text.ToString());
+        }
+
         /// <summary>Signs in as the seeded system administrator.</summary>
         public static void SignInAsAdmin()
         {

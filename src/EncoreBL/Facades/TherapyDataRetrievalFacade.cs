@@ -8,7 +8,6 @@ using Zentevik.Obtedex.TherapyDataContainers.Base;
 using Zentevik.Obtedex.TherapyDataContainers.PSTD;
 using Zentevik.Obtedex.TherapyDataContainers.PTD;
 using Encore.DataContainers;
-using Zentevik.Obtedex.TherapyDataContainers.Exception;
 
 namespace Encore.BL.Facades
 {

@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Zentevik.Obtedex.TherapyParsing.Main;
 
 namespace Encore.DataContainers.Prescription
 {
     /// <summary>
     /// A device prescription: the device, and the settings of each of its modes (the first holds "Mode").
     /// </summary>
-    public class DeviceRxData
+    public class DeviceRxData : IRxSettings
     {
         /// <summary>The prescription's id; 0 when none is stored.</summary>
         public int ID { get; set; }
@@ -27,6 +30,16 @@ namespace Encore.DataContainers.Prescription
 
         /// <summary>True when the settings keep the ranges of the device definition.</summary>
         public bool IsValid { get; set; }
+
+        /// <summary>The settings of all modes as the encoder reads them.</summary>
+        IEnumerable<KeyValuePair<string, string>> IRxSettings.RxSettings
+        {
+            get
+            {
+                return DeviceRxSettings.SelectMany(mode => mode.Values)
+                    .Select(s => new KeyValuePair<string, string>(s.Name, Convert.ToString(s.CurrentValue, CultureInfo.InvariantCulture)));
+            }
+        }
     }
 
     /// <summary>How a prescription came about.</summary>
