@@ -41,6 +41,7 @@ namespace Encore.DI
             { "PatientDataAccess", () => new PatientDataAccess() },
             { "PersonDataAccess", () => new PersonDataAccess() },
             { "PrescriptionDataAccess", () => new PrescriptionDataAccess() },
+            { "RecalculationDataAccess", () => new RecalculationDataAccess() },
             { "ReminderDataAccess", () => new ReminderDataAccess() },
             { "SampleNLMDataDataAccess", () => new SampleNLMDataDataAccess() },
             { "SecurityDataAccess", () => new SecurityDataAccess() },

@@ -66,6 +66,9 @@ namespace Encore.DataContainers
         SendRxToCompactFlash = 59,
         SendRxToWriteDevice = 60,
         SendRxToUSB = 61,
-        SendRxToInternet = 62
+        SendRxToInternet = 62,
+        PhoneInComplianceDataReceived = 63,
+        ImportSynthesized100PercentFileFromPVICDataReceived = 64,
+        UploadCompliance = 65
     }
 }

@@ -118,7 +118,7 @@ namespace Encore.BL.DataParsing
             {
                 return false;
             }
-            string lastSerial = TherapyData.GetLastSerialNumber(dl.PatientID);
+            string lastSerial = ((IPatientDataAccess)DIContext.GetObject("PatientDataAccess")).GetLastDeviceSNByPatient(dl.PatientID);
             setDeviceReset = lastSerial != null && lastSerial != dl.TherapyData.SerialNumber;
             TherapyData.InsertInteraction(dl.PatientID, dataType.ToString(), dl.TransportType, dl.TherapyData, rawTherapyData, dl.ModemEncoreID, UserName, !newDataInsert);
             return true;

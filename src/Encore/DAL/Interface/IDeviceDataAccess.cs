@@ -12,5 +12,8 @@ namespace Encore.DAL.Interface
         /// and, when asked, dual mode; in the list's own order (the order the company entered them) or by device name.
         /// </summary>
         IList<string> GetSupportedDevice(string modeID, string deviceCategory, bool deviceSupportsDualMode, bool sortByUserDefinedOrder);
+
+        /// <summary>The name of the device whose model or model number it is; null when there is none.</summary>
+        string GetDeviceDescriptionByUnitModel(string unitModel);
     }
 }

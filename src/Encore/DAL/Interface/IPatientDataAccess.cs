@@ -50,6 +50,12 @@ namespace Encore.DAL.Interface
         /// <summary>Whether the patient's bi-level trial is forced on and since when, and whether the auto bi-level trial is on (null: never set).</summary>
         void GetPatientBiLevelTrialStatuses(int patientID, out bool forceBLTrial, out DateTime forceStartDate, out bool? autoBLTrial);
 
+        /// <summary>The serial number of the device of the patient's last download; null when there is none.</summary>
+        string GetLastDeviceSNByPatient(int patientId);
+
+        /// <summary>Stores the patient's best 30 days of compliance.</summary>
+        void SetBest30Compliance(int patientId, DateTime? start, DateTime? end, float percent);
+
         #endregion
 
         #region Clinicians

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Encore.DataContainers;
 using Zentevik.Obtedex.TherapyDataContainers;
 using Zentevik.Obtedex.TherapyDataContainers.Base;
+using Zentevik.Obtedex.TherapyDataContainers.PSTD;
 using Zentevik.Obtedex.TherapyDataContainers.PTD;
 
 namespace Encore.DAL.Interface
@@ -20,9 +21,6 @@ namespace Encore.DAL.Interface
         /// </summary>
         int InsertInteraction(int patientId, string interactionType, TransportTypes transportType, PatientTherapyDeviceData therapyData,
             byte[] rawData, string modemEncoreID, string userName, bool skipStoredSessions);
-
-        /// <summary>The serial number of the patient's last download; null when there is none.</summary>
-        string GetLastSerialNumber(int patientId);
 
         /// <summary>The patient of an interaction; 0 when there is none.</summary>
         int GetPatientIdByInteractionId(int interactionId);
@@ -53,6 +51,23 @@ namespace Encore.DAL.Interface
 
         /// <summary>The performance-check interaction with its codes; null when there is none.</summary>
         DevicePerformanceCheckInteractionData GetPerformanceCheck(int interactionId);
+
+        /// <summary>All the patient's sessions and waveforms, the waveforms not yet placed in sessions; the serial of the last download.</summary>
+        PatientTherapyDeviceData GetPatientTherapyData(int patientId);
+
+        /// <summary>Replaces the patient's stored therapy days.</summary>
+        void ReplaceSummaries(int patientId, IList<SummarizedTherapyDay> days);
+
+        /// <summary>The patient's stored therapy days in the range (null: open), in date order.</summary>
+        List<SummarizedTherapyDay> GetSummaries(int patientId, DateTime? start, DateTime? end);
+
+        /// <summary>Deletes the therapy days calculated before the time; returns the patients they were of.</summary>
+        IList<int> DeleteSummariesCalculatedBefore(DateTime time);
+
+        void InsertPhoneInData(PhoneInComplianceInteractionData data, string userName);
+
+        /// <summary>Stores the PVIC figures of the interaction that holds their synthesized sessions.</summary>
+        void InsertComplianceVICData(ComplianceVICInteractionData data);
 
         /// <summary>The id of the patient's last stored session of the device; 0 when there is none.</summary>
         uint GetLatestSessionId(Guid patientGuid, string serialNumber);

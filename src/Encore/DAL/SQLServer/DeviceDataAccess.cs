@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.Json;
 using Dapper;
@@ -40,6 +41,13 @@ namespace Encore.DAL.SQLServer
         }
 
         #region Device support
+
+        public string GetDeviceDescriptionByUnitModel(string unitModel)
+        {
+            Dictionary<string, string> names = DeviceDefinitionUtilities.GetTranslations(CultureInfo.InvariantCulture);
+            string model = names.Keys.FirstOrDefault(m => m == unitModel || DeviceDefinitionUtilities.GetUnitModelNumbers(m).Contains(unitModel));
+            return model != null ? names[model] : null;
+        }
 
         public bool GetDeviceSupportedInCompanyCountry(string deviceCode, int companyId)
         {

@@ -154,8 +154,9 @@ namespace Encore.DAL.SQLServer
                     PCMLink = row.PCMLink != 0
                 };
                 patient.AssociatedPerson = new Person { Id = patientId, FirstName = row.FirstName, MiddleName = row.MiddleName, LastName = row.LastName };
-                patient.AssociatedPerson.PersonsOffice.Id = (int)row.OfficeId;
                 patient.Office = new OfficeDataAccess().GetOfficeInfo((int)row.OfficeId);
+                patient.Office.TimeZone = new EncoreTimeZone { TimeZoneOffset = patient.PatientTimeZoneOffset };
+                patient.AssociatedPerson.PersonsOffice = patient.Office;
                 patient.SleepDoctor = PhysicianOf(connection, row.SleepDoctorId);
                 patient.PrimaryCarePhysician = PhysicianOf(connection, row.PcpId);
                 patient.ReferringPhysician = PhysicianOf(connection, row.ReferringPhysicianId);
@@ -316,6 +317,24 @@ namespace Encore.DAL.SQLServer
                 forceBLTrial = row != null && row.ForceBiLevelTrial != 0;
                 forceStartDate = row != null && row.ForceBiLevelTrialStart != null ? DateTime.Parse((string)row.ForceBiLevelTrialStart, CultureInfo.InvariantCulture) : DateTime.MinValue;
                 autoBLTrial = row != null && row.AutoBiLevelTrial != null ? row.AutoBiLevelTrial != 0 : (bool?)null;
+            }
+        }
+
+        public string GetLastDeviceSNByPatient(int patientId)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.ExecuteScalar<string>(
+                    "SELECT SerialNumber FROM Interaction WHERE PatientId = @patientId AND SerialNumber IS NOT NULL ORDER BY InteractionId DESC LIMIT 1", new { patientId });
+            }
+        }
+
+        public void SetBest30Compliance(int patientId, DateTime? start, DateTime? end, float percent)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                connection.Execute("UPDATE Patient SET Best30Start = @start, Best30End = @end, Best30Percent = @percent WHERE PatientId = @patientId",
+                    new { patientId, start, end, percent });
             }
         }
 

@@ -37,7 +37,7 @@ namespace Encore.DAL.SQLServer
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 dynamic row = connection.QueryFirstOrDefault(
-                    @"SELECT d.PrescriptionId, d.PatientId, d.InteractionId, i.InteractionGuid, i.InteractionTime, d.DeviceModel, d.SerialNumber,
+                    @"SELECT d.PrescriptionId, d.PatientId, d.InteractionId, i.InteractionGuid, COALESCE(i.InteractionTime, d.Created) AS InteractionTime, d.DeviceModel, d.SerialNumber,
                              d.PrescriptionType, d.Settings, d.Checksum
                       FROM DevicePrescription d LEFT JOIN Interaction i ON i.InteractionId = d.InteractionId
                       WHERE (@patientId IS NOT NULL AND d.PatientId = @patientId AND d.IsCurrent = 1)

@@ -501,6 +501,9 @@ CREATE TABLE IF NOT EXISTS Patient (
     AutoBiLevelTrial INTEGER NULL,
     AutoIQTrialStart TEXT NULL,
     CMSNotificationRequired INTEGER NOT NULL DEFAULT 0,
+    Best30Start TEXT NULL,
+    Best30End TEXT NULL,
+    Best30Percent REAL NULL,
     Created TEXT NOT NULL
 );
 
@@ -705,7 +708,43 @@ CREATE TABLE IF NOT EXISTS RecalculationQueue (
     QueueItemId INTEGER PRIMARY KEY,
     PatientId INTEGER NOT NULL,
     Priority INTEGER NOT NULL,
-    Created TEXT NOT NULL
+    Created TEXT NOT NULL,
+    RecalculationType INTEGER NOT NULL DEFAULT 0,
+    StartTime TEXT NULL,
+    EndTime TEXT NULL,
+    Attempt INTEGER NOT NULL DEFAULT 1,
+    LockedAt TEXT NULL
+);
+-- The patients' therapy days, rebuilt from their sessions when the queue is processed.
+CREATE TABLE IF NOT EXISTS SummarizedTherapyDay (
+    PatientId INTEGER NOT NULL,
+    Date TEXT NOT NULL,
+    UsageHours REAL NOT NULL,
+    BlowerHours REAL NOT NULL,
+    AveragePressure REAL NOT NULL,
+    Pressure90 REAL NOT NULL,
+    AverageLeak REAL NOT NULL,
+    AHI REAL NOT NULL,
+    SessionCount INTEGER NOT NULL,
+    HasWaveform INTEGER NOT NULL,
+    HasOximetry INTEGER NOT NULL,
+    SerialNumber TEXT NULL,
+    Calculated TEXT NOT NULL,
+    PRIMARY KEY (PatientId, Date)
+);
+CREATE TABLE IF NOT EXISTS PhoneInCompliance (
+    InteractionId INTEGER PRIMARY KEY,
+    TherapyStartDate TEXT NOT NULL,
+    DaysInPeriod INTEGER NOT NULL,
+    DaysUsed INTEGER NOT NULL,
+    DaysOver4Hours INTEGER NOT NULL,
+    Checksum INTEGER NOT NULL
+);
+CREATE TABLE IF NOT EXISTS ComplianceVIC (
+    InteractionId INTEGER PRIMARY KEY,
+    StartDateFromDevice TEXT NOT NULL,
+    DailyUsageMinutes TEXT NOT NULL,
+    Checkcode INTEGER NOT NULL
 );
 -- Humidifier (ListType 5) and accessory (ListType 1) prescriptions: one current humidifier per patient, one current prescription per accessory.
 CREATE TABLE IF NOT EXISTS EquipmentPrescription (

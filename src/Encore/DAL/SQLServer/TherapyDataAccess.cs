@@ -9,6 +9,7 @@ using Microsoft.Data.Sqlite;
 using Zentevik.Obtedex.TherapyDataContainers;
 using Zentevik.Obtedex.TherapyDataContainers.Base;
 using Zentevik.Obtedex.TherapyDataContainers.PerformanceCheck;
+using Zentevik.Obtedex.TherapyDataContainers.PSTD;
 using Zentevik.Obtedex.TherapyDataContainers.PTD;
 
 namespace Encore.DAL.SQLServer
@@ -58,15 +59,6 @@ namespace Encore.DAL.SQLServer
                 }
                 connection.Execute("INSERT INTO RecalculationQueue (PatientId, Priority, Created) VALUES (@patientId, 1, datetime('now'))", new { patientId });
                 return interactionId;
-            }
-        }
-
-        public string GetLastSerialNumber(int patientId)
-        {
-            using (SqliteConnection connection = EncoreDatabase.Open())
-            {
-                return connection.ExecuteScalar<string>(
-                    "SELECT SerialNumber FROM Interaction WHERE PatientId = @patientId AND SerialNumber IS NOT NULL ORDER BY InteractionId DESC LIMIT 1", new { patientId });
             }
         }
 
@@ -220,6 +212,84 @@ namespace Encore.DAL.SQLServer
                         "SELECT CodeNumber, Value, RawCode FROM PerformanceCheckCode WHERE InteractionId = @interactionId ORDER BY CodeNumber", new { interactionId }).ToList();
                 }
                 return data;
+            }
+        }
+
+        public PatientTherapyDeviceData GetPatientTherapyData(int patientId)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                PatientTherapyDeviceData data = new PatientTherapyDeviceData
+                {
+                    SerialNumber = new PatientDataAccess().GetLastDeviceSNByPatient(patientId),
+                    Sessions = connection.Query<TherapySession>("SELECT " + SessionColumns + " FROM TherapySession WHERE PatientId = @patientId ORDER BY Start",
+                        new { patientId }).ToList()
+                };
+                foreach (int interactionId in connection.Query<int>("SELECT InteractionId FROM Interaction WHERE PatientId = @patientId", new { patientId }))
+                {
+                    data.Waveforms.AddRange(GetWaveforms(interactionId));
+                }
+                return data;
+            }
+        }
+
+        public void ReplaceSummaries(int patientId, IList<SummarizedTherapyDay> days)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                connection.Execute("DELETE FROM SummarizedTherapyDay WHERE PatientId = @patientId", new { patientId });
+                connection.Execute(
+                    @"INSERT INTO SummarizedTherapyDay (PatientId, Date, UsageHours, BlowerHours, AveragePressure, Pressure90, AverageLeak, AHI, SessionCount,
+                             HasWaveform, HasOximetry, SerialNumber, Calculated)
+                      VALUES (@patientId, @Date, @UsageHours, @BlowerHours, @AveragePressure, @Pressure90, @AverageLeak, @AHI, @SessionCount,
+                             @HasWaveform, @HasOximetry, @SerialNumber, datetime('now'))",
+                    days.Select(d => new { patientId, d.Date, d.UsageHours, d.BlowerHours, d.AveragePressure, d.Pressure90, d.AverageLeak, d.AHI, d.SessionCount,
+                                           d.HasWaveform, d.HasOximetry, d.SerialNumber }));
+            }
+        }
+
+        public List<SummarizedTherapyDay> GetSummaries(int patientId, DateTime? start, DateTime? end)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.Query<SummarizedTherapyDay>(
+                    @"SELECT Date, UsageHours, BlowerHours, AveragePressure, Pressure90, AverageLeak, AHI, SessionCount, HasWaveform, HasOximetry, SerialNumber
+                      FROM SummarizedTherapyDay WHERE PatientId = @patientId AND (@start IS NULL OR Date >= @start) AND (@end IS NULL OR Date <= @end) ORDER BY Date",
+                    new { patientId, start = start.HasValue ? start.Value.Date : (DateTime?)null, end = end.HasValue ? end.Value.Date : (DateTime?)null }).ToList();
+            }
+        }
+
+        public IList<int> DeleteSummariesCalculatedBefore(DateTime time)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                List<int> patients = connection.Query<int>("SELECT DISTINCT PatientId FROM SummarizedTherapyDay WHERE Calculated < @time", new { time }).ToList();
+                connection.Execute("DELETE FROM SummarizedTherapyDay WHERE Calculated < @time", new { time });
+                return patients;
+            }
+        }
+
+        public void InsertPhoneInData(PhoneInComplianceInteractionData data, string userName)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                data.InteractionID = connection.ExecuteScalar<int>(
+                    @"INSERT INTO Interaction (InteractionGuid, PatientId, InteractionType, InteractionTime, UserName, TransportType)
+                      VALUES (@guid, @PatientID, 'PhoneIn', @InteractionTime, @userName, @phoneIn) RETURNING InteractionId",
+                    new { guid = Guid.NewGuid(), data.PatientID, data.InteractionTime, userName, phoneIn = (int)TransportTypes.PhoneIn });
+                connection.Execute(
+                    @"INSERT INTO PhoneInCompliance (InteractionId, TherapyStartDate, DaysInPeriod, DaysUsed, DaysOver4Hours, Checksum)
+                      VALUES (@InteractionID, @TherapyStartDate, @DaysInPeriod, @DaysUsed, @DaysOver4Hours, @Checksum)", data);
+            }
+        }
+
+        public void InsertComplianceVICData(ComplianceVICInteractionData data)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                connection.Execute(
+                    "INSERT INTO ComplianceVIC (InteractionId, StartDateFromDevice, DailyUsageMinutes, Checkcode) VALUES (@InteractionID, @StartDateFromDevice, @minutes, @Checkcode)",
+                    new { data.InteractionID, data.StartDateFromDevice, minutes = string.Join(",", data.DailyUsageMinutes), data.Checkcode });
             }
         }
 

@@ -11,5 +11,8 @@ namespace Encore.DataContainers.BusinessUnits
         public OfficeTypes Type { get; set; }
         public AddressDC OfficeAddress { get; set; }
         public byte[] FacilityLogo { get; set; }
+
+        /// <summary>The time zone of the office; for a patient's office, the one the patient record holds.</summary>
+        public EncoreTimeZone TimeZone { get; set; }
     }
 }

@@ -16,6 +16,7 @@ namespace Encore.MediaController.Common
     {
         None,
         Succeeded,
+        Success = Succeeded,
         NoMedia,
         Failed
     }

@@ -30,6 +30,18 @@ namespace Microsoft.Practices.EnterpriseLibrary.Validation
             _results.AddRange(sourceValidationResults);
         }
 
+        /// <summary>The number of broken rules.</summary>
+        public int Count()
+        {
+            return _results.Count;
+        }
+
+        /// <summary>The broken rule at the index.</summary>
+        public ValidationResult ElementAt(int index)
+        {
+            return _results[index];
+        }
+
         public IEnumerator<ValidationResult> GetEnumerator()
         {
             return _results.GetEnumerator();

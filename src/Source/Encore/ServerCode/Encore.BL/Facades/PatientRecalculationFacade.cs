@@ -5,7 +5,6 @@ using Encore.Logger;
 using Encore.DataContainers;
 using Encore.DataContainers.Settings;
 using Encore.DataContainers.PatientRecalculation;
-using Encore.BL.Infrastructure;
 using Encore.BL.Wrappers;
 using Encore.BL.TherapyData.PTD;
 
