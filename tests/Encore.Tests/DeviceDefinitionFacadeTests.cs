@@ -68,8 +68,8 @@ namespace Encore.Tests
             Assert.Empty(DeviceDefinitionFacade.GetUnitModelNumbers("NoSuchModel"));
             Assert.Empty(DeviceDefinitionFacade.GetSupportedTransportTypes("NoSuchModel"));
             Assert.Empty(DeviceDefinitionFacade.GetCountryInformation("NoSuchModel"));
-            Assert.Throws<ArgumentException>(() => DeviceDefinitionFacade.GetDeviceDefinition("NoSuchModel", "Single", "CPAP", "None"));
-            Assert.Throws<ArgumentException>(() => DeviceDefinitionFacade.GetDeviceDefinition("REMstarPro", "Single", "AutoCPAP", "None"));
+            Assert.Throws<System.ArgumentException>(() => DeviceDefinitionFacade.GetDeviceDefinition("NoSuchModel", "Single", "CPAP", "None"));
+            Assert.Throws<System.ArgumentException>(() => DeviceDefinitionFacade.GetDeviceDefinition("REMstarPro", "Single", "AutoCPAP", "None"));
         }
 
         [Fact]

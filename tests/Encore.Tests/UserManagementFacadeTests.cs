@@ -130,12 +130,12 @@ namespace Encore.Tests
             Assert.Equal(SecurityFacade.CurrentIdentity.UserId, UserManagementFacade.GetCurrentUserId());
             Assert.Same(SecurityFacade.CurrentIdentity, UserManagementFacade.GetCurrentUserIdentity());
 
-            Assert.Equal(new[] { "SystemAdministrator", "Clinician", "ProductSupport", "Physician" }, UserManagementFacade.GetRoles());
-            Assert.Equal(new[] { EncoreRoleType.SystemAdministrator, EncoreRoleType.Clinician, EncoreRoleType.Physician },
+            Assert.Equal(new[] { "SystemAdministrator", "Clinician", "ProductSupport", "Physician", "ClinicalAssistant" }, UserManagementFacade.GetRoles());
+            Assert.Equal(new[] { EncoreRoleType.SystemAdministrator, EncoreRoleType.Clinician, EncoreRoleType.Physician, EncoreRoleType.ClinicalAssistant },
                 UserManagementFacade.GetAllRolesAllowedToBeAssigned(EncoreRoleType.SystemAdministrator));
-            Assert.Equal(new[] { EncoreRoleType.SystemAdministrator, EncoreRoleType.Clinician },
+            Assert.Equal(new[] { EncoreRoleType.SystemAdministrator, EncoreRoleType.Clinician, EncoreRoleType.ClinicalAssistant },
                 UserManagementFacade.GetAllRolesAllowedToBeAssigned(EncoreRoleType.SystemAdministrator, OfficeTypes.DME));
-            Assert.Equal(new[] { EncoreRoleType.SystemAdministrator, EncoreRoleType.Clinician, EncoreRoleType.Physician },
+            Assert.Equal(new[] { EncoreRoleType.SystemAdministrator, EncoreRoleType.Clinician, EncoreRoleType.Physician, EncoreRoleType.ClinicalAssistant },
                 UserManagementFacade.GetAllRolesAllowedByOfficeType(OfficeTypes.SleepCenter));
         }
 

@@ -24,6 +24,8 @@ namespace Encore.DI
             { "DALTransaction", () => new DALTransaction() },
             { "DeviceDataAccess", () => new DeviceDataAccess() },
             { "DeviceRxBO", () => new DeviceRxBO() },
+            { "EDIBulkExportDataAccess", () => new EDIBulkExportDataAccess() },
+            { "EDIImportDataAccess", () => new EDIImportDataAccess() },
             { "EntitySettingsValidator", () => new EntitySettingsValidator() },
             { "ESS", () => new ESS() },
             { "FOSQ", () => new FOSQ() },

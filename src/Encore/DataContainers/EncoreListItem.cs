@@ -16,5 +16,8 @@ namespace Encore.DataContainers
 
         /// <summary>Deleted items are left out of the lists.</summary>
         public bool IsDeleted { get; set; }
+
+        /// <summary>Devices: the model of the device definitions.</summary>
+        public string Model { get; set; }
     }
 }

@@ -13,6 +13,7 @@ using Compression;
 using Encore.BL.Entity;
 using Encore.Exception;
 using Encore.DataContainers.Entity;
+using EntitySettingDefinition = Encore.DataContainers.Entity.EntitySettingDefinition;
 using Encore.EDI.DataContainers;
 using Encore.EDI.DataContainers.Import;
 using Encore.EDI.DataContainers.Types.BusinessUnits;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Encore.BL.Validation.Interface;
 using Encore.DAL.Interface;
 using Encore.DataContainers;
+using Encore.DataContainers.BusinessUnits;
 using Encore.DataContainers.Entity;
 using Encore.DataContainers.Entity.EntitySettingDefinition;
 using Encore.DataContainers.Insurance;
@@ -124,6 +125,27 @@ namespace Encore.BL.Facades
             return results;
         }
 
+        /// <summary>
+        /// Adds a sleep lab to the company's list when it has a name and an external ID no other sleep lab of the
+        /// company has; sets its id.
+        /// </summary>
+        public ValidationResults ValidateAndAddSleepLab(Office sleepLab, string externalId)
+        {
+            ValidationResults results = new ValidationResults();
+            if (string.IsNullOrWhiteSpace(sleepLab.FacilityName))
+            {
+                results.AddResult(new ValidationResult("errSleepLabNameRequired", sleepLab, "errSleepLabNameRequired", null, null));
+            }
+            AddExternalIdResult(results, ListTypes.SleepLabList, 0, externalId);
+            if (results.IsValid)
+            {
+                _appConfigDataAccess.AddSleepLab(sleepLab);
+                ((IListDataAccess)DIContext.GetObject("ListDataAccess")).SetListItem(
+                    new EncoreListItem { DataID = sleepLab.Id, ExternalID = externalId, IsActive = true }, ListTypes.SleepLabList);
+            }
+            return results;
+        }
+
         /// <summary>A provider has a name, and an external ID no other provider of the company has.</summary>
         private ValidationResults ValidateInsuranceProvider(InsurancePlan insuranceProvider)
         {
@@ -153,7 +175,7 @@ namespace Encore.BL.Facades
         }
 
         /// <summary>Adds errExternalIDExists when another record of the list has the record's new external ID.</summary>
-        private void AddExternalIdResult(ValidationResults results, ListTypes listType, int recordId, string externalId)
+        internal void AddExternalIdResult(ValidationResults results, ListTypes listType, int recordId, string externalId)
         {
             if (string.IsNullOrWhiteSpace(externalId))
             {
@@ -187,6 +209,22 @@ namespace Encore.BL.Facades
         public EntitySettings GetEntitySettingsInEffectForCompany(IEnumerable<SettingDefinition> settingDefinitions, int companyId)
         {
             return GetEntitySettings(settingDefinitions, EntityHierarchyLevel.Company, companyId);
+        }
+
+        /// <summary>
+        /// The settings in effect for a patient.
+        /// </summary>
+        public IEntitySettings GetEntitySettingsInEffectForPatient(IEnumerable<SettingDefinition> settingDefinitions, int patientId)
+        {
+            return GetEntitySettings(settingDefinitions, EntityHierarchyLevel.Patient, patientId);
+        }
+
+        /// <summary>
+        /// Removes the entity's own values of the settings, so that the values of the levels above it are in effect again.
+        /// </summary>
+        public void ResetEntitySettings(IEnumerable<SettingDefinition> settingDefinitions, EntityHierarchyLevel level, int entityId)
+        {
+            _appConfigDataAccess.DeleteEntitySettings(settingDefinitions, level, entityId);
         }
 
         /// <summary>

@@ -111,6 +111,9 @@ namespace Encore.DAL.Interface
         EntitySettings GetEntitySettings(IEnumerable<SettingDefinition> settingDefinitions, EntityHierarchyLevel level,
             int entityId, bool getAntecedentValues);
 
+        /// <summary>Removes the entity's own values of the settings.</summary>
+        void DeleteEntitySettings(IEnumerable<SettingDefinition> settingDefinitions, EntityHierarchyLevel level, int entityId);
+
         /// <summary>Stores the new and changed settings.</summary>
         void SaveEntitySettings(EntitySettings entitySettings);
     }

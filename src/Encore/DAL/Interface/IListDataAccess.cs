@@ -17,7 +17,7 @@ namespace Encore.DAL.Interface
         /// <summary>The active clinicians of the company, named "LastName, FirstName".</summary>
         IList<GenericListItem> GetClinicians();
 
-        /// <summary>Adds an item to one of the simple lists (accessories, contact reasons and types, humidifiers, masks) and returns its id.</summary>
+        /// <summary>Adds an item to one of the simple lists (accessories, contact reasons and types, devices with their model, humidifiers, masks) and returns its id.</summary>
         int AddListItem(EncoreListItem item, ListTypes listType);
 
         /// <summary>Stores an item's name, external ID and state; providers, physicians and sleep labs keep their names.</summary>

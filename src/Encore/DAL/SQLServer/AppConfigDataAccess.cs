@@ -443,6 +443,15 @@ namespace Encore.DAL.SQLServer
             return chain;
         }
 
+        public void DeleteEntitySettings(IEnumerable<SettingDefinition> settingDefinitions, EntityHierarchyLevel level, int entityId)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                connection.Execute("DELETE FROM EntitySetting WHERE Level = @level AND EntityId = @entityId AND SettingId IN @settingIds",
+                    new { level = (int)level, entityId, settingIds = settingDefinitions.Select(d => d.Id).ToArray() });
+            }
+        }
+
         public void SaveEntitySettings(EntitySettings entitySettings)
         {
             using (SqliteConnection connection = EncoreDatabase.Open())

@@ -99,9 +99,9 @@ namespace Encore.DAL.SQLServer
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 item.DataID = connection.ExecuteScalar<int>(
-                    @"INSERT INTO ListItem (CompanyId, ListType, Name, ExternalId, IsActive, IsDeleted)
-                      VALUES (@companyId, @listType, @Name, @ExternalID, @IsActive, @IsDeleted) RETURNING ListItemId",
-                    new { companyId = CurrentCompanyId, listType = (int)listType, item.Name, item.ExternalID, item.IsActive, item.IsDeleted });
+                    @"INSERT INTO ListItem (CompanyId, ListType, Name, ExternalId, IsActive, IsDeleted, Model)
+                      VALUES (@companyId, @listType, @Name, @ExternalID, @IsActive, @IsDeleted, @Model) RETURNING ListItemId",
+                    new { companyId = CurrentCompanyId, listType = (int)listType, item.Name, item.ExternalID, item.IsActive, item.IsDeleted, item.Model });
                 return item.DataID;
             }
         }

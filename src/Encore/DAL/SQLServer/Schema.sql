@@ -634,3 +634,67 @@ CREATE TABLE IF NOT EXISTS MaskPrescription (
     IsCurrent INTEGER NOT NULL DEFAULT 1,
     Created TEXT NOT NULL
 );
+
+-- EDI. GUIDs of entities whose tables have none, by EntityType (Encore.EDI.DataContainers): 3 sleep lab, 6 user,
+-- 7 physician, 8 equipment item, 9 insurance provider.
+CREATE TABLE IF NOT EXISTS EntityGuid (
+    EntityType INTEGER NOT NULL,
+    EntityId INTEGER NOT NULL,
+    Guid TEXT NOT NULL UNIQUE,
+    PRIMARY KEY (EntityType, EntityId)
+);
+-- A patient's clinical assistant (EntityType 5) and insurance provider (9).
+CREATE TABLE IF NOT EXISTS PatientLink (
+    PatientId INTEGER NOT NULL,
+    EntityType INTEGER NOT NULL,
+    EntityId INTEGER NOT NULL,
+    PRIMARY KEY (PatientId, EntityType)
+);
+-- When each patient last changed (UTC), for the EDI export delta.
+CREATE TABLE IF NOT EXISTS PatientModification (
+    PatientId INTEGER PRIMARY KEY,
+    Modified TEXT NOT NULL
+);
+CREATE TRIGGER IF NOT EXISTS PatientModified AFTER UPDATE ON Patient
+BEGIN
+    INSERT OR REPLACE INTO PatientModification (PatientId, Modified) VALUES (NEW.PatientId, strftime('%Y-%m-%d %H:%M:%f', 'now'));
+END;
+-- Devices a company sells under its own label, and the model of the device definitions each is.
+CREATE TABLE IF NOT EXISTS PrivateLabelDevice (
+    CompanyId INTEGER NOT NULL,
+    Name TEXT NOT NULL COLLATE NOCASE,
+    Model TEXT NOT NULL,
+    PRIMARY KEY (CompanyId, Name)
+);
+CREATE TABLE IF NOT EXISTS DeviceStatus (
+    PatientId INTEGER NOT NULL,
+    SerialNumber TEXT NOT NULL,
+    Status TEXT NOT NULL,
+    StatusDate TEXT NOT NULL,
+    PRIMARY KEY (PatientId, SerialNumber)
+);
+-- Serialized, compressed patients of EDI job sets queued for creation (Status 0: queued); the legacy import runs them.
+CREATE TABLE IF NOT EXISTS EDIPatientJob (
+    JobId INTEGER PRIMARY KEY,
+    JobSetId INTEGER NOT NULL,
+    CompanyId INTEGER NOT NULL,
+    UserName TEXT NULL,
+    Data BLOB NOT NULL,
+    Compression INTEGER NOT NULL,
+    Status INTEGER NOT NULL DEFAULT 0,
+    Created TEXT NOT NULL
+);
+-- Clinical assistants: users who help the clinicians with their patients.
+INSERT OR IGNORE INTO Role (RoleId, Name) VALUES (5, 'ClinicalAssistant');
+INSERT OR IGNORE INTO RoleContext (RoleId, Context) VALUES
+    (5, 'MyDay.Reminders'),
+    (5, 'PatientDetail.Contacts'),
+    (5, 'PatientDetail.Contacts.Edit'),
+    (5, 'PatientDetail.Notes'),
+    (5, 'PatientDetail.Notes.Edit'),
+    (5, 'PatientDetail.Reminders'),
+    (5, 'PatientDetail.Reminders.Edit'),
+    (5, 'PatientDetail.View'),
+    (5, 'ViewLists');
+INSERT OR IGNORE INTO RoleAssignment (CreatorRoleId, RoleId) VALUES (1, 5);
+INSERT OR IGNORE INTO RoleOfficeType (RoleId, OfficeType) VALUES (5, 1), (5, 2);

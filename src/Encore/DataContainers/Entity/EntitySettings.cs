@@ -7,7 +7,7 @@ namespace Encore.DataContainers.Entity
     /// <summary>
     /// A set of settings, as read for an entity or as to be saved.
     /// </summary>
-    public class EntitySettings : List<EntitySetting>
+    public class EntitySettings : List<EntitySetting>, IEntitySettings
     {
         /// <summary>The setting of the definition nearest the entity; null when there is none.</summary>
         public EntitySetting GetSettingByDefinition(SettingDefinition definition)

@@ -8,6 +8,7 @@ namespace Encore.DataContainers.Security
         SystemAdministrator = 1,
         Clinician = 2,
         ProductSupport = 3,
-        Physician = 4
+        Physician = 4,
+        ClinicalAssistant = 5
     }
 }

@@ -1,0 +1,16 @@
+namespace Encore.DataContainers.Prescription
+{
+    /// <summary>
+    /// An item of a company's equipment lists.
+    /// </summary>
+    public class EquipmentData
+    {
+        public int EquipmentId { get; set; }
+        public string Description { get; set; }
+        public EquipmentType EquipmentType { get; set; }
+        public string ExternalId { get; set; }
+
+        /// <summary>Devices: the model of the device definitions.</summary>
+        public string Model { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Encore.EDI.DataContainers
+{
+    /// <summary>
+    /// An insurance provider in an EDI entity list.
+    /// </summary>
+    public class InsuranceProviderListItem : EntityListItem
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Encore.EDI.DataContainers
+{
+    /// <summary>
+    /// An office in an EDI entity list.
+    /// </summary>
+    public class OfficeListItem : EntityListItem
+    {
+    }
+}

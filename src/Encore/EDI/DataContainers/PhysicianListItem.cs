@@ -1,0 +1,9 @@
+namespace Encore.EDI.DataContainers
+{
+    /// <summary>
+    /// A physician in an EDI entity list.
+    /// </summary>
+    public class PhysicianListItem : EntityListItem
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Encore.EDI.DataContainers
+{
+    /// <summary>
+    /// A user in an EDI entity list.
+    /// </summary>
+    public class UserListItem : EntityListItem
+    {
+    }
+}
