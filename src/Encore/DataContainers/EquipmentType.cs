@@ -1,8 +1,6 @@
 namespace Encore.DataContainers
 {
-    /// <summary>
-    /// The kinds of equipment a company lists; each value is its list's ListTypes value.
-    /// </summary>
+    /// <summary>The kinds of equipment a company lists; each value is its list's ListTypes value.</summary>
     public enum EquipmentType
     {
         Accessory = 1,

@@ -1,8 +1,6 @@
 namespace Encore.Exception
 {
-    /// <summary>
-    /// Thrown when the business layer is given an argument its rules refuse.
-    /// </summary>
+    /// <summary>Thrown when the business layer is given an argument its rules refuse.</summary>
     public class ArgumentException : System.ArgumentException
     {
         /// <summary>Creates the exception with its message and the name of the argument.</summary>

@@ -6,16 +6,12 @@ using Encore.EDI.DataContainers;
 
 namespace Encore.BL.Entity
 {
-    /// <summary>
-    /// The business object of the entity lists EDI clients read.
-    /// </summary>
+    /// <summary>The business object of the entity lists EDI clients read.</summary>
     public class EntityFacade
     {
         private readonly IEDIBulkExportDataAccess _dataAccess = (IEDIBulkExportDataAccess)DIContext.GetObject("EDIBulkExportDataAccess");
 
-        /// <summary>
-        /// Creates an EntityFacade.
-        /// </summary>
+        /// <summary>Creates an EntityFacade.</summary>
         public static EntityFacade Factory()
         {
             return new EntityFacade();

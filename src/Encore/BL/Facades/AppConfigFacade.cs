@@ -228,7 +228,7 @@ namespace Encore.BL.Facades
         }
 
         /// <summary>
-        /// Stores the new and changed settings when each value is of its definition's type.
+        /// Stores the new and changed settings below the application level when each value is of its definition's type.
         /// </summary>
         public ValidationResults SaveEntitySettings(EntitySettings entitySettings)
         {

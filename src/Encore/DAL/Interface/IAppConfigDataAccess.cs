@@ -114,7 +114,7 @@ namespace Encore.DAL.Interface
         /// <summary>Removes the entity's own values of the settings.</summary>
         void DeleteEntitySettings(IEnumerable<SettingDefinition> settingDefinitions, EntityHierarchyLevel level, int entityId);
 
-        /// <summary>Stores the new and changed settings.</summary>
+        /// <summary>Stores the new and changed settings; application defaults are left as they are.</summary>
         void SaveEntitySettings(EntitySettings entitySettings);
     }
 }

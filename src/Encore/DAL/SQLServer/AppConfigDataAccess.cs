@@ -456,7 +456,8 @@ namespace Encore.DAL.SQLServer
         {
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
-                foreach (EntitySetting setting in entitySettings.Where(s => s.IsNew || s.WasModified))
+                // the application defaults are not changed here
+                foreach (EntitySetting setting in entitySettings.Where(s => (s.IsNew || s.WasModified) && s.Level != EntityHierarchyLevel.Application))
                 {
                     connection.Execute(
                         "INSERT OR REPLACE INTO EntitySetting (Level, EntityId, SettingId, Value) VALUES (@level, @entityId, @settingId, @value)",

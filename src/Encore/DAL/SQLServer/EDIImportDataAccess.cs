@@ -10,9 +10,7 @@ using Microsoft.Data.Sqlite;
 
 namespace Encore.DAL.SQLServer
 {
-    /// <summary>
-    /// Data access of what EDI brings into Encore beyond the entities the business objects store.
-    /// </summary>
+    /// <summary>Data access of what EDI brings into Encore beyond the entities the business objects store.</summary>
     public class EDIImportDataAccess : IEDIImportDataAccess
     {
         public EquipmentData GetEDIEquipmentByDescription(int companyID, EquipmentType equipmentType, string equipmentDescription)

@@ -1,8 +1,6 @@
 namespace Encore.DataContainers.Prescription
 {
-    /// <summary>
-    /// An item of a company's equipment lists.
-    /// </summary>
+    /// <summary>An item of a company's equipment lists.</summary>
     public class EquipmentData
     {
         public int EquipmentId { get; set; }

@@ -1,8 +1,6 @@
 namespace Encore.EDI.DataContainers
 {
-    /// <summary>
-    /// A clinical assistant in an EDI entity list.
-    /// </summary>
+    /// <summary>A clinical assistant in an EDI entity list.</summary>
     public class ClinicalAssistantListItem : EntityListItem
     {
     }

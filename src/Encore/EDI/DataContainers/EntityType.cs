@@ -1,8 +1,6 @@
 namespace Encore.EDI.DataContainers
 {
-    /// <summary>
-    /// The kinds of entity EDI exchanges.
-    /// </summary>
+    /// <summary>The kinds of entity EDI exchanges.</summary>
     public enum EntityType
     {
         Patient = 1,
@@ -16,9 +14,7 @@ namespace Encore.EDI.DataContainers
         InsuranceCompany = 9
     }
 
-    /// <summary>
-    /// The form of the entity lists an EDI client reads: version 1 items carry no GUID.
-    /// </summary>
+    /// <summary>The form of the entity lists an EDI client reads: version 1 items carry no GUID.</summary>
     public enum EncoreListItemSerializationVersion
     {
         Version1 = 1,

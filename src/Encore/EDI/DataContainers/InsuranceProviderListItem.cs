@@ -1,8 +1,6 @@
 namespace Encore.EDI.DataContainers
 {
-    /// <summary>
-    /// An insurance provider in an EDI entity list.
-    /// </summary>
+    /// <summary>An insurance provider in an EDI entity list.</summary>
     public class InsuranceProviderListItem : EntityListItem
     {
     }

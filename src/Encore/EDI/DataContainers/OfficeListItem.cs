@@ -1,8 +1,6 @@
 namespace Encore.EDI.DataContainers
 {
-    /// <summary>
-    /// An office in an EDI entity list.
-    /// </summary>
+    /// <summary>An office in an EDI entity list.</summary>
     public class OfficeListItem : EntityListItem
     {
     }

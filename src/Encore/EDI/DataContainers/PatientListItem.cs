@@ -2,9 +2,7 @@ using System;
 
 namespace Encore.EDI.DataContainers
 {
-    /// <summary>
-    /// A patient in an EDI entity list, with its office.
-    /// </summary>
+    /// <summary>A patient in an EDI entity list, with its office.</summary>
     public class PatientListItem : EntityListItem
     {
         public Guid OfficeGuid { get; set; }

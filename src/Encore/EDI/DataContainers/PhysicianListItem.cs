@@ -1,8 +1,6 @@
 namespace Encore.EDI.DataContainers
 {
-    /// <summary>
-    /// A physician in an EDI entity list.
-    /// </summary>
+    /// <summary>A physician in an EDI entity list.</summary>
     public class PhysicianListItem : EntityListItem
     {
     }

@@ -1,8 +1,6 @@
 namespace Encore.EDI.DataContainers
 {
-    /// <summary>
-    /// A sleep lab in an EDI entity list.
-    /// </summary>
+    /// <summary>A sleep lab in an EDI entity list.</summary>
     public class SleepLabListItem : EntityListItem
     {
     }

@@ -6,9 +6,7 @@ using Encore.EDI.DataContainers.Types.DeviceData;
 
 namespace Encore.DAL.Interface.EDIBulkExport
 {
-    /// <summary>
-    /// Data access of what EDI reads out of Encore.
-    /// </summary>
+    /// <summary>Data access of what EDI reads out of Encore.</summary>
     public interface IEDIBulkExportDataAccess
     {
         /// <summary>

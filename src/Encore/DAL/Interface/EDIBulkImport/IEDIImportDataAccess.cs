@@ -7,9 +7,7 @@ using Encore.EDI.DataContainers.Types.DeviceData;
 
 namespace Encore.DAL.Interface.EDIBulkImport
 {
-    /// <summary>
-    /// Data access of what EDI brings into Encore beyond the entities the business objects store.
-    /// </summary>
+    /// <summary>Data access of what EDI brings into Encore beyond the entities the business objects store.</summary>
     public interface IEDIImportDataAccess
     {
         /// <summary>The company's equipment item of the type and description (any case); null when there is none.</summary>

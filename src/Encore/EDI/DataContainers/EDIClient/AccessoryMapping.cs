@@ -1,8 +1,6 @@
 namespace Encore.EDI.DataContainers.EDIClient
 {
-    /// <summary>
-    /// A patient and an equipment item prescribed to it (its current mask).
-    /// </summary>
+    /// <summary>A patient and an equipment item prescribed to it (its current mask).</summary>
     public class AccessoryMapping
     {
         public int PatientId { get; set; }

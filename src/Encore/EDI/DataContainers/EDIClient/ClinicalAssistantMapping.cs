@@ -1,8 +1,6 @@
 namespace Encore.EDI.DataContainers.EDIClient
 {
-    /// <summary>
-    /// A patient and its clinical assistant.
-    /// </summary>
+    /// <summary>A patient and its clinical assistant.</summary>
     public class ClinicalAssistantMapping
     {
         public int PatientId { get; set; }

@@ -1,8 +1,6 @@
 namespace Encore.EDI.DataContainers.EDIClient
 {
-    /// <summary>
-    /// A patient and its clinician.
-    /// </summary>
+    /// <summary>A patient and its clinician.</summary>
     public class ClinicianMapping
     {
         public int PatientId { get; set; }

@@ -2,9 +2,7 @@ using System;
 
 namespace Encore.EDI.DataContainers.EDIClient
 {
-    /// <summary>
-    /// A patient's Encore id and GUID against the client's id of it (the facility patient ID).
-    /// </summary>
+    /// <summary>A patient's Encore id and GUID against the client's id of it (the facility patient ID).</summary>
     public class PatientMapping
     {
         public int PatientId { get; set; }

@@ -2,9 +2,7 @@ using System;
 
 namespace Encore.EDI.DataContainers.EDIClient
 {
-    /// <summary>
-    /// A patient chosen for a bulk export, with when it last changed.
-    /// </summary>
+    /// <summary>A patient chosen for a bulk export, with when it last changed.</summary>
     public class PatientSelection
     {
         public int PatientId { get; set; }

@@ -1,8 +1,6 @@
 namespace Encore.EDI.DataContainers.EDIClient
 {
-    /// <summary>
-    /// A patient and one of its physicians: PhysicianType SleepDoctor, PrimaryCare or Referring.
-    /// </summary>
+    /// <summary>A patient and one of its physicians: PhysicianType SleepDoctor, PrimaryCare or Referring.</summary>
     public class PhysicianMapping
     {
         public int PatientId { get; set; }

@@ -1,8 +1,6 @@
 namespace Encore.EDI.DataContainers.EDIClient
 {
-    /// <summary>
-    /// A patient and a user who sees it through its patient group.
-    /// </summary>
+    /// <summary>A patient and a user who sees it through its patient group.</summary>
     public class UserMapping
     {
         public int PatientId { get; set; }

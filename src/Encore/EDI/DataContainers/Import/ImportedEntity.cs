@@ -2,9 +2,7 @@ using System;
 
 namespace Encore.EDI.DataContainers.Import
 {
-    /// <summary>
-    /// The outcome of one entity an EDI client sent: its new Encore id and GUID, or why it was refused.
-    /// </summary>
+    /// <summary>The outcome of one entity an EDI client sent: its new Encore id and GUID, or why it was refused.</summary>
     public class ImportedEntity
     {
         /// <summary>The client's own id of the entity, as sent.</summary>

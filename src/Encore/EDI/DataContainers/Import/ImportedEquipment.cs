@@ -2,9 +2,7 @@ using Encore.DataContainers;
 
 namespace Encore.EDI.DataContainers.Import
 {
-    /// <summary>
-    /// The outcome of an equipment item an EDI client sent, with its type and description.
-    /// </summary>
+    /// <summary>The outcome of an equipment item an EDI client sent, with its type and description.</summary>
     public class ImportedEquipment : ImportedEntity
     {
         public EquipmentType EquipmentType { get; set; }

@@ -1,8 +1,6 @@
 namespace Encore.EDI.DataContainers.Types.BusinessUnits
 {
-    /// <summary>
-    /// An office (a DME office) exchanged by EDI.
-    /// </summary>
+    /// <summary>An office (a DME office) exchanged by EDI.</summary>
     public class Office : EDIEntity
     {
         public string Name { get; set; }

@@ -1,8 +1,6 @@
 namespace Encore.EDI.DataContainers.Types.BusinessUnits
 {
-    /// <summary>
-    /// A sleep lab of the company's list exchanged by EDI.
-    /// </summary>
+    /// <summary>A sleep lab of the company's list exchanged by EDI.</summary>
     public class SleepLab : EDIEntity
     {
         public string Name { get; set; }

@@ -2,9 +2,7 @@ using System;
 
 namespace Encore.EDI.DataContainers.Types.DeviceData
 {
-    /// <summary>
-    /// Whether a patient's device runs an auto bi-level (AutoIQ) trial, and since when.
-    /// </summary>
+    /// <summary>Whether a patient's device runs an auto bi-level (AutoIQ) trial, and since when.</summary>
     public class AutoIQTrialStatusDT
     {
         public int PatientId { get; set; }

@@ -2,9 +2,7 @@ using System;
 
 namespace Encore.EDI.DataContainers.Types.DeviceData
 {
-    /// <summary>
-    /// The last known status of a patient's device, by serial number.
-    /// </summary>
+    /// <summary>The last known status of a patient's device, by serial number.</summary>
     public class DeviceStatusDT
     {
         public int PatientId { get; set; }

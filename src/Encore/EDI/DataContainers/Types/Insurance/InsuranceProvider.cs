@@ -1,8 +1,6 @@
 namespace Encore.EDI.DataContainers.Types.Insurance
 {
-    /// <summary>
-    /// An insurance provider of the company's list exchanged by EDI.
-    /// </summary>
+    /// <summary>An insurance provider of the company's list exchanged by EDI.</summary>
     public class InsuranceProvider : EDIEntity
     {
         public string Name { get; set; }

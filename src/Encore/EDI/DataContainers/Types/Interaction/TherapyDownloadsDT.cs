@@ -4,9 +4,7 @@ using Encore.DataContainers;
 
 namespace Encore.EDI.DataContainers.Types.Interaction
 {
-    /// <summary>
-    /// The therapy data downloads (interactions of type TherapyData) of a patient, newest first.
-    /// </summary>
+    /// <summary>The therapy data downloads (interactions of type TherapyData) of a patient, newest first.</summary>
     public class TherapyDownloadsDT
     {
         public int PatientId { get; set; }

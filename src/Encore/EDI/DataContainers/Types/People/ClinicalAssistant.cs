@@ -1,8 +1,6 @@
 namespace Encore.EDI.DataContainers.Types.People
 {
-    /// <summary>
-    /// A user in the role of a clinical assistant.
-    /// </summary>
+    /// <summary>A user in the role of a clinical assistant.</summary>
     public class ClinicalAssistant : User
     {
     }

@@ -1,8 +1,6 @@
 namespace Encore.EDI.DataContainers.Types.People
 {
-    /// <summary>
-    /// A user in the role of a clinician.
-    /// </summary>
+    /// <summary>A user in the role of a clinician.</summary>
     public class Clinician : User
     {
     }

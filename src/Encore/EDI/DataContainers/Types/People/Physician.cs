@@ -1,8 +1,6 @@
 namespace Encore.EDI.DataContainers.Types.People
 {
-    /// <summary>
-    /// A physician of the company's list exchanged by EDI.
-    /// </summary>
+    /// <summary>A physician of the company's list exchanged by EDI.</summary>
     public class Physician : EDIEntity
     {
         public string FirstName { get; set; }

@@ -3,9 +3,7 @@ using Encore.DataContainers.Security;
 
 namespace Encore.EDI.DataContainers.Types.People
 {
-    /// <summary>
-    /// An Encore user exchanged by EDI.
-    /// </summary>
+    /// <summary>An Encore user exchanged by EDI.</summary>
     public class User : EDIEntity
     {
         public string UserName { get; set; }

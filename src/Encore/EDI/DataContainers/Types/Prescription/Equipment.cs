@@ -2,9 +2,7 @@ using Encore.DataContainers;
 
 namespace Encore.EDI.DataContainers.Types.Prescription
 {
-    /// <summary>
-    /// An item of the company's equipment lists exchanged by EDI; devices name their model of the device definitions.
-    /// </summary>
+    /// <summary>An item of the company's equipment lists exchanged by EDI; devices name their model of the device definitions.</summary>
     public class Equipment : EDIEntity
     {
         public string Description { get; set; }
