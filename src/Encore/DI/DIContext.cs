@@ -28,6 +28,8 @@ namespace Encore.DI
             { "DevicePerformanceCheckValidator", () => new DevicePerformanceCheckValidator() },
             { "DeviceRxBO", () => new DeviceRxBO() },
             { "DeviceSupportDataAccess", () => new DeviceDataAccess() },
+            { "EDIBulkExportDataAccess", () => new EDIBulkExportDataAccess() },
+            { "EDIImportDataAccess", () => new EDIImportDataAccess() },
             { "EntitySettingsValidator", () => new EntitySettingsValidator() },
             { "ESS", () => new ESS() },
             { "FOSQ", () => new FOSQ() },

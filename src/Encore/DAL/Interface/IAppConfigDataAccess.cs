@@ -111,7 +111,10 @@ namespace Encore.DAL.Interface
         EntitySettings GetEntitySettings(IEnumerable<SettingDefinition> settingDefinitions, EntityHierarchyLevel level,
             int entityId, bool getAntecedentValues);
 
-        /// <summary>Stores the new and changed settings.</summary>
+        /// <summary>Removes the entity's own values of the settings.</summary>
+        void DeleteEntitySettings(IEnumerable<SettingDefinition> settingDefinitions, EntityHierarchyLevel level, int entityId);
+
+        /// <summary>Stores the new and changed settings; application defaults are left as they are.</summary>
         void SaveEntitySettings(EntitySettings entitySettings);
     }
 }

@@ -443,11 +443,21 @@ namespace Encore.DAL.SQLServer
             return chain;
         }
 
+        public void DeleteEntitySettings(IEnumerable<SettingDefinition> settingDefinitions, EntityHierarchyLevel level, int entityId)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                connection.Execute("DELETE FROM EntitySetting WHERE Level = @level AND EntityId = @entityId AND SettingId IN @settingIds",
+                    new { level = (int)level, entityId, settingIds = settingDefinitions.Select(d => d.Id).ToArray() });
+            }
+        }
+
         public void SaveEntitySettings(EntitySettings entitySettings)
         {
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
-                foreach (EntitySetting setting in entitySettings.Where(s => s.IsNew || s.WasModified))
+                // the application defaults are not changed here
+                foreach (EntitySetting setting in entitySettings.Where(s => (s.IsNew || s.WasModified) && s.Level != EntityHierarchyLevel.Application))
                 {
                     connection.Execute(
                         "INSERT OR REPLACE INTO EntitySetting (Level, EntityId, SettingId, Value) VALUES (@level, @entityId, @settingId, @value)",
