@@ -48,6 +48,7 @@ namespace Encore.DI
             { "SerialNumberValidatorQSeries", () => new SerialNumberValidator("QSeries") },
             { "SettingsDataAccess", () => new SettingsDataAccess() },
             { "ShortFOSQ", () => new ShortFOSQ() },
+            { "SupplyReplacementDataAccess", () => new SupplyReplacementDataAccess() },
             { "TherapyDataAccess", () => new TherapyDataAccess() },
             { "TherapyDeviceDataAccess", () => new DeviceDataAccess() },
             { "UserDataAccess", () => new UserDataAccess() },

@@ -40,6 +40,12 @@ namespace Encore.BL.Facades
                 Wrappers.OfficeManagement.IsActive(stateFilter)).Select(b => _officeDataAccess.GetOfficeInfo(b.OfficeId)).ToList();
         }
 
+        /// <summary>The time zone of a patient: its offset from UTC.</summary>
+        public EncoreTimeZone GetTzOffsetByPatient(int patientID)
+        {
+            return _officeDataAccess.GetTzOffsetByPatient(patientID);
+        }
+
         /// <summary>The office of a user; null when there is no such user.</summary>
         public Office GetOfficeInfo(string userName)
         {

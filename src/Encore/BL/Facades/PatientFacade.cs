@@ -156,6 +156,19 @@ namespace Encore.BL.Facades
             return _patientDataAccess.GetPatientIDByFacilityID(patientUUID, Security.CurrentUserCompanyID);
         }
 
+        /// <summary>The patient with the guid; 0 when there is none.</summary>
+        public int GetPatientIDByGuid(Guid patientGuid)
+        {
+            return _patientDataAccess.GetPatientIDByGuid(patientGuid);
+        }
+
+        /// <summary>The patient's sleep doctor (an empty one when none is set); null for a patient outside the signed-in user's company.</summary>
+        public Physician GetSleepDoctorByPatientId(int patientId)
+        {
+            Patient patient = GetPatientDetail(patientId, null);
+            return patient != null ? patient.SleepDoctor : null;
+        }
+
         /// <summary>The patient's facility ID (patient UUID); null when it has none.</summary>
         public string GetPatientUUIDByPatientId(int patientId)
         {

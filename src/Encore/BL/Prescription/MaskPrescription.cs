@@ -26,12 +26,12 @@ namespace Encore.BL.Prescription
             Data = _prescriptionDataAccess.GetCurrentMaskPrescription(patientID) ?? new MaskPrescriptionData { PatientID = patientID };
         }
 
-        public ValidationResults Save()
+        public ValidationResults Save(string userName = null)
         {
             ValidationResults results = ValidationResults;
             if (results.IsValid)
             {
-                _prescriptionDataAccess.SaveMaskPrescription(Data);
+                _prescriptionDataAccess.SaveMaskPrescription(Data, userName ?? System.Threading.Thread.CurrentPrincipal?.Identity.Name);
             }
             return results;
         }

@@ -129,14 +129,20 @@ namespace Encore.DAL.SQLServer
             }
         }
 
-        public void SaveMaskPrescription(MaskPrescriptionData prescription)
+        public void SaveMaskPrescription(MaskPrescriptionData prescription, string userName)
         {
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 prescription.ID = connection.ExecuteScalar<int>(
                     @"UPDATE MaskPrescription SET IsCurrent = 0 WHERE PatientId = @PatientID;
+                      INSERT INTO Interaction (InteractionGuid, PatientId, InteractionType, InteractionTime, UserName, CreatedByPersonId)
+                      VALUES (@guid, @PatientID, 'MaskPrescription', @time, @userName, NULLIF(@CreatedByPersonID, 0));
                       INSERT INTO MaskPrescription (PatientId, MaskId, MaskSize, Created) VALUES (@PatientID, @MaskId, @MaskSize, datetime('now')) RETURNING PrescriptionId",
-                    prescription);
+                    new
+                    {
+                        prescription.PatientID, prescription.MaskId, prescription.MaskSize, prescription.CreatedByPersonID, userName, guid = Guid.NewGuid(),
+                        time = prescription.InteractionTime == default(DateTime) ? DateTime.UtcNow : prescription.InteractionTime
+                    });
             }
         }
 

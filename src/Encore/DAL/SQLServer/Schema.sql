@@ -741,3 +741,60 @@ CREATE TABLE IF NOT EXISTS SleepMapperLink (
     PatientId INTEGER PRIMARY KEY,
     Linked TEXT NOT NULL
 );
+-- Supply replacement (resupply): the SR settings of companies, offices and insurance providers (with the providers'
+-- guids), patients' eligibility, contacts with patients (outreach, with the Medicare survey answers), orders, the mask
+-- prescriptions queued with orders, and the guids of the patient notifications resupply lists.
+CREATE TABLE IF NOT EXISTS SRCompany (
+    CompanyId INTEGER PRIMARY KEY,
+    ClientID TEXT NULL,
+    Environment TEXT NULL
+);
+CREATE TABLE IF NOT EXISTS SROffice (
+    OfficeId INTEGER PRIMARY KEY,
+    ContactPhone TEXT NULL
+);
+CREATE TABLE IF NOT EXISTS SRInsuranceProvider (
+    ProviderId INTEGER PRIMARY KEY,
+    ProviderGuid TEXT NOT NULL UNIQUE,
+    ReplacementMonths INTEGER NULL
+);
+CREATE TABLE IF NOT EXISTS SRPatient (
+    PatientId INTEGER PRIMARY KEY,
+    IsEligible INTEGER NOT NULL,
+    EligibleUntil TEXT NULL,
+    Reason TEXT NULL
+);
+-- Status: SROutreachStatus (0 Pending, 1 OrderPlaced, 2 Deferred, 3 Declined, 4 MovedOut).
+CREATE TABLE IF NOT EXISTS SROutreach (
+    OutreachId INTEGER PRIMARY KEY,
+    OutreachGuid TEXT NOT NULL UNIQUE,
+    PatientId INTEGER NOT NULL,
+    Status INTEGER NOT NULL,
+    OutreachDate TEXT NOT NULL,
+    Notes TEXT NULL,
+    UpdatedBy TEXT NULL,
+    StillUsingTherapy INTEGER NULL,
+    SuppliesNearlyExhausted INTEGER NULL
+);
+-- Status: SROrderStatus (0 New, 1 Pending, 2 Shipped, 3 Cancelled).
+CREATE TABLE IF NOT EXISTS SROrder (
+    OrderId INTEGER PRIMARY KEY,
+    PatientId INTEGER NOT NULL,
+    Status INTEGER NOT NULL,
+    OrderDate TEXT NOT NULL,
+    Items TEXT NULL
+);
+CREATE TABLE IF NOT EXISTS SRQueue (
+    QueueId INTEGER PRIMARY KEY,
+    OrderId INTEGER NOT NULL,
+    PatientId INTEGER NOT NULL,
+    EquipmentId INTEGER NOT NULL,
+    EquipmentGuid TEXT NOT NULL,
+    EquipmentDesc TEXT NULL,
+    PrescriptionDate TEXT NULL,
+    UserName TEXT NULL
+);
+CREATE TABLE IF NOT EXISTS SRNotification (
+    NotificationId INTEGER PRIMARY KEY,
+    NotificationGuid TEXT NOT NULL UNIQUE
+);

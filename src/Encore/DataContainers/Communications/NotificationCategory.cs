@@ -9,6 +9,7 @@ namespace Encore.DataContainers.Communications
         Compliance = 1,
         Therapy = 2,
         Questionnaire = 3,
-        EDI = 4
+        EDI = 4,
+        Resupply = 5
     }
 }

@@ -13,10 +13,17 @@ namespace Encore.DataContainers.Prescription
         public int PatientID { get; set; }
 
         /// <summary>The mask: an item of the company's mask list.</summary>
-        public int MaskId { get; set; }
+        public EquipmentData Equipment { get; set; } = new EquipmentData();
 
-        public string MaskName { get; set; }
+        public int MaskId { get { return Equipment.ID; } set { Equipment.ID = value; } }
+        public string MaskName { get { return Equipment.Description; } set { Equipment.Description = value; } }
         public string MaskSize { get; set; }
         public DateTime Created { get; set; }
+
+        /// <summary>When the mask was prescribed (UTC), recorded as the save's interaction; now when not set.</summary>
+        public DateTime InteractionTime { get; set; }
+
+        public int CreatedByPersonID { get; set; }
+        public int PrescribedByPersonID { get; set; }
     }
 }

@@ -12,16 +12,11 @@ using System.Threading;
 using System.Reflection;
 using Encore.BL.Interface.Prescription;
 using Encore.DataContainers;
-using Encore.BL.Interface.Security;
 using System.Security.Principal;
-using Encore.BL.Interface.CoreSettings;
-using Encore.DataContainers.Core;
-using Encore.BL.Interface.Patient;
 using Encore.BL.Security;
 using Encore.DataContainers.Prescription;
 using Encore.DataContainers.People;
 using Encore.Utilities;
-using PatientRecalculation;
 using Encore.DAL.Interface.SupplyReplacement;
 
 namespace Encore.BL.Facades

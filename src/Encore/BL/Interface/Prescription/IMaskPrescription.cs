@@ -17,7 +17,10 @@ namespace Encore.BL.Interface.Prescription
         /// <summary>Loads the patient's current mask prescription.</summary>
         void LoadByPatientID(int patientID);
 
-        /// <summary>Stores the prescription as the patient's current one when it keeps the rules.</summary>
-        ValidationResults Save();
+        /// <summary>
+        /// Stores the prescription as the patient's current one when it keeps the rules, recording the save as an
+        /// interaction of the patient by the user named (the signed-in user when null).
+        /// </summary>
+        ValidationResults Save(string userName = null);
     }
 }

@@ -32,8 +32,11 @@ namespace Encore.DAL.Interface.Prescription
         /// <summary>The patient's current mask prescription; null when there is none.</summary>
         MaskPrescriptionData GetCurrentMaskPrescription(int patientId);
 
-        /// <summary>Stores the mask prescription as the patient's current one and sets its id.</summary>
-        void SaveMaskPrescription(MaskPrescriptionData prescription);
+        /// <summary>
+        /// Stores the mask prescription as the patient's current one and sets its id; records an interaction
+        /// (MaskPrescription) of its time, the user and the person who created it.
+        /// </summary>
+        void SaveMaskPrescription(MaskPrescriptionData prescription, string userName);
 
         /// <summary>The patient's current humidifier prescription; null when there is none.</summary>
         HumidifierPrescriptionData GetCurrentHumidifierPrescription(int patientId);
