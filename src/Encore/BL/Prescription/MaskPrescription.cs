@@ -1,3 +1,4 @@
+using System.Threading;
 using Encore.BL.Interface.Prescription;
 using Encore.DAL.Interface.Prescription;
 using Encore.DataContainers;
@@ -31,7 +32,7 @@ namespace Encore.BL.Prescription
             ValidationResults results = ValidationResults;
             if (results.IsValid)
             {
-                _prescriptionDataAccess.SaveMaskPrescription(Data, userName ?? System.Threading.Thread.CurrentPrincipal?.Identity.Name);
+                _prescriptionDataAccess.SaveMaskPrescription(Data, userName ?? Thread.CurrentPrincipal?.Identity.Name);
             }
             return results;
         }

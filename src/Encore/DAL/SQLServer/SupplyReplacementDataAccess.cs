@@ -27,9 +27,6 @@ namespace Encore.DAL.SQLServer
 
         private const string CompanyPatients = "SELECT PatientId FROM Patient WHERE CompanyId = @companyId";
 
-        /// <summary>The contacts still to be followed up: Pending and Deferred.</summary>
-        private const string ActiveOutreach = " AND x.Status IN (0, 2)";
-
         private static EncoreIdentity Identity
         {
             get { return SecurityFactory.GetSecurityBaseInstance().CurrentIdentity; }
@@ -65,20 +62,23 @@ namespace Encore.DAL.SQLServer
             }
         }
 
-        /// <summary>
-        /// The SELECT of the patient (SRPatient) columns and more of the rows of the tables (x the one of the patient), joined to
-        /// their patient pa and person p, of the patients the user sees under the filter.
-        /// </summary>
+        /// <summary>SELECT of the SRPatient and more columns of rows x, with patient pa and person p, the user sees under the filter.</summary>
         private static string PatientRows(string columns, string tables, PatientSearchType filter = PatientSearchType.AllPatients)
         {
             return "SELECT pa.PatientId AS PatientID, pa.PatientGuid AS PatientGUID, p.FirstName, p.LastName" + columns + " FROM " + tables +
                 " JOIN Patient pa ON pa.PatientId = x.PatientId JOIN Person p ON p.PersonId = pa.PatientId WHERE " + PatientDataAccess.VisiblePatients(filter);
         }
 
-        /// <summary>The condition that the date column of x is from @startDate (when not null) through the day of @endDate (when not null).</summary>
+        /// <summary>The condition that x's date is from @startDate through the day of @endDate (each when not null).</summary>
         private static string Between(string column)
         {
             return " AND (@startDate IS NULL OR x." + column + " >= @startDate) AND (@endDate IS NULL OR x." + column + " < date(@endDate, '+1 day'))";
+        }
+
+        /// <summary>The guids as stored, in text (the guid handler misses the items of lists).</summary>
+        private static IEnumerable<string> Texts(List<Guid> guids)
+        {
+            return guids.Select(g => g.ToString());
         }
 
         /// <summary>The time lists are made as of: now, or the start of today when not real time.</summary>
@@ -111,18 +111,18 @@ namespace Encore.DAL.SQLServer
 
         public int GetUserPatientAccessCount(List<Guid> patientGUIDs)
         {
-            return Query<int>("SELECT COUNT(*) FROM Patient WHERE PatientGuid IN @patientGUIDs AND CompanyId = @companyId", new { patientGUIDs }).Single();
+            return Query<int>("SELECT COUNT(*) FROM Patient WHERE PatientGuid IN @patientGUIDs AND CompanyId = @companyId", new { patientGUIDs = Texts(patientGUIDs) }).Single();
         }
 
         public int GetInsuranceProvidersInCompanyCount(List<Guid> insuranceProviderGUIDs)
         {
             return Query<int>("SELECT COUNT(*) FROM SRInsuranceProvider JOIN InsuranceProvider USING (ProviderId) WHERE ProviderGuid IN @insuranceProviderGUIDs AND CompanyId = @companyId",
-                new { insuranceProviderGUIDs }).Single();
+                new { insuranceProviderGUIDs = Texts(insuranceProviderGUIDs) }).Single();
         }
 
         public int GetOfficesInCompanyCount(List<Guid> officeGUIDs)
         {
-            return Query<int>("SELECT COUNT(*) FROM Office WHERE OfficeGuid IN @officeGUIDs AND CompanyId = @companyId", new { officeGUIDs }).Single();
+            return Query<int>("SELECT COUNT(*) FROM Office WHERE OfficeGuid IN @officeGUIDs AND CompanyId = @companyId", new { officeGUIDs = Texts(officeGUIDs) }).Single();
         }
 
         #endregion
@@ -225,7 +225,7 @@ namespace Encore.DAL.SQLServer
 
         public List<SRPatient> GetPatientIDsUsingGuids(List<Guid> patientGUIDs)
         {
-            return Query<SRPatient>(PatientRows("", "Patient x") + " AND pa.PatientGuid IN @patientGUIDs", new { patientGUIDs });
+            return Query<SRPatient>(PatientRows("", "Patient x") + " AND pa.PatientGuid IN @patientGUIDs", new { patientGUIDs = Texts(patientGUIDs) });
         }
 
         #endregion
@@ -251,7 +251,7 @@ namespace Encore.DAL.SQLServer
         private static List<T> Outreach<T>(string columns, bool activeOnly, PatientSearchType filter, DateTime? startDate, DateTime? endDate)
         {
             return Query<T>(PatientRows(", x.OutreachGuid AS PatientOutreachGUID, x.Status, x.OutreachDate" + columns, "SROutreach x", filter) +
-                (activeOnly ? ActiveOutreach : "") + Between("OutreachDate") + " ORDER BY x.OutreachDate DESC, x.OutreachId DESC", new { startDate, endDate });
+                (activeOnly ? " AND x.Status IN (0, 2)" : "") + Between("OutreachDate") + " ORDER BY x.OutreachDate DESC, x.OutreachId DESC", new { startDate, endDate });
         }
 
         public void UpdateOutreachInformation(List<SROutreach> outreachesList)

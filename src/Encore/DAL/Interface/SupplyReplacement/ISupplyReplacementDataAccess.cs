@@ -6,8 +6,8 @@ using Encore.DataContainers.SR;
 namespace Encore.DAL.Interface.SupplyReplacement
 {
     /// <summary>
-    /// Data access of supply replacement (resupply). Without a company argument it works on the signed-in user's
-    /// company and, where a PatientSearchType is given, on the patients the user sees under it.
+    /// Data access of supply replacement (resupply): without a company argument, of the signed-in user's company and the
+    /// patients the user sees under the PatientSearchType.
     /// </summary>
     public interface ISupplyReplacementDataAccess
     {
@@ -17,49 +17,49 @@ namespace Encore.DAL.Interface.SupplyReplacement
         /// <summary>How many of the patients are of the company.</summary>
         int GetUserPatientAccessCount(List<Guid> patientGUIDs);
 
-        /// <summary>How many of the insurance providers are of the company.</summary>
+        /// <summary>How many of the providers are of the company.</summary>
         int GetInsuranceProvidersInCompanyCount(List<Guid> insuranceProviderGUIDs);
 
         /// <summary>How many of the offices are of the company.</summary>
         int GetOfficesInCompanyCount(List<Guid> officeGUIDs);
 
-        /// <summary>The resupply settings of a company; null when there is no such company.</summary>
+        /// <summary>A company's settings; null for no such company.</summary>
         SRCompany GetSupplyReplacementCompanySettings(int companyId);
 
-        /// <summary>Stores the client and environment settings for the company.</summary>
+        /// <summary>Stores the company's settings.</summary>
         void UpdateCompanyExtInfo(SRCompany company);
 
-        /// <summary>The active offices with their resupply setting.</summary>
+        /// <summary>The active offices with their setting.</summary>
         List<SROffice> GetSupplyReplacementOffices();
 
-        /// <summary>Stores the resupply setting of each office of the company.</summary>
+        /// <summary>Stores the setting of each office of the company.</summary>
         void ModifyOfficesExtInfo(List<SROffice> offices);
 
-        /// <summary>The insurance providers with their resupply setting.</summary>
+        /// <summary>The providers with their setting.</summary>
         List<SRInsuranceProvider> GetSupplyReplacementInsuranceProviders();
 
-        /// <summary>The insurance providers of a company with their resupply setting.</summary>
+        /// <summary>A company's providers with their setting.</summary>
         List<SRInsuranceProvider> GetSupplyReplacementInsuranceProviders(int companyId);
 
-        /// <summary>The insurance providers without their resupply setting.</summary>
+        /// <summary>The providers without their setting.</summary>
         List<SRInsuranceProvider> GetSupplyReplacementInsuranceProvidersWithOutSettings();
 
-        /// <summary>Stores the resupply setting of each insurance provider of the company.</summary>
+        /// <summary>Stores the setting of each provider of the company.</summary>
         void ModifyInsuranceProvidersExtInfo(List<SRInsuranceProvider> insuranceProviders);
 
         /// <summary>The active items of a company's equipment list.</summary>
         List<SREquipment> GetEquipmentList(int companyId, EquipmentType equipmentType);
 
         /// <summary>
-        /// Active patients of the kind whose eligibility is to be entered: none entered yet or eligible until a time passed
-        /// (now, or the start of today when not real time); at most numRowsToGet (negative: all).
+        /// Active patients of the kind with no eligibility entered or one ended (by now, or the start of today when not
+        /// real time); at most numRowsToGet (negative: all).
         /// </summary>
         List<SRPatientNeedInfo> GetPatientsAwaitingInfoEntry(PatientSearchType patientFilter, SRPatientSearchType srPatientSearchType, bool isRealTime, int numRowsToGet);
 
-        /// <summary>Active patients of the kind whose eligibility ends within the months to come.</summary>
+        /// <summary>Active patients of the kind whose eligibility ends within the months.</summary>
         List<SRPatientNeedInfo> GetPatientsExpectedInFuture(PatientSearchType patientFilter, SRPatientSearchType srPatientSearchType, bool isRealTime, int numMonths);
 
-        /// <summary>Stores (replaces) the eligibility of each patient.</summary>
+        /// <summary>Stores (replaces) each patient's eligibility.</summary>
         void UpdatePatientEligibility(List<SREligibilityInfo> eligibilityInfoList);
 
         /// <summary>The patients entered as not eligible.</summary>
@@ -68,58 +68,52 @@ namespace Encore.DAL.Interface.SupplyReplacement
         /// <summary>The company's patients of the guids.</summary>
         List<SRPatient> GetPatientIDsUsingGuids(List<Guid> patientGUIDs);
 
-        /// <summary>The contacts (active ones only) of the last months (null: all), newest first.</summary>
+        /// <summary>The contacts (active only) of the last months (null: all), newest first.</summary>
         List<SRPatientOutreach> GetPatientOutreachByCompany(bool activeOnly, PatientSearchType patientFilter, bool isRealTime, int? numMonths);
 
-        /// <summary>The contacts (active ones only) with their details from the start through the end date, newest first.</summary>
+        /// <summary>The contacts (active only) with details, from the start through the end date.</summary>
         List<SRPatientOutreachWithDetails> GetPatientOutreachDetailsByCompany(bool activeOnly, PatientSearchType patientFilter, DateTime startDate, DateTime endDate);
 
-        /// <summary>The contacts (active ones only) with their details, newest first.</summary>
+        /// <summary>The contacts (active only) with details, newest first.</summary>
         List<SRPatientOutreachWithDetails> GetPatientOutreachDetailsByCompany(bool activeOnly, PatientSearchType patientFilter);
 
-        /// <summary>Records new contacts (setting their guids) and updates the recorded ones, with the signed-in user's name.</summary>
+        /// <summary>Records new contacts (setting their guids) and updates recorded ones, by the signed-in user.</summary>
         void UpdateOutreachInformation(List<SROutreach> outreachesList);
 
-        /// <summary>The Medicare survey answers of a contact; null when none were given.</summary>
+        /// <summary>A contact's Medicare survey answers; null when none were given.</summary>
         SRMedicareSurveyResponse GetMedicareSurveyByPatientOutreachGUID(Guid patientOutreachGUID);
 
-        /// <summary>The contacts of the current month and the months before it, counted by month and status.</summary>
+        /// <summary>The contacts of the last months (this one included), counted by month and status.</summary>
         List<SRMonthlyOutreachStatistic> GetPatientOutreachStatsByCompanyID(int numberOfMonths);
 
         /// <summary>The contacts from the start through the end date, counted by week and status.</summary>
         List<SRWeeklyOutreachStatistics> GetWeeklyOutreachStatistics(DateTime startDate, DateTime endDate);
 
-        /// <summary>The orders (new and pending ones only) from the start through the end date where given, newest first.</summary>
+        /// <summary>The orders (new and pending only) from the start through the end date, where given.</summary>
         List<SROrder> GetOrdersByCompanyID(bool newAndPendingOnly, PatientSearchType patientFilter, DateTime? startDate, DateTime? endDate);
 
-        /// <summary>The orders (new and pending ones only) of the last months (null: all), newest first.</summary>
+        /// <summary>The orders (new and pending only) of the last months (null: all).</summary>
         List<SROrder> GetOrdersByCompanyID(bool newAndPendingOnly, PatientSearchType patientFilter, bool isRealTime, int? numMonths);
 
-        /// <summary>
-        /// Records new orders (setting their ids) and updates the recorded ones; each makes a resupply notification
-        /// about its patient.
-        /// </summary>
+        /// <summary>Records new orders (setting their ids) and updates recorded ones, each with a resupply notification.</summary>
         void UpdateOrderInformation(List<SROrderInfo> orders);
 
-        /// <summary>The orders of the current month and the months before it, counted by month and status.</summary>
+        /// <summary>The orders of the last months (this one included), counted by month and status.</summary>
         List<SRMonthlyOrderStatistics> GetOrderStatisticsByCompanyID(int numberOfMonths);
 
-        /// <summary>The compliance and therapy notifications of the company's patients of the last months.</summary>
+        /// <summary>The compliance and therapy notifications of the last months.</summary>
         List<SRNotification> GetSupplyReplacementClinicalNotifications(int numMonths);
 
-        /// <summary>The resupply (order) notifications of the company's patients of the last months.</summary>
+        /// <summary>The resupply (order) notifications of the last months.</summary>
         List<SRNotification> GetSupplyReplacementOrderNotifications(int numMonths);
 
-        /// <summary>Deletes a notification of the company's patients.</summary>
+        /// <summary>Deletes a notification of the company.</summary>
         void DeleteNotification(Guid notificationGUID);
 
-        /// <summary>
-        /// Queues a mask prescription of a patient of the company with an order (queueID 0, setting its id) or changes
-        /// the queued one; false when there is no such patient or queued item.
-        /// </summary>
+        /// <summary>Queues a mask prescription with an order (queueID 0; sets its id) or changes a queued one; false when none is.</summary>
         bool AddUpdateQueueMaskPrescription(SRPatientMaskPrescription prescription, int orderID, string username, int queueID);
 
-        /// <summary>The mask prescriptions queued for a company (0: the signed-in user's) and order (0: any).</summary>
+        /// <summary>The mask prescriptions queued for a company (0: the user's) and order (0: any).</summary>
         List<SRPatientMaskPrescription> GetQueueItems(int companyID, int orderID);
 
         /// <summary>Deletes a queued mask prescription of the company; false when there is none.</summary>
