@@ -1,3 +1,4 @@
+using System.Threading;
 using Encore.BL.Interface.Prescription;
 using Encore.DAL.Interface.Prescription;
 using Encore.DataContainers;
@@ -26,12 +27,12 @@ namespace Encore.BL.Prescription
             Data = _prescriptionDataAccess.GetCurrentMaskPrescription(patientID) ?? new MaskPrescriptionData { PatientID = patientID };
         }
 
-        public ValidationResults Save()
+        public ValidationResults Save(string userName = null)
         {
             ValidationResults results = ValidationResults;
             if (results.IsValid)
             {
-                _prescriptionDataAccess.SaveMaskPrescription(Data);
+                _prescriptionDataAccess.SaveMaskPrescription(Data, userName ?? Thread.CurrentPrincipal?.Identity.Name);
             }
             return results;
         }

@@ -18,7 +18,7 @@ namespace Encore.DAL.SQLServer
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 return connection.QueryFirstOrDefault<EquipmentData>(
-                    @"SELECT ListItemId AS EquipmentId, Name AS Description, ListType AS EquipmentType, ExternalId, Model FROM ListItem
+                    @"SELECT ListItemId AS ID, Name AS Description, ListType AS EquipmentType, ExternalId, Model FROM ListItem
                       WHERE CompanyId = @companyID AND ListType = @listType AND Name = @equipmentDescription COLLATE NOCASE AND IsDeleted = 0
                       ORDER BY ListItemId",
                     new { companyID, listType = (int)equipmentType, equipmentDescription });
