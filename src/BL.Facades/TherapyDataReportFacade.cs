@@ -6,11 +6,8 @@ using Zentevik.Obtedex.ActiveReports.Therapy;
 using Zentevik.Obtedex.ActiveReports.DataContainers;
 using Zentevik.Obtedex.TherapyParsing.Main;
 using Zentevik.Obtedex.TherapyDataContainers.PTD;
-using Encore.Features;
 using Encore.Utilities;
-using Encore.Utilities.DataContainers;
 using Encore.DataContainers.Entity;
-using Encore.DataContainers.Device;
 using Encore.BL.DataParsing;
 using Encore.DataContainers.Security;
 using System.Threading;
@@ -20,17 +17,17 @@ using System.IO;
 using Encore.DI;
 using Encore.DataContainers.Prescription;
 using Encore.DataContainers.People;
+using Encore.DataContainers.BusinessUnits;
 using Encore.DAL.Interface;
-using Encore.DAL.Interface.Reporting;
 using Encore.DataContainers;
 using Encore.BL.Device;
-using Gender = Zentevik.Obtedex.ActiveReports.DataContainers.Gender;
 using SettingDefinition = Encore.DataContainers.Entity.EntitySettingDefinition.SettingDefinition;
 using Encore.Logger;
-using Encore.SQLServerConfiguration;
 
 namespace Encore.BL.Facades
 {
+    using Exception = System.Exception;
+
     /// <summary>
     /// Class for implemeting interactions with the BL for Therapy Summary Report
     /// </summary>

@@ -63,9 +63,9 @@ namespace Encore.BL.Facades
             return PatientComplianceFacade.FindBest30in90DaysCompliance(patientId,
                                              startLookDate,
                                              endLookDate,
-                                             ref foundRangeStart,
-                                             ref foundRangeEnd,
-                                             ref compliancePercent,
+                                             out foundRangeStart,
+                                             out foundRangeEnd,
+                                             out compliancePercent,
                                              reportComplianceByBlowerTime);
         }
 

@@ -39,14 +39,14 @@ namespace Encore.Tests
 
             PatientSummarizedTherapyDataView view;
             Assert.True(PatientSummarizedTherapyDataViewFacade.View(patientId, new EncoreDay(Night), new EncoreDay(Night.AddDays(9)), new List<DateTime> { Night.AddDays(2) }, out view));
-            Assert.Equal(new[] { 0, 1, 3, 4 }, view.Days.Select(d => (d.Date - Night).Days));
-            Assert.Equal(5, view.Days[0].UsageHours);
-            Assert.True(view.Days[0].HasWaveform);
+            Assert.Equal(new[] { 0, 1, 3, 4 }, view.Day.Select(d => (d.Date - Night).Days));
+            Assert.Equal(5, view.Day[0].UsageHours);
+            Assert.True(view.Day[0].HasWaveform);
             Assert.Equal(Night.AddDays(4), view.DataEndDate);
             Assert.False(PatientSummarizedTherapyDataViewFacade.View(patientId, new EncoreDay(Night.AddDays(20)), new EncoreDay(Night.AddDays(25)), null, out view));
             int interactionId = TherapyDataRetrievalFacade.GetTherapyDataInteractionsByPatient(patientId, null, null).Single().InteractionId;
             Assert.True(PatientSummarizedTherapyDataViewFacade.View(patientId, interactionId, new List<DateTime>(), out view));
-            Assert.Equal(5, view.Days.Count);
+            Assert.Equal(5, view.Day.Count);
         }
 
         [Fact]
@@ -102,7 +102,7 @@ namespace Encore.Tests
             PatientRecalculationFacade.RecalculateTherapyDataByPatient(patientId, RecalculationTypes.Summaries, out RecalculationErrorStatus status);
             PatientSummarizedTherapyDataView view;
             PatientSummarizedTherapyDataViewFacade.View(patientId, new EncoreDay(Night), new EncoreDay(Night.AddDays(5)), null, out view);
-            Assert.Equal(new[] { 5.0, 7.0 }, view.Days.Select(d => d.UsageHours));
+            Assert.Equal(new[] { 5.0, 7.0 }, view.Day.Select(d => d.UsageHours));
             Assert.Equal(1, DatabaseFixture.Sql<int>("SELECT COUNT(*) FROM AuditLog WHERE PatientId = @patientId AND UserAction = @action", new { patientId, action = (int)UserAction.ImportSynthesized100PercentFileFromPVICDataReceived }));
 
             Store(patientId, Night.AddDays(10), 1, 300);

@@ -163,7 +163,7 @@ namespace Encore.Tests
             Assert.Equal(physician, PatientManagementFacade.GetSleepDoctorsList().Single().DataID);
             Assert.Equal("Night Lab", PatientManagementFacade.GetSleepLabsList().Single().Name);
             Assert.Equal("Blue Plan", PatientManagementFacade.GetInsuranceProvidersList().Single().Name);
-            Assert.Equal("Test " + clinician, PatientManagementFacade.GetCliniciansList("%FirstName% %LastName%").Single().Text);
+            Assert.Equal("Test " + clinician, PatientManagementFacade.GetCliniciansList("%FirstName% %LastName%").Single().DataValue);
             Assert.Equal("Head Office", PatientManagementFacade.GetDMEOfficesList().Single().FacilityName);
             Assert.Equal("Head Office", PatientManagementFacade.GetOfficeInfo(SecurityFacade.CurrentIdentity.OfficeId).FacilityName);
             Assert.Equal("Head Office", PatientManagementFacade.GetOfficeforUser(clinician).FacilityName);

@@ -29,7 +29,7 @@ namespace Encore.BL
         {
             return ((IUserDataAccess)DIContext.GetObject("UserDataAccess"))
                 .GetProfiles(SecurityFactory.GetSecurityBaseInstance().CurrentUserCompanyID, null, EncoreRoleType.Clinician, OfficeTypes.DME, UserStatus.Active)
-                .Select(p => new GenericListItem { Id = p.WhoAmI.Id, Text = p.WhoAmI.GetFullName(clinicianFullNameTemplate) }).ToList();
+                .Select(p => new GenericListItem { Id = p.WhoAmI.Id, DataValue = p.WhoAmI.GetFullName(clinicianFullNameTemplate) }).ToList();
         }
     }
 }

@@ -32,6 +32,16 @@ namespace Encore.DataContainers
         public int Checkcode { get; set; }
     }
 
+    /// <summary>The last 90 days of a device's VIC data: the period they cover.</summary>
+    public class ComplianceVIC90InteractionData
+    {
+        public int InteractionID { get; set; }
+        public int PatientID { get; set; }
+        public DateTime InteractionTime { get; set; }
+        public DateTime StartDate { get; set; }
+        public DateTime EndDate { get; set; }
+    }
+
     /// <summary>The outcome of a best-30-days compliance search.</summary>
     public enum Best30in90ReturnCode
     {

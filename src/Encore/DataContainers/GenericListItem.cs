@@ -6,6 +6,6 @@ namespace Encore.DataContainers
     public class GenericListItem
     {
         public int Id { get; set; }
-        public string Text { get; set; }
+        public string DataValue { get; set; }
     }
 }

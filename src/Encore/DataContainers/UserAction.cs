@@ -69,6 +69,10 @@ namespace Encore.DataContainers
         SendRxToInternet = 62,
         PhoneInComplianceDataReceived = 63,
         ImportSynthesized100PercentFileFromPVICDataReceived = 64,
-        UploadCompliance = 65
+        UploadCompliance = 65,
+        PatientDataExclusionChanged = 66,
+        ReassignPatientDownload = 67,
+        ReassignedOutPatientDownload = 68,
+        ComplianceCalculationUpdated = 69
     }
 }

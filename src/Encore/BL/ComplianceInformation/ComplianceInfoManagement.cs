@@ -4,8 +4,10 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using Encore.BL.DataParsing;
+using Encore.BL.TherapyData.PTD;
 using Encore.DAL.Interface;
 using Encore.DataContainers;
+using Encore.DataContainers.PatientRecalculation;
 using Encore.DI;
 using Encore.MediaController.Common;
 using Encore.Security;
@@ -35,6 +37,21 @@ namespace Encore.BL.ComplianceInformation
         {
             get { return SecurityFactory.GetSecurityBaseInstance().CurrentIdentity.Name; }
         }
+
+        #region Reassignment
+
+        /// <summary>
+        /// Moves a download of one patient to another and rebuilds both patients' therapy days and best 30 days of compliance.
+        /// </summary>
+        public void ReassignPatientDownloadCompliance(int toPatientId, int fromPatientId, int interactionId, DateTime unlocalizedInteractionDate)
+        {
+            TherapyData.ReassignInteraction(interactionId, fromPatientId, toPatientId);
+            RecalculationErrorStatus status;
+            PatientRecalculation.RecalculateTherapyDataByPatient(fromPatientId, RecalculationTypes.SummariesAndCompliance, out status);
+            PatientRecalculation.RecalculateTherapyDataByPatient(toPatientId, RecalculationTypes.SummariesAndCompliance, out status);
+        }
+
+        #endregion
 
         #region Phone-in and PVIC
 

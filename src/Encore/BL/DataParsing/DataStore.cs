@@ -191,7 +191,7 @@ namespace Encore.BL.DataParsing
         {
             pstd = null;
             PatientTherapyDeviceData ptd;
-            if (TherapyData.GetPatientIdByInteractionId(interactionID) != patientID || !GetPTDForInteractionID(interactionID, out ptd))
+            if (TherapyData.GetPatientIDByInteraction(interactionID) != patientID || !GetPTDForInteractionID(interactionID, out ptd))
             {
                 return false;
             }

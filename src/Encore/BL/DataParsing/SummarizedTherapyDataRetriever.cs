@@ -5,8 +5,10 @@ using Encore.BL.Facades;
 using Encore.DAL.Interface;
 using Encore.DataContainers;
 using Encore.DataContainers.Entity;
+using Encore.BL.Summarization;
 using Encore.DI;
 using Zentevik.Obtedex.TherapyDataContainers.PSTD;
+using Zentevik.Obtedex.TherapyDataContainers.PTD;
 
 namespace Encore.BL.DataParsing
 {
@@ -85,6 +87,25 @@ namespace Encore.BL.DataParsing
                 }
             }
             return false;
+        }
+
+        /// <summary>The patient's stored therapy days between the dates, without the excluded days unless asked for.</summary>
+        public static PatientSummarizedTherapyData GetPSTD(int patientId, DateTime startDate, DateTime endDate, bool includeExcludedDays)
+        {
+            IList<DateTime> excluded = includeExcludedDays ? new List<DateTime>()
+                : ((ITherapyDataAccess)DIContext.GetObject("TherapyDataAccess")).GetExcludedDays(patientId);
+            return new PatientSummarizedTherapyData { PatientId = patientId, Days = Days(patientId, startDate, endDate).Where(d => !excluded.Contains(d.Date)).ToList() };
+        }
+
+        /// <summary>
+        /// Reads a referral patient's therapy file through the parser, without storing it, and summarizes its sessions
+        /// by the start-of-day hour and time zone given.
+        /// </summary>
+        public static PatientTherapyDeviceData ProcessReferralPatientData(byte[] data, int startOfDayHour, double tzOffset, out PatientSummarizedTherapyData pstd)
+        {
+            PatientTherapyDeviceData ptd = TherapyDataConversion.ConvertIDeviceDataFormatToTherapyDeviceData(TherapyDataParsing.ParseSmartCardData(data)).TherapyData;
+            pstd = new PatientSummarizedTherapyData { Days = TherapyDataSummarizer.Summarize(ptd.Sessions, startOfDayHour, tzOffset, ptd.SerialNumber) };
+            return ptd;
         }
 
         /// <summary>Stores on the patient the best 30 days of the last 90 days with data.</summary>

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using Encore.DAL.Interface;
 using Encore.DataContainers;
 using Encore.DI;
@@ -17,6 +19,12 @@ namespace Encore.BL.Device
         public static DeviceFacade Factory()
         {
             return new DeviceFacade();
+        }
+
+        /// <summary>The active items of the user's company's equipment list, with their names as data values.</summary>
+        public List<GenericListItem> GetEquipmentList(string userName, EquipmentType equipmentType)
+        {
+            return _listDataAccess.GetActiveListItems((ListTypes)equipmentType).Select(i => new GenericListItem { Id = i.DataID, DataValue = i.Name }).ToList();
         }
 
         /// <summary>Adds an accessory to the company's list and returns its id.</summary>

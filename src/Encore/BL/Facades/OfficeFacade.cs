@@ -46,6 +46,17 @@ namespace Encore.BL.Facades
             return _officeDataAccess.GetTzOffsetByPatient(patientID);
         }
 
+        /// <summary>
+        /// The time zone of the user's office when it has one; offices keep none, so the time zone the user's requests
+        /// come from (this server's, serving them here).
+        /// </summary>
+        public EncoreTimeZone GetTzOffsetByUser(string userName)
+        {
+            Office office = GetOfficeInfo(userName);
+            return office != null && office.TimeZone != null ? office.TimeZone
+                : new EncoreTimeZone { TimeZoneOffset = System.TimeZoneInfo.Local.GetUtcOffset(System.DateTime.UtcNow).TotalHours };
+        }
+
         /// <summary>The office of a user; null when there is no such user.</summary>
         public Office GetOfficeInfo(string userName)
         {

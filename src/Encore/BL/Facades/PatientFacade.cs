@@ -169,6 +169,23 @@ namespace Encore.BL.Facades
             return patient != null ? patient.SleepDoctor : null;
         }
 
+        /// <summary>The start-of-day hour in effect for the patient.</summary>
+        public int GetPatientStartOfDayHour(int patientId)
+        {
+            return BL.DataParsing.DataStore.GetStartOfDayHour(patientId);
+        }
+
+        /// <summary>The status of the latest EDI job that imported the patient; Complete when none did.</summary>
+        public Encore.EDI.DataContainers.EDIJobStatus GetEDIStatusByPatientID(int patientId)
+        {
+            return _patientDataAccess.GetEDIStatusByPatientID(patientId) ?? Encore.EDI.DataContainers.EDIJobStatus.Complete;
+        }
+
+        public bool IsPatientStuckInAutoTrial(int patientID)
+        {
+            return IsPatientStuckInAutoIQTrial(patientID);
+        }
+
         /// <summary>The patient's facility ID (patient UUID); null when it has none.</summary>
         public string GetPatientUUIDByPatientId(int patientId)
         {
@@ -179,7 +196,7 @@ namespace Encore.BL.Facades
         /// <summary>The patient of an interaction; 0 when there is none.</summary>
         public int GetPatientIDByInteractionID(int interactionID)
         {
-            return ((ITherapyDataAccess)DIContext.GetObject("TherapyDataAccess")).GetPatientIdByInteractionId(interactionID);
+            return ((ITherapyDataAccess)DIContext.GetObject("TherapyDataAccess")).GetPatientIDByInteraction(interactionID);
         }
 
         /// <summary>

@@ -47,6 +47,9 @@ namespace Encore.DAL.Interface
         /// <summary>True when the patient's auto bi-level (AutoIQ) trial started longer ago than a trial lasts and is still on.</summary>
         bool IsPatientStuckInAutoIQTrial(int patientId);
 
+        /// <summary>The status of the latest EDI job that imported the patient; null when none did.</summary>
+        Encore.EDI.DataContainers.EDIJobStatus? GetEDIStatusByPatientID(int patientId);
+
         /// <summary>Whether the patient's bi-level trial is forced on and since when, and whether the auto bi-level trial is on (null: never set).</summary>
         void GetPatientBiLevelTrialStatuses(int patientID, out bool forceBLTrial, out DateTime forceStartDate, out bool? autoBLTrial);
 

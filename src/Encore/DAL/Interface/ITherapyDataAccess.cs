@@ -23,7 +23,7 @@ namespace Encore.DAL.Interface
             byte[] rawData, string modemEncoreID, string userName, bool skipStoredSessions);
 
         /// <summary>The patient of an interaction; 0 when there is none.</summary>
-        int GetPatientIdByInteractionId(int interactionId);
+        int GetPatientIDByInteraction(int interactionId);
 
         /// <summary>Keeps a download that could not be read (kind SmartCard or UDF) with its errors; returns its id.</summary>
         int InsertInvalidDownload(string kind, int patientId, string serialNumber, string modelNumber, byte[] data, IList<UDFParserErrorType> errors);
@@ -53,7 +53,7 @@ namespace Encore.DAL.Interface
         DevicePerformanceCheckInteractionData GetPerformanceCheck(int interactionId);
 
         /// <summary>All the patient's sessions and waveforms, the waveforms not yet placed in sessions; the serial of the last download.</summary>
-        PatientTherapyDeviceData GetPatientTherapyData(int patientId);
+        IList<PatientTherapyDeviceData> GetPatientTherapyData(int patientId);
 
         /// <summary>Replaces the patient's stored therapy days.</summary>
         void ReplaceSummaries(int patientId, IList<SummarizedTherapyDay> days);
@@ -71,5 +71,25 @@ namespace Encore.DAL.Interface
 
         /// <summary>The id of the patient's last stored session of the device; 0 when there is none.</summary>
         uint GetLatestSessionId(Guid patientGuid, string serialNumber);
+
+        /// <summary>The first (or last) of the patient's therapy days with usage; null when there is none.</summary>
+        DateTime? GetComplianceDate(int patientId, bool last);
+
+        /// <summary>The patient's latest phone-in; null when there is none.</summary>
+        PhoneInComplianceInteractionData GetLatestPhoneInData(int patientId);
+
+        /// <summary>The patient's latest VIC data; null when there is none.</summary>
+        ComplianceVICInteractionData GetLatestComplianceVICData(int patientId);
+
+        /// <summary>The days the patient's therapy data is excluded from compliance.</summary>
+        IList<DateTime> GetExcludedDays(int patientId);
+
+        void SetDaysExcluded(int patientId, IEnumerable<DateTime> days, bool excluded);
+
+        /// <summary>The patient's device downloads with their first and last session, latest first; with phone-ins and VIC data for compliance downloads.</summary>
+        IList<Encore.BL.TherapyData.TherapyData> GetTherapyDataInteractions(int patientId, bool complianceDownloads);
+
+        /// <summary>Moves an interaction of one patient, with its sessions, to another.</summary>
+        void ReassignInteraction(int interactionId, int fromPatientId, int toPatientId);
     }
 }

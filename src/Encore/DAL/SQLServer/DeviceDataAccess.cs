@@ -7,6 +7,7 @@ using Dapper;
 using Encore.BL.DeviceDefinition.Parser;
 using Encore.DAL.Interface;
 using Encore.DataContainers;
+using Encore.DataContainers.Prescription;
 using Encore.MediaController.Common;
 using Encore.Security;
 using Microsoft.Data.Sqlite;
@@ -147,6 +148,29 @@ namespace Encore.DAL.SQLServer
         public string GetPatientDeviceFirmware(string deviceCode, int patientID)
         {
             return PatientDevice("FirmwareVersion", deviceCode, patientID) ?? string.Empty;
+        }
+
+        public DeviceData GetDeviceModel(int interactionID)
+        {
+            return Device("WHERE i.InteractionId = @interactionID", new { interactionID });
+        }
+
+        public DeviceData GetLastDeviceModel(int patientID, DateTime startTime, DateTime endTime)
+        {
+            return Device(@"WHERE i.PatientId = @patientID AND EXISTS (SELECT 1 FROM TherapySession s WHERE s.InteractionId = i.InteractionId
+                              AND s.Start >= @startTime AND s.Start < @endTime)", new { patientID, startTime, endTime });
+        }
+
+        /// <summary>The device of the latest interaction of the condition, named as the device list names its model.</summary>
+        private static DeviceData Device(string condition, object parameters)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.QueryFirstOrDefault<DeviceData>(
+                    @"SELECT i.ModelNumber AS Model, COALESCE((SELECT Name FROM ListItem WHERE ListType = 4 AND Model = i.ModelNumber LIMIT 1), i.ModelNumber) AS Description,
+                             i.SerialNumber, i.FirmwareVersion AS DeviceFirmwareVersion
+                      FROM Interaction i " + condition + " ORDER BY i.InteractionTime DESC, i.InteractionId DESC", parameters) ?? new DeviceData();
+            }
         }
 
         /// <summary>A column of the patient's last downloaded device of the model.</summary>

@@ -113,7 +113,7 @@ namespace Encore.DAL.SQLServer
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 return connection.Query<GenericListItem>(
-                    @"SELECT u.UserId AS Id, p.LastName || ', ' || p.FirstName AS Text FROM Users u JOIN Person p ON p.PersonId = u.UserId
+                    @"SELECT u.UserId AS Id, p.LastName || ', ' || p.FirstName AS DataValue FROM Users u JOIN Person p ON p.PersonId = u.UserId
                       WHERE u.CompanyId = @companyId AND u.IsActive = 1 AND EXISTS (SELECT 1 FROM UserRole r WHERE r.UserId = u.UserId AND r.RoleId = 2)
                       ORDER BY 2",
                     new { companyId = CurrentCompanyId }).ToList();

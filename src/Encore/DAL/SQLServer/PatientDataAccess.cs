@@ -308,6 +308,16 @@ namespace Encore.DAL.SQLServer
             }
         }
 
+        public Encore.EDI.DataContainers.EDIJobStatus? GetEDIStatusByPatientID(int patientId)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.ExecuteScalar<Encore.EDI.DataContainers.EDIJobStatus?>(
+                    @"SELECT j.Status FROM EDIEntityMapping m JOIN EDIPatientJob j ON j.JobId = m.JobId
+                      WHERE m.EntityType = 1 AND m.EncoreId = @patientId ORDER BY j.JobId DESC LIMIT 1", new { patientId });
+            }
+        }
+
         public void GetPatientBiLevelTrialStatuses(int patientID, out bool forceBLTrial, out DateTime forceStartDate, out bool? autoBLTrial)
         {
             using (SqliteConnection connection = EncoreDatabase.Open())

@@ -900,3 +900,20 @@ CREATE TABLE IF NOT EXISTS SRNotification (
     NotificationId INTEGER PRIMARY KEY,
     NotificationGuid TEXT NOT NULL UNIQUE
 );
+-- Days a user left out of a patient's therapy reports.
+CREATE TABLE IF NOT EXISTS ExcludedDay (
+    PatientId INTEGER NOT NULL,
+    Day TEXT NOT NULL,
+    PRIMARY KEY (PatientId, Day)
+);
+-- Old ids of a company's entities against the new; JobId: the entity job that mapped a patient.
+CREATE TABLE IF NOT EXISTS EDIEntityMapping (
+    CompanyId INTEGER NOT NULL,
+    EntityType INTEGER NOT NULL,
+    LegacyId INTEGER NOT NULL,
+    EncoreId INTEGER NOT NULL,
+    JobSetId INTEGER NULL,
+    JobId INTEGER NULL,
+    UserName TEXT NULL,
+    PRIMARY KEY (CompanyId, EntityType, LegacyId)
+);

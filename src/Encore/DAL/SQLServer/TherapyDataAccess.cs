@@ -62,7 +62,7 @@ namespace Encore.DAL.SQLServer
             }
         }
 
-        public int GetPatientIdByInteractionId(int interactionId)
+        public int GetPatientIDByInteraction(int interactionId)
         {
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
@@ -215,21 +215,27 @@ namespace Encore.DAL.SQLServer
             }
         }
 
-        public PatientTherapyDeviceData GetPatientTherapyData(int patientId)
+        public IList<PatientTherapyDeviceData> GetPatientTherapyData(int patientId)
         {
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
-                PatientTherapyDeviceData data = new PatientTherapyDeviceData
+                List<PatientTherapyDeviceData> devices = new List<PatientTherapyDeviceData>();
+                foreach (string serialNumber in connection.Query<string>("SELECT DISTINCT COALESCE(SerialNumber, '') FROM Interaction WHERE PatientId = @patientId", new { patientId }))
                 {
-                    SerialNumber = new PatientDataAccess().GetLastDeviceSNByPatient(patientId),
-                    Sessions = connection.Query<TherapySession>("SELECT " + SessionColumns + " FROM TherapySession WHERE PatientId = @patientId ORDER BY Start",
-                        new { patientId }).ToList()
-                };
-                foreach (int interactionId in connection.Query<int>("SELECT InteractionId FROM Interaction WHERE PatientId = @patientId", new { patientId }))
-                {
-                    data.Waveforms.AddRange(GetWaveforms(interactionId));
+                    const string Interactions = "SELECT InteractionId FROM Interaction WHERE PatientId = @patientId AND COALESCE(SerialNumber, '') = @serialNumber";
+                    PatientTherapyDeviceData data = new PatientTherapyDeviceData
+                    {
+                        SerialNumber = serialNumber,
+                        Sessions = connection.Query<TherapySession>("SELECT " + SessionColumns + " FROM TherapySession WHERE InteractionId IN (" + Interactions + ") ORDER BY Start",
+                            new { patientId, serialNumber }).ToList()
+                    };
+                    foreach (int interactionId in connection.Query<int>(Interactions, new { patientId, serialNumber }))
+                    {
+                        data.Waveforms.AddRange(GetWaveforms(interactionId));
+                    }
+                    devices.Add(data);
                 }
-                return data;
+                return devices;
             }
         }
 
@@ -301,6 +307,91 @@ namespace Encore.DAL.SQLServer
                     @"SELECT COALESCE(MAX(s.SessionId), 0) FROM TherapySession s JOIN Interaction i ON i.InteractionId = s.InteractionId
                       JOIN Patient pa ON pa.PatientId = s.PatientId WHERE pa.PatientGuid = @patientGuid AND i.SerialNumber = @serialNumber",
                     new { patientGuid, serialNumber });
+            }
+        }
+
+        public DateTime? GetComplianceDate(int patientId, bool last)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.ExecuteScalar<DateTime?>("SELECT " + (last ? "MAX" : "MIN") + "(Date) FROM SummarizedTherapyDay WHERE PatientId = @patientId AND UsageHours > 0",
+                    new { patientId });
+            }
+        }
+
+        public PhoneInComplianceInteractionData GetLatestPhoneInData(int patientId)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.QueryFirstOrDefault<PhoneInComplianceInteractionData>(
+                    @"SELECT i.InteractionId AS InteractionID, i.PatientId AS PatientID, i.InteractionTime, p.TherapyStartDate, p.DaysInPeriod, p.DaysUsed,
+                             p.DaysOver4Hours, p.Checksum
+                      FROM PhoneInCompliance p JOIN Interaction i ON i.InteractionId = p.InteractionId
+                      WHERE i.PatientId = @patientId ORDER BY i.InteractionTime DESC, i.InteractionId DESC", new { patientId });
+            }
+        }
+
+        public ComplianceVICInteractionData GetLatestComplianceVICData(int patientId)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                var row = connection.QueryFirstOrDefault(
+                    @"SELECT i.InteractionId, i.InteractionTime, v.StartDateFromDevice, v.DailyUsageMinutes, v.Checkcode
+                      FROM ComplianceVIC v JOIN Interaction i ON i.InteractionId = v.InteractionId
+                      WHERE i.PatientId = @patientId ORDER BY i.InteractionTime DESC, i.InteractionId DESC", new { patientId });
+                return row == null ? null : new ComplianceVICInteractionData
+                {
+                    InteractionID = (int)row.InteractionId,
+                    PatientID = patientId,
+                    InteractionTime = DateTime.Parse((string)row.InteractionTime, CultureInfo.InvariantCulture),
+                    StartDateFromDevice = DateTime.Parse((string)row.StartDateFromDevice, CultureInfo.InvariantCulture),
+                    DailyUsageMinutes = ((string)row.DailyUsageMinutes).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray(),
+                    Checkcode = (int)row.Checkcode
+                };
+            }
+        }
+
+        public IList<DateTime> GetExcludedDays(int patientId)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.Query<DateTime>("SELECT Day FROM ExcludedDay WHERE PatientId = @patientId ORDER BY Day", new { patientId }).ToList();
+            }
+        }
+
+        public void SetDaysExcluded(int patientId, IEnumerable<DateTime> days, bool excluded)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                connection.Execute(excluded ? "INSERT OR IGNORE INTO ExcludedDay (PatientId, Day) VALUES (@patientId, @day)"
+                                            : "DELETE FROM ExcludedDay WHERE PatientId = @patientId AND Day = @day",
+                    days.Select(d => new { patientId, day = d.Date }));
+            }
+        }
+
+        public IList<Encore.BL.TherapyData.TherapyData> GetTherapyDataInteractions(int patientId, bool complianceDownloads)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.Query<Encore.BL.TherapyData.TherapyData>(
+                    @"SELECT i.InteractionId AS InteractionID, i.InteractionType, i.InteractionTime, i.SerialNumber, i.ModelNumber,
+                             MIN(s.Start) AS FirstSession, MAX(s.Start) AS LastSession
+                      FROM Interaction i LEFT JOIN TherapySession s ON s.InteractionId = i.InteractionId
+                      WHERE i.PatientId = @patientId AND (s.SessionId IS NOT NULL OR (@complianceDownloads AND i.InteractionType IN ('PhoneIn', 'ComplianceVIC')))
+                      GROUP BY i.InteractionId ORDER BY i.InteractionTime DESC, i.InteractionId DESC",
+                    new { patientId, complianceDownloads }).ToList();
+            }
+        }
+
+        public void ReassignInteraction(int interactionId, int fromPatientId, int toPatientId)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                if (connection.Execute("UPDATE Interaction SET PatientId = @toPatientId WHERE InteractionId = @interactionId AND PatientId = @fromPatientId",
+                        new { interactionId, fromPatientId, toPatientId }) > 0)
+                {
+                    connection.Execute("UPDATE TherapySession SET PatientId = @toPatientId WHERE InteractionId = @interactionId", new { interactionId, toPatientId });
+                }
             }
         }
     }

@@ -47,7 +47,7 @@ namespace Encore.DAL.SQLServer
             {
                 return connection.QuerySingleOrDefault<EncoreIdentity>(
                     @"SELECT u.UserName AS Name, u.UserId, u.CompanyId, u.OfficeId, o.OfficeType,
-                             c.CompanyType, c.Country AS CompanyCountry
+                             c.CompanyType, c.Country AS CompanyCountry, c.Country AS OfficeCountry
                       FROM Users u
                       JOIN Company c ON c.CompanyId = u.CompanyId
                       LEFT JOIN Office o ON o.OfficeId = u.OfficeId

@@ -29,6 +29,19 @@ namespace Encore.DataContainers.Entity
             UnitOfPressure, UnitOfTemperature, UseNHSNumber
         };
 
+        private static readonly Dictionary<EntitySettingDescriptor, SettingDefinition[]> _byDescriptor = new Dictionary<EntitySettingDescriptor, SettingDefinition[]>
+        {
+            { EntitySettingDescriptor.Device, new[] { LeakDisplayed, UnitOfPressure, UnitOfTemperature } },
+            { EntitySettingDescriptor.Therapy, new[] { MinHoursPerDay, BaseDaysCompliance } },
+            { EntitySettingDescriptor.Patient, new[] { PatientStartOfDayHour } }
+        };
+
+        /// <summary>The definitions that bear any of the descriptors.</summary>
+        public static IEnumerable<SettingDefinition> GetDefinitionsWithAnyOfTheseDescriptors(params EntitySettingDescriptor[] descriptors)
+        {
+            return _all.Where(d => descriptors.Any(x => _byDescriptor[x].Contains(d)));
+        }
+
         /// <summary>Every setting definition.</summary>
         public static IEnumerable<SettingDefinition> GetAllSettingDefinitions()
         {
@@ -40,5 +53,13 @@ namespace Encore.DataContainers.Entity
         {
             return _all.FirstOrDefault(d => d.Id == id);
         }
+    }
+
+    /// <summary>What a setting is about.</summary>
+    public enum EntitySettingDescriptor
+    {
+        Device,
+        Therapy,
+        Patient
     }
 }

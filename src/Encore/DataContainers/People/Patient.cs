@@ -1,12 +1,13 @@
 using System;
 using Encore.DataContainers.BusinessUnits;
+using Zentevik.Obtedex.ActiveReports.DataContainers;
 
 namespace Encore.DataContainers.People
 {
     /// <summary>
     /// A patient with the person behind it, its office, clinician and physicians.
     /// </summary>
-    public class Patient
+    public class Patient : IReportPatient
     {
         /// <summary>The patient's id, the id of its person; 0 until the patient is stored.</summary>
         public int PatientID { get; set; }
@@ -64,5 +65,15 @@ namespace Encore.DataContainers.People
 
         /// <summary>True when the patient is linked to SleepMapper, the patients' therapy app.</summary>
         public bool PCMLink { get; set; }
+
+        /// <summary>The patient's hour at which a therapy day begins.</summary>
+        public int StartOfDayHour { get; set; }
+
+        public string LsValue { get; set; }
+        public byte[] PatientPhoto { get; set; }
+        public string ClinicianFirstName { get; set; }
+        public string ClinicianLastName { get; set; }
+        public string ClinicianTitle { get; set; }
+        public string CurrentMaskDescription { get; set; }
     }
 }

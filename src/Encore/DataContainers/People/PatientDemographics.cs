@@ -44,5 +44,24 @@ namespace Encore.DataContainers.People
         public string FacilityCity { get; set; }
         public string FacilityState { get; set; }
         public string FacilityPostalCode { get; set; }
+        public string FacilityAddress2 { get; set; }
+        public byte[] FacilityLogo { get; set; }
+        public string LsValue { get; set; }
+        public byte[] PatientPhoto { get; set; }
+        public string ClinicianTitle { get; set; }
+        public string CurrentMaskDescription { get; set; }
+        public string PcpPhone { get; set; }
+        public string PcpTitle { get; set; }
+        public string SleepDoctorTitle { get; set; }
+        public string SleepDoctorGroupPractice { get; set; }
+        public string SleepDoctorAddress1 { get; set; }
+        public string SleepDoctorAddress2 { get; set; }
+        public string SleepDoctorCity { get; set; }
+        public string SleepDoctorState { get; set; }
+        public string SleepDoctorPostal { get; set; }
+        public string SleepDoctorCountry { get; set; }
+        public string SleepDoctorEmail { get; set; }
+        public string SleepDoctorFax { get; set; }
+        public string SleepDoctorPhone { get; set; }
     }
 }

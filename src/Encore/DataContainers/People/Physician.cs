@@ -10,5 +10,35 @@ namespace Encore.DataContainers.People
         public string GroupPractice { get; set; }
         public string ExternalId { get; set; }
         public bool IsActive { get; set; } = true;
+        public AddressDC Address { get; set; } = new AddressDC();
+        public ContactMethods ContactMethods { get; set; } = new ContactMethods();
+
+        public string FirstName
+        {
+            get { return AssociatedPerson.FirstName; }
+            set { AssociatedPerson.FirstName = value; }
+        }
+
+        public string LastName
+        {
+            get { return AssociatedPerson.LastName; }
+            set { AssociatedPerson.LastName = value; }
+        }
+    }
+
+    public enum ContactMethodType
+    {
+        Phone,
+        Fax,
+        Email
+    }
+
+    /// <summary>A person's phone, fax and e-mail.</summary>
+    public class ContactMethods : System.Collections.Generic.Dictionary<ContactMethodType, string>
+    {
+        public void SetValue(ContactMethodType type, string value)
+        {
+            this[type] = value;
+        }
     }
 }

@@ -15,5 +15,14 @@ namespace Encore.DataContainers.Prescription
 
         /// <summary>The item's guid in the system that named it (resupply).</summary>
         public Guid EquipmentGuid { get; set; }
+
+        /// <summary>Devices: the serial number of one device.</summary>
+        public string SerialNumber { get; set; }
+    }
+
+    /// <summary>A therapy device as its downloads describe it: model, name, serial number and firmware.</summary>
+    public class DeviceData : EquipmentData
+    {
+        public string DeviceFirmwareVersion { get; set; }
     }
 }

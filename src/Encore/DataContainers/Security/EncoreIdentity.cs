@@ -39,6 +39,9 @@ namespace Encore.DataContainers.Security
         /// <summary>The numeric (ISO 3166) country code of the user's company.</summary>
         public int CompanyCountry { get; set; }
 
+        /// <summary>The country of the user's office (its company's).</summary>
+        public Country OfficeCountry { get; set; }
+
         /// <summary>True when the company limits users to the patients of their patient groups.</summary>
         public bool IsPatientGroupFilterEnabled { get; set; }
 

@@ -6,6 +6,7 @@ using Encore.BL.Summarization;
 using Encore.DAL.Interface;
 using Encore.DataContainers.PatientRecalculation;
 using Encore.DI;
+using Zentevik.Obtedex.TherapyDataContainers.PSTD;
 using Zentevik.Obtedex.TherapyDataContainers.PTD;
 
 namespace Encore.BL.TherapyData.PTD
@@ -99,10 +100,14 @@ namespace Encore.BL.TherapyData.PTD
                 return;
             }
             ITherapyDataAccess therapyData = (ITherapyDataAccess)DIContext.GetObject("TherapyDataAccess");
-            PatientTherapyDeviceData ptd = therapyData.GetPatientTherapyData(patientId);
-            TherapyDataConversion.IntegrateWaveformDataIntoPTDSessions(ptd);
-            therapyData.ReplaceSummaries(patientId, TherapyDataSummarizer.Summarize(ptd.Sessions, DataStore.GetStartOfDayHour(patientId),
-                demographics.TimeZoneOffset, ptd.SerialNumber));
+            List<SummarizedTherapyDay> days = new List<SummarizedTherapyDay>();
+            foreach (PatientTherapyDeviceData ptd in therapyData.GetPatientTherapyData(patientId))
+            {
+                TherapyDataConversion.IntegrateWaveformDataIntoPTDSessions(ptd);
+                days.AddRange(TherapyDataSummarizer.Summarize(ptd.Sessions, DataStore.GetStartOfDayHour(patientId), demographics.TimeZoneOffset, ptd.SerialNumber));
+            }
+            // A day used on two devices keeps the device of the most use.
+            therapyData.ReplaceSummaries(patientId, days.GroupBy(d => d.Date).Select(g => g.OrderByDescending(d => d.UsageHours).First()).OrderBy(d => d.Date).ToList());
             if (recalcType == RecalculationTypes.SummariesAndCompliance)
             {
                 SummarizedTherapyDataRetriever.UpdateBest30in90DaysCompliance(patientId, false);

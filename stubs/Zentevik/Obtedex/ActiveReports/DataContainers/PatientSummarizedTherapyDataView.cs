@@ -15,19 +15,19 @@ namespace Zentevik.Obtedex.ActiveReports.DataContainers
         public int PatientId { get; set; }
         public DateTime RangeStart { get; set; }
         public DateTime RangeEnd { get; set; }
-        public List<SummarizedTherapyDay> Days { get; set; } = new List<SummarizedTherapyDay>();
+        public List<SummarizedTherapyDay> Day { get; set; } = new List<SummarizedTherapyDay>();
         public List<DateTime> InactiveDays { get; set; } = new List<DateTime>();
 
         /// <summary>The first day with data; the range's start when there is none.</summary>
         public DateTime DataStartDate
         {
-            get { return Days.Count > 0 ? Days[0].Date : RangeStart; }
+            get { return Day.Count > 0 ? Day[0].Date : RangeStart; }
         }
 
         /// <summary>The last day with data; the range's end when there is none.</summary>
         public DateTime DataEndDate
         {
-            get { return Days.Count > 0 ? Days[Days.Count - 1].Date : RangeEnd; }
+            get { return Day.Count > 0 ? Day[Day.Count - 1].Date : RangeEnd; }
         }
     }
 }

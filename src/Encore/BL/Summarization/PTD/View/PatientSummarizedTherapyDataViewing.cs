@@ -20,7 +20,7 @@ namespace Encore.BL.Summarization.PTD.View
             view = Build(patientId, ((ITherapyDataAccess)DIContext.GetObject("TherapyDataAccess")).GetSummaries(patientId, start.Date, end.Date), inactiveDays);
             view.RangeStart = start.Date;
             view.RangeEnd = end.Date;
-            return view.Days.Count > 0;
+            return view.Day.Count > 0;
         }
 
         /// <summary>The therapy days of one interaction's nights; false when there are none.</summary>
@@ -37,7 +37,7 @@ namespace Encore.BL.Summarization.PTD.View
             view = Build(patientId, summarizedTherapyData.Days, inactiveDays);
             view.RangeStart = view.DataStartDate;
             view.RangeEnd = view.DataEndDate;
-            return view.Days.Count > 0;
+            return view.Day.Count > 0;
         }
 
         private static PatientSummarizedTherapyDataView Build(int patientId, IEnumerable<SummarizedTherapyDay> days, List<DateTime> inactiveDays)
@@ -46,7 +46,7 @@ namespace Encore.BL.Summarization.PTD.View
             return new PatientSummarizedTherapyDataView
             {
                 PatientId = patientId,
-                Days = days.Where(d => !inactive.Contains(d.Date)).OrderBy(d => d.Date).ToList(),
+                Day = days.Where(d => !inactive.Contains(d.Date)).OrderBy(d => d.Date).ToList(),
                 InactiveDays = inactive.OrderBy(d => d).ToList()
             };
         }
