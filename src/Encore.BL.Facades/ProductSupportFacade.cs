@@ -4,11 +4,11 @@ using System.Data;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
-using Encore.BL.Interface.Infrastructure.ProductSupport;
 using Encore.BL.Security;
 using Encore.DataContainers;
 using Encore.DataContainers.BusinessUnits;
 using Encore.DataContainers.Entity;
+using EntitySettingDefinition = Encore.DataContainers.Entity.EntitySettingDefinition;
 using Encore.DataContainers.People;
 using Encore.DataContainers.RDAS;
 using Encore.DataContainers.SR;
@@ -597,7 +597,7 @@ namespace Encore.BL.Facades
                 }
             }
 
-            var result = UserDataAccess.UpdateUserPerson(OldProfile.Username, NewProfile, false, null /*ps update does not include picture change*/);
+            var result = UserDataAccess.UpdateUser(OldProfile.Username, NewProfile, null /*ps update does not include password change*/);
             if (result)
             {
                 return UserUpdateStatus.Updated;

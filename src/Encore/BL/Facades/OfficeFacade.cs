@@ -5,6 +5,7 @@ using Encore.DataContainers;
 using Encore.DataContainers.BusinessUnits;
 using Encore.DI;
 using Encore.Security;
+using Microsoft.Practices.EnterpriseLibrary.Validation;
 
 namespace Encore.BL.Facades
 {
@@ -38,6 +39,22 @@ namespace Encore.BL.Facades
         {
             return _officeDataAccess.GetOfficeBriefs(SecurityFactory.GetSecurityBaseInstance().CurrentUserCompanyID, officeType,
                 Wrappers.OfficeManagement.IsActive(stateFilter)).Select(b => _officeDataAccess.GetOfficeInfo(b.OfficeId)).ToList();
+        }
+
+        /// <summary>A company's offices of every type in the state asked for.</summary>
+        public List<Office> GetOffices(int companyId, OfficeStateFilter stateFilter)
+        {
+            return _officeDataAccess.GetOfficeBriefs(companyId, null, Wrappers.OfficeManagement.IsActive(stateFilter))
+                .Select(b => _officeDataAccess.GetOfficeInfo(b.OfficeId)).ToList();
+        }
+
+        /// <summary>Stores an office's name and type when they keep the office rules.</summary>
+        public ValidationResults UpdateOffice(Office office)
+        {
+            OfficeDetail detail = _officeDataAccess.GetOfficeDetail(office.Id);
+            detail.Name = office.FacilityName;
+            detail.OfficeType = office.Type;
+            return new Wrappers.OfficeManagement().UpdateOffice(detail);
         }
 
         /// <summary>The office of a user; null when there is no such user.</summary>

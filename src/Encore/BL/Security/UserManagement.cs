@@ -131,6 +131,12 @@ namespace Encore.BL.Security
             return _userDataAccess.GetUsersSearchResultsByOffice(officeID, page, pageSize, view, out results);
         }
 
+        /// <summary>The users of all companies whose field of the search option starts with the value.</summary>
+        public IList<UserPersonProfile> SearchUsers(UserSearchOptions searchOptions, string searchValue)
+        {
+            return _userDataAccess.SearchUsers(searchOptions, searchValue);
+        }
+
         public bool UpdateUsersOffice(int newOfficeID, List<int> userIDs)
         {
             return _userDataAccess.UpdateUsersOffice(newOfficeID, userIDs);

@@ -20,6 +20,9 @@ namespace Encore.DAL.Interface
         /// <summary>An office with address and logo; null when there is none.</summary>
         Office GetOfficeInfo(int officeId);
 
+        /// <summary>The offices a user works in: its own, and for a system administrator all of its company's.</summary>
+        List<Office> GetAllOffices(string username);
+
         /// <summary>Stores a new, active office with a new guid and returns its id.</summary>
         int AddOffice(OfficeDetail officeDetail);
 

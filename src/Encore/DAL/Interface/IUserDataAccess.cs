@@ -43,13 +43,16 @@ namespace Encore.DAL.Interface
         /// <summary>Stores a new user of the company with its person and roles; sets the person's id.</summary>
         void CreateUser(UserPersonProfile profile, int companyId, byte[] passwordHash);
 
-        /// <summary>Stores the changes of a user, its person and roles; a null hash keeps the password.</summary>
-        void UpdateUser(string originalUserName, UserPersonProfile profile, byte[] passwordHash);
+        /// <summary>Stores the changes of a user, its person and roles; a null hash keeps the password. False when there is no such user.</summary>
+        bool UpdateUser(string originalUserName, UserPersonProfile profile, byte[] passwordHash);
 
         /// <summary>Moves users to another office; false when one of them was not moved.</summary>
         bool UpdateUsersOffice(int newOfficeID, List<int> userIDs);
 
         int GetCompanyIDByUsername(string username);
+
+        /// <summary>The users of all companies whose field of the search option starts with the value.</summary>
+        IList<UserPersonProfile> SearchUsers(UserSearchOptions searchOptions, string searchValue);
 
         /// <summary>True when patients are assigned to the user as their clinician.</summary>
         bool HasAssignedPatients(string username);

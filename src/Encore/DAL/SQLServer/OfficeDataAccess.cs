@@ -59,6 +59,17 @@ namespace Encore.DAL.SQLServer
             }
         }
 
+        public List<Office> GetAllOffices(string username)
+        {
+            using (SqliteConnection connection = EncoreDatabase.Open())
+            {
+                return connection.Query<int>(
+                    @"SELECT o.OfficeId FROM Office o JOIN Users u ON u.CompanyId = o.CompanyId WHERE u.UserName = @username
+                        AND (o.OfficeId = u.OfficeId OR EXISTS (SELECT 1 FROM UserRole r WHERE r.UserId = u.UserId AND r.RoleId = 1))
+                      ORDER BY o.Name", new { username }).ToList().Select(GetOfficeInfo).ToList();
+            }
+        }
+
         public int AddOffice(OfficeDetail officeDetail)
         {
             officeDetail.OfficeGuid = Guid.NewGuid();

@@ -843,3 +843,52 @@ INSERT OR IGNORE INTO RoleContext (RoleId, Context) VALUES
     (5, 'ViewLists');
 INSERT OR IGNORE INTO RoleAssignment (CreatorRoleId, RoleId) VALUES (1, 5);
 INSERT OR IGNORE INTO RoleOfficeType (RoleId, OfficeType) VALUES (5, 1), (5, 2);
+
+-- Product support: a company's ship-to and sold-to IDs and feature set (0: none; 1 Standard, 2 LPPR), the features
+-- each set brings and each company has, the installation's countries and the modems shipped to companies.
+CREATE TABLE IF NOT EXISTS CompanyAccount (
+    CompanyId INTEGER PRIMARY KEY REFERENCES Company (CompanyId),
+    ShipToCompanyID TEXT NULL,
+    SoldToCompanyID TEXT NULL,
+    FeatureSetId INTEGER NOT NULL DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS FeatureSetFeature (
+    FeatureSetId INTEGER NOT NULL,
+    Feature TEXT NOT NULL,
+    PRIMARY KEY (FeatureSetId, Feature)
+);
+INSERT OR IGNORE INTO FeatureSetFeature (FeatureSetId, Feature) VALUES
+    (1, 'CMSCompliance'), (1, 'ModemConfiguration'), (1, 'VIC90'), (2, 'LPPR'), (2, 'ModemConfiguration');
+CREATE TABLE IF NOT EXISTS CompanyFeature (
+    CompanyId INTEGER NOT NULL,
+    Feature TEXT NOT NULL,
+    PRIMARY KEY (CompanyId, Feature)
+);
+CREATE TABLE IF NOT EXISTS InstanceCountry (
+    CountryId INTEGER PRIMARY KEY,
+    Name TEXT NOT NULL
+);
+INSERT OR IGNORE INTO InstanceCountry (CountryId, Name) VALUES
+    (124, 'Canada'), (250, 'France'), (826, 'United Kingdom'), (840, 'United States');
+CREATE TABLE IF NOT EXISTS Modem (
+    SerialNumber TEXT PRIMARY KEY,
+    CompanyId INTEGER NOT NULL
+);
+-- Supply replacement as product support sets it up: company settings, outreach engine accounts, offered list items.
+CREATE TABLE IF NOT EXISTS SRCompany (
+    CompanyId INTEGER PRIMARY KEY,
+    SystemSREnabled INTEGER NOT NULL,
+    OutreachAccountId INTEGER NULL
+);
+CREATE TABLE IF NOT EXISTS SROutreachEngineAccount (
+    AccountId INTEGER PRIMARY KEY,
+    Name TEXT NOT NULL
+);
+INSERT OR IGNORE INTO SROutreachEngineAccount (AccountId, Name) VALUES (1, 'Outreach Engine');
+CREATE TABLE IF NOT EXISTS SREquipment (
+    CompanyId INTEGER NOT NULL,
+    ListItemId INTEGER NOT NULL,
+    PRIMARY KEY (CompanyId, ListItemId)
+);
+-- Product support sets up the company settings a feature set needs.
+INSERT OR IGNORE INTO RoleContext (RoleId, Context) VALUES (3, 'EntitySettings.View'), (3, 'EntitySettings.CompanySettings.Edit');

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using Dapper;
 using Encore.DAL.Interface;
+using Encore.DAL.Interface.ProductSupport;
 using Encore.DataContainers;
 using Encore.DataContainers.People;
 using Encore.DataContainers.Security;
@@ -17,7 +18,7 @@ namespace Encore.DAL.SQLServer
     /// Data access of Encore users, their roles and preferences, the physicians they may see and their patient groups.
     /// A user's id is the id of its person.
     /// </summary>
-    public class UserDataAccess : IUserDataAccess
+    public class UserDataAccess : IUserDataAccess, IProductSupportUserDataAccess
     {
         #region Fields
 
@@ -29,6 +30,8 @@ namespace Encore.DAL.SQLServer
             @" WHERE u.CompanyId = @companyId AND (@officeId IS NULL OR u.OfficeId = @officeId)
                  AND (@roleId IS NULL OR EXISTS (SELECT 1 FROM UserRole r WHERE r.UserId = u.UserId AND r.RoleId = @roleId))
                  AND (@officeType IS NULL OR o.OfficeType = @officeType) AND (@active IS NULL OR u.IsActive = @active)";
+
+        private const string AdminFilter = " AND EXISTS (SELECT 1 FROM UserRole r WHERE r.UserId = u.UserId AND r.RoleId = 1)";
 
         private static readonly string[] _sortColumns = { "UserName", "FirstName", "LastName", "OfficeName" };
 
@@ -172,11 +175,15 @@ namespace Encore.DAL.SQLServer
             }
         }
 
-        public void UpdateUser(string originalUserName, UserPersonProfile profile, byte[] passwordHash)
+        public bool UpdateUser(string originalUserName, UserPersonProfile profile, byte[] passwordHash)
         {
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 int id = connection.ExecuteScalar<int>("SELECT UserId FROM Users WHERE UserName = @originalUserName", new { originalUserName });
+                if (id == 0)
+                {
+                    return false;
+                }
                 profile.WhoAmI.Id = id;
                 connection.Execute(
                     @"UPDATE Users SET UserName = @Username, OfficeId = @officeId, IsActive = @IsActive, IsLocked = @IsLocked,
@@ -187,6 +194,7 @@ namespace Encore.DAL.SQLServer
                     new { id, profile.Username, officeId = profile.WhoAmI.PersonsOffice.Id, profile.IsActive, profile.IsLocked, passwordHash,
                           profile.WhoAmI.FirstName, profile.WhoAmI.LastName });
                 SetRoles(connection, profile);
+                return true;
             }
         }
 
@@ -213,6 +221,22 @@ namespace Encore.DAL.SQLServer
             {
                 return connection.ExecuteScalar<int>("SELECT CompanyId FROM Users WHERE UserName = @username", new { username });
             }
+        }
+
+        public IList<UserPersonProfile> SearchUsers(UserSearchOptions searchOptions, string searchValue)
+        {
+            string column = searchOptions == UserSearchOptions.FirstName ? "p.FirstName" : searchOptions == UserSearchOptions.LastName ? "p.LastName" : "u.UserName";
+            return QueryProfiles(" WHERE " + column + " LIKE @pattern", new { pattern = searchValue + "%" });
+        }
+
+        public IList<UserPersonProfile> GetCompanyAdminUsersForCompany(int companyId)
+        {
+            return QueryProfiles(" WHERE u.CompanyId = @companyId" + AdminFilter, new { companyId });
+        }
+
+        public IList<UserPersonProfile> GetOfficeAdminUsersForUserName(string username)
+        {
+            return QueryProfiles(" WHERE u.OfficeId = (SELECT OfficeId FROM Users WHERE UserName = @username)" + AdminFilter, new { username });
         }
 
         public bool HasAssignedPatients(string username)

@@ -19,5 +19,17 @@ namespace Encore.DataContainers.People
         public IList<EncoreRoleType> Roles { get; set; } = new List<EncoreRoleType>();
         public bool IsActive { get; set; } = true;
         public bool IsLocked { get; set; }
+
+        /// <summary>Profiles are equal when their user names are, case aside.</summary>
+        public override bool Equals(object obj)
+        {
+            UserPersonProfile other = obj as UserPersonProfile;
+            return other != null && string.Equals(Username, other.Username, System.StringComparison.OrdinalIgnoreCase);
+        }
+
+        public override int GetHashCode()
+        {
+            return Username == null ? 0 : Username.ToUpperInvariant().GetHashCode();
+        }
     }
 }

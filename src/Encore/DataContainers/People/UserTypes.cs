@@ -22,4 +22,12 @@ namespace Encore.DataContainers.People
         UserRequested = 0,
         UserExpired = 1
     }
+
+    /// <summary>What a product-support user search compares its text with.</summary>
+    public enum UserSearchOptions
+    {
+        UserName = 0,
+        FirstName = 1,
+        LastName = 2
+    }
 }

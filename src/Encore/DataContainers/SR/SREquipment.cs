@@ -1,0 +1,12 @@
+namespace Encore.DataContainers.SR
+{
+    /// <summary>
+    /// An item of a company's equipment list (its list item id) and whether supply replacement offers it.
+    /// </summary>
+    public class SREquipment
+    {
+        public int EquipmentId { get; set; }
+        public string Description { get; set; }
+        public bool IsEnabled { get; set; }
+    }
+}
