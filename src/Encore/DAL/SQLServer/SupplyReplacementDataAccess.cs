@@ -131,14 +131,26 @@ namespace Encore.DAL.SQLServer
 
         public SRCompany GetSupplyReplacementCompanySettings(int companyId)
         {
-            return Query<SRCompany>("SELECT c.CompanyId AS CompanyID, s.ClientID, s.Environment FROM Company c LEFT JOIN SRCompany s USING (CompanyId) WHERE c.CompanyId = @company",
+            return Query<SRCompany>("SELECT CompanyId AS CompanyID, ClientID, Environment, SystemSREnabled, OutreachAccountId FROM SRCompany WHERE CompanyId = @company",
                 new { company = companyId }).SingleOrDefault();
         }
 
         public void UpdateCompanyExtInfo(SRCompany company)
         {
-            Execute("INSERT OR REPLACE INTO SRCompany (CompanyId, ClientID, Environment) VALUES (@companyId, @ClientID, @Environment)",
+            Execute("INSERT INTO SRCompany (CompanyId, ClientID, Environment) VALUES (@companyId, @ClientID, @Environment)" +
+                " ON CONFLICT (CompanyId) DO UPDATE SET ClientID = excluded.ClientID, Environment = excluded.Environment",
                 new { companyId = CompanyId, company.ClientID, company.Environment });
+        }
+
+        public void EnableCompanyForSR(SRCompany company)
+        {
+            Execute("INSERT INTO SRCompany (CompanyId, SystemSREnabled, OutreachAccountId) VALUES (@CompanyID, @SystemSREnabled, @OutreachAccountId)" +
+                " ON CONFLICT (CompanyId) DO UPDATE SET SystemSREnabled = excluded.SystemSREnabled, OutreachAccountId = excluded.OutreachAccountId", company);
+        }
+
+        public IEnumerable<SROutreachEngineAccount> GetSROutreachEngineAccounts()
+        {
+            return Query<SROutreachEngineAccount>("SELECT AccountId, Name FROM SROutreachEngineAccount ORDER BY Name");
         }
 
         public List<SROffice> GetSupplyReplacementOffices()
@@ -183,10 +195,28 @@ namespace Encore.DAL.SQLServer
                 insuranceProviders.Select(p => new { p.InsuranceProviderGUID, p.ReplacementMonths, companyId = CompanyId }).ToList());
         }
 
+        /// <summary>The company's active items of the equipment list, each marked when supply replacement offers it.</summary>
         public List<SREquipment> GetEquipmentList(int companyId, EquipmentType equipmentType)
         {
-            return Query<SREquipment>("SELECT ListItemId AS EquipmentID, Name AS Description FROM ListItem WHERE CompanyId = @company AND ListType = @equipmentType" +
-                " AND IsActive = 1 AND IsDeleted = 0 ORDER BY Name", new { company = companyId, equipmentType });
+            return Query<SREquipment>(
+                @"SELECT l.ListItemId AS EquipmentID, l.Name AS Description, e.ListItemId IS NOT NULL AS IsEnabled
+                  FROM ListItem l LEFT JOIN SREquipment e ON e.CompanyId = l.CompanyId AND e.ListItemId = l.ListItemId
+                  WHERE l.CompanyId = @company AND l.ListType = @equipmentType AND l.IsActive = 1 AND l.IsDeleted = 0 ORDER BY l.Name",
+                new { company = companyId, equipmentType = (int)equipmentType });
+        }
+
+        public void UpdateEquipments(int companyId, List<SREquipment> equipments)
+        {
+            foreach (SREquipment equipment in equipments)
+            {
+                var item = new { company = companyId, equipment.EquipmentID, equipment.IsEnabled };
+                if (Query<bool>("SELECT EXISTS (SELECT 1 FROM ListItem WHERE ListItemId = @EquipmentID AND CompanyId = @company)", item).Single() == false)
+                {
+                    throw new ArgumentException("Item " + equipment.EquipmentID + " is not on the lists of company " + companyId + ".", "equipments");
+                }
+                Execute(@"DELETE FROM SREquipment WHERE CompanyId = @company AND ListItemId = @EquipmentID;
+                          INSERT INTO SREquipment (CompanyId, ListItemId) SELECT @company, @EquipmentID WHERE @IsEnabled;", item);
+            }
         }
 
         #endregion

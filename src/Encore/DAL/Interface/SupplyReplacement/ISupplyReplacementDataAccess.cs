@@ -23,11 +23,20 @@ namespace Encore.DAL.Interface.SupplyReplacement
         /// <summary>How many of the offices are of the company.</summary>
         int GetOfficesInCompanyCount(List<Guid> officeGUIDs);
 
-        /// <summary>A company's settings; null for no such company.</summary>
+        /// <summary>A company's settings; null until any is stored.</summary>
         SRCompany GetSupplyReplacementCompanySettings(int companyId);
 
         /// <summary>Stores the company's settings.</summary>
         void UpdateCompanyExtInfo(SRCompany company);
+
+        /// <summary>Stores a company's supply-replacement switch and outreach account.</summary>
+        void EnableCompanyForSR(SRCompany company);
+
+        IEnumerable<SROutreachEngineAccount> GetSROutreachEngineAccounts();
+
+        /// <summary>Stores which of the company's items supply replacement offers.</summary>
+        /// <exception cref="System.ArgumentException">when an item is not on the company's lists.</exception>
+        void UpdateEquipments(int companyId, List<SREquipment> equipments);
 
         /// <summary>The active offices with their setting.</summary>
         List<SROffice> GetSupplyReplacementOffices();
@@ -47,7 +56,7 @@ namespace Encore.DAL.Interface.SupplyReplacement
         /// <summary>Stores the setting of each provider of the company.</summary>
         void ModifyInsuranceProvidersExtInfo(List<SRInsuranceProvider> insuranceProviders);
 
-        /// <summary>The active items of a company's equipment list.</summary>
+        /// <summary>The company's active items of the equipment list, each marked when supply replacement offers it.</summary>
         List<SREquipment> GetEquipmentList(int companyId, EquipmentType equipmentType);
 
         /// <summary>
