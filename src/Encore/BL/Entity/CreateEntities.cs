@@ -226,16 +226,7 @@ namespace Encore.BL.Entity
             PatientFacade patientFacade = PatientFacade.Factory();
             foreach (PatientDT dt in patients)
             {
-                EncorePatient patient = new EncorePatient
-                {
-                    FirstName = dt.FirstName, MiddleName = dt.MiddleName, LastName = dt.LastName, FacilityPatientID = dt.ExternalId, BirthDate = dt.BirthDate,
-                    Gender = dt.Gender, HomePhone = dt.HomePhone, Email = dt.Email, ClinicianId = dt.ClinicianId, SleepLabId = dt.SleepLabId, IsActive = dt.IsActive,
-                    PatientAddress = new AddressDC { Street1 = dt.Street1, Street2 = dt.Street2, City = dt.City, State = dt.State, PostalCode = dt.PostalCode, Country = dt.Country }
-                };
-                patient.Office.Id = dt.OfficeId;
-                patient.SleepDoctor.AssociatedPerson.Id = dt.SleepDoctorId > 0 ? dt.SleepDoctorId : -1;
-                patient.PrimaryCarePhysician.AssociatedPerson.Id = dt.PrimaryCarePhysicianId > 0 ? dt.PrimaryCarePhysicianId : -1;
-                patient.ReferringPhysician.AssociatedPerson.Id = dt.ReferringPhysicianId > 0 ? dt.ReferringPhysicianId : -1;
+                EncorePatient patient = ToPatient(dt);
                 ValidationResults results;
                 if (!patientFacade.AddPatient(patient, null, out results))
                 {
@@ -244,15 +235,37 @@ namespace Encore.BL.Entity
                 }
                 dt.Id = patient.PatientID;
                 dt.Guid = patient.PatientGuid;
-                if (dt.ClinicalAssistantId > 0)
-                {
-                    ImportDataAccess.SetPatientLink(dt.Id, EntityType.ClinicalAssistant, dt.ClinicalAssistantId);
-                }
-                if (dt.InsuranceProviderId > 0)
-                {
-                    ImportDataAccess.SetPatientLink(dt.Id, EntityType.InsuranceCompany, dt.InsuranceProviderId);
-                }
+                SetPatientLinks(dt);
                 AuditBL.LogAudit(UserAction.AdministrationPatientAdded, companyId, dt.OfficeId, 0, dt.Id, "EDI job set " + jobSetID);
+            }
+        }
+
+        /// <summary>The Encore patient of an EDI patient.</summary>
+        internal static EncorePatient ToPatient(PatientDT dt)
+        {
+            EncorePatient patient = new EncorePatient
+            {
+                FirstName = dt.FirstName, MiddleName = dt.MiddleName, LastName = dt.LastName, FacilityPatientID = dt.ExternalId, BirthDate = dt.BirthDate,
+                Gender = dt.Gender, HomePhone = dt.HomePhone, Email = dt.Email, ClinicianId = dt.ClinicianId, SleepLabId = dt.SleepLabId, IsActive = dt.IsActive,
+                PatientAddress = new AddressDC { Street1 = dt.Street1, Street2 = dt.Street2, City = dt.City, State = dt.State, PostalCode = dt.PostalCode, Country = dt.Country }
+            };
+            patient.Office.Id = dt.OfficeId;
+            patient.SleepDoctor.AssociatedPerson.Id = dt.SleepDoctorId > 0 ? dt.SleepDoctorId : -1;
+            patient.PrimaryCarePhysician.AssociatedPerson.Id = dt.PrimaryCarePhysicianId > 0 ? dt.PrimaryCarePhysicianId : -1;
+            patient.ReferringPhysician.AssociatedPerson.Id = dt.ReferringPhysicianId > 0 ? dt.ReferringPhysicianId : -1;
+            return patient;
+        }
+
+        /// <summary>Makes the stored EDI patient's clinical assistant and insurance provider its links.</summary>
+        internal static void SetPatientLinks(PatientDT dt)
+        {
+            if (dt.ClinicalAssistantId > 0)
+            {
+                ImportDataAccess.SetPatientLink(dt.Id, EntityType.ClinicalAssistant, dt.ClinicalAssistantId);
+            }
+            if (dt.InsuranceProviderId > 0)
+            {
+                ImportDataAccess.SetPatientLink(dt.Id, EntityType.InsuranceCompany, dt.InsuranceProviderId);
             }
         }
 

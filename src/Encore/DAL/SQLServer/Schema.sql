@@ -827,7 +827,8 @@ CREATE TABLE IF NOT EXISTS EDIPatientJob (
     Data BLOB NOT NULL,
     Compression INTEGER NOT NULL,
     Status INTEGER NOT NULL DEFAULT 0,
-    Created TEXT NOT NULL
+    Created TEXT NOT NULL,
+    StatusTime TEXT NULL
 );
 -- Clinical assistants: users who help the clinicians with their patients.
 INSERT OR IGNORE INTO Role (RoleId, Name) VALUES (5, 'ClinicalAssistant');
@@ -843,3 +844,45 @@ INSERT OR IGNORE INTO RoleContext (RoleId, Context) VALUES
     (5, 'ViewLists');
 INSERT OR IGNORE INTO RoleAssignment (CreatorRoleId, RoleId) VALUES (1, 5);
 INSERT OR IGNORE INTO RoleOfficeType (RoleId, OfficeType) VALUES (5, 1), (5, 2);
+-- Legacy data import: job sets of an import machine; EDIPatientJob rows are their jobs. Status: EDIJobSetStatus, EDIJobStatus.
+CREATE TABLE IF NOT EXISTS EDIJobSet (
+    JobSetId INTEGER PRIMARY KEY,
+    CompanyId INTEGER NOT NULL,
+    MachineId TEXT NOT NULL,
+    IsMapping INTEGER NOT NULL,
+    DataSourceType INTEGER NOT NULL,
+    Status INTEGER NOT NULL DEFAULT 0,
+    EntityJobCount INTEGER NOT NULL DEFAULT 0,
+    UserName TEXT NULL
+);
+-- Old ids against new ones; JobId: the job that mapped a patient.
+CREATE TABLE IF NOT EXISTS EDIEntityMapping (
+    CompanyId INTEGER NOT NULL,
+    EntityType INTEGER NOT NULL,
+    LegacyId INTEGER NOT NULL,
+    EncoreId INTEGER NOT NULL,
+    JobSetId INTEGER NULL,
+    JobId INTEGER NULL,
+    UserName TEXT NULL,
+    PRIMARY KEY (CompanyId, EntityType, LegacyId)
+);
+-- Compressed therapy files of jobs queued for import.
+CREATE TABLE IF NOT EXISTS EDIComplianceImportJob (
+    ComplianceJobId INTEGER PRIMARY KEY,
+    JobId INTEGER NOT NULL,
+    DataSourceType INTEGER NOT NULL,
+    Data BLOB NOT NULL,
+    Compression INTEGER NOT NULL,
+    Created TEXT NOT NULL
+);
+-- Upload slots of importing clients (UTC).
+CREATE TABLE IF NOT EXISTS UploadReservation (
+    ReservationId INTEGER PRIMARY KEY,
+    CompanyId INTEGER NOT NULL,
+    ClientId TEXT NOT NULL,
+    MachineId TEXT NULL,
+    SlotStart TEXT NOT NULL,
+    SlotEnd TEXT NOT NULL,
+    UsedBytes INTEGER NOT NULL DEFAULT 0
+);
+INSERT OR IGNORE INTO SystemSetting (Name, Value) VALUES ('UploadSlotSeconds', '300'), ('UploadSlotCapacityBytes', '52428800');

@@ -1,8 +1,5 @@
 using Encore.BulkImport;
 using Compression;
-using Encore.DataContainers;
-using Encore.DataContainers.Security;
-using Encore.DI;
 using Encore.EDI.DataContainers;
 using Encore.EDI.DataContainers.Import;
 using System;
@@ -10,7 +7,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
 using System.Xml;
-using Encore.BL.Security;
 using Encore.Exception;
 using RI.Encore.Web.Containers.ScheduleMgmt;
 using UploadScheduleManager = Encore.BL.ScheduleMgmt.UploadScheduleManager;
