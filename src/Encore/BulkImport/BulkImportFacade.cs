@@ -28,12 +28,12 @@ namespace Encore.BulkImport
                 patientsSerialized, compression);
         }
 
-        private static IEDIImportDataAccess DataAccess
+        internal static IEDIImportDataAccess DataAccess
         {
             get { return (IEDIImportDataAccess)DIContext.GetObject("EDIImportDataAccess"); }
         }
 
-        private static int CompanyId
+        internal static int CompanyId
         {
             get { return SecurityFactory.GetSecurityBaseInstance().CurrentUserCompanyID; }
         }
@@ -95,7 +95,7 @@ namespace Encore.BulkImport
         /// <summary>Sets a job's status.</summary>
         public void SetEDIJobStatus(int ediJobId, EDIJobStatus ediJobStatus, string machineId)
         {
-            DataAccess.SetEDIJobStatus(ediJobId, ediJobStatus, 0, machineId);
+            DataAccess.SetEDIJobStatus(GetEDIJob(ediJobId, 0, machineId).JobId, ediJobStatus);
         }
 
         /// <summary>A job's status.</summary>
@@ -118,7 +118,7 @@ namespace Encore.BulkImport
             EDIJob job = DataAccess.GetEDIJob(jobId, companyId, machineId);
             if (job == null)
             {
-                throw new Encore.Exception.ArgumentException("No EDI job " + jobId + " of the company or machine.", "jobId");
+                throw new Encore.Exception.ArgumentException("No such EDI job " + jobId + ".", "jobId");
             }
             return job;
         }

@@ -5,45 +5,39 @@ using System.Xml.Serialization;
 using Encore.Auditor;
 using Encore.BL.Entity;
 using Encore.BL.Wrappers;
-using Encore.DAL.Interface.EDIBulkImport;
 using Encore.DataContainers;
-using Encore.DI;
 using Encore.EDI.DataContainers;
 using Encore.EDI.DataContainers.Import;
 using Encore.EDI.DataContainers.Types.People;
-using Encore.Logger;
 using Microsoft.Practices.EnterpriseLibrary.Validation;
 using EncorePatient = Encore.DataContainers.People.Patient;
 
 namespace Encore.BulkImport
 {
-    /// <summary>
-    /// Imports patients of an older Encore installation: a document (root Patients) of EDI patients (PatientDT elements)
-    /// whose Id is the old installation's.
-    /// </summary>
+    /// <summary>Imports patients of an older Encore installation (the document: README).</summary>
     public class EncoreLegacyDataImport
     {
-        private readonly IEDIImportDataAccess _dataAccess = (IEDIImportDataAccess)DIContext.GetObject("EDIImportDataAccess");
+        private static readonly XmlSerializer Patients = new XmlSerializer(typeof(List<PatientDT>), new XmlRootAttribute("Patients"));
 
-        /// <summary>
-        /// Updates the mapped patients and adds and maps the others through the patient rules, then marks the company's job
-        /// PatientImported, or Failed when a patient was refused.
-        /// </summary>
+        /// <summary>Updates mapped patients, adds and maps others; the job becomes PatientImported, or Failed when one is refused or has no Id.</summary>
         public void DoPatientImportWork(XmlDocument xmlDocument, int companyId, string userName, int ediEntityJobID)
         {
             EDIJob job = BulkImportFacade.GetEDIJob(ediEntityJobID, companyId, null);
-            List<PatientDT> patients = (List<PatientDT>)new XmlSerializer(typeof(List<PatientDT>), new XmlRootAttribute("Patients"))
-                .Deserialize(new XmlNodeReader(xmlDocument));
+            List<PatientDT> patients = (List<PatientDT>)Patients.Deserialize(new XmlNodeReader(xmlDocument));
             List<EntityMapping> mappings = new List<EntityMapping>();
             foreach (PatientDT dt in patients)
             {
                 int legacyId = dt.Id;
-                dt.Id = _dataAccess.GetEntityMappings(companyId, EntityType.Patient, 0, legacyId).Select(m => m.EncoreId).FirstOrDefault();
+                if (legacyId == 0)
+                {
+                    continue;
+                }
+                dt.Id = BulkImportFacade.DataAccess.GetEntityMappings(companyId, EntityType.Patient, 0, legacyId).Select(m => m.EncoreId).FirstOrDefault();
                 if (dt.Id == 0)
                 {
                     CreateEntities.CreatePatients(new List<PatientDT> { dt }, companyId, userName, job.JobSetId);
                 }
-                else if (!Update(dt, companyId, userName, job.JobId))
+                else if (!Update(dt, companyId, job.JobId))
                 {
                     dt.Id = 0;
                 }
@@ -52,18 +46,17 @@ namespace Encore.BulkImport
                     mappings.Add(new EntityMapping { EntityType = EntityType.Patient, LegacyId = legacyId, EncoreId = dt.Id, JobSetId = job.JobSetId });
                 }
             }
-            _dataAccess.AddEntityMappings(userName, companyId, mappings, job.JobId);
-            _dataAccess.SetEDIJobStatus(job.JobId, mappings.Count == patients.Count ? EDIJobStatus.PatientImported : EDIJobStatus.Failed, companyId, null);
+            BulkImportFacade.DataAccess.AddEntityMappings(userName, companyId, mappings, job.JobId);
+            BulkImportFacade.DataAccess.SetEDIJobStatus(job.JobId, mappings.Count == patients.Count ? EDIJobStatus.PatientImported : EDIJobStatus.Failed);
         }
 
-        private static bool Update(PatientDT dt, int companyId, string userName, int jobId)
+        private static bool Update(PatientDT dt, int companyId, int jobId)
         {
             EncorePatient patient = CreateEntities.ToPatient(dt);
             patient.PatientID = dt.Id;
             ValidationResults results;
             if (!new PatientManager().UpdatePatient(patient, null, dt.SleepDoctorId, dt.PrimaryCarePhysicianId, dt.ClinicianId, out results))
             {
-                Log.LogWarn("EDI job " + jobId + " of " + userName + ": patient '" + dt.ExternalId + "' refused.", null, typeof(EncoreLegacyDataImport));
                 return false;
             }
             CreateEntities.SetPatientLinks(dt);

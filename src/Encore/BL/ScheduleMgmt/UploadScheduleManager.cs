@@ -11,7 +11,6 @@ namespace Encore.BL.ScheduleMgmt
     public class UploadScheduleManager
     {
         private readonly IEDIImportDataAccess _dataAccess = (IEDIImportDataAccess)DIContext.GetObject("EDIImportDataAccess");
-        private readonly IAppConfigDataAccess _settings = (IAppConfigDataAccess)DIContext.GetObject("AppConfigDataAccess");
         private readonly int _companyId = SecurityFactory.GetSecurityBaseInstance().CurrentUserCompanyID;
 
         /// <summary>Creates an UploadScheduleManager.</summary>
@@ -22,7 +21,7 @@ namespace Encore.BL.ScheduleMgmt
 
         private int Setting(string name)
         {
-            return int.Parse(_settings.GetSystemSetting(name));
+            return int.Parse(((IAppConfigDataAccess)DIContext.GetObject("AppConfigDataAccess")).GetSystemSetting(name));
         }
 
         private UploadResponse Reservation(AuthToken authToken, string machineID, int slotSeconds)

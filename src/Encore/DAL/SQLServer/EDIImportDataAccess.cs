@@ -91,7 +91,6 @@ namespace Encore.DAL.SQLServer
             }
         }
 
-        private const string JobOf = "FROM EDIPatientJob j LEFT JOIN EDIJobSet s ON s.JobSetId = j.JobSetId WHERE j.JobId = @jobId AND (j.CompanyId = @companyId OR s.MachineId = @machineId)";
         private const string Now = "strftime('%Y-%m-%d %H:%M:%f', 'now')";
         private const string ClientSlot = " WHERE CompanyId = @companyId AND ClientId = @clientId AND SlotEnd > " + Now;
 
@@ -100,9 +99,9 @@ namespace Encore.DAL.SQLServer
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 jobSet.JobSetId = connection.ExecuteScalar<int>(
-                    @"INSERT INTO EDIJobSet (CompanyId, MachineId, IsMapping, DataSourceType, Status, UserName)
-                      VALUES (@companyId, @MachineId, @IsMapping, @DataSourceType, @Status, @userName) RETURNING JobSetId",
-                    new { companyId, userName, jobSet.MachineId, jobSet.IsMapping, jobSet.DataSourceType, jobSet.Status });
+                    @"INSERT INTO EDIJobSet (CompanyId, MachineId, IsMapping, DataSourceType, UserName)
+                      VALUES (@companyId, @MachineId, @IsMapping, @DataSourceType, @userName) RETURNING JobSetId",
+                    new { companyId, userName, jobSet.MachineId, jobSet.IsMapping, jobSet.DataSourceType });
             }
         }
 
@@ -157,7 +156,7 @@ namespace Encore.DAL.SQLServer
                 return connection.Query<EDIPatientJob>(
                     @"UPDATE EDIPatientJob SET Status = 1, StatusTime = datetime('now')
                       WHERE Status = 0 AND JobSetId IN (SELECT JobSetId FROM EDIJobSet WHERE MachineId = @machineId AND Status < 2)
-                      RETURNING JobId, JobSetId, Data, Compression", new { machineId }).ToList();
+                      RETURNING JobId, Data, Compression", new { machineId }).ToList();
             }
         }
 
@@ -166,7 +165,7 @@ namespace Encore.DAL.SQLServer
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 return connection.Query<EDIJob>(
-                    @"SELECT j.JobId, j.JobSetId, j.Status FROM EDIPatientJob j JOIN EDIJobSet s ON s.JobSetId = j.JobSetId
+                    @"SELECT j.JobId, j.JobSetId, j.Status FROM EDIPatientJob j JOIN EDIJobSet s USING (JobSetId)
                       WHERE j.JobSetId = @jobSetId AND s.MachineId = @machineId AND j.Status = 2", new { jobSetId, machineId }).ToList();
             }
         }
@@ -175,16 +174,17 @@ namespace Encore.DAL.SQLServer
         {
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
-                return connection.QueryFirstOrDefault<EDIJob>("SELECT j.JobId, j.JobSetId, j.Status, s.DataSourceType " + JobOf, new { jobId, companyId, machineId });
+                return connection.QueryFirstOrDefault<EDIJob>(
+                    @"SELECT j.JobId, j.JobSetId, j.Status, s.DataSourceType FROM EDIPatientJob j LEFT JOIN EDIJobSet s USING (JobSetId)
+                      WHERE j.JobId = @jobId AND (j.CompanyId = @companyId OR s.MachineId = @machineId)", new { jobId, companyId, machineId });
             }
         }
 
-        public void SetEDIJobStatus(int jobId, EDIJobStatus status, int companyId, string machineId)
+        public void SetEDIJobStatus(int jobId, EDIJobStatus status)
         {
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
-                connection.Execute("UPDATE EDIPatientJob SET Status = @status, StatusTime = datetime('now') WHERE JobId IN (SELECT j.JobId " + JobOf + ")",
-                    new { jobId, status, companyId, machineId });
+                connection.Execute("UPDATE EDIPatientJob SET Status = @status, StatusTime = datetime('now') WHERE JobId = @jobId", new { jobId, status });
             }
         }
 
@@ -236,7 +236,7 @@ namespace Encore.DAL.SQLServer
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 connection.Execute(
-                    @"INSERT INTO EDIComplianceImportJob (JobId, DataSourceType, Data, Compression, Created) VALUES (@jobId, @dataSourceType, @data, @compression, datetime('now'));
+                    @"INSERT INTO EDIComplianceImportJob (JobId, DataSourceType, Data, Compression) VALUES (@jobId, @dataSourceType, @data, @compression);
                       UPDATE EDIPatientJob SET Status = 3, StatusTime = datetime('now') WHERE JobId = @jobId",
                     new { jobId, dataSourceType, data, compression });
             }

@@ -844,7 +844,7 @@ INSERT OR IGNORE INTO RoleContext (RoleId, Context) VALUES
     (5, 'ViewLists');
 INSERT OR IGNORE INTO RoleAssignment (CreatorRoleId, RoleId) VALUES (1, 5);
 INSERT OR IGNORE INTO RoleOfficeType (RoleId, OfficeType) VALUES (5, 1), (5, 2);
--- Legacy data import: job sets of an import machine; EDIPatientJob rows are their jobs. Status: EDIJobSetStatus, EDIJobStatus.
+-- Legacy data import: job sets; their jobs are EDIPatientJob rows.
 CREATE TABLE IF NOT EXISTS EDIJobSet (
     JobSetId INTEGER PRIMARY KEY,
     CompanyId INTEGER NOT NULL,
@@ -868,16 +868,13 @@ CREATE TABLE IF NOT EXISTS EDIEntityMapping (
 );
 -- Compressed therapy files of jobs queued for import.
 CREATE TABLE IF NOT EXISTS EDIComplianceImportJob (
-    ComplianceJobId INTEGER PRIMARY KEY,
     JobId INTEGER NOT NULL,
     DataSourceType INTEGER NOT NULL,
     Data BLOB NOT NULL,
-    Compression INTEGER NOT NULL,
-    Created TEXT NOT NULL
+    Compression INTEGER NOT NULL
 );
 -- Upload slots of importing clients (UTC).
 CREATE TABLE IF NOT EXISTS UploadReservation (
-    ReservationId INTEGER PRIMARY KEY,
     CompanyId INTEGER NOT NULL,
     ClientId TEXT NOT NULL,
     MachineId TEXT NULL,

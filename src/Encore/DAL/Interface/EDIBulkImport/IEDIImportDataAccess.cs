@@ -53,7 +53,7 @@ namespace Encore.DAL.Interface.EDIBulkImport
 
         EDIJob GetEDIJob(int jobId, int companyId, string machineId);
 
-        void SetEDIJobStatus(int jobId, EDIJobStatus status, int companyId, string machineId);
+        void SetEDIJobStatus(int jobId, EDIJobStatus status);
 
         int RecoverStalledEDIJobs(TimeSpan stallTime, EDIJobStatus status, EDIJobStatus recoverToStatus);
 

@@ -1,6 +1,6 @@
 namespace Encore.EDI.DataContainers.Import
 {
-    /// <summary>An entity job of an EDI job set: the import of the patients of one document.</summary>
+    /// <summary>A job of an EDI job set.</summary>
     public class EDIJob
     {
         public int JobId { get; set; }

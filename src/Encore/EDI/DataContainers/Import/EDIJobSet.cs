@@ -8,7 +8,6 @@ namespace Encore.EDI.DataContainers.Import
         public bool IsMapping { get; set; }
         public EDIDataSourceType DataSourceType { get; set; }
         public EDIJobSetStatus Status { get; set; }
-
         public int EntityJobCount { get; set; }
     }
 }

@@ -2,11 +2,10 @@ using Compression;
 
 namespace Encore.EDI.DataContainers.Import
 {
-    /// <summary>A job taken for patient import, with its compressed patient document.</summary>
+    /// <summary>A taken job with its compressed patient document.</summary>
     public class EDIPatientJob
     {
         public int JobId { get; set; }
-        public int JobSetId { get; set; }
         public byte[] Data { get; set; }
         public CompressionTypes Compression { get; set; }
     }

@@ -1,6 +1,6 @@
 namespace Encore.EDI.DataContainers.Import
 {
-    /// <summary>An entity's id in the older installation against its Encore id.</summary>
+    /// <summary>An old entity id against its Encore id.</summary>
     public class EntityMapping
     {
         public EntityType EntityType { get; set; }

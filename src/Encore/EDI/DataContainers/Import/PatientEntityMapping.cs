@@ -1,6 +1,6 @@
 namespace Encore.EDI.DataContainers.Import
 {
-    /// <summary>A patient mapped by a job of an EDI job set, with the job's status.</summary>
+    /// <summary>A patient mapping with its job.</summary>
     public class PatientEntityMapping
     {
         public int LegacyId { get; set; }

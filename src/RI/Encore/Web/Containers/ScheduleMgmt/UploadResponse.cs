@@ -8,7 +8,6 @@ namespace RI.Encore.Web.Containers.ScheduleMgmt
         public DateTime SlotStart { get; set; }
         public DateTime SlotEnd { get; set; }
         public long AllowanceBytes { get; set; }
-
         public string Reason { get; set; }
     }
 }
