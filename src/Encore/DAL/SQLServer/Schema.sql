@@ -827,7 +827,8 @@ CREATE TABLE IF NOT EXISTS EDIPatientJob (
     Data BLOB NOT NULL,
     Compression INTEGER NOT NULL,
     Status INTEGER NOT NULL DEFAULT 0,
-    Created TEXT NOT NULL
+    Created TEXT NOT NULL,
+    StatusTime TEXT NULL
 );
 -- Clinical assistants: users who help the clinicians with their patients.
 INSERT OR IGNORE INTO Role (RoleId, Name) VALUES (5, 'ClinicalAssistant');
@@ -908,7 +909,18 @@ CREATE TABLE IF NOT EXISTS ExcludedDay (
     Day TEXT NOT NULL,
     PRIMARY KEY (PatientId, Day)
 );
--- Old ids of a company's entities against the new; JobId: the entity job that mapped a patient.
+-- Legacy data import: job sets; their jobs are EDIPatientJob rows.
+CREATE TABLE IF NOT EXISTS EDIJobSet (
+    JobSetId INTEGER PRIMARY KEY,
+    CompanyId INTEGER NOT NULL,
+    MachineId TEXT NOT NULL,
+    IsMapping INTEGER NOT NULL,
+    DataSourceType INTEGER NOT NULL,
+    Status INTEGER NOT NULL DEFAULT 0,
+    EntityJobCount INTEGER NOT NULL DEFAULT 0,
+    UserName TEXT NULL
+);
+-- Old ids against new ones; JobId: the job that mapped a patient.
 CREATE TABLE IF NOT EXISTS EDIEntityMapping (
     CompanyId INTEGER NOT NULL,
     EntityType INTEGER NOT NULL,
@@ -963,3 +975,20 @@ CREATE TABLE IF NOT EXISTS SREquipment (
 );
 -- Product support sets up the company settings a feature set needs.
 INSERT OR IGNORE INTO RoleContext (RoleId, Context) VALUES (3, 'EntitySettings.View'), (3, 'EntitySettings.CompanySettings.Edit');
+-- Compressed therapy files of jobs queued for import.
+CREATE TABLE IF NOT EXISTS EDIComplianceImportJob (
+    JobId INTEGER NOT NULL,
+    DataSourceType INTEGER NOT NULL,
+    Data BLOB NOT NULL,
+    Compression INTEGER NOT NULL
+);
+-- Upload slots of importing clients (UTC).
+CREATE TABLE IF NOT EXISTS UploadReservation (
+    CompanyId INTEGER NOT NULL,
+    ClientId TEXT NOT NULL,
+    MachineId TEXT NULL,
+    SlotStart TEXT NOT NULL,
+    SlotEnd TEXT NOT NULL,
+    UsedBytes INTEGER NOT NULL DEFAULT 0
+);
+INSERT OR IGNORE INTO SystemSetting (Name, Value) VALUES ('UploadSlotSeconds', '300'), ('UploadSlotCapacityBytes', '52428800');
