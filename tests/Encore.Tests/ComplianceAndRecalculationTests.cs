@@ -19,15 +19,16 @@ namespace Encore.Tests
     {
         private static readonly DateTime Night = new DateTime(2026, 9, 1);
 
-        /// <summary>Stores a download of the nights for the patient and processes the recalculation queue.</summary>
-        private static void Store(int patientId, DateTime firstNight, int nights, int usageMinutes)
+        /// <summary>Stores a download of the nights for the patient and processes the recalculation queue; its interaction.</summary>
+        internal static int Store(int patientId, DateTime firstNight, int nights, int usageMinutes, string serial = "SN-C")
         {
             int interactionId;
-            Assert.Equal(DeviceDataUploadStatus.Success, TherapyDataParsingFacade.InsertSmartCardData(DatabaseFixture.TherapyDownload("SN-C", firstNight, nights, usageMinutes), patientId, out interactionId));
+            Assert.Equal(DeviceDataUploadStatus.Success, TherapyDataParsingFacade.InsertSmartCardData(DatabaseFixture.TherapyDownload(serial, firstNight, nights, usageMinutes), patientId, out interactionId));
             foreach (RecalculationItem item in PatientRecalculationFacade.GetPatientRecalculationQueueItems(100, 0))
             {
                 Assert.Equal(RecalculationErrorStatus.Success, PatientRecalculationFacade.ProcessQueueItem(item));
             }
+            return interactionId;
         }
 
         [Fact]

@@ -5,10 +5,8 @@ using System.Linq;
 using System.Text;
 using Encore.BL.Facades;
 using Encore.DataContainers;
-using Encore.DataContainers.PatientRecalculation;
 using Encore.DataContainers.People;
 using Encore.EDI.DataContainers;
-using Encore.MediaController.Common;
 using Xunit;
 using Zentevik.Obtedex.ActiveReports.DataContainers;
 
@@ -20,25 +18,14 @@ namespace Encore.Tests
         private static readonly DateTime Night = new DateTime(2026, 10, 1);
 
         /// <summary>A new patient with a download of nights of 5, 5 and 1 hours (the last day's flow waveform in the first night).</summary>
-        private static int PatientWithData(string serial = "SN-R")
+        private static int PatientWithData()
         {
             DatabaseFixture.SignInAsAdminOfNewCompany();
             ListManagementFacade.SaveList(new List<EncoreListItem> { new EncoreListItem { Name = "Nasal mask", IsActive = true } }, ListTypes.MaskList);
             int patientId = DatabaseFixture.AddPatient().PatientID;
-            Store(patientId, serial, Night, 2, 300);
-            Store(patientId, serial, Night.AddDays(2), 1, 60);
+            ComplianceAndRecalculationTests.Store(patientId, Night, 2, 300, "SN-R");
+            ComplianceAndRecalculationTests.Store(patientId, Night.AddDays(2), 1, 60, "SN-R");
             return patientId;
-        }
-
-        private static int Store(int patientId, string serial, DateTime firstNight, int nights, int usageMinutes)
-        {
-            int interactionId;
-            Assert.Equal(DeviceDataUploadStatus.Success, TherapyDataParsingFacade.InsertSmartCardData(DatabaseFixture.TherapyDownload(serial, firstNight, nights, usageMinutes), patientId, out interactionId));
-            foreach (RecalculationItem item in PatientRecalculationFacade.GetPatientRecalculationQueueItems(100, 0))
-            {
-                PatientRecalculationFacade.ProcessQueueItem(item);
-            }
-            return interactionId;
         }
 
         private static double Statistic(TherapyDataReportFacade report, StatisticType type)
@@ -58,7 +45,7 @@ namespace Encore.Tests
             Assert.Equal(4, report.ReportSettings.MinimumComplianceHours);
             Assert.Equal(Night.AddDays(3), report.ReportLogic.SelectionEndDate);
 
-            int interactionId = Store(patientId, "SN-I", Night.AddDays(5), 2, 480);
+            int interactionId = ComplianceAndRecalculationTests.Store(patientId, Night.AddDays(5), 2, 480, "SN-I");
             report = TherapyDataReportFacade.Factory("1.0", interactionId, false, 7);
             Assert.Equal("SN-I", report.ReportSettings.DeviceData.DeviceSerialNumber);
             Assert.Equal(new[] { Night.AddDays(5), Night.AddDays(6) }, report.ReportLogic.ReportDays);
@@ -115,7 +102,7 @@ namespace Encore.Tests
             csv = report.GetDataForCSVReport(columns, true, report.ReportLogic, patientId, out fileName, out multiple);
             Assert.EndsWith("2026-10-03,0,SN-R\r\n", Encoding.UTF8.GetString(csv.ToArray()));
 
-            Store(patientId, "SN-2", Night.AddDays(3), 1, 300);
+            ComplianceAndRecalculationTests.Store(patientId, Night.AddDays(3), 1, 300, "SN-2");
             report = TherapyDataReportFacade.Factory(patientId, Night, Night.AddDays(3));
             Assert.Null(report.GetDataForCSVReport(columns, false, report.ReportLogic, patientId, out fileName, out multiple));
             Assert.True(multiple);
