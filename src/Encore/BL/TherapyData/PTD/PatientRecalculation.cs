@@ -101,10 +101,11 @@ namespace Encore.BL.TherapyData.PTD
             }
             ITherapyDataAccess therapyData = (ITherapyDataAccess)DIContext.GetObject("TherapyDataAccess");
             List<SummarizedTherapyDay> days = new List<SummarizedTherapyDay>();
+            int startOfDayHour = DataStore.GetStartOfDayHour(patientId);
             foreach (PatientTherapyDeviceData ptd in therapyData.GetPatientTherapyData(patientId))
             {
                 TherapyDataConversion.IntegrateWaveformDataIntoPTDSessions(ptd);
-                days.AddRange(TherapyDataSummarizer.Summarize(ptd.Sessions, DataStore.GetStartOfDayHour(patientId), demographics.TimeZoneOffset, ptd.SerialNumber));
+                days.AddRange(TherapyDataSummarizer.Summarize(ptd.Sessions, startOfDayHour, demographics.TimeZoneOffset, ptd.SerialNumber));
             }
             // A day used on two devices keeps the device of the most use.
             therapyData.ReplaceSummaries(patientId, days.GroupBy(d => d.Date).Select(g => g.OrderByDescending(d => d.UsageHours).First()).OrderBy(d => d.Date).ToList());

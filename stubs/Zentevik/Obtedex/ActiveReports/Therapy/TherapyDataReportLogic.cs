@@ -23,6 +23,17 @@ namespace Zentevik.Obtedex.ActiveReports.Therapy
             Settings = settings;
             SelectionStartDate = (settings.SelectionStart != default(DateTime) ? settings.SelectionStart : settings.View.RangeStart).Date;
             SelectionEndDate = (settings.SelectionEnd != default(DateTime) ? settings.SelectionEnd : settings.View.RangeEnd).Date;
+            HashSet<DateTime> inactive = new HashSet<DateTime>(settings.InactiveDays.Select(d => d.Date));
+            ReportDays = new List<DateTime>();
+            for (DateTime day = SelectionStartDate; day <= SelectionEndDate; day = day.AddDays(1))
+            {
+                if (!inactive.Contains(day))
+                {
+                    ReportDays.Add(day);
+                }
+            }
+            HashSet<DateTime> reportDays = new HashSet<DateTime>(ReportDays);
+            Days = settings.View.Day.Where(d => reportDays.Contains(d.Date)).ToList();
             FindBest30inRange();
         }
 
@@ -38,32 +49,10 @@ namespace Zentevik.Obtedex.ActiveReports.Therapy
         public int Best30inRangeNumberOfDays { get; set; }
 
         /// <summary>The selected days that count: every day of the selection but the inactive ones.</summary>
-        public List<DateTime> ReportDays
-        {
-            get
-            {
-                HashSet<DateTime> inactive = new HashSet<DateTime>(Settings.InactiveDays.Select(d => d.Date));
-                List<DateTime> days = new List<DateTime>();
-                for (DateTime day = SelectionStartDate; day <= SelectionEndDate; day = day.AddDays(1))
-                {
-                    if (!inactive.Contains(day))
-                    {
-                        days.Add(day);
-                    }
-                }
-                return days;
-            }
-        }
+        public List<DateTime> ReportDays { get; private set; }
 
         /// <summary>The report days with data.</summary>
-        public List<SummarizedTherapyDay> Days
-        {
-            get
-            {
-                HashSet<DateTime> reportDays = new HashSet<DateTime>(ReportDays);
-                return Settings.View.Day.Where(d => reportDays.Contains(d.Date)).ToList();
-            }
-        }
+        public List<SummarizedTherapyDay> Days { get; private set; }
 
         public bool HasData
         {
