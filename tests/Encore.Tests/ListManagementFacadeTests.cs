@@ -59,6 +59,7 @@ namespace Encore.Tests
             Assert.Contains(ListManagementFacade.GetActiveListItems(ListTypes.ContactTypeList), i => i.Name == "Phone");
             Assert.Contains(ListManagementFacade.GetActiveListItems(ListTypes.CommunicationReason), i => i.Name == "Resupply");
             EncoreListItem device = ListManagementFacade.GetListItems(ListTypes.DeviceList).Single(i => i.Name == "REMstar Auto");
+            Assert.Equal("REMstarAuto", device.Model);
 
             device.ExternalID = "DEV-AUTO";
             ListManagementFacade.SaveList(new List<EncoreListItem> { device }, ListTypes.DeviceList);

@@ -108,8 +108,9 @@ namespace Encore.Tests
 
             EntitySettings invalid = new EntitySettings();
             invalid.AddOrUpdateEntitySetting("many", 0, EntitySettingDefinitions.BaseDaysCompliance, EntityHierarchyLevel.Office);
+            invalid.AddOrUpdateEntitySetting("99999999999", 0, EntitySettingDefinitions.MinHoursPerDay, EntityHierarchyLevel.Office);
             OfficeDetail rejected = NewOffice();
-            Assert.Equal(new[] { "BaseDaysCompliance" },
+            Assert.Equal(new[] { "BaseDaysCompliance", "MinHoursPerDay" },
                 OfficeManagementFacade.AddDMEOffice(rejected, invalid, logo, out officeId).Select(r => r.Key));
             Assert.Equal(0, OfficeManagementFacade.GetOfficeIdByName(rejected.Name));
         }

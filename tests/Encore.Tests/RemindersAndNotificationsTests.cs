@@ -173,6 +173,11 @@ namespace Encore.Tests
             Assert.Equal(new[] { 1, 1, 1 }, MyDayManagementFacade.GetDetailTotals(all, Status.Closed, patientId).Select(t => t.Count));
             MyDayManagementFacade.DeleteByPatient(all, Status.All, patientId);
             Assert.Equal(new[] { 0, 0, 0 }, MyDayManagementFacade.GetDetailTotals(all, Status.All, patientId).Select(t => t.Count));
+
+            // a clinical assistant may only view notifications
+            SecurityFacade.Authenticate(DatabaseFixture.AddUser("Assist#2026", 5, companyId, SecurityFacade.CurrentIdentity.OfficeId), "Assist#2026");
+            MyDayManagementFacade.DeleteByPatient(all, Status.All, secondId);
+            Assert.Single(MyDayManagementFacade.GetNotificationsDetail(MyDayNavItemType.Therapy, Status.Open, secondId));
         }
 
         [Fact]

@@ -173,6 +173,8 @@ namespace Encore.Tests
                 new { companyId, guid = Guid.NewGuid().ToString() });
             Assert.True(UserManagementFacade.UpdateUsersOffice(newOffice, new List<int> { id, inactive.WhoAmI.Id }));
             Assert.Equal(newOffice, UserManagementFacade.GetProfile(id).WhoAmI.PersonsOffice.Id);
+            Assert.False(UserManagementFacade.UpdateUsersOffice(officeId, new List<int> { id, 99999 }));
+            Assert.Equal(newOffice, UserManagementFacade.GetProfile(id).WhoAmI.PersonsOffice.Id);
         }
 
         [Fact]
@@ -184,11 +186,13 @@ namespace Encore.Tests
             Assert.True(UserManagementFacade.SetUserPreferences(new List<KeyValuePair<int, object>> { new KeyValuePair<int, object>(1, 25), new KeyValuePair<int, object>(2, "LastName") }));
             Assert.True(UserManagementFacade.SetUserPreference(3, true));
             UserManagementFacade.SetUserPreference(1, 50, clinician.WhoAmI.Id);
+            Assert.True(UserManagementFacade.SetUserPreference(8, PatientSearchType.MyPatients));
 
             IDictionary<int, object> preferences = UserManagementFacade.GetUserPreferences();
             Assert.Equal(25, preferences[1]);
             Assert.Equal("LastName", preferences[2]);
             Assert.Equal(true, UserManagementFacade.GetUserPreferenceValue(3));
+            Assert.Equal(PatientSearchType.MyPatients, UserManagementFacade.GetUserPreferenceValue(8));
             Assert.Null(UserManagementFacade.GetUserPreferenceValue(4));
             Assert.Equal("default", UserManagementFacade.GetUserPreferenceValue(4, "default"));
             Assert.Equal(50, UserManagementFacade.GetUserPreferences(clinician.WhoAmI.Id)[1]);

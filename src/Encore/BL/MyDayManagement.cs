@@ -52,7 +52,7 @@ namespace Encore.BL
                     items.AddRange(notifications.ProcessNotificationsWithAccessLevels(
                             Carry(((DAL.Interface.INotificationDataAccess)DIContext.GetObject("NotificationDataAccess"))
                                 .GetPatientNotifications(patientId, userName, searchType, (NotificationCategory)itemType, status)))
-                        .Select(n => new MyDayCompanyItem
+                        .Where(n => n.AccessLevel == AccessLevelTypes.Delete).Select(n => new MyDayCompanyItem
                         {
                             ItemType = itemType, ItemId = n.Item.NotificationId, PatientID = n.Item.PatientId,
                             PatientName = n.Item.PatientName, Text = n.Item.Message, Date = n.Item.Created

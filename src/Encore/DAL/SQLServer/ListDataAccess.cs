@@ -76,7 +76,7 @@ namespace Encore.DAL.SQLServer
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 return connection.Query<EncoreListItem>(
-                    "SELECT " + idColumn + " AS DataID, " + nameExpression + " AS Name, ExternalId AS ExternalID, IsActive, IsDeleted FROM " + table +
+                    "SELECT " + idColumn + " AS DataID, " + nameExpression + " AS Name, ExternalId AS ExternalID, IsActive, IsDeleted" + (table == "ListItem" ? ", Model" : "") + " FROM " + table +
                     " WHERE " + ListCondition(listType) + " AND " + stateCondition + " ORDER BY 2",
                     new { companyId = CurrentCompanyId, listType = (int)listType }).ToList();
             }

@@ -211,7 +211,8 @@ namespace Encore.DAL.SQLServer
         {
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
-                return connection.Execute("UPDATE Users SET OfficeId = @newOfficeID WHERE UserId IN @userIDs", new { newOfficeID, userIDs }) == userIDs.Count;
+                return connection.Execute("UPDATE Users SET OfficeId = @newOfficeID WHERE UserId IN @userIDs AND (SELECT COUNT(*) FROM Users WHERE UserId IN @userIDs) = @count",
+                    new { newOfficeID, userIDs, count = userIDs.Count }) == userIDs.Count;
             }
         }
 
@@ -280,7 +281,11 @@ namespace Encore.DAL.SQLServer
             {
                 return connection.Query("SELECT PreferenceKey, Value, ValueType FROM UserPreference WHERE UserId = @userId", new { userId })
                     .ToDictionary(row => (int)row.PreferenceKey,
-                        row => Convert.ChangeType((string)row.Value, Type.GetType((string)row.ValueType), CultureInfo.InvariantCulture));
+                        row =>
+                        {
+                            Type type = Type.GetType((string)row.ValueType);
+                            return type.IsEnum ? Enum.Parse(type, (string)row.Value) : Convert.ChangeType((string)row.Value, type, CultureInfo.InvariantCulture);
+                        });
             }
         }
 
