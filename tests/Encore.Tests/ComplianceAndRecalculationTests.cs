@@ -82,6 +82,13 @@ namespace Encore.Tests
             Assert.True(usage);
             Assert.Equal(Night, start);
             Assert.False(PatientComplianceFacade.FindCMSCompliancePeriod(patientId, ref start, ref end, out usage));
+            // searched from the first night of therapy, not the first of 4 hours
+            patientId = DatabaseFixture.AddPatient().PatientID;
+            Store(patientId, Night, 10, 120);
+            Store(patientId, Night.AddDays(10), 30, 300);
+            start = null;
+            Assert.True(PatientComplianceFacade.FindCMSCompliancePeriod(patientId, ref start, ref end, out usage));
+            Assert.Equal(Night.AddDays(1), start);
         }
 
         [Fact]
@@ -144,7 +151,7 @@ namespace Encore.Tests
             Assert.Equal(MediaControllerStatus.Success, PatientComplianceFacade.DownloadTherapyData(readers[1], patientId, out upload, out interactionId));
             Assert.Equal(DeviceDataUploadStatus.Success, upload);
             Assert.Equal(2, TherapyDataRetrievalFacade.GetTherapyDataInteractionsByPatient(patientId, null, null).Single(i => i.InteractionId == interactionId).SessionCount);
-            Assert.Equal("900", DatabaseFixture.Sql<string>("SELECT Value FROM DeviceProperty WHERE PatientId = @patientId AND Name = 'BlowerHours'", new { patientId }));
+            Assert.Equal("900", DatabaseFixture.Sql<string>("SELECT Value FROM DeviceProperty WHERE PatientId = @patientId AND SerialNumber = 'SN-M'", new { patientId }));
             Assert.Equal(1, DatabaseFixture.Sql<int>("SELECT COUNT(*) FROM AuditLog WHERE PatientId = @patientId AND UserAction = @action", new { patientId, action = (int)UserAction.UploadCompliance }));
         }
 
@@ -166,6 +173,10 @@ namespace Encore.Tests
             Assert.Equal(-5, PatientComplianceFacade.GetPatientTimeZone(patient.PatientID).TimeZoneOffset);
             Assert.Equal("REMstar Pro", PatientComplianceFacade.GetDeviceDescriptionByUnitModel("560P"));
             Assert.Equal("MRN-42", PatientComplianceFacade.GetPatientUUIDByPatientId(patient.PatientID));
+            var vic = new ComplianceVICInteractionData { PatientID = patient.PatientID, StartDateFromDevice = Night, DailyUsageMinutes = new[] { 300 }, Checkcode = 300 };
+            PatientComplianceFacade.InsertAndValidateComplianceVICData(vic);
+            TherapyDataRetrievalFacade.GetPSTDForInteractionID(patient.PatientID, vic.InteractionID, out var pstd);
+            Assert.Equal(Night, pstd.Days.Single().Date);
         }
 
         [Fact]

@@ -136,15 +136,6 @@ namespace Encore.Tests
         {
             SignInAsAdmin();
             int patientId = AddPatient().PatientID;
-            string serial = UniqueName("SN");
-            Sql<int>(@"INSERT INTO TherapyDevice (SerialNumber, DeviceCode, PatientId, FirmwareVersion, Capabilities, AutoTrialActive, LastDownload)
-                       VALUES (@serial, 'BiPAPAuto', @patientId, 'v2.15b', 'AutoTrial,Humidifier', 1, datetime('now'))", new { serial, patientId });
-            Assert.Equal(new[] { 2.15m, 2.15m, 2.15m, 0m }, new[] { GetFirmwareFromSerialNumber(serial),
-                GetPatientDownloadFirmware("BiPAPAuto", patientId), GetFrimwareFromLastPatientDownload("BiPAPAuto", patientId),
-                GetFirmwareFromSerialNumber("none") });
-            Assert.True(GetPatientDeviceCapable("BiPAPAuto", "Humidifier", patientId));
-            Assert.False(GetPatientDeviceCapable("BiPAPAuto", "Oximetry", patientId));
-            Assert.True(GetAutoTrialStatus(serial).AutoTrialActive);
             Assert.True(DeviceSupportedInCurrentCompanyCountry("REMstarPro"));
             Assert.False(DeviceSupportedInCurrentCompanyCountry("Unknown"));
 

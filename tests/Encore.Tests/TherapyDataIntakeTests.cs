@@ -117,9 +117,14 @@ namespace Encore.Tests
             Assert.True(TherapyDataInsertionFacade.InsertTherapyDeviceData(companyId, other, true, true, new byte[] { 7 }, StoredTherapyDataTypes.UDF, out deviceReset));
             Assert.True(deviceReset);
 
-            Assert.True(TherapyDataInsertionFacade.InsertDeviceProperties(new Dictionary<DevicePropertyNames, string> { { DevicePropertyNames.BlowerHours, "1200" } }, patientId, "SN21", "REMstarAuto", "2.1"));
+            Assert.True(TherapyDataInsertionFacade.InsertDeviceProperties(new Dictionary<DevicePropertyNames, string> { { DevicePropertyNames.BlowerHours, "1200" }, { DevicePropertyNames.Capabilities, "Humidifier" },
+                { DevicePropertyNames.AutoTrialActive, "1" } }, patientId, "SN21", "REMstarAuto", "2.1"));
             Assert.True(TherapyDataInsertionFacade.InsertDeviceProperties(new Dictionary<MCDevicePropertyNames, string> { { MCDevicePropertyNames.ModemVersion, "4" } }, patientId, "SN21", "REMstarAuto", "2.1"));
-            Assert.Equal("1200,4", DatabaseFixture.Sql<string>("SELECT group_concat(Value) FROM (SELECT Value FROM DeviceProperty WHERE PatientId = @patientId ORDER BY Name)", new { patientId }));
+            Assert.Equal("1,1200,Humidifier,4", DatabaseFixture.Sql<string>("SELECT group_concat(Value) FROM (SELECT Value FROM DeviceProperty WHERE PatientId = @patientId ORDER BY Name)", new { patientId }));
+            Assert.Equal(new[] { 2.1m, 2.1m, 2.1m }, new[] { PrescriptionsFacade.GetFirmwareFromSerialNumber("SN21"), PrescriptionsFacade.GetPatientDownloadFirmware("REMstarAuto", patientId),
+                PrescriptionsFacade.GetFrimwareFromLastPatientDownload("REMstarAuto", patientId) });
+            Assert.True(PrescriptionsFacade.GetPatientDeviceCapable("REMstarAuto", "Humidifier", patientId));
+            Assert.True(PrescriptionsFacade.GetAutoTrialStatus("SN21").AutoTrialActive);
         }
 
         [Fact]

@@ -56,6 +56,11 @@ namespace Encore.Tests
             Assert.Equal("Ref", report.ReportSettings.Patient.FirstName);
             Assert.Equal(4, Statistic(report, StatisticType.DaysUsedOverMinimum));
             Assert.Equal(100, Statistic(report, StatisticType.PercentDaysOverMinimum));
+            // a night whose only wave is SpO2 is an oximetry day only
+            report = TherapyDataReportFacade.ProcessReferralPatientData("1.0", 0,
+                Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(DatabaseFixture.TherapyDownload("SN-F", Night, 1, 420)).Replace("Flow", "SpO2")), referral, 0);
+            Assert.Empty(report.GetWaveFormDataDays());
+            Assert.Equal(new[] { Night }, report.GetOximetryDataDays());
         }
 
         [Fact]
@@ -133,6 +138,8 @@ namespace Encore.Tests
             Assert.Equal(new[] { 300, 0, 420 }, PatientTherapyDataManagementFacade.GetComplianceVICData(patientId).DailyUsageMinutes);
             Assert.Equal(4, PatientTherapyDataManagementFacade.GetComplianceDownloads(patientId).Count);
             Assert.Equal(3, TherapyDataReportFacade.Factory(patientId, Night, Night.AddDays(2)).ReportSettings.PatientEnteredCompliance.Count);
+            PatientComplianceFacade.InsertAndValidateComplianceVICData(new ComplianceVICInteractionData { PatientID = patientId, DailyUsageMinutes = new[] { 0 } });
+            Assert.Equal(5, PatientTherapyDataManagementFacade.GetComplianceDownloads(patientId).Count);
             Assert.Equal(EDIJobStatus.Complete, PatientTherapyDataManagementFacade.GetPatientEDIStatus(patientId));
 
             Assert.Equal(0, PatientTherapyDataManagementFacade.GetTimeZoneOffsetByPatient(patientId));

@@ -17,12 +17,14 @@ namespace Encore.DataContainers
         EDI = 3
     }
 
-    /// <summary>Device properties a download reports.</summary>
+    /// <summary>Device properties a download reports; Capabilities are comma-separated, AutoTrialActive is "1" during a trial.</summary>
     public enum DevicePropertyNames
     {
         BlowerHours = 0,
         HumidifierSetting = 1,
         ModemVersion = 2,
-        LastCalibration = 3
+        LastCalibration = 3,
+        Capabilities = 4,
+        AutoTrialActive = 5
     }
 }

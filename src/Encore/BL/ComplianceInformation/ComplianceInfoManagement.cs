@@ -102,12 +102,13 @@ namespace Encore.BL.ComplianceInformation
         public void InsertComplianceVICData(ComplianceVICInteractionData complianceVICidata)
         {
             int startOfDayHour = DataStore.GetStartOfDayHour(complianceVICidata.PatientID);
+            double timeZone = Facades.OfficeFacade.Factory().GetTzOffsetByPatient(complianceVICidata.PatientID).TimeZoneOffset;
             PatientTherapyDeviceData synthesized = new PatientTherapyDeviceData
             {
                 Sessions = complianceVICidata.DailyUsageMinutes
                     .Select((minutes, day) => new TherapySession
                     {
-                        Start = complianceVICidata.StartDateFromDevice.Date.AddDays(day).AddHours(startOfDayHour), UsageMinutes = minutes, BlowerMinutes = minutes
+                        Start = complianceVICidata.StartDateFromDevice.Date.AddDays(day).AddHours(startOfDayHour - timeZone), UsageMinutes = minutes, BlowerMinutes = minutes
                     })
                     .Where(s => s.UsageMinutes > 0).ToList()
             };
@@ -175,7 +176,7 @@ namespace Encore.BL.ComplianceInformation
                     failed = true;
                 }
             }
-            string serial = ((IPatientDataAccess)DIContext.GetObject("PatientDataAccess")).GetLastDeviceSNByPatient(patientId) ?? string.Empty;
+            string serial = TherapyDataParsing.ParseSmartCardData(MediaReaders.Read(mediaDescriptor, TherapyFile)).SerialNumber ?? string.Empty;
             DataStore.InsertDeviceProperties(properties, patientId, serial, null, null);
             return MediaControllerStatus.Success;
         }

@@ -69,14 +69,15 @@ namespace Encore.BL.DataParsing
         /// </summary>
         public static bool FindCMSCompliancePeriod(int patientId, ref DateTime? start, ref DateTime? end, out bool usage)
         {
-            List<DateTime> nights = Days(patientId, null, null).Where(d => d.UsageHours >= CMSHours).Select(d => d.Date).ToList();
+            List<SummarizedTherapyDay> days = Days(patientId, null, null);
+            List<DateTime> nights = days.Where(d => d.UsageHours >= CMSHours).Select(d => d.Date).ToList();
             Func<DateTime, int> count = from => nights.Count(n => n >= from && n < from.AddDays(Period));
             usage = start.HasValue && count(start.Value.Date) >= CMSNights;
             if (usage || nights.Count == 0)
             {
                 return false;
             }
-            for (DateTime from = nights[0]; from <= nights[0].AddDays(90 - Period); from = from.AddDays(1))
+            for (DateTime from = days[0].Date; from <= days[0].Date.AddDays(90 - Period); from = from.AddDays(1))
             {
                 if (count(from) >= CMSNights)
                 {

@@ -33,7 +33,7 @@ namespace Encore.BL.Summarization
                         AverageLeak = weighted(s => s.AverageLeak),
                         AHI = usageHours > 0 ? day.Sum(s => s.ApneaCount + s.HypopneaCount) / usageHours : 0,
                         SessionCount = day.Count(),
-                        HasWaveform = day.Any(s => s.Waveforms.Count > 0),
+                        HasWaveform = day.Any(s => s.Waveforms.Any(w => w.Name != WaveformChannel.OximetryChannel)),
                         HasOximetry = day.Any(s => s.Waveforms.Any(w => w.Name == WaveformChannel.OximetryChannel)),
                         SerialNumber = serialNumber
                     };

@@ -134,14 +134,16 @@ namespace Encore.DAL.SQLServer
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 return connection.QuerySingleOrDefault<DeviceStatusDataContainer>(
-                    @"SELECT SerialNumber, DeviceCode, FirmwareVersion AS DeviceFirmwareVersion, AutoTrialActive
-                      FROM TherapyDevice WHERE SerialNumber = @serialNumber", new { serialNumber });
+                    @"SELECT SerialNumber, ModelNumber AS DeviceCode, FirmwareVersion AS DeviceFirmwareVersion,
+                             (SELECT Value = '1' FROM DeviceProperty p WHERE p.SerialNumber = i.SerialNumber AND p.PatientId = i.PatientId AND Name = 'AutoTrialActive') AS AutoTrialActive
+                      FROM Interaction i WHERE SerialNumber = @serialNumber ORDER BY InteractionId DESC LIMIT 1", new { serialNumber });
             }
         }
 
         public IDictionary<string, bool> GetDeviceCapableFlagsForPatient(string deviceCode, int patientID)
         {
-            string capabilities = PatientDevice("Capabilities", deviceCode, patientID) ?? string.Empty;
+            string capabilities = PatientDevice(
+                "(SELECT Value FROM DeviceProperty p WHERE p.SerialNumber = i.SerialNumber AND p.PatientId = i.PatientId AND Name = 'Capabilities')", deviceCode, patientID) ?? string.Empty;
             return capabilities.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToDictionary(c => c.Trim(), c => true);
         }
 
@@ -178,7 +180,7 @@ namespace Encore.DAL.SQLServer
         {
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
-                return connection.ExecuteScalar<string>("SELECT " + column + " FROM TherapyDevice WHERE DeviceCode = @deviceCode AND PatientId = @patientID ORDER BY LastDownload DESC LIMIT 1",
+                return connection.ExecuteScalar<string>("SELECT " + column + " FROM Interaction i WHERE ModelNumber = @deviceCode AND PatientId = @patientID ORDER BY InteractionId DESC LIMIT 1",
                     new { deviceCode, patientID });
             }
         }

@@ -756,17 +756,6 @@ CREATE TABLE IF NOT EXISTS EquipmentPrescription (
     IsCurrent INTEGER NOT NULL DEFAULT 1,
     Created TEXT NOT NULL
 );
--- Devices seen in therapy-data downloads: model, patient and firmware of the last download, auto trial,
--- and Capabilities, the features the device is capable of (comma-separated).
-CREATE TABLE IF NOT EXISTS TherapyDevice (
-    SerialNumber TEXT PRIMARY KEY,
-    DeviceCode TEXT NOT NULL,
-    PatientId INTEGER NULL,
-    FirmwareVersion TEXT NULL,
-    Capabilities TEXT NULL,
-    AutoTrialActive INTEGER NOT NULL DEFAULT 0,
-    LastDownload TEXT NOT NULL
-);
 CREATE TABLE IF NOT EXISTS HL7Order (
     OrderId INTEGER PRIMARY KEY,
     PatientId INTEGER NOT NULL,

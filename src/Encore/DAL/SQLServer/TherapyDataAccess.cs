@@ -377,7 +377,7 @@ namespace Encore.DAL.SQLServer
                     @"SELECT i.InteractionId AS InteractionID, i.InteractionType, i.InteractionTime, i.SerialNumber, i.ModelNumber,
                              MIN(s.Start) AS FirstSession, MAX(s.Start) AS LastSession
                       FROM Interaction i LEFT JOIN TherapySession s ON s.InteractionId = i.InteractionId
-                      WHERE i.PatientId = @patientId AND (s.SessionId IS NOT NULL OR (@complianceDownloads AND i.InteractionType IN ('PhoneIn', 'ComplianceVIC')))
+                      WHERE i.PatientId = @patientId AND (s.SessionId IS NOT NULL OR (@complianceDownloads AND i.InteractionType IN ('PhoneIn', 'PVIC')))
                       GROUP BY i.InteractionId ORDER BY i.InteractionTime DESC, i.InteractionId DESC",
                     new { patientId, complianceDownloads }).ToList();
             }
