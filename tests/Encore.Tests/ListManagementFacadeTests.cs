@@ -127,6 +127,29 @@ namespace Encore.Tests
         }
 
         [Fact]
+        public void PhysiciansKeepTheirAddressAndContactMethods()
+        {
+            int companyId = DatabaseFixture.SignInAsAdminOfNewCompany();
+            Physician physician = new Physician { AssociatedPerson = new Person { FirstName = "Ada", LastName = "Okafor" }, Address = new AddressDC { City = "Erie" } };
+            Assert.True(ListManagementFacade.AddPhysician(physician).IsValid);
+            physician.ContactMethods.SetValue(ContactMethodType.Phone, "555-0101");
+            Assert.True(ListManagementFacade.UpdatePhysician(physician).IsValid);
+            Physician stored = UserManagementFacade.GetPhysicians(companyId).Single();
+            Assert.Equal("Erie 555-0101", stored.Address.City + " " + stored.ContactMethods[ContactMethodType.Phone]);
+        }
+
+        [Fact]
+        public void SleepLabsNeedANameAndKeepAnAddressWithoutAStreet()
+        {
+            DatabaseFixture.SignInAsAdminOfNewCompany();
+            Assert.Equal(-1, ListManagementFacade.AddSleepLab(new Office { FacilityName = " " }));
+            Assert.Empty(ListManagementFacade.GetListItems(ListTypes.SleepLabList));
+
+            int id = ListManagementFacade.AddSleepLab(new Office { FacilityName = "Lakeside", OfficeAddress = new AddressDC { City = "Erie", State = "PA" } });
+            Assert.Equal("PA", ListManagementFacade.GetSleepLab(id).OfficeAddress.State);
+        }
+
+        [Fact]
         public void SleepLabsAreAddedUpdatedAndDeleted()
         {
             int companyId = DatabaseFixture.SignInAsAdminOfNewCompany();

@@ -115,6 +115,17 @@ namespace Encore.Tests
         }
 
         [Fact]
+        public void AnOfficeWithoutAStreetKeepsItsAddress()
+        {
+            DatabaseFixture.SignInAsAdmin();
+            OfficeDetail detail = NewOffice();
+            detail.Address = null;
+#pragma warning disable 618
+            Assert.Equal("15222", OfficeManagementFacade.GetOfficeInfo(AddOffice(detail)).OfficeAddress.PostalCode);
+#pragma warning restore 618
+        }
+
+        [Fact]
         public void OfficesAreReadByStateTypeAndId()
         {
             DatabaseFixture.SignInAsAdmin();

@@ -6,6 +6,7 @@ using System.Text;
 using Encore.BL.Facades;
 using Encore.DataContainers;
 using Encore.DataContainers.People;
+using Encore.DataContainers.Prescription;
 using Encore.EDI.DataContainers;
 using Xunit;
 using Zentevik.Obtedex.ActiveReports.DataContainers;
@@ -56,6 +57,27 @@ namespace Encore.Tests
             Assert.Equal("Ref", report.ReportSettings.Patient.FirstName);
             Assert.Equal(4, Statistic(report, StatisticType.DaysUsedOverMinimum));
             Assert.Equal(100, Statistic(report, StatisticType.PercentDaysOverMinimum));
+        }
+
+        [Fact]
+        public void TheReportsPatientHasItsPhysiciansPhotoMaskAndOfficeLogo()
+        {
+            int patientId = PatientWithData();
+            var doctor = new Physician { AssociatedPerson = new Person { FirstName = "Ada", LastName = "Okafor" }, Title = "MD", Address = new AddressDC { Street1 = "9 Elm Street" } };
+            doctor.ContactMethods.SetValue(ContactMethodType.Fax, "555-0102");
+            Assert.True(ListManagementFacade.AddPhysician(doctor).IsValid);
+            int id = doctor.AssociatedPerson.Id;
+            Assert.True(PatientManagementFacade.UpdatePatient(PatientManagementFacade.GetPatientDetails(patientId), null, id, id, id, out var results));
+            PatientManagementFacade.SetPatientPhoto(patientId, new byte[] { 1 });
+            OfficeManagementFacade.SetOfficeLogo(SecurityFacade.CurrentIdentity.OfficeId, new byte[] { 2 });
+            int mask = ListManagementFacade.GetListItems(ListTypes.MaskList).Single().DataID;
+            Assert.True(PrescriptionsFacade.SavePrescription(new MaskPrescriptionData { PatientID = patientId, MaskId = mask }, out results, false));
+
+            Patient patient = (Patient)TherapyDataReportFacade.Factory(patientId, Night, Night.AddDays(3)).ReportSettings.Patient;
+            Assert.Equal("MD MD MD 9 Elm Street 555-0102", string.Join(" ", patient.ClinicianTitle, patient.PrimaryCarePhysician.Title, patient.SleepDoctor.Title,
+                patient.SleepDoctor.Address.Street1, patient.SleepDoctor.ContactMethods[ContactMethodType.Fax]));
+            Assert.Equal(new byte[] { 1, 2 }, patient.PatientPhoto.Concat(patient.Office.FacilityLogo));
+            Assert.Equal("Nasal mask", PatientManagementFacade.GetPatientDemographics(patientId).CurrentMaskDescription);
         }
 
         [Fact]

@@ -68,7 +68,7 @@ namespace Encore.DAL.Interface
         /// <summary>A sleep lab, deleted or not; null when there is none.</summary>
         Office GetSleepLabWithDeletedState(int sleepLabId);
 
-        /// <summary>Stores a new sleep lab, sets its id and returns it.</summary>
+        /// <summary>Stores a new sleep lab, sets its id and returns it; -1 without a name.</summary>
         int AddSleepLab(Office sleepLab);
 
         void SetSleepLab(Office sleepLab);

@@ -162,31 +162,35 @@ namespace Encore.DAL.SQLServer
 
         public void AddPhysician(Physician physician)
         {
-            int companyId = CurrentCompanyId;
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 physician.AssociatedPerson.Id = connection.ExecuteScalar<int>(
-                    "INSERT INTO Person (CompanyId, FirstName, LastName) VALUES (@companyId, @FirstName, @LastName) RETURNING PersonId",
-                    new { companyId, physician.AssociatedPerson.FirstName, physician.AssociatedPerson.LastName });
-                connection.Execute(
-                    @"INSERT INTO Physician (PersonId, CompanyId, Title, GroupPractice, ExternalId, IsActive)
-                      VALUES (@personId, @companyId, @Title, @GroupPractice, @ExternalId, @IsActive)",
-                    new { personId = physician.AssociatedPerson.Id, companyId, physician.Title, physician.GroupPractice, physician.ExternalId, physician.IsActive });
+                    @"INSERT INTO Person (CompanyId) VALUES (@companyId);
+                      INSERT INTO Physician (PersonId, CompanyId) VALUES (last_insert_rowid(), @companyId) RETURNING PersonId",
+                    new { companyId = CurrentCompanyId });
             }
+            UpdatePhysician(physician);
         }
 
         public void UpdatePhysician(Physician physician)
         {
+            AddressDC address = physician.Address;
+            ContactMethods contact = physician.ContactMethods;
             var parameters = new
             {
                 personId = physician.AssociatedPerson.Id, companyId = CurrentCompanyId, physician.AssociatedPerson.FirstName,
-                physician.AssociatedPerson.LastName, physician.Title, physician.GroupPractice, physician.ExternalId, physician.IsActive
+                physician.AssociatedPerson.LastName, physician.Title, physician.GroupPractice, physician.ExternalId, physician.IsActive,
+                address.Street1, address.Street2, address.City, address.State, address.PostalCode, address.Country,
+                phone = contact.GetValueOrDefault(ContactMethodType.Phone), fax = contact.GetValueOrDefault(ContactMethodType.Fax),
+                email = contact.GetValueOrDefault(ContactMethodType.Email)
             };
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 connection.Execute(
                     @"UPDATE Person SET FirstName = @FirstName, LastName = @LastName WHERE PersonId = @personId AND CompanyId = @companyId;
-                      UPDATE Physician SET Title = @Title, GroupPractice = @GroupPractice, ExternalId = @ExternalId, IsActive = @IsActive
+                      UPDATE Physician SET Title = @Title, GroupPractice = @GroupPractice, ExternalId = @ExternalId, IsActive = @IsActive,
+                             Street1 = @Street1, Street2 = @Street2, City = @City, State = @State, PostalCode = @PostalCode, Country = @Country,
+                             Phone = @phone, Fax = @fax, Email = @email
                       WHERE PersonId = @personId AND CompanyId = @companyId;",
                     parameters);
             }
@@ -208,19 +212,23 @@ namespace Encore.DAL.SQLServer
             {
                 return connection.Query<Office, AddressDC, Office>(
                     @"SELECT SleepLabId AS Id, CompanyId, Name AS FacilityName, @sleepCenter AS Type,
-                             Street1, Street2, City, State, PostalCode, Country
+                             SleepLabId, Street1, Street2, City, State, PostalCode, Country
                       FROM SleepLab WHERE SleepLabId = @sleepLabId AND CompanyId = @companyId" + stateCondition,
                     (office, address) =>
                     {
                         office.OfficeAddress = address;
                         return office;
                     },
-                    new { sleepLabId, companyId = CurrentCompanyId, sleepCenter = (int)OfficeTypes.SleepCenter }, splitOn: "Street1").SingleOrDefault();
+                    new { sleepLabId, companyId = CurrentCompanyId, sleepCenter = (int)OfficeTypes.SleepCenter }, splitOn: "SleepLabId").SingleOrDefault();
             }
         }
 
         public int AddSleepLab(Office sleepLab)
         {
+            if (string.IsNullOrWhiteSpace(sleepLab.FacilityName))
+            {
+                return -1;
+            }
             AddressDC address = sleepLab.OfficeAddress ?? new AddressDC();
             using (SqliteConnection connection = EncoreDatabase.Open())
             {

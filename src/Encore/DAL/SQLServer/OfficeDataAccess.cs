@@ -48,14 +48,14 @@ namespace Encore.DAL.SQLServer
             {
                 return connection.Query<Office, AddressDC, Office>(
                     @"SELECT o.OfficeId AS Id, o.CompanyId, o.Name AS FacilityName, o.OfficeType AS Type, o.Logo AS FacilityLogo,
-                             o.Address AS Street1, o.City, o.State, o.PostalCode, c.Country
+                             c.Country, o.Address AS Street1, o.City, o.State, o.PostalCode
                       FROM Office o JOIN Company c ON c.CompanyId = o.CompanyId WHERE o.OfficeId = @officeId",
                     (office, address) =>
                     {
                         office.OfficeAddress = address;
                         return office;
                     },
-                    new { officeId }, splitOn: "Street1").SingleOrDefault();
+                    new { officeId }, splitOn: "Country").SingleOrDefault();
             }
         }
 

@@ -180,11 +180,19 @@ namespace Encore.DAL.SQLServer
                              pa.Email, pa.TimeZoneOffset, cp.FirstName AS ClinicianFirstName, cp.LastName AS ClinicianLastName,
                              pcp.FirstName AS PcpFirstName, pcp.LastName AS PcpLastName, sd.FirstName AS SleepDoctorFirstName,
                              sd.LastName AS SleepDoctorLastName, sl.Name AS SleepLab, o.Name AS FacilityName, o.Address AS FacilityAddress,
-                             o.City AS FacilityCity, o.State AS FacilityState, o.PostalCode AS FacilityPostalCode
+                             o.City AS FacilityCity, o.State AS FacilityState, o.PostalCode AS FacilityPostalCode, o.Logo, pa.Photo,
+                             ch.Title AS ClinicianTitle, pch.Title AS PcpTitle, pch.Phone AS PcpPhone, sdh.Title, sdh.GroupPractice,
+                             sdh.Street1 AS SdStreet1, sdh.Street2 AS SdStreet2, sdh.City AS SdCity, sdh.State AS SdState,
+                             sdh.PostalCode AS SdPostal, sdh.Country AS SdCountry, sdh.Email AS SdEmail, sdh.Fax, sdh.Phone,
+                             (SELECT l.Name FROM MaskPrescription m JOIN ListItem l ON l.ListItemId = m.MaskId
+                              WHERE m.PatientId = pa.PatientId AND m.IsCurrent = 1 ORDER BY m.PrescriptionId DESC) AS Mask
                       FROM Patient pa JOIN Person p ON p.PersonId = pa.PatientId
                       LEFT JOIN Person cp ON cp.PersonId = pa.ClinicianId
                       LEFT JOIN Person pcp ON pcp.PersonId = pa.PcpId
                       LEFT JOIN Person sd ON sd.PersonId = pa.SleepDoctorId
+                      LEFT JOIN Physician ch ON ch.PersonId = pa.ClinicianId
+                      LEFT JOIN Physician pch ON pch.PersonId = pa.PcpId
+                      LEFT JOIN Physician sdh ON sdh.PersonId = pa.SleepDoctorId
                       LEFT JOIN SleepLab sl ON sl.SleepLabId = pa.SleepLabId
                       LEFT JOIN Office o ON o.OfficeId = pa.OfficeId
                       WHERE pa.PatientId = @patientId",
@@ -225,7 +233,24 @@ namespace Encore.DAL.SQLServer
                     FacilityAddress = row.FacilityAddress,
                     FacilityCity = row.FacilityCity,
                     FacilityState = row.FacilityState,
-                    FacilityPostalCode = row.FacilityPostalCode
+                    FacilityPostalCode = row.FacilityPostalCode,
+                    FacilityLogo = row.Logo,
+                    PatientPhoto = row.Photo,
+                    ClinicianTitle = row.ClinicianTitle,
+                    CurrentMaskDescription = row.Mask,
+                    PcpPhone = row.PcpPhone,
+                    PcpTitle = row.PcpTitle,
+                    SleepDoctorTitle = row.Title,
+                    SleepDoctorGroupPractice = row.GroupPractice,
+                    SleepDoctorAddress1 = row.SdStreet1,
+                    SleepDoctorAddress2 = row.SdStreet2,
+                    SleepDoctorCity = row.SdCity,
+                    SleepDoctorState = row.SdState,
+                    SleepDoctorPostal = row.SdPostal,
+                    SleepDoctorCountry = row.SdCountry,
+                    SleepDoctorEmail = row.SdEmail,
+                    SleepDoctorFax = row.Fax,
+                    SleepDoctorPhone = row.Phone
                 };
             }
         }

@@ -390,7 +390,16 @@ CREATE TABLE IF NOT EXISTS Physician (
     GroupPractice TEXT NULL,
     ExternalId TEXT NULL,
     IsActive INTEGER NOT NULL DEFAULT 1,
-    IsDeleted INTEGER NOT NULL DEFAULT 0
+    IsDeleted INTEGER NOT NULL DEFAULT 0,
+    Street1 TEXT NULL,
+    Street2 TEXT NULL,
+    City TEXT NULL,
+    State TEXT NULL,
+    PostalCode TEXT NULL,
+    Country TEXT NULL,
+    Phone TEXT NULL,
+    Fax TEXT NULL,
+    Email TEXT NULL
 );
 
 CREATE TABLE IF NOT EXISTS SleepLab (

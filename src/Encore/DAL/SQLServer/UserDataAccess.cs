@@ -302,15 +302,21 @@ namespace Encore.DAL.SQLServer
         /// <summary>The physicians the condition (on ph and p) picks, by last and first name.</summary>
         internal static IList<Physician> QueryPhysicians(SqliteConnection connection, string where, object parameters)
         {
-            return connection.Query<Physician, Person, Physician>(
-                @"SELECT ph.Title, ph.GroupPractice, ph.ExternalId, ph.IsActive, p.PersonId AS Id, p.FirstName, p.LastName
+            return connection.Query<Physician, Person, AddressDC, dynamic, Physician>(
+                @"SELECT ph.Title, ph.GroupPractice, ph.ExternalId, ph.IsActive, p.PersonId AS Id, p.FirstName, p.LastName, ph.PersonId,
+                         ph.Street1, ph.Street2, ph.City, ph.State, ph.PostalCode, ph.Country, ph.CompanyId, ph.Phone, ph.Fax, ph.Email
                   FROM Physician ph JOIN Person p ON p.PersonId = ph.PersonId " + where + " ORDER BY p.LastName, p.FirstName",
-                (physician, person) =>
+                (physician, person, address, contact) =>
                 {
                     physician.AssociatedPerson = person;
+                    physician.Address = address;
+                    physician.ContactMethods = new ContactMethods
+                    {
+                        { ContactMethodType.Phone, contact.Phone }, { ContactMethodType.Fax, contact.Fax }, { ContactMethodType.Email, contact.Email }
+                    };
                     return physician;
                 },
-                parameters, splitOn: "Id").ToList();
+                parameters, splitOn: "Id,PersonId,CompanyId").ToList();
         }
 
         public Physician GetPhysician(int physicianId)
