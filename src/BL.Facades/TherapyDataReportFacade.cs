@@ -911,7 +911,7 @@ namespace Encore.BL.Facades
         private void GetPatientData(int patientID)
         {
             PatientFacade patientFacade = PatientFacade.Factory();
-            _reportSettings.IsPatientStuckInAutoTrial = patientFacade.IsPatientStuckInAutoTrial(patientID);
+            _reportSettings.IsPatientStuckInAutoTrial = patientFacade.IsPatientStuckInAutoIQTrial(patientID);
             PatientDemographics patDemographics = patientFacade.GetPatientDemographics(patientID);
 
             // Report logic expects the mask description on the patient in this particular property.  

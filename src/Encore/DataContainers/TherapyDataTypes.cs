@@ -20,9 +20,6 @@ namespace Encore.DataContainers
     /// <summary>Device properties a download reports.</summary>
     public enum DevicePropertyNames
     {
-        BlowerHours = 0,
-        HumidifierSetting = 1,
-        ModemVersion = 2,
-        LastCalibration = 3
+        BlowerHours = 0
     }
 }

@@ -181,11 +181,6 @@ namespace Encore.BL.Facades
             return _patientDataAccess.GetEDIStatusByPatientID(patientId) ?? Encore.EDI.DataContainers.EDIJobStatus.Complete;
         }
 
-        public bool IsPatientStuckInAutoTrial(int patientID)
-        {
-            return IsPatientStuckInAutoIQTrial(patientID);
-        }
-
         /// <summary>The patient's facility ID (patient UUID); null when it has none.</summary>
         public string GetPatientUUIDByPatientId(int patientId)
         {

@@ -12,11 +12,9 @@ namespace Zentevik.Obtedex.ActiveReports.DataContainers
     /// </summary>
     public class PatientSummarizedTherapyDataView
     {
-        public int PatientId { get; set; }
         public DateTime RangeStart { get; set; }
         public DateTime RangeEnd { get; set; }
         public List<SummarizedTherapyDay> Day { get; set; } = new List<SummarizedTherapyDay>();
-        public List<DateTime> InactiveDays { get; set; } = new List<DateTime>();
 
         /// <summary>The first day with data; the range's start when there is none.</summary>
         public DateTime DataStartDate

@@ -17,11 +17,5 @@ namespace Zentevik.Obtedex.TherapyDataContainers.Base
         public DateTime Start { get; set; }
         public double IntervalSeconds { get; set; }
         public double[] Values { get; set; } = new double[0];
-
-        /// <summary>When the last sample was taken.</summary>
-        public DateTime End
-        {
-            get { return Start.AddSeconds(IntervalSeconds * Math.Max(0, Values.Length - 1)); }
-        }
     }
 }

@@ -17,7 +17,7 @@ namespace Encore.BL.Summarization.PTD.View
         /// <summary>The stored therapy days between the days; false when there are none.</summary>
         public static bool View(int patientId, EncoreDay start, EncoreDay end, List<DateTime> inactiveDays, out PatientSummarizedTherapyDataView view)
         {
-            view = Build(patientId, ((ITherapyDataAccess)DIContext.GetObject("TherapyDataAccess")).GetSummaries(patientId, start.Date, end.Date), inactiveDays);
+            view = Build(((ITherapyDataAccess)DIContext.GetObject("TherapyDataAccess")).GetSummaries(patientId, start.Date, end.Date), inactiveDays);
             view.RangeStart = start.Date;
             view.RangeEnd = end.Date;
             return view.Day.Count > 0;
@@ -34,20 +34,18 @@ namespace Encore.BL.Summarization.PTD.View
         /// <summary>The therapy days of summarized data given; false when there are none.</summary>
         public static bool View(int patientId, PatientSummarizedTherapyData summarizedTherapyData, List<DateTime> inactiveDays, out PatientSummarizedTherapyDataView view)
         {
-            view = Build(patientId, summarizedTherapyData.Days, inactiveDays);
+            view = Build(summarizedTherapyData.Days, inactiveDays);
             view.RangeStart = view.DataStartDate;
             view.RangeEnd = view.DataEndDate;
             return view.Day.Count > 0;
         }
 
-        private static PatientSummarizedTherapyDataView Build(int patientId, IEnumerable<SummarizedTherapyDay> days, List<DateTime> inactiveDays)
+        private static PatientSummarizedTherapyDataView Build(IEnumerable<SummarizedTherapyDay> days, List<DateTime> inactiveDays)
         {
             HashSet<DateTime> inactive = new HashSet<DateTime>((inactiveDays ?? new List<DateTime>()).Select(d => d.Date));
             return new PatientSummarizedTherapyDataView
             {
-                PatientId = patientId,
-                Day = days.Where(d => !inactive.Contains(d.Date)).OrderBy(d => d.Date).ToList(),
-                InactiveDays = inactive.OrderBy(d => d).ToList()
+                Day = days.Where(d => !inactive.Contains(d.Date)).OrderBy(d => d.Date).ToList()
             };
         }
     }
