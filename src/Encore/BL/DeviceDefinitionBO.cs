@@ -35,7 +35,6 @@ namespace Encore.BL
         public DeviceDefinitionBO(DeviceRxData data, DeviceUIPrescriptionDefinition deviceDefinition, int rank, bool readOnly)
             : this(deviceDefinition, data.SerialNumber, data.PatientID)
         {
-            deviceDefinition.ReadOnly = readOnly;
             Dictionary<string, Setting> values = rank < data.DeviceRxSettings.Count ? data.DeviceRxSettings[rank] : new Dictionary<string, Setting>();
             foreach (DeviceDisplaySetting setting in DeviceDefinition.DisplaySettingsGroups.Values.SelectMany(g => g.DisplaySettings))
             {
@@ -72,7 +71,6 @@ namespace Encore.BL
         {
             if (userAccessLevel < AccessLevelTypes.Edit)
             {
-                DeviceDefinition.ReadOnly = true;
                 DeviceDefinition.SaveAble = false;
             }
         }

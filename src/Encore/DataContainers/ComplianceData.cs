@@ -35,8 +35,6 @@ namespace Encore.DataContainers
     /// <summary>The last 90 days of a device's VIC data: the period they cover.</summary>
     public class ComplianceVIC90InteractionData
     {
-        public int InteractionID { get; set; }
-        public int PatientID { get; set; }
         public DateTime InteractionTime { get; set; }
         public DateTime StartDate { get; set; }
         public DateTime EndDate { get; set; }

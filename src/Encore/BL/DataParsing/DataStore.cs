@@ -200,7 +200,6 @@ namespace Encore.BL.DataParsing
             double timeZone = ((IPatientDataAccess)DIContext.GetObject("PatientDataAccess")).GetPatientDemographics(patientID).TimeZoneOffset;
             pstd = new PatientSummarizedTherapyData
             {
-                PatientId = patientID,
                 Days = TherapyDataSummarizer.Summarize(ptd.Sessions, startOfDayHour, timeZone, ptd.SerialNumber)
             };
             return true;

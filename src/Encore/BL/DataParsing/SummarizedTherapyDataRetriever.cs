@@ -94,7 +94,7 @@ namespace Encore.BL.DataParsing
         {
             IList<DateTime> excluded = includeExcludedDays ? new List<DateTime>()
                 : ((ITherapyDataAccess)DIContext.GetObject("TherapyDataAccess")).GetExcludedDays(patientId);
-            return new PatientSummarizedTherapyData { PatientId = patientId, Days = Days(patientId, startDate, endDate).Where(d => !excluded.Contains(d.Date)).ToList() };
+            return new PatientSummarizedTherapyData { Days = Days(patientId, startDate, endDate).Where(d => !excluded.Contains(d.Date)).ToList() };
         }
 
         /// <summary>

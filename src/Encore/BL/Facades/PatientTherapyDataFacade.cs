@@ -49,8 +49,6 @@ namespace Encore.BL.Facades
             DateTime end = vic.StartDateFromDevice.AddDays(vic.DailyUsageMinutes.Length);
             return new ComplianceVIC90InteractionData
             {
-                InteractionID = vic.InteractionID,
-                PatientID = patientId,
                 InteractionTime = vic.InteractionTime,
                 StartDate = end.AddDays(-Math.Min(90, vic.DailyUsageMinutes.Length)),
                 EndDate = end

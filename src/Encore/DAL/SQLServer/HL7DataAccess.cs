@@ -14,8 +14,8 @@ namespace Encore.DAL.SQLServer
         {
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
-                return connection.QuerySingleOrDefault<HL7Settings>("SELECT CompanyId, HL7Enabled FROM HL7Settings WHERE CompanyId = @companyId", new { companyId })
-                    ?? new HL7Settings { CompanyId = companyId };
+                return connection.QuerySingleOrDefault<HL7Settings>("SELECT HL7Enabled FROM HL7Settings WHERE CompanyId = @companyId", new { companyId })
+                    ?? new HL7Settings();
             }
         }
 

@@ -58,8 +58,8 @@ namespace Encore.DAL.SQLServer
                       FROM RecalculationQueue q WHERE PatientId = @patientId ORDER BY QueueItemId", new { patientId })
                     .Select(row => (Tuple<RecalculationItem, bool, long>)Tuple.Create(new RecalculationItem
                     {
-                        QueueId = (long)row.QueueId, PatientId = (int)row.PatientId, Priority = (int)row.Priority,
-                        RecalculationType = (RecalculationTypes)(int)row.RecalculationType, Attempt = (int)row.Attempt
+                        QueueId = (long)row.QueueId, PatientId = (int)row.PatientId,
+                        RecalculationType = (RecalculationTypes)(int)row.RecalculationType
                     }, row.IsLocked != 0, (long)row.Ahead)).ToList();
             }
         }

@@ -26,8 +26,5 @@ namespace Encore.DataContainers.Prescription
 
         /// <summary>True when the screen's prescription may be saved; the presentation rules and the user's access change it.</summary>
         public bool SaveAble { get; set; } = true;
-
-        /// <summary>True when the screen only shows the prescription.</summary>
-        public bool ReadOnly { get; set; }
     }
 }

@@ -5,7 +5,5 @@ namespace Encore.EDI.DataContainers.Import
     /// <summary>The outcome of an equipment item an EDI client sent, with its type and description.</summary>
     public class ImportedEquipment : ImportedEntity
     {
-        public EquipmentType EquipmentType { get; set; }
-        public string Description { get; set; }
     }
 }

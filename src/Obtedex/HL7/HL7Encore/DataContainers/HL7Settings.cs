@@ -5,7 +5,6 @@ namespace Obtedex.HL7.HL7Encore.DataContainers
     /// </summary>
     public class HL7Settings
     {
-        public int CompanyId { get; set; }
 
         /// <summary>True when the company exchanges patient records over HL7.</summary>
         public bool HL7Enabled { get; set; }

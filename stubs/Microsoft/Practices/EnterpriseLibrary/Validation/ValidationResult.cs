@@ -13,25 +13,13 @@ namespace Microsoft.Practices.EnterpriseLibrary.Validation
         public ValidationResult(string message, object target, string key, string tag, object validator)
         {
             Message = message;
-            Target = target;
             Key = key;
-            Tag = tag;
-            Validator = validator;
         }
 
         /// <summary>The text that describes the broken rule.</summary>
         public string Message { get; private set; }
 
-        /// <summary>The value or object that broke the rule.</summary>
-        public object Target { get; private set; }
-
         /// <summary>The name of the rule or of the member that broke it.</summary>
         public string Key { get; private set; }
-
-        /// <summary>A free tag for grouping results.</summary>
-        public string Tag { get; private set; }
-
-        /// <summary>The validator that produced the result, if any.</summary>
-        public object Validator { get; private set; }
     }
 }

@@ -70,7 +70,6 @@ namespace Zentevik.Obtedex.ActiveReports.DataContainers
     public class POUDay
     {
         public DateTime Date { get; set; }
-        public double UsageHours { get; set; }
         public bool IsCompliant { get; set; }
     }
 
@@ -98,7 +97,6 @@ namespace Zentevik.Obtedex.ActiveReports.DataContainers
     /// <summary>A figure of a report's summary statistics.</summary>
     public interface ISummaryStatistic
     {
-        StatisticType Type { get; }
         double Value { get; }
     }
 

@@ -151,7 +151,6 @@ namespace Zentevik.Obtedex.ActiveReports.Therapy
     /// <summary>A figure of the summary statistics.</summary>
     public class SummaryStatistic : ISummaryStatistic
     {
-        public StatisticType Type { get; set; }
         public double Value { get; set; }
     }
 
@@ -181,7 +180,7 @@ namespace Zentevik.Obtedex.ActiveReports.Therapy
 
         private static IDictionary<StatisticType, ISummaryStatistic> ToStatistics(Dictionary<StatisticType, double> figures)
         {
-            return figures.ToDictionary(f => f.Key, f => (ISummaryStatistic)new SummaryStatistic { Type = f.Key, Value = f.Value });
+            return figures.ToDictionary(f => f.Key, f => (ISummaryStatistic)new SummaryStatistic { Value = f.Value });
         }
     }
 
@@ -249,7 +248,6 @@ namespace Zentevik.Obtedex.ActiveReports.Therapy.Usage
             POUDays = logic.ReportDays.Where(days.ContainsKey).Select(d => new POUDay
             {
                 Date = d,
-                UsageHours = logic.HoursOf(days[d]),
                 IsCompliant = logic.IsCompliant(days[d])
             }).ToList();
             DNKDays = logic.ReportDays.Where(d => !days.ContainsKey(d)).ToList();

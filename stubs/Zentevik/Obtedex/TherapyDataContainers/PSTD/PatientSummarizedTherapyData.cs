@@ -9,7 +9,6 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PSTD
     /// </summary>
     public class PatientSummarizedTherapyData
     {
-        public int PatientId { get; set; }
         public List<SummarizedTherapyDay> Days { get; set; } = new List<SummarizedTherapyDay>();
     }
 }

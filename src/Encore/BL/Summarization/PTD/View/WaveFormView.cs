@@ -16,10 +16,8 @@ namespace Encore.BL.Summarization.PTD.View
     {
         public WaveFormView(List<SummarizedTherapyDay> days)
         {
-            Days = days;
         }
 
-        public List<SummarizedTherapyDay> Days { get; private set; }
         public List<WaveformChannel> Waveforms { get; private set; } = new List<WaveformChannel>();
 
         /// <summary>A view over a date range draws no waveform detail: its days' flags stand.</summary>
