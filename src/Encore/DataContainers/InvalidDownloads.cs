@@ -9,9 +9,7 @@ namespace Encore.DataContainers
     public class SmartCardDownloadStatistics
     {
         public int InvalidSmartCardID { get; set; }
-        public int CompanyId { get; set; }
         public int PatientId { get; set; }
-        public DateTime Created { get; set; }
         public byte[] Data { get; set; }
         public string Errors { get; set; }
     }
@@ -22,11 +20,9 @@ namespace Encore.DataContainers
     public class InvalidUDFDownload
     {
         public int InvalidUDFDownloadID { get; set; }
-        public int CompanyId { get; set; }
         public int PatientId { get; set; }
         public string SerialNumber { get; set; }
         public string ModelNumber { get; set; }
-        public DateTime Created { get; set; }
         public byte[] Data { get; set; }
         public IList<UDFParserErrorType> ParserErrors { get; set; } = new List<UDFParserErrorType>();
     }

@@ -11,6 +11,5 @@ namespace Encore.DataContainers.Communications
         public PatientBrief Patient { get; set; }
         public NotificationCategory Category { get; set; }
         public string Message { get; set; }
-        public DateTime Created { get; set; }
     }
 }

@@ -10,8 +10,6 @@ namespace Encore.DataContainers.PatientRecalculation
         public long QueueId { get; set; }
         public int PatientId { get; set; }
         public RecalculationTypes RecalculationType { get; set; }
-        public DateTime? StartTime { get; set; }
-        public DateTime? EndTime { get; set; }
     }
 
     /// <summary>What a recalculation rebuilds: the daily summaries, or those and the compliance figures.</summary>

@@ -6,7 +6,6 @@ namespace Encore.DataContainers.People
     public class PatientGroup
     {
         public int PatientGroupId { get; set; }
-        public int CompanyId { get; set; }
         public string Name { get; set; }
     }
 }

@@ -17,6 +17,5 @@ namespace Encore.DataContainers.Prescription
 
         public string AccessoryName { get; set; }
         public int Quantity { get; set; } = 1;
-        public DateTime Created { get; set; }
     }
 }

@@ -16,6 +16,5 @@ namespace Encore.DataContainers.Prescription
         public int HumidifierId { get; set; }
 
         public string HumidifierName { get; set; }
-        public DateTime Created { get; set; }
     }
 }

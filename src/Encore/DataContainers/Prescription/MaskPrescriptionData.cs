@@ -18,7 +18,6 @@ namespace Encore.DataContainers.Prescription
         public int MaskId { get { return Equipment.ID; } set { Equipment.ID = value; } }
         public string MaskName { get { return Equipment.Description; } set { Equipment.Description = value; } }
         public string MaskSize { get; set; }
-        public DateTime Created { get; set; }
 
         /// <summary>When the mask was prescribed (UTC), recorded as the save's interaction; now when not set.</summary>
         public DateTime InteractionTime { get; set; }

@@ -7,6 +7,5 @@ namespace Encore.DataContainers.RDAS
     {
         public string SerialNumber { get; set; }
         public int CompanyId { get; set; }
-        public string CompanyName { get; set; }
     }
 }

@@ -9,6 +9,5 @@ namespace Encore.DataContainers.SR
     {
         public Guid NotificationGUID { get; set; }
         public string Message { get; set; }
-        public DateTime Created { get; set; }
     }
 }
