@@ -5,7 +5,6 @@ using Encore.BL.Facades;
 using Encore.DataContainers;
 using Encore.DataContainers.BusinessUnits;
 using Encore.DataContainers.Entity;
-using Encore.DataContainers.Entity.EntitySettingDefinition;
 using Encore.DataContainers.Security;
 using Encore.DataContainers.Settings;
 using Encore.DataContainers.UserFields;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using Encore.BL.Facades;
 using Encore.DataContainers;
 using Encore.DataContainers.PatientRecalculation;

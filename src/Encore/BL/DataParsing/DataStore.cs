@@ -7,7 +7,6 @@ using Encore.BL.Summarization;
 using Encore.DAL.Interface;
 using Encore.DataContainers;
 using Encore.DataContainers.Entity;
-using Encore.DataContainers.People;
 using Encore.DI;
 using Encore.MediaController.Common;
 using Encore.Security;

@@ -1,4 +1,3 @@
-using System.Linq;
 using Encore.DAL.Interface;
 using Encore.DataContainers.People;
 using Encore.DataContainers.Security;
