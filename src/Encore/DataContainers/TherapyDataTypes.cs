@@ -21,9 +21,6 @@ namespace Encore.DataContainers
     public enum DevicePropertyNames
     {
         BlowerHours = 0,
-        HumidifierSetting = 1,
-        ModemVersion = 2,
-        LastCalibration = 3,
         Capabilities = 4,
         AutoTrialActive = 5
     }

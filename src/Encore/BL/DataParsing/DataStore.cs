@@ -7,7 +7,6 @@ using Encore.BL.Summarization;
 using Encore.DAL.Interface;
 using Encore.DataContainers;
 using Encore.DataContainers.Entity;
-using Encore.DataContainers.People;
 using Encore.DI;
 using Encore.MediaController.Common;
 using Encore.Security;
@@ -200,7 +199,6 @@ namespace Encore.BL.DataParsing
             double timeZone = ((IPatientDataAccess)DIContext.GetObject("PatientDataAccess")).GetPatientDemographics(patientID).TimeZoneOffset;
             pstd = new PatientSummarizedTherapyData
             {
-                PatientId = patientID,
                 Days = TherapyDataSummarizer.Summarize(ptd.Sessions, startOfDayHour, timeZone, ptd.SerialNumber)
             };
             return true;
