@@ -21,7 +21,7 @@ namespace Encore.DataContainers
     public enum DevicePropertyNames
     {
         BlowerHours = 0,
-        Capabilities = 4,
-        AutoTrialActive = 5
+        Capabilities = 1,
+        AutoTrialActive = 2
     }
 }
