@@ -104,7 +104,7 @@ namespace Encore.Tests
         public void PhysiciansAreAddedReadAndUpdated()
         {
             int companyId = DatabaseFixture.SignInAsAdminOfNewCompany();
-            Physician physician = new Physician { AssociatedPerson = new Person { FirstName = "Ana", LastName = "Rivera" }, Title = "MD", ExternalId = "PHY-1" };
+            Physician physician = new Physician { AssociatedPerson = new Person { FirstName = "Ana", LastName = "Rivera" }, Title = "MD", ExternalId = "PHY-1", Address = new AddressDC { City = "Erie" } };
 
             Assert.True(ListManagementFacade.AddPhysician(physician).IsValid);
             int id = physician.AssociatedPerson.Id;
@@ -115,9 +115,11 @@ namespace Encore.Tests
             Assert.Equal("MD", stored.Title);
 
             stored.GroupPractice = "Allegheny Sleep";
+            stored.ContactMethods.SetValue(ContactMethodType.Phone, "555-0101");
             stored.AssociatedPerson.LastName = "Rivera-Diaz";
             Assert.True(ListManagementFacade.UpdatePhysician(stored).IsValid);
-            Assert.Equal("Allegheny Sleep", ListManagementFacade.GetPhysician(id).GroupPractice);
+            stored = ListManagementFacade.GetPhysician(id);
+            Assert.Equal("Allegheny Sleep Erie 555-0101", stored.GroupPractice + " " + stored.Address.City + " " + stored.ContactMethods[ContactMethodType.Phone]);
             Assert.Equal(new[] { "Rivera-Diaz, Ana" }, ListManagementFacade.GetActiveListItems(ListTypes.Clinician).Select(i => i.Name));
             Assert.Equal(1, AuditCount(UserAction.PhysicianUpdated, companyId, id));
 
@@ -128,33 +130,11 @@ namespace Encore.Tests
         }
 
         [Fact]
-        public void PhysiciansKeepTheirAddressAndContactMethods()
-        {
-            int companyId = DatabaseFixture.SignInAsAdminOfNewCompany();
-            Physician physician = new Physician { AssociatedPerson = new Person { FirstName = "Ada", LastName = "Okafor" }, Address = new AddressDC { City = "Erie" } };
-            Assert.True(ListManagementFacade.AddPhysician(physician).IsValid);
-            physician.ContactMethods.SetValue(ContactMethodType.Phone, "555-0101");
-            Assert.True(ListManagementFacade.UpdatePhysician(physician).IsValid);
-            Physician stored = UserManagementFacade.GetPhysicians(companyId).Single();
-            Assert.Equal("Erie 555-0101", stored.Address.City + " " + stored.ContactMethods[ContactMethodType.Phone]);
-        }
-
-        [Fact]
-        public void SleepLabsNeedANameAndKeepAnAddressWithoutAStreet()
-        {
-            DatabaseFixture.SignInAsAdminOfNewCompany();
-            Assert.Equal(-1, ListManagementFacade.AddSleepLab(new Office { FacilityName = " " }));
-            Assert.Empty(ListManagementFacade.GetListItems(ListTypes.SleepLabList));
-
-            int id = ListManagementFacade.AddSleepLab(new Office { FacilityName = "Lakeside", OfficeAddress = new AddressDC { City = "Erie", State = "PA" } });
-            Assert.Equal("PA", ListManagementFacade.GetSleepLab(id).OfficeAddress.State);
-        }
-
-        [Fact]
         public void SleepLabsAreAddedUpdatedAndDeleted()
         {
             int companyId = DatabaseFixture.SignInAsAdminOfNewCompany();
-            Office lab = new Office { FacilityName = "Riverside Sleep Lab", OfficeAddress = new AddressDC { Street1 = "5 River Road", City = "Erie" } };
+            Office lab = new Office { FacilityName = "Riverside Sleep Lab", OfficeAddress = new AddressDC { City = "Erie" } };
+            Assert.Equal(-1, ListManagementFacade.AddSleepLab(new Office { FacilityName = " " }));
 
             int id = ListManagementFacade.AddSleepLab(lab);
             Assert.True(id > 0);

@@ -116,21 +116,11 @@ namespace Encore.Tests
         }
 
         [Fact]
-        public void AnOfficeWithoutAStreetKeepsItsAddress()
-        {
-            DatabaseFixture.SignInAsAdmin();
-            OfficeDetail detail = NewOffice();
-            detail.Address = null;
-#pragma warning disable 618
-            Assert.Equal("15222", OfficeManagementFacade.GetOfficeInfo(AddOffice(detail)).OfficeAddress.PostalCode);
-#pragma warning restore 618
-        }
-
-        [Fact]
         public void OfficesAreReadByStateTypeAndId()
         {
             DatabaseFixture.SignInAsAdmin();
             OfficeDetail detail = NewOffice(OfficeTypes.SleepCenter);
+            detail.Address = null;
             int officeId = AddOffice(detail);
 
             Assert.Contains(OfficeManagementFacade.GetOfficeBriefs(OfficeFacade.OfficeStateFilter.Active), b => b.OfficeId == officeId);
@@ -146,7 +136,7 @@ namespace Encore.Tests
 #pragma warning restore 618
             Assert.Equal(detail.Name, office.FacilityName);
             Assert.Equal(OfficeTypes.SleepCenter, office.Type);
-            Assert.Equal("1 Main Street", office.OfficeAddress.Street1);
+            Assert.Null(office.OfficeAddress.Street1);
             Assert.Equal("Pittsburgh", office.OfficeAddress.City);
         }
 
