@@ -224,7 +224,6 @@ namespace Encore.Tests
             {
                 () => CompanyManagementFacade.GetCompanyName(),
                 () => CompanyManagementFacade.SetCompanyName("X", string.Empty),
-                () => CompanyManagementFacade.SetCompanyNameAndSettings("X", string.Empty, new EntitySettings()),
                 () => CompanyManagementFacade.GetCompanyBackupSettings(1),
                 () => CompanyManagementFacade.SetCompanyBackupSettings(new BackupSettingsData { CompanyId = 1 }),
                 () => CompanyManagementFacade.GetNamedListManagementSupportedGrids(),

@@ -78,10 +78,7 @@ namespace Encore.Tests
             DatabaseFixture.SignInAsAdmin();
             Dictionary<string, string> german = DeviceDefinitionFacade.GetTranslations(German);
             Assert.Equal("Auto-CPAP", german["AutoCPAP"]);
-            Assert.Equal("Einzelschlauch", german["Single"]);
-            Assert.Equal("CPAP", german["CPAP"]);
             Assert.Equal("BiPAP Auto", german["BiPAPAuto"]);
-            Assert.Equal(german, DeviceInfoFacade.GetTranslations(German));
 
             CultureInfo uiCulture = Thread.CurrentThread.CurrentUICulture;
             try

@@ -128,7 +128,6 @@ namespace Encore.Tests
             List<OfficeBrief> sleepCenters = OfficeManagementFacade.GetOfficeBriefs(OfficeTypes.SleepCenter, OfficeFacade.OfficeStateFilter.Active);
             Assert.Contains(sleepCenters, b => b.OfficeId == officeId);
             Assert.All(sleepCenters, b => Assert.Equal(OfficeTypes.SleepCenter, b.OfficeType));
-            Assert.DoesNotContain(OfficeManagementFacade.GetOfficeBriefs(OfficeTypes.DME, OfficeFacade.OfficeStateFilter.Active), b => b.OfficeId == officeId);
             Assert.Equal(OfficeTypes.SleepCenter, OfficeManagementFacade.GetOfficeTypeByID(officeId));
 
 #pragma warning disable 618

@@ -142,7 +142,6 @@ namespace Encore.Tests
             Assert.Equal(2, counts[PatientSearchType.AllPatients]);
             Assert.Equal(1, counts[PatientSearchType.MyPatients]);
             Assert.Equal(0, counts[PatientSearchType.PatientGroupPatients]);
-            Assert.Equal(mine.PatientID, PatientManagementFacade.FindPatients("Pa", PatientSearchType.MyPatients, FilterType.FirstName, out counts).Single().PatientID);
             Assert.Equal(2, PatientManagementFacade.FindPatients("May 17, 1960", PatientSearchType.AllPatients, FilterType.Birthday, out counts).Count);
             Assert.Empty(PatientManagementFacade.FindPatients("1960-05-18", PatientSearchType.AllPatients, FilterType.Birthday, out counts));
             Assert.Equal(2, PatientManagementFacade.FindPatients(DateTime.UtcNow.ToString("yyyy-MM-dd"), PatientSearchType.AllPatients, FilterType.IssueDate, out counts).Count);

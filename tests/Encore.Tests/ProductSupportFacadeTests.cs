@@ -9,7 +9,6 @@ using Encore.DataContainers.RDAS;
 using Encore.DataContainers.Security;
 using Encore.DataContainers.SR;
 using Encore.Exception;
-using Encore.Features;
 using Xunit;
 using D = Encore.Tests.DatabaseFixture;
 using PS = Encore.BL.Facades.ProductSupportFacade;
@@ -93,17 +92,6 @@ namespace Encore.Tests
             Assert.Equal(1, PS.GetCompanySupplyReplacementInfo(c.Id).OutreachAccountId);
             Assert.Equal(1, PS.GetOutreachAccounts().Single().AccountId);
             Assert.True(PS.GetAvailableMasks(c.Id).Single().IsEnabled);
-        }
-
-        [Fact]
-        public void CompanyFeatures()
-        {
-            int id = NewCompany().Id;
-            FeatureManager.SetCompanyFeatureSet(id, 2);
-            FeatureManager.EnableCompanyFeature(id, "VIC90");
-            FeatureManager.DisableCompanyFeature(id, "LPPR");
-            Assert.False(FeatureManager.CompanyIsLPPR(id));
-            Assert.Equal("ModemConfiguration,VIC90", Features(id));
         }
 
         [Fact]

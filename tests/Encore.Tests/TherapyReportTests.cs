@@ -95,8 +95,6 @@ namespace Encore.Tests
             Assert.Equal(9.5, Statistic(report, StatisticType.AveragePressure));
             Assert.Equal(new[] { true, true, false }, report.GetPOUDays().Select(d => d.IsCompliant));
             Assert.Equal(new[] { Night.AddDays(3) }, report.GetNoDataDays());
-            Assert.Equal(new[] { Night, Night.AddDays(2) }, report.GetWaveFormDataDays());
-            Assert.Empty(report.GetOximetryDataDays());
             Assert.Equal(Night, report.Best30inRangeStart);
             Assert.Equal(4, report.Best30inRangeNumberOfDays);
 

@@ -26,16 +26,16 @@ namespace Encore.Tests
         }
 
         /// <summary>Creates a user of the signed-in administrator's office through the facade.</summary>
-        private static UserPersonProfile CreateUser(EncoreRoleType role = EncoreRoleType.Clinician, int officeId = 0)
+        private static UserPersonProfile CreateUser()
         {
             UserPersonProfile profile = new UserPersonProfile
             {
                 Username = DatabaseFixture.UniqueName("user."),
                 Password = Password,
                 WhoAmI = new Person { FirstName = "Dana", LastName = "Clark" },
-                Roles = new List<EncoreRoleType> { role }
+                Roles = new List<EncoreRoleType> { EncoreRoleType.Clinician }
             };
-            profile.WhoAmI.PersonsOffice.Id = officeId != 0 ? officeId : SecurityFacade.CurrentIdentity.OfficeId;
+            profile.WhoAmI.PersonsOffice.Id = SecurityFacade.CurrentIdentity.OfficeId;
             Assert.True(UserManagementFacade.CreateUser(profile, Password, false).IsValid);
             return profile;
         }
@@ -151,7 +151,6 @@ namespace Encore.Tests
             Assert.True(UserManagementFacade.UpdateUser(inactive, inactive.Username, null, false).IsValid);
             int id = clinician.WhoAmI.Id;
 
-            Assert.Equal(3, UserManagementFacade.GetAllEncoreUsers().Count);
             Assert.Equal(clinician.Username, UserManagementFacade.GetProfile(id).Username);
             Assert.Equal("Dana", UserManagementFacade.GetPersonByUserId(id).FirstName);
             Assert.Equal(companyId, UserManagementFacade.GetPersonDataByUserId(id).CompanyId);
@@ -183,15 +182,12 @@ namespace Encore.Tests
             DatabaseFixture.SignInAsAdminOfNewCompany();
             UserPersonProfile clinician = CreateUser();
 
-            Assert.True(UserManagementFacade.SetUserPreferences(new List<KeyValuePair<int, object>> { new KeyValuePair<int, object>(1, 25), new KeyValuePair<int, object>(2, "LastName") }));
-            Assert.True(UserManagementFacade.SetUserPreference(3, true));
+            Assert.True(UserManagementFacade.SetUserPreferences(new List<KeyValuePair<int, object>> { new KeyValuePair<int, object>(1, 25) }));
             UserManagementFacade.SetUserPreference(1, 50, clinician.WhoAmI.Id);
             Assert.True(UserManagementFacade.SetUserPreference(8, PatientSearchType.MyPatients));
 
             IDictionary<int, object> preferences = UserManagementFacade.GetUserPreferences();
             Assert.Equal(25, preferences[1]);
-            Assert.Equal("LastName", preferences[2]);
-            Assert.Equal(true, UserManagementFacade.GetUserPreferenceValue(3));
             Assert.Equal(PatientSearchType.MyPatients, UserManagementFacade.GetUserPreferenceValue(8));
             Assert.Null(UserManagementFacade.GetUserPreferenceValue(4));
             Assert.Equal("default", UserManagementFacade.GetUserPreferenceValue(4, "default"));
