@@ -18,7 +18,7 @@ namespace Encore.DAL.SQLServer
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 return connection.Query<Modem>(
-                    @"SELECT m.SerialNumber, m.CompanyId, c.Name AS CompanyName FROM Modem m JOIN Company c ON c.CompanyId = m.CompanyId
+                    @"SELECT m.SerialNumber, m.CompanyId FROM Modem m JOIN Company c ON c.CompanyId = m.CompanyId
                       WHERE " + column + " LIKE @pattern ORDER BY m.SerialNumber",
                     new { pattern = "%" + filterValue + "%" }).ToList();
             }

@@ -122,7 +122,7 @@ namespace Encore.DAL.SQLServer
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 return connection.QueryFirstOrDefault<MaskPrescriptionData>(
-                    @"SELECT m.PrescriptionId AS ID, m.PatientId AS PatientID, m.MaskId, l.Name AS MaskName, m.MaskSize, m.Created
+                    @"SELECT m.PrescriptionId AS ID, m.PatientId AS PatientID, m.MaskId, l.Name AS MaskName, m.MaskSize
                       FROM MaskPrescription m LEFT JOIN ListItem l ON l.ListItemId = m.MaskId
                       WHERE m.PatientId = @patientId AND m.IsCurrent = 1 ORDER BY m.PrescriptionId DESC",
                     new { patientId });
@@ -176,7 +176,7 @@ namespace Encore.DAL.SQLServer
 
         /// <summary>The patient's current prescriptions of a list (@patientId, @listType); {item} names the id and name columns.</summary>
         private const string EquipmentSelect =
-            @"SELECT e.PrescriptionId AS ID, e.PatientId AS PatientID, e.ItemId AS {item}Id, l.Name AS {item}Name, e.Quantity, e.Created
+            @"SELECT e.PrescriptionId AS ID, e.PatientId AS PatientID, e.ItemId AS {item}Id, l.Name AS {item}Name, e.Quantity
               FROM EquipmentPrescription e LEFT JOIN ListItem l ON l.ListItemId = e.ItemId
               WHERE e.PatientId = @patientId AND e.ListType = @listType AND e.IsCurrent = 1 ORDER BY e.PrescriptionId DESC";
 

@@ -377,7 +377,7 @@ namespace Encore.DAL.SQLServer
             return Query<SRNotification>(
                 "INSERT OR IGNORE INTO SRNotification (NotificationId, NotificationGuid) SELECT NotificationId, " + NewGuid +
                 " FROM PatientNotification WHERE Category IN @categories AND PatientId IN (" + CompanyPatients + "); " +
-                PatientRows(", g.NotificationGuid AS NotificationGUID, x.Message, x.Created", "PatientNotification x JOIN SRNotification g ON g.NotificationId = x.NotificationId") +
+                PatientRows(", g.NotificationGuid AS NotificationGUID, x.Message", "PatientNotification x JOIN SRNotification g ON g.NotificationId = x.NotificationId") +
                 " AND x.Deleted = 0 AND x.Category IN @categories AND x.Created >= @since" +
                 " ORDER BY x.Created DESC, x.NotificationId DESC", new { categories, since = DateTime.UtcNow.AddMonths(-numMonths) });
         }

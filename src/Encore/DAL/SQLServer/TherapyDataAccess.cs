@@ -96,7 +96,7 @@ namespace Encore.DAL.SQLServer
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 return connection.Query<SmartCardDownloadStatistics>(
-                    @"SELECT d.InvalidDownloadId AS InvalidSmartCardID, d.CompanyId, d.PatientId, d.Created, d.Data,
+                    @"SELECT d.InvalidDownloadId AS InvalidSmartCardID, d.PatientId, d.Data,
                              (SELECT group_concat(Message, '; ') FROM InvalidDownloadError e WHERE e.InvalidDownloadId = d.InvalidDownloadId) AS Errors" +
                     InvalidFilter("SmartCard"), new { companyId, id = invalidSmartCardId, startDate, endDate }).ToList();
             }
@@ -107,7 +107,7 @@ namespace Encore.DAL.SQLServer
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 List<InvalidUDFDownload> downloads = connection.Query<InvalidUDFDownload>(
-                    "SELECT d.InvalidDownloadId AS InvalidUDFDownloadID, d.CompanyId, d.PatientId, d.SerialNumber, d.ModelNumber, d.Created, d.Data" +
+                    "SELECT d.InvalidDownloadId AS InvalidUDFDownloadID, d.PatientId, d.SerialNumber, d.ModelNumber, d.Data" +
                     InvalidFilter("UDF"), new { companyId, id = invalidUDFDownloadId, startDate, endDate }).ToList();
                 foreach (InvalidUDFDownload download in downloads)
                 {

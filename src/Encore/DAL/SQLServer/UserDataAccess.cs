@@ -442,7 +442,7 @@ namespace Encore.DAL.SQLServer
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 return connection.Query<PatientGroup>(
-                    "SELECT PatientGroupId, CompanyId, Name FROM PatientGroup WHERE CompanyId = @companyId ORDER BY Name", new { companyId }).ToList();
+                    "SELECT PatientGroupId, Name FROM PatientGroup WHERE CompanyId = @companyId ORDER BY Name", new { companyId }).ToList();
             }
         }
 
@@ -451,7 +451,7 @@ namespace Encore.DAL.SQLServer
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 return connection.Query<PatientGroup>(
-                    @"SELECT g.PatientGroupId, g.CompanyId, g.Name FROM PatientGroup g JOIN UserPatientGroup ug ON ug.PatientGroupId = g.PatientGroupId
+                    @"SELECT g.PatientGroupId, g.Name FROM PatientGroup g JOIN UserPatientGroup ug ON ug.PatientGroupId = g.PatientGroupId
                       WHERE g.CompanyId = @companyId AND ug.UserId = @userId ORDER BY g.Name",
                     new { companyId, userId }).ToList();
             }
