@@ -1,5 +1,3 @@
-using System;
-
 namespace Encore.DataContainers.PatientRecalculation
 {
     /// <summary>

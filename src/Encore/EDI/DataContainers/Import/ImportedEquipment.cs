@@ -1,8 +1,6 @@
-using Encore.DataContainers;
-
 namespace Encore.EDI.DataContainers.Import
 {
-    /// <summary>The outcome of an equipment item an EDI client sent, with its type and description.</summary>
+    /// <summary>The outcome of an equipment item an EDI client sent.</summary>
     public class ImportedEquipment : ImportedEntity
     {
     }
