@@ -5,7 +5,6 @@ using Encore.BL.Facades;
 using Encore.DataContainers;
 using Encore.DataContainers.BusinessUnits;
 using Encore.DataContainers.Entity;
-using Encore.DataContainers.Entity.EntitySettingDefinition;
 using Encore.DataContainers.Security;
 using Encore.DataContainers.Settings;
 using Encore.DataContainers.UserFields;
@@ -225,7 +224,6 @@ namespace Encore.Tests
             {
                 () => CompanyManagementFacade.GetCompanyName(),
                 () => CompanyManagementFacade.SetCompanyName("X", string.Empty),
-                () => CompanyManagementFacade.SetCompanyNameAndSettings("X", string.Empty, new EntitySettings()),
                 () => CompanyManagementFacade.GetCompanyBackupSettings(1),
                 () => CompanyManagementFacade.SetCompanyBackupSettings(new BackupSettingsData { CompanyId = 1 }),
                 () => CompanyManagementFacade.GetNamedListManagementSupportedGrids(),

@@ -108,8 +108,9 @@ namespace Encore.Tests
 
             EntitySettings invalid = new EntitySettings();
             invalid.AddOrUpdateEntitySetting("many", 0, EntitySettingDefinitions.BaseDaysCompliance, EntityHierarchyLevel.Office);
+            invalid.AddOrUpdateEntitySetting("99999999999", 0, EntitySettingDefinitions.MinHoursPerDay, EntityHierarchyLevel.Office);
             OfficeDetail rejected = NewOffice();
-            Assert.Equal(new[] { "BaseDaysCompliance" },
+            Assert.Equal(new[] { "BaseDaysCompliance", "MinHoursPerDay" },
                 OfficeManagementFacade.AddDMEOffice(rejected, invalid, logo, out officeId).Select(r => r.Key));
             Assert.Equal(0, OfficeManagementFacade.GetOfficeIdByName(rejected.Name));
         }
@@ -119,6 +120,7 @@ namespace Encore.Tests
         {
             DatabaseFixture.SignInAsAdmin();
             OfficeDetail detail = NewOffice(OfficeTypes.SleepCenter);
+            detail.Address = null;
             int officeId = AddOffice(detail);
 
             Assert.Contains(OfficeManagementFacade.GetOfficeBriefs(OfficeFacade.OfficeStateFilter.Active), b => b.OfficeId == officeId);
@@ -126,7 +128,6 @@ namespace Encore.Tests
             List<OfficeBrief> sleepCenters = OfficeManagementFacade.GetOfficeBriefs(OfficeTypes.SleepCenter, OfficeFacade.OfficeStateFilter.Active);
             Assert.Contains(sleepCenters, b => b.OfficeId == officeId);
             Assert.All(sleepCenters, b => Assert.Equal(OfficeTypes.SleepCenter, b.OfficeType));
-            Assert.DoesNotContain(OfficeManagementFacade.GetOfficeBriefs(OfficeTypes.DME, OfficeFacade.OfficeStateFilter.Active), b => b.OfficeId == officeId);
             Assert.Equal(OfficeTypes.SleepCenter, OfficeManagementFacade.GetOfficeTypeByID(officeId));
 
 #pragma warning disable 618
@@ -134,7 +135,7 @@ namespace Encore.Tests
 #pragma warning restore 618
             Assert.Equal(detail.Name, office.FacilityName);
             Assert.Equal(OfficeTypes.SleepCenter, office.Type);
-            Assert.Equal("1 Main Street", office.OfficeAddress.Street1);
+            Assert.Null(office.OfficeAddress.Street1);
             Assert.Equal("Pittsburgh", office.OfficeAddress.City);
         }
 

@@ -390,7 +390,16 @@ CREATE TABLE IF NOT EXISTS Physician (
     GroupPractice TEXT NULL,
     ExternalId TEXT NULL,
     IsActive INTEGER NOT NULL DEFAULT 1,
-    IsDeleted INTEGER NOT NULL DEFAULT 0
+    IsDeleted INTEGER NOT NULL DEFAULT 0,
+    Street1 TEXT NULL,
+    Street2 TEXT NULL,
+    City TEXT NULL,
+    State TEXT NULL,
+    PostalCode TEXT NULL,
+    Country TEXT NULL,
+    Phone TEXT NULL,
+    Fax TEXT NULL,
+    Email TEXT NULL
 );
 
 CREATE TABLE IF NOT EXISTS SleepLab (
@@ -755,17 +764,6 @@ CREATE TABLE IF NOT EXISTS EquipmentPrescription (
     Quantity INTEGER NOT NULL DEFAULT 1,
     IsCurrent INTEGER NOT NULL DEFAULT 1,
     Created TEXT NOT NULL
-);
--- Devices seen in therapy-data downloads: model, patient and firmware of the last download, auto trial,
--- and Capabilities, the features the device is capable of (comma-separated).
-CREATE TABLE IF NOT EXISTS TherapyDevice (
-    SerialNumber TEXT PRIMARY KEY,
-    DeviceCode TEXT NOT NULL,
-    PatientId INTEGER NULL,
-    FirmwareVersion TEXT NULL,
-    Capabilities TEXT NULL,
-    AutoTrialActive INTEGER NOT NULL DEFAULT 0,
-    LastDownload TEXT NOT NULL
 );
 CREATE TABLE IF NOT EXISTS HL7Order (
     OrderId INTEGER PRIMARY KEY,

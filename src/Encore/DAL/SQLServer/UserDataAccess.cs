@@ -211,7 +211,8 @@ namespace Encore.DAL.SQLServer
         {
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
-                return connection.Execute("UPDATE Users SET OfficeId = @newOfficeID WHERE UserId IN @userIDs", new { newOfficeID, userIDs }) == userIDs.Count;
+                return connection.Execute("UPDATE Users SET OfficeId = @newOfficeID WHERE UserId IN @userIDs AND (SELECT COUNT(*) FROM Users WHERE UserId IN @userIDs) = @count",
+                    new { newOfficeID, userIDs, count = userIDs.Count }) == userIDs.Count;
             }
         }
 
@@ -280,7 +281,11 @@ namespace Encore.DAL.SQLServer
             {
                 return connection.Query("SELECT PreferenceKey, Value, ValueType FROM UserPreference WHERE UserId = @userId", new { userId })
                     .ToDictionary(row => (int)row.PreferenceKey,
-                        row => Convert.ChangeType((string)row.Value, Type.GetType((string)row.ValueType), CultureInfo.InvariantCulture));
+                        row =>
+                        {
+                            Type type = Type.GetType((string)row.ValueType);
+                            return type.IsEnum ? Enum.Parse(type, (string)row.Value) : Convert.ChangeType((string)row.Value, type, CultureInfo.InvariantCulture);
+                        });
             }
         }
 
@@ -302,15 +307,21 @@ namespace Encore.DAL.SQLServer
         /// <summary>The physicians the condition (on ph and p) picks, by last and first name.</summary>
         internal static IList<Physician> QueryPhysicians(SqliteConnection connection, string where, object parameters)
         {
-            return connection.Query<Physician, Person, Physician>(
-                @"SELECT ph.Title, ph.GroupPractice, ph.ExternalId, ph.IsActive, p.PersonId AS Id, p.FirstName, p.LastName
+            return connection.Query<Physician, Person, AddressDC, dynamic, Physician>(
+                @"SELECT ph.Title, ph.GroupPractice, ph.ExternalId, ph.IsActive, p.PersonId AS Id, p.FirstName, p.LastName, ph.PersonId,
+                         ph.Street1, ph.Street2, ph.City, ph.State, ph.PostalCode, ph.Country, ph.CompanyId, ph.Phone, ph.Fax, ph.Email
                   FROM Physician ph JOIN Person p ON p.PersonId = ph.PersonId " + where + " ORDER BY p.LastName, p.FirstName",
-                (physician, person) =>
+                (physician, person, address, contact) =>
                 {
                     physician.AssociatedPerson = person;
+                    physician.Address = address;
+                    physician.ContactMethods = new ContactMethods
+                    {
+                        { ContactMethodType.Phone, contact.Phone }, { ContactMethodType.Fax, contact.Fax }, { ContactMethodType.Email, contact.Email }
+                    };
                     return physician;
                 },
-                parameters, splitOn: "Id").ToList();
+                parameters, splitOn: "Id,PersonId,CompanyId").ToList();
         }
 
         public Physician GetPhysician(int physicianId)
@@ -431,7 +442,7 @@ namespace Encore.DAL.SQLServer
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 return connection.Query<PatientGroup>(
-                    "SELECT PatientGroupId, CompanyId, Name FROM PatientGroup WHERE CompanyId = @companyId ORDER BY Name", new { companyId }).ToList();
+                    "SELECT PatientGroupId, Name FROM PatientGroup WHERE CompanyId = @companyId ORDER BY Name", new { companyId }).ToList();
             }
         }
 
@@ -440,7 +451,7 @@ namespace Encore.DAL.SQLServer
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 return connection.Query<PatientGroup>(
-                    @"SELECT g.PatientGroupId, g.CompanyId, g.Name FROM PatientGroup g JOIN UserPatientGroup ug ON ug.PatientGroupId = g.PatientGroupId
+                    @"SELECT g.PatientGroupId, g.Name FROM PatientGroup g JOIN UserPatientGroup ug ON ug.PatientGroupId = g.PatientGroupId
                       WHERE g.CompanyId = @companyId AND ug.UserId = @userId ORDER BY g.Name",
                     new { companyId, userId }).ToList();
             }

@@ -1,5 +1,3 @@
-using System;
-
 namespace Encore.DataContainers.Communications
 {
     /// <summary>
@@ -11,6 +9,5 @@ namespace Encore.DataContainers.Communications
         public PatientBrief Patient { get; set; }
         public NotificationCategory Category { get; set; }
         public string Message { get; set; }
-        public DateTime Created { get; set; }
     }
 }

@@ -1,5 +1,3 @@
-using System;
-
 namespace Encore.DataContainers.PatientRecalculation
 {
     /// <summary>
@@ -9,11 +7,7 @@ namespace Encore.DataContainers.PatientRecalculation
     {
         public long QueueId { get; set; }
         public int PatientId { get; set; }
-        public int Priority { get; set; }
         public RecalculationTypes RecalculationType { get; set; }
-        public DateTime? StartTime { get; set; }
-        public DateTime? EndTime { get; set; }
-        public int Attempt { get; set; }
     }
 
     /// <summary>What a recalculation rebuilds: the daily summaries, or those and the compliance figures.</summary>

@@ -1,5 +1,3 @@
-using System;
-
 namespace Encore.DataContainers.Prescription
 {
     /// <summary>
@@ -17,6 +15,5 @@ namespace Encore.DataContainers.Prescription
 
         public string AccessoryName { get; set; }
         public int Quantity { get; set; } = 1;
-        public DateTime Created { get; set; }
     }
 }

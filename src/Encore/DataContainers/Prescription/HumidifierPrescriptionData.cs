@@ -1,5 +1,3 @@
-using System;
-
 namespace Encore.DataContainers.Prescription
 {
     /// <summary>
@@ -16,6 +14,5 @@ namespace Encore.DataContainers.Prescription
         public int HumidifierId { get; set; }
 
         public string HumidifierName { get; set; }
-        public DateTime Created { get; set; }
     }
 }
