@@ -21,7 +21,6 @@ namespace Compression
     /// </summary>
     public static class Compression
     {
-        /// <summary>Compresses the bytes in the given format.</summary>
         public static byte[] Compress(byte[] inputBytes, CompressionTypes compressionType)
         {
             if (compressionType == CompressionTypes.None)

@@ -48,7 +48,6 @@ namespace Encore.BL
         /// <summary>The prescription screen the rules shape.</summary>
         public DeviceUIPrescriptionDefinition DeviceDefinition { get; private set; }
 
-        /// <summary>The serial number of the prescribed device.</summary>
         public string SerialNumber { get; set; }
 
         public int PatientID { get; set; }

@@ -23,7 +23,6 @@ namespace Encore.BL
             return _settingsDataAccess.GetDefaultGridView(gridName);
         }
 
-        /// <summary>A grid and the columns it can show.</summary>
         public GridSettings GetGridSettings(string gridName)
         {
             return _settingsDataAccess.GetGridSettings(gridName);

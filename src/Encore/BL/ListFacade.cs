@@ -14,9 +14,6 @@ namespace Encore.BL
     /// </summary>
     public class ListFacade
     {
-        /// <summary>
-        /// Creates a ListFacade.
-        /// </summary>
         public static ListFacade Factory()
         {
             return new ListFacade();

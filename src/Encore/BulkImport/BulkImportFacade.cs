@@ -14,7 +14,6 @@ namespace Encore.BulkImport
     /// <summary>The business object of EDI bulk imports: the jobs that bring a DME's records into Encore.</summary>
     public class BulkImportFacade
     {
-        /// <summary>Creates a BulkImportFacade.</summary>
         public static BulkImportFacade Factory()
         {
             return new BulkImportFacade();
@@ -38,19 +37,16 @@ namespace Encore.BulkImport
             get { return SecurityFactory.GetSecurityBaseInstance().CurrentUserCompanyID; }
         }
 
-        /// <summary>The company's mappings of a type.</summary>
         public void GetEntityMappings(int companyId, EntityType entityType, out List<EntityMapping> entityMappings)
         {
             entityMappings = DataAccess.GetEntityMappings(companyId, entityType, 0, 0);
         }
 
-        /// <summary>The patient mappings of a job set.</summary>
         public void GetPatientEntityMappingsByJobSet(int ediJobSetID, out List<EntityMapping> entityMappings)
         {
             entityMappings = DataAccess.GetEntityMappings(CompanyId, EntityType.Patient, ediJobSetID, 0);
         }
 
-        /// <summary>Stores or replaces mappings.</summary>
         public void AddEntityMappings(string userName, int companyId, List<EntityMapping> entityMappings)
         {
             DataAccess.AddEntityMappings(userName, companyId, entityMappings, 0);
@@ -74,7 +70,6 @@ namespace Encore.BulkImport
             return DataAccess.GetEDIJobSet(ediJobSetID, 0, machineID);
         }
 
-        /// <summary>Stores a new job set.</summary>
         public void AddEDIJobSet(int companyId, EDIJobSet ediJobSet)
         {
             DataAccess.AddEDIJobSet(companyId, SecurityFactory.GetSecurityBaseInstance().CurrentIdentity.Name, ediJobSet);
@@ -92,19 +87,16 @@ namespace Encore.BulkImport
             ediJobs = DataAccess.GetEDIJobsPendingCompliance(ediJobSetId, machineId);
         }
 
-        /// <summary>Sets a job's status.</summary>
         public void SetEDIJobStatus(int ediJobId, EDIJobStatus ediJobStatus, string machineId)
         {
             DataAccess.SetEDIJobStatus(GetEDIJob(ediJobId, 0, machineId).JobId, ediJobStatus);
         }
 
-        /// <summary>A job's status.</summary>
         public void GetEDIJobStatus(int ediJobId, string machineId, out EDIJobStatus ediJobStatus)
         {
             ediJobStatus = GetEDIJob(ediJobId, 0, machineId).Status;
         }
 
-        /// <summary>A job's status and job set.</summary>
         public void GetEDIJobStatus(int ediJobId, string machineId, out EDIJobStatus ediJobStatus, out int ediJobSetID)
         {
             EDIJob job = GetEDIJob(ediJobId, 0, machineId);
@@ -123,7 +115,6 @@ namespace Encore.BulkImport
             return job;
         }
 
-        /// <summary>Sets a job set's status.</summary>
         public void SetEDIJobSetStatus(int ediJobSetId, EDIJobSetStatus ediJobSetStatus, string machineId)
         {
             DataAccess.SetEDIJobSetStatus(ediJobSetId, ediJobSetStatus, machineId);
@@ -147,13 +138,11 @@ namespace Encore.BulkImport
             processedDemoCount = DataAccess.GetEntityMappings(CompanyId, EntityType.Patient, ediJobSetID, 0).Count;
         }
 
-        /// <summary>The data-source type of a job's set.</summary>
         public EDIDataSourceType GetEDIJobSetDataSourceTypeByEntityJobID(int jobID)
         {
             return GetEDIJob(jobID, CompanyId, null).DataSourceType;
         }
 
-        /// <summary>Queues a job's compliance file.</summary>
         public void InsertEDIComplianceImportJob(int jobID, byte[] complianceData, EDIDataSourceType dataSourceType, CompressionTypes compression)
         {
             DataAccess.InsertEDIComplianceImportJob(jobID, complianceData, dataSourceType, compression);

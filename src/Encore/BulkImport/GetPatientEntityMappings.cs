@@ -6,13 +6,11 @@ namespace Encore.BulkImport
     /// <summary>The patient mappings of a job set of the user's company, with their jobs.</summary>
     public class GetPatientEntityMappings
     {
-        /// <summary>Reads the mappings.</summary>
         public GetPatientEntityMappings(int ediJobSetId)
         {
             PatientEntityMappings = BulkImportFacade.DataAccess.GetPatientEntityMappings(ediJobSetId, BulkImportFacade.CompanyId);
         }
 
-        /// <summary>The mappings read.</summary>
         public List<PatientEntityMapping> PatientEntityMappings { get; private set; }
     }
 }

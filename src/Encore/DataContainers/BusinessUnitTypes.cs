@@ -15,9 +15,6 @@ namespace Encore.DataContainers
         Trial = 7
     }
 
-    /// <summary>
-    /// The kinds of office within a company.
-    /// </summary>
     public enum OfficeTypes
     {
         Unassigned = 0,

@@ -2,9 +2,6 @@ using System;
 
 namespace Encore.DataContainers
 {
-    /// <summary>
-    /// A note on a patient.
-    /// </summary>
     public class Note
     {
         public int NoteId { get; set; }

@@ -5,7 +5,6 @@ namespace Encore.Exception
     /// </summary>
     public class EncoreNetException : System.Exception
     {
-        /// <summary>Creates the exception with its message.</summary>
         public EncoreNetException(string message)
             : base(message)
         {

@@ -7,7 +7,6 @@ namespace Encore.Exception
     /// </summary>
     public class SecurityException : System.Exception
     {
-        /// <summary>Creates the exception with its message.</summary>
         public SecurityException(string message)
             : base(message)
         {

@@ -10,37 +10,31 @@ namespace Encore.Logger
     {
         #region Methods
 
-        /// <summary>Writes a debug message of a type.</summary>
         public static void LogDebug(string message, Type type)
         {
             Write("DEBUG", message, null, type);
         }
 
-        /// <summary>Writes an information message.</summary>
         public static void LogInfo(string message)
         {
             Write("INFO", message, null, null);
         }
 
-        /// <summary>Writes a warning with its exception.</summary>
         public static void LogWarn(string message, System.Exception exception, Type type)
         {
             Write("WARN", message, exception, type);
         }
 
-        /// <summary>Writes an error message.</summary>
         public static void LogError(string message, Type type)
         {
             Write("ERROR", message, null, type);
         }
 
-        /// <summary>Writes an error message with its exception.</summary>
         public static void LogError(string message, System.Exception exception, Type type)
         {
             Write("ERROR", message, exception, type);
         }
 
-        /// <summary>Writes an exception as an error.</summary>
         public static void LogError(System.Exception exception, Type type)
         {
             Write("ERROR", exception.Message, exception, type);

@@ -27,8 +27,6 @@ namespace Encore.Security
             get { return CurrentPrincipal != null ? CurrentPrincipal.EncoreIdentity : null; }
         }
 
-        /// <summary>The company of the signed-in user.</summary>
-        /// <exception cref="SecurityException">when nobody is signed in.</exception>
         public int CurrentUserCompanyID
         {
             get
@@ -93,16 +91,13 @@ namespace Encore.Security
         public abstract ValidationResults ChangePassword(string userName, string oldPassword,
             string newPassword, string newPasswordConfirm, bool enhancedPassword);
 
-        /// <summary>Locks an account.</summary>
         public abstract void LockUserAccount(string userName);
 
         /// <summary>Unlocks an account and clears its failed sign-ins.</summary>
         public abstract void UnlockUserAccount(string userName);
 
-        /// <summary>True when the account is locked.</summary>
         public abstract bool IsUserAccountLocked(string userName);
 
-        /// <summary>True when the account has been deactivated.</summary>
         public abstract bool IsUserAccountInactive(string userName);
 
         /// <summary>The days left before the user's password expires.</summary>

@@ -204,7 +204,6 @@ namespace Encore.BL.DataParsing
             return true;
         }
 
-        /// <summary>The start-of-day hour in effect for the patient.</summary>
         internal static int GetStartOfDayHour(int patientID)
         {
             return Facades.AppConfigFacade.Factory().GetEntitySettings(new[] { EntitySettingDefinitions.PatientStartOfDayHour },

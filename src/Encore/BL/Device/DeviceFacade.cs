@@ -13,9 +13,6 @@ namespace Encore.BL.Device
     {
         private readonly IListDataAccess _listDataAccess = (IListDataAccess)DIContext.GetObject("ListDataAccess");
 
-        /// <summary>
-        /// Creates a DeviceFacade.
-        /// </summary>
         public static DeviceFacade Factory()
         {
             return new DeviceFacade();

@@ -11,7 +11,6 @@ namespace Encore.BL.Entity
     {
         private readonly IEDIBulkExportDataAccess _dataAccess = (IEDIBulkExportDataAccess)DIContext.GetObject("EDIBulkExportDataAccess");
 
-        /// <summary>Creates an EntityFacade.</summary>
         public static EntityFacade Factory()
         {
             return new EntityFacade();

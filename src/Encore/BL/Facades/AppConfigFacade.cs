@@ -21,17 +21,11 @@ namespace Encore.BL.Facades
     {
         private readonly IAppConfigDataAccess _appConfigDataAccess = (IAppConfigDataAccess)DIContext.GetObject("AppConfigDataAccess");
 
-        /// <summary>
-        /// Creates an AppConfigFacade.
-        /// </summary>
         public static AppConfigFacade Factory()
         {
             return new AppConfigFacade();
         }
 
-        /// <summary>
-        /// The schema version the database records.
-        /// </summary>
         public string GetCurrentDatabaseVersion()
         {
             return _appConfigDataAccess.GetCurrentDatabaseVersion();
@@ -203,17 +197,11 @@ namespace Encore.BL.Facades
             return _appConfigDataAccess.GetEntitySettings(settingDefinitions, level, entityId, getAntecedentValues);
         }
 
-        /// <summary>
-        /// The settings in effect for a company.
-        /// </summary>
         public EntitySettings GetEntitySettingsInEffectForCompany(IEnumerable<SettingDefinition> settingDefinitions, int companyId)
         {
             return GetEntitySettings(settingDefinitions, EntityHierarchyLevel.Company, companyId);
         }
 
-        /// <summary>
-        /// The settings in effect for a patient.
-        /// </summary>
         public IEntitySettings GetEntitySettingsInEffectForPatient(IEnumerable<SettingDefinition> settingDefinitions, int patientId)
         {
             return GetEntitySettings(settingDefinitions, EntityHierarchyLevel.Patient, patientId);

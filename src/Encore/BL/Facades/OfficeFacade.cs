@@ -26,9 +26,6 @@ namespace Encore.BL.Facades
 
         private readonly IOfficeDataAccess _officeDataAccess = (IOfficeDataAccess)DIContext.GetObject("OfficeDataAccess");
 
-        /// <summary>
-        /// Creates an OfficeFacade.
-        /// </summary>
         public static OfficeFacade Factory()
         {
             return new OfficeFacade();

@@ -32,9 +32,6 @@ namespace Encore.BL.Facades
 
         #endregion
 
-        /// <summary>
-        /// Creates a PatientFacade.
-        /// </summary>
         public static PatientFacade Factory()
         {
             return new PatientFacade();
@@ -91,7 +88,6 @@ namespace Encore.BL.Facades
             return results;
         }
 
-        /// <summary>Stores the patient-level settings for the patient.</summary>
         internal static void SavePatientSettings(int patientId, EntitySettings patientSettings)
         {
             if (patientSettings == null)
@@ -169,7 +165,6 @@ namespace Encore.BL.Facades
             return patient != null ? patient.SleepDoctor : null;
         }
 
-        /// <summary>The start-of-day hour in effect for the patient.</summary>
         public int GetPatientStartOfDayHour(int patientId)
         {
             return BL.DataParsing.DataStore.GetStartOfDayHour(patientId);

@@ -25,9 +25,6 @@ namespace Encore.BL.Facades
             get { return SecurityFactory.GetSecurityBaseInstance(); }
         }
 
-        /// <summary>
-        /// Creates a ReminderFacade.
-        /// </summary>
         public static ReminderFacade Factory()
         {
             return new ReminderFacade();

@@ -12,9 +12,6 @@ namespace Encore.BL.Facades
     {
         private readonly IUserDataAccess _userDataAccess = (IUserDataAccess)DIContext.GetObject("UserDataAccess");
 
-        /// <summary>
-        /// Creates a UserFacade.
-        /// </summary>
         public static UserFacade Factory()
         {
             return new UserFacade();

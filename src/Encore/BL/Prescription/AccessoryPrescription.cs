@@ -7,9 +7,6 @@ using Microsoft.Practices.EnterpriseLibrary.Validation;
 
 namespace Encore.BL.Prescription
 {
-    /// <summary>
-    /// The business object of an accessory prescription.
-    /// </summary>
     public class AccessoryPrescription : IAccessoryPrescription
     {
         public AccessoryPrescriptionData Data { get; set; } = new AccessoryPrescriptionData();

@@ -13,7 +13,6 @@ namespace Encore.BL.ScheduleMgmt
         private readonly IEDIImportDataAccess _dataAccess = (IEDIImportDataAccess)DIContext.GetObject("EDIImportDataAccess");
         private readonly int _companyId = SecurityFactory.GetSecurityBaseInstance().CurrentUserCompanyID;
 
-        /// <summary>Creates an UploadScheduleManager.</summary>
         public static UploadScheduleManager Factory()
         {
             return new UploadScheduleManager();

@@ -91,7 +91,6 @@ namespace Encore.BL.Security
 
         #region Users
 
-        /// <summary>The id of the signed-in user.</summary>
         public static int GetCurrentUserId()
         {
             return Security.CurrentIdentity.UserId;
@@ -159,7 +158,6 @@ namespace Encore.BL.Security
             return UpdateUserAndSettings(userPersonProfile, originalUsername, confirmPwd, null, enhancedPasswordEnabled);
         }
 
-        /// <summary>Stores the changes of a user and locks the account.</summary>
         public ValidationResults UpdateUserAndLock(UserPersonProfile userPersonProfile, string originalUsername, string confirmPwd, bool enhancedPasswordEnabled)
         {
             userPersonProfile.IsLocked = true;
@@ -255,7 +253,6 @@ namespace Encore.BL.Security
 
         #region Preferences
 
-        /// <summary>Stores a preference of the signed-in user.</summary>
         public bool SaveUserPreference(int prefKey, object prefValue)
         {
             return SaveUserPreference(GetCurrentUserId(), prefKey, prefValue);

@@ -166,7 +166,6 @@ namespace Encore.BL.Wrappers
             return results;
         }
 
-        /// <summary>Removes an office from the active offices.</summary>
         public void RemoveOffice(int officeId)
         {
             _officeDataAccess.RemoveOffice(officeId);

@@ -7,9 +7,6 @@ using Microsoft.Practices.EnterpriseLibrary.Validation;
 
 namespace Encore.BL.Wrappers
 {
-    /// <summary>
-    /// Changes of patients.
-    /// </summary>
     public class PatientManager
     {
         /// <summary>

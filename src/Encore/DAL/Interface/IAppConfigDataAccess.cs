@@ -10,12 +10,8 @@ using Encore.DataContainers.UserFields;
 
 namespace Encore.DAL.Interface
 {
-    /// <summary>
-    /// Data access of the installation's configuration.
-    /// </summary>
     public interface IAppConfigDataAccess
     {
-        /// <summary>The schema version the database records.</summary>
         string GetCurrentDatabaseVersion();
 
         /// <summary>The value of a system setting; null when it is not set.</summary>
@@ -31,7 +27,6 @@ namespace Encore.DAL.Interface
         /// <summary>The company of that name; 0 when there is none.</summary>
         int GetCompanyIdByName(string companyName);
 
-        /// <summary>The highest company id.</summary>
         int GetLastCompanyId();
 
         /// <summary>Renames the signed-in user's company.</summary>

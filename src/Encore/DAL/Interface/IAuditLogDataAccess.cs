@@ -2,9 +2,6 @@ using Encore.DataContainers;
 
 namespace Encore.DAL.Interface
 {
-    /// <summary>
-    /// Data access of the audit log.
-    /// </summary>
     public interface IAuditLogDataAccess
     {
         /// <summary>Writes one audit row stamped with the UTC time.</summary>

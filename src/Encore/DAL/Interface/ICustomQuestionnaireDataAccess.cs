@@ -3,9 +3,6 @@ using Encore.DataContainers.CustomQuestionnaire;
 
 namespace Encore.DAL.Interface
 {
-    /// <summary>
-    /// Data access of the questionnaire templates companies write.
-    /// </summary>
     public interface ICustomQuestionnaireDataAccess
     {
         /// <summary>A company's templates by name, only the active ones when asked.</summary>

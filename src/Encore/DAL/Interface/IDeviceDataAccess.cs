@@ -2,9 +2,6 @@ using System.Collections.Generic;
 
 namespace Encore.DAL.Interface
 {
-    /// <summary>
-    /// Data access of therapy devices.
-    /// </summary>
     public interface IDeviceDataAccess
     {
         /// <summary>

@@ -1,8 +1,5 @@
 namespace Encore.DAL.Interface
 {
-    /// <summary>
-    /// Data access of the features each company has.
-    /// </summary>
     public interface IFeatureDataAccess
     {
         /// <summary>Gives the company the feature, or takes it away.</summary>

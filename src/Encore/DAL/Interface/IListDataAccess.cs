@@ -11,7 +11,6 @@ namespace Encore.DAL.Interface
         /// <summary>The items of a list that are not deleted, active or not.</summary>
         IList<EncoreListItem> GetListItems(ListTypes listType);
 
-        /// <summary>The active items of a list.</summary>
         IList<EncoreListItem> GetActiveListItems(ListTypes listType);
 
         /// <summary>The active clinicians of the company, named "LastName, FirstName".</summary>

@@ -6,9 +6,6 @@ using Encore.DataContainers.Settings;
 
 namespace Encore.DAL.Interface
 {
-    /// <summary>
-    /// Data access of offices.
-    /// </summary>
     public interface IOfficeDataAccess
     {
         /// <summary>The offices of a company, of a type (null for all) and state (null for active and inactive).</summary>
@@ -26,7 +23,6 @@ namespace Encore.DAL.Interface
         /// <summary>Stores a new, active office with a new guid and returns its id.</summary>
         int AddOffice(OfficeDetail officeDetail);
 
-        /// <summary>Stores the changes of an office.</summary>
         void UpdateOffice(OfficeDetail officeDetail);
 
         /// <summary>Marks an office inactive.</summary>
@@ -39,7 +35,6 @@ namespace Encore.DAL.Interface
         /// <summary>The office of a person (a user or a patient); 0 when there is none.</summary>
         int GetOfficeIdByPersonId(int personId);
 
-        /// <summary>The time zone of a patient.</summary>
         EncoreTimeZone GetTzOffsetByPatient(int patientID);
 
         /// <summary>The office of that name in the company; 0 when there is none.</summary>

@@ -66,7 +66,6 @@ namespace Encore.DAL.Interface
         /// <summary>The patients a clinician is assigned, in the state asked for.</summary>
         IList<PatientBrief> GetPatientBriefByClinician(int clinicianId, PatientBriefFilterType filter);
 
-        /// <summary>Assigns a patient of one clinician to another.</summary>
         void TransferPatient(int patientID, int originalClinician, int newClinician);
 
         #endregion

@@ -4,9 +4,6 @@ using Encore.DataContainers.Communications;
 
 namespace Encore.DAL.Interface
 {
-    /// <summary>
-    /// Data access of reminders.
-    /// </summary>
     public interface IReminderDataAccess
     {
         /// <summary>Stores a new reminder with its assignments and sets its id.</summary>

@@ -17,7 +17,6 @@ namespace Encore.DAL.Interface
         /// <summary>The identity of a user with company, office, types and country; null when there is no such user.</summary>
         EncoreIdentity GetIdentity(string userName);
 
-        /// <summary>The roles a user holds.</summary>
         IList<EncoreRoleType> GetUserRoles(string userName);
 
         bool UserExists(string userName);
@@ -61,7 +60,6 @@ namespace Encore.DAL.Interface
 
         #region Roles and preferences
 
-        /// <summary>The names of all roles.</summary>
         IList<string> GetRoleNames();
 
         /// <summary>The roles a creator's role may hand out (null: any creator) in an office type (null: any).</summary>

@@ -17,9 +17,6 @@ using Microsoft.Data.Sqlite;
 
 namespace Encore.DAL.SQLServer
 {
-    /// <summary>
-    /// Data access of the installation's configuration.
-    /// </summary>
     public class AppConfigDataAccess : IAppConfigDataAccess
     {
         public string GetCurrentDatabaseVersion()

@@ -5,9 +5,6 @@ using Microsoft.Data.Sqlite;
 
 namespace Encore.DAL.SQLServer
 {
-    /// <summary>
-    /// Data access of the audit log.
-    /// </summary>
     public class AuditLogDataAccess : IAuditLogDataAccess
     {
         public void InsertAudit(UserAction action, int companyId, int officeId, int userId, int patientId, string userName, string details)

@@ -7,9 +7,6 @@ using Microsoft.Data.Sqlite;
 
 namespace Encore.DAL.SQLServer
 {
-    /// <summary>
-    /// Data access of the questionnaire templates companies write.
-    /// </summary>
     public class CustomQuestionnaireDataAccess : ICustomQuestionnaireDataAccess
     {
         public IList<CustomQuestionnaire> GetTemplates(int companyId, bool activeOnly)

@@ -5,9 +5,6 @@ using Obtedex.HL7.HL7Encore.DataContainers;
 
 namespace Encore.DAL.SQLServer
 {
-    /// <summary>
-    /// Data access of the HL7 interface.
-    /// </summary>
     public class HL7DataAccess : IHL7DataAccess
     {
         public HL7Settings GetHL7Settings(int companyId)

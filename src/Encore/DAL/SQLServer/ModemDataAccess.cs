@@ -7,9 +7,6 @@ using Microsoft.Data.Sqlite;
 
 namespace Encore.DAL.SQLServer
 {
-    /// <summary>
-    /// Data access of the modems shipped to companies.
-    /// </summary>
     public class ModemDataAccess : IModemDataAccess
     {
         public IList<Modem> GetModems(ModemSearchFilterType filterType, string filterValue)

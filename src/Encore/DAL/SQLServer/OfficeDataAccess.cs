@@ -10,9 +10,6 @@ using Microsoft.Data.Sqlite;
 
 namespace Encore.DAL.SQLServer
 {
-    /// <summary>
-    /// Data access of offices.
-    /// </summary>
     public class OfficeDataAccess : IOfficeDataAccess
     {
         private const string DetailColumns =

@@ -5,9 +5,6 @@ using Microsoft.Data.Sqlite;
 
 namespace Encore.DAL.SQLServer
 {
-    /// <summary>
-    /// Data access of persons.
-    /// </summary>
     public class PersonDataAccess : IPersonDataAccess
     {
         public PersonData GetPersonData(int userId)

@@ -1,8 +1,5 @@
 namespace Encore.DataContainers.BusinessUnits
 {
-    /// <summary>
-    /// An office found by an office search.
-    /// </summary>
     public class OfficeSearchResult
     {
         public int OfficeId { get; set; }

@@ -2,9 +2,6 @@ using System;
 
 namespace Encore.DataContainers.Communications
 {
-    /// <summary>
-    /// A notification about a patient.
-    /// </summary>
     public class PatientNotification
     {
         public int NotificationId { get; set; }

@@ -42,7 +42,6 @@ namespace Encore.DataContainers.Entity
             return _all.Where(d => descriptors.Any(x => _byDescriptor[x].Contains(d)));
         }
 
-        /// <summary>Every setting definition.</summary>
         public static IEnumerable<SettingDefinition> GetAllSettingDefinitions()
         {
             return _all;

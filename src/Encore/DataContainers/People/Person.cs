@@ -14,7 +14,6 @@ namespace Encore.DataContainers.People
         public string LastName { get; set; }
         public string MiddleName { get; set; }
 
-        /// <summary>The office the person belongs to.</summary>
         public Office PersonsOffice { get; set; } = new Office();
 
         /// <summary>The name laid out by a template such as "%FirstName% %LastName%" (also %MiddleName%).</summary>

@@ -1,8 +1,5 @@
 namespace Encore.DataContainers.People
 {
-    /// <summary>
-    /// A user found by a user search.
-    /// </summary>
     public class UserSearchResult
     {
         public int UserId { get; set; }

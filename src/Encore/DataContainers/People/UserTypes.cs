@@ -16,7 +16,6 @@ namespace Encore.DataContainers.People
         GroupPractice = 2
     }
 
-    /// <summary>Why a user changes a password.</summary>
     public enum PasswordChangeReason
     {
         UserRequested = 0,

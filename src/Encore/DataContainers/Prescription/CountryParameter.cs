@@ -8,7 +8,6 @@ namespace Encore.DataContainers.Prescription
         /// <summary>The numeric (ISO 3166) country code.</summary>
         public int Country { get; set; }
 
-        /// <summary>The parameter's name.</summary>
         public string Name { get; set; }
 
         /// <summary>The parameter's value in the country.</summary>

@@ -11,13 +11,10 @@ namespace Encore.DataContainers.Prescription
         /// <summary>The unit of its values, e.g. cmH2O; empty when it has none.</summary>
         public string Units { get; set; }
 
-        /// <summary>The smallest value.</summary>
         public decimal Minimum { get; set; }
 
-        /// <summary>The largest value.</summary>
         public decimal Maximum { get; set; }
 
-        /// <summary>The step between values.</summary>
         public decimal Increment { get; set; }
 
         /// <summary>The value a new prescription starts with.</summary>

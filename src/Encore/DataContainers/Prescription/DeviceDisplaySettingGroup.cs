@@ -7,7 +7,6 @@ namespace Encore.DataContainers.Prescription
     /// </summary>
     public class DeviceDisplaySettingGroup
     {
-        /// <summary>The group's name.</summary>
         public string Name { get; set; }
 
         /// <summary>The group's settings in screen order.</summary>

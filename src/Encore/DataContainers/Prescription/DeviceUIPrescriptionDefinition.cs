@@ -15,7 +15,6 @@ namespace Encore.DataContainers.Prescription
         /// <summary>The display setting groups, keyed by group name, in screen order.</summary>
         public Dictionary<string, DeviceDisplaySettingGroup> DisplaySettingsGroups { get; } = new Dictionary<string, DeviceDisplaySettingGroup>();
 
-        /// <summary>The presentation rules of the screen.</summary>
         public RuleSet DevicePresentetionRules { get; } = new RuleSet();
 
         /// <summary>True when the prescription needs a device serial number.</summary>

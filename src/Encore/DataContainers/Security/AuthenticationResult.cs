@@ -1,8 +1,5 @@
 namespace Encore.DataContainers.Security
 {
-    /// <summary>
-    /// The outcome of a sign-in.
-    /// </summary>
     public enum AuthenticationResult
     {
         Successful = 0,

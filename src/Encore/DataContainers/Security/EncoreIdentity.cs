@@ -21,19 +21,14 @@ namespace Encore.DataContainers.Security
             get { return !string.IsNullOrEmpty(AuthenticationType); }
         }
 
-        /// <summary>The user's id.</summary>
         public int UserId { get; set; }
 
-        /// <summary>The user's company.</summary>
         public int CompanyId { get; set; }
 
-        /// <summary>The user's office.</summary>
         public int OfficeId { get; set; }
 
-        /// <summary>The type of the user's office.</summary>
         public OfficeTypes OfficeType { get; set; }
 
-        /// <summary>The type of the user's company.</summary>
         public CompanyTypes CompanyType { get; set; }
 
         /// <summary>The numeric (ISO 3166) country code of the user's company.</summary>

@@ -11,9 +11,6 @@ namespace Encore.DataContainers.Security
     {
         #region Constructors
 
-        /// <summary>
-        /// Creates the principal of an identity and its roles.
-        /// </summary>
         public EncorePrincipal(EncoreIdentity identity, IList<EncoreRoleType> roles)
         {
             EncoreIdentity = identity;
@@ -24,10 +21,8 @@ namespace Encore.DataContainers.Security
 
         #region Properties
 
-        /// <summary>The user's identity.</summary>
         public EncoreIdentity EncoreIdentity { get; private set; }
 
-        /// <summary>The user's roles.</summary>
         public IList<EncoreRoleType> Roles { get; private set; }
 
         public IIdentity Identity

@@ -7,7 +7,6 @@ namespace Encore.DataContainers.Security
     /// </summary>
     public class UserCredential
     {
-        /// <summary>The user name.</summary>
         public string UserName { get; set; }
 
         /// <summary>The SHA-256 hash of the password (UTF-8).</summary>
@@ -16,7 +15,6 @@ namespace Encore.DataContainers.Security
         /// <summary>False when the account has been deactivated.</summary>
         public bool IsActive { get; set; }
 
-        /// <summary>True when the account has been locked.</summary>
         public bool IsLocked { get; set; }
 
         /// <summary>When the password was last set (UTC).</summary>

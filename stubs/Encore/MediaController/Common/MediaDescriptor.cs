@@ -7,7 +7,6 @@ namespace Encore.MediaController.Common
     /// </summary>
     public class MediaDescriptor
     {
-        /// <summary>The transport of the medium.</summary>
         public MCTransportTypes TransportMedia { get; set; }
 
         /// <summary>The reader (a sub-folder of ENCORE_MEDIA) that holds the medium.</summary>

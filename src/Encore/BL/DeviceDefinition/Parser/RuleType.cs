@@ -7,9 +7,6 @@ namespace Encore.BL.DeviceDefinition.Parser
     /// </summary>
     public class RuleType
     {
-        /// <summary>
-        /// Names the type rules run on.
-        /// </summary>
         public RuleType(Type type)
         {
             Type = type;

@@ -8,7 +8,6 @@ namespace Encore.BL.Interface.ESS
     /// </summary>
     public interface IESS
     {
-        /// <summary>The questionnaire to save.</summary>
         ESSData Data { get; set; }
 
         /// <summary>Checks and scores the answers, and stores them when they are complete and in range.</summary>

@@ -8,7 +8,6 @@ namespace Encore.BL.Interface.FOSQ
     /// </summary>
     public interface IFOSQ
     {
-        /// <summary>The questionnaire to save.</summary>
         FOSQData Data { get; set; }
 
         /// <summary>Checks and scores the answers, and stores them when they are complete and in range.</summary>

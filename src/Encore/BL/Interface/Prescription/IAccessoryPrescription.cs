@@ -3,12 +3,8 @@ using Microsoft.Practices.EnterpriseLibrary.Validation;
 
 namespace Encore.BL.Interface.Prescription
 {
-    /// <summary>
-    /// The business object of an accessory prescription.
-    /// </summary>
     public interface IAccessoryPrescription
     {
-        /// <summary>The prescription given.</summary>
         AccessoryPrescriptionData Data { get; set; }
 
         /// <summary>The broken rules: a patient of the company, an active accessory of its list and a quantity of one or more.</summary>

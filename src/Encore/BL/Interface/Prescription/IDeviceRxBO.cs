@@ -23,10 +23,8 @@ namespace Encore.BL.Interface.Prescription
         /// <summary>Loads the patient's current device prescription.</summary>
         void LoadByPatientID(int patientID);
 
-        /// <summary>Loads the device prescription of an interaction.</summary>
         void LoadByInteractionID(int interactionID);
 
-        /// <summary>Loads the device prescription of an interaction.</summary>
         void LoadByInteractionGuid(Guid interactionGuid);
 
         /// <summary>True when the prescription's stored settings no longer match their checksum.</summary>

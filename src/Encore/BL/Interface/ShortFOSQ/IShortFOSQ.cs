@@ -8,7 +8,6 @@ namespace Encore.BL.Interface.ShortFOSQ
     /// </summary>
     public interface IShortFOSQ
     {
-        /// <summary>The questionnaire to save.</summary>
         ShortFOSQData Data { get; set; }
 
         /// <summary>Checks and scores the answers, and stores them when they are complete and in range.</summary>

@@ -3,9 +3,6 @@ using Encore.DataContainers.Prescription;
 
 namespace Encore.DAL.Interface.Prescription
 {
-    /// <summary>
-    /// Data access of accessory prescriptions.
-    /// </summary>
     public interface IAccessoryPrescriptionDataAccess
     {
         /// <summary>The patient's current accessory prescriptions, one per accessory.</summary>

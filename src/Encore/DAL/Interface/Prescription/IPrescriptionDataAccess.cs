@@ -3,9 +3,6 @@ using Encore.DataContainers.Prescription;
 
 namespace Encore.DAL.Interface.Prescription
 {
-    /// <summary>
-    /// Data access of prescriptions.
-    /// </summary>
     public interface IPrescriptionDataAccess
     {
         /// <summary>

@@ -34,7 +34,6 @@ namespace Encore.DAL.Interface.ProductSupport
 
         void DeactivateCompany(int companyId);
 
-        /// <summary>The countries the installation serves.</summary>
         IList<CountryData> GetInstanceCountries();
     }
 }

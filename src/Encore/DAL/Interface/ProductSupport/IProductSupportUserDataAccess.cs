@@ -8,7 +8,6 @@ namespace Encore.DAL.Interface.ProductSupport
     /// </summary>
     public interface IProductSupportUserDataAccess
     {
-        /// <summary>The system administrators of the company.</summary>
         IList<UserPersonProfile> GetCompanyAdminUsersForCompany(int companyId);
 
         /// <summary>The system administrators of the user's office.</summary>

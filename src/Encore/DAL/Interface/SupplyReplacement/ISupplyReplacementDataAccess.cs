@@ -116,7 +116,6 @@ namespace Encore.DAL.Interface.SupplyReplacement
         /// <summary>The resupply (order) notifications of the last months.</summary>
         List<SRNotification> GetSupplyReplacementOrderNotifications(int numMonths);
 
-        /// <summary>Deletes a notification of the company.</summary>
         void DeleteNotification(Guid notificationGUID);
 
         /// <summary>Queues a mask prescription with an order (queueID 0; sets its id) or changes a queued one; false when none is.</summary>

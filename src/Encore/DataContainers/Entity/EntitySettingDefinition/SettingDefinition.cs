@@ -8,7 +8,6 @@ namespace Encore.DataContainers.Entity.EntitySettingDefinition
     /// </summary>
     public class SettingDefinition
     {
-        /// <summary>Creates a definition.</summary>
         public SettingDefinition(int id, string name, Type valueType)
         {
             Id = id;

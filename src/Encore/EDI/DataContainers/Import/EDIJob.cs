@@ -1,6 +1,5 @@
 namespace Encore.EDI.DataContainers.Import
 {
-    /// <summary>A job of an EDI job set.</summary>
     public class EDIJob
     {
         public int JobId { get; set; }

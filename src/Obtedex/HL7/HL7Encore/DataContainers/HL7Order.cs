@@ -10,10 +10,8 @@ namespace Obtedex.HL7.HL7Encore.DataContainers
         public int OrderId { get; set; }
         public int PatientId { get; set; }
 
-        /// <summary>The order number of the system that placed the order.</summary>
         public string PlacerOrderNumber { get; set; }
 
-        /// <summary>What is ordered.</summary>
         public string OrderText { get; set; }
 
         public DateTime OrderDate { get; set; }

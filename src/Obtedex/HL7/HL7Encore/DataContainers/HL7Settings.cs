@@ -1,8 +1,5 @@
 namespace Obtedex.HL7.HL7Encore.DataContainers
 {
-    /// <summary>
-    /// A company's HL7 interface settings.
-    /// </summary>
     public class HL7Settings
     {
 

@@ -7,9 +7,6 @@ namespace Microsoft.Practices.EnterpriseLibrary.Validation
     /// </summary>
     public class ValidationResult
     {
-        /// <summary>
-        /// Creates a result for a broken rule.
-        /// </summary>
         public ValidationResult(string message, object target, string key, string tag, object validator)
         {
             Message = message;

@@ -18,7 +18,6 @@ namespace Microsoft.Practices.EnterpriseLibrary.Validation
             get { return _results.Count == 0; }
         }
 
-        /// <summary>Adds one broken rule.</summary>
         public void AddResult(ValidationResult validationResult)
         {
             _results.Add(validationResult);
@@ -30,13 +29,11 @@ namespace Microsoft.Practices.EnterpriseLibrary.Validation
             _results.AddRange(sourceValidationResults);
         }
 
-        /// <summary>The number of broken rules.</summary>
         public int Count()
         {
             return _results.Count;
         }
 
-        /// <summary>The broken rule at the index.</summary>
         public ValidationResult ElementAt(int index)
         {
             return _results[index];

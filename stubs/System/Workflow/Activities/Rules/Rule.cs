@@ -9,9 +9,6 @@ namespace System.Workflow.Activities.Rules
     /// </summary>
     public class Rule
     {
-        /// <summary>
-        /// Creates a rule.
-        /// </summary>
         public Rule(string name, RuleCondition condition, IList<RuleAction> thenActions, IList<RuleAction> elseActions)
         {
             Name = name;
@@ -20,7 +17,6 @@ namespace System.Workflow.Activities.Rules
             ElseActions = elseActions;
         }
 
-        /// <summary>The rule's name.</summary>
         public string Name { get; private set; }
 
         /// <summary>The condition tested against the target.</summary>
@@ -32,7 +28,6 @@ namespace System.Workflow.Activities.Rules
         /// <summary>The actions taken when the condition does not hold.</summary>
         public IList<RuleAction> ElseActions { get; private set; }
 
-        /// <summary>What the rule is about.</summary>
         public string Description { get; set; }
 
         /// <summary>Rules of higher priority run first.</summary>

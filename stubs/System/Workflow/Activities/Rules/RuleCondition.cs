@@ -7,9 +7,6 @@ namespace System.Workflow.Activities.Rules
     /// </summary>
     public class RuleCondition
     {
-        /// <summary>
-        /// Creates a condition from the test of the target.
-        /// </summary>
         public RuleCondition(Func<object, bool> test)
         {
             Test = test;

@@ -9,7 +9,6 @@ namespace System.Workflow.Activities.Rules
     /// </summary>
     public class RuleSet
     {
-        /// <summary>The rules of the set.</summary>
         public ICollection<Rule> Rules { get; } = new List<Rule>();
     }
 }

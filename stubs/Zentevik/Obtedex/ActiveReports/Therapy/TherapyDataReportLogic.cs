@@ -148,7 +148,6 @@ namespace Zentevik.Obtedex.ActiveReports.Therapy
         }
     }
 
-    /// <summary>A figure of the summary statistics.</summary>
     public class SummaryStatistic : ISummaryStatistic
     {
         public double Value { get; set; }

@@ -98,7 +98,6 @@ namespace Zentevik.Obtedex.TherapyParsing.Main
             return download;
         }
 
-        /// <summary>Parses a compliance XML download.</summary>
         public static IDeviceDataFormat ParseComplianceXml(XmlDocument document)
         {
             ParsedDownload download = new ParsedDownload();

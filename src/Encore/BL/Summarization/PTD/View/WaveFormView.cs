@@ -26,7 +26,6 @@ namespace Encore.BL.Summarization.PTD.View
             Waveforms.Clear();
         }
 
-        /// <summary>The stored waveforms of the interaction.</summary>
         public void GetWaveforms(int interactionID)
         {
             Waveforms = ((ITherapyDataAccess)DIContext.GetObject("TherapyDataAccess")).GetWaveforms(interactionID).ToList();
