@@ -286,7 +286,7 @@ namespace Encore.BL.Facades
 
             if (reportParams.IsOfficeInternational.HasValue)
             {
-                _reportSettings.IsOfficeInternational = IsOfficeInternational();
+                _reportSettings.IsOfficeInternational = reportParams.IsOfficeInternational.Value;
             }
 
             if (reportParams.MaxDetailDays.HasValue)
@@ -350,7 +350,7 @@ namespace Encore.BL.Facades
                 TimeZoneOffset = tzOffset,
                 FirstName = referralPatient.FirstName,
                 LastName = referralPatient.LastName,
-                PcpFirstName = referralPatient.SleepDoctorLastName,
+                PcpFirstName = referralPatient.SleepDoctorFirstName,
                 PcpLastName = referralPatient.SleepDoctorLastName,
                 BirthDate = referralPatient.BirthDate,
                 City = referralPatient.City,
@@ -764,7 +764,7 @@ namespace Encore.BL.Facades
 
             try 
             { 
-                SummaryStatsRetrieverLogic sumStatsRetriever = new SummaryStatsRetrieverLogic(_reportLogic);
+                SummaryStatsRetrieverLogic sumStatsRetriever = new SummaryStatsRetrieverLogic(ReportLogic);
 
                 // stat retrieval usually contains an exception. log it and pass the out parameter of the returned status.
                 statistics = sumStatsRetriever.GetComplianceStats();
@@ -918,7 +918,7 @@ namespace Encore.BL.Facades
             // I could not fit in the right thing to do decided to just go after the data.
             DeviceFacade devFacade = DeviceFacade.Factory();
             List<GenericListItem> maskList = devFacade.GetEquipmentList(SecurityFacade.CurrentPrincipal.Identity.Name, EquipmentType.Mask);
-            patDemographics.CurrentMaskDescription = maskList[0].DataValue;
+            patDemographics.CurrentMaskDescription = maskList.Select(m => m.DataValue).FirstOrDefault(m => m == patDemographics.CurrentMaskDescription);
 
             _reportSettings.Patient = MapPatientDemographicsToPatient(patDemographics);
         }
@@ -985,6 +985,7 @@ namespace Encore.BL.Facades
             {
                 complianceVIC90Data.InteractionTime = complianceVIC90Data.InteractionTime.ToLocalTime(_reportSettings.Patient.PatientTimeZoneOffset);
                 complianceVIC90Data.StartDate = complianceVIC90Data.StartDate.ToLocalTime(_reportSettings.Patient.PatientTimeZoneOffset);
+                complianceVIC90Data.EndDate = complianceVIC90Data.EndDate.ToLocalTime(_reportSettings.Patient.PatientTimeZoneOffset);
                 _reportSettings.PatientEnteredCompliance.Add(new PatientEnteredComplianceData()
                 {
                     StartDate = complianceVIC90Data.StartDate,
@@ -1120,7 +1121,7 @@ namespace Encore.BL.Facades
                     if (isDailyReport)
                     {                        
                         PatientSummarizedTherapyData pstd = GetDailyData(patientId, reportLogic.SelectionStartDate, reportLogic.SelectionEndDate);
-                        therapyData = csvExport.GetDailyData(ReportLogic, pstd);
+                        therapyData = csvExport.GetDailyData(reportLogic, pstd);
                     }
                     else
                     {

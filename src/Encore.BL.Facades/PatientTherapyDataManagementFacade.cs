@@ -434,6 +434,10 @@ namespace Encore.BL.Facades
         /// <returns></returns>
         public static DeviceInfo GetDeviceTypeAndModel(int interactionID)
         {
+            if (!Facades.SecurityFacade.IsAuthorized("PatientDetail.TherapyData"))
+            {
+                throw new SecurityException(Thread.CurrentPrincipal.Identity.Name + " not authorized to access this method.", MethodBase.GetCurrentMethod().DeclaringType);
+            }
             ITherapyDeviceDataAccess therapyDeviceDataAccess = (ITherapyDeviceDataAccess)DIContext.GetObject("TherapyDeviceDataAccess");
             DeviceInfo deviceInfo = new DeviceInfo();
             var deviceData = therapyDeviceDataAccess.GetDeviceModel(interactionID);

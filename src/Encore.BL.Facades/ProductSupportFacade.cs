@@ -571,15 +571,15 @@ namespace Encore.BL.Facades
 
         public static UserUpdateStatus UpdateUserProfile(UserPersonProfile OldProfile, UserPersonProfile NewProfile)
         {
-            //This pattern consists of 6 to 50 word characters, digits, underscores and dots
-            string pattern = @"^[\w\d_.]{6,50}$";
+            //This pattern consists of word characters, digits, underscores and dots
+            string pattern = @"^[\w\d_.]*$";
             if (!SecurityFacade.IsAuthorized(ProductSupportSecurityKeys.UserManagement))
             {
                 throw new SecurityException(Thread.CurrentPrincipal.Identity.Name + " not authorized to access this method.", typeof(ProductSupportFacade));
             }
             if (OldProfile.Username != NewProfile.Username) //if they are not the same then the new username should be unique
             {
-                if (!Regex.IsMatch(NewProfile.Username, pattern, RegexOptions.Compiled))
+                if (!Regex.IsMatch(NewProfile.Username ?? string.Empty, pattern, RegexOptions.Compiled))
                 {
                     return UserUpdateStatus.InvalidCharacters;
                 }

@@ -547,7 +547,7 @@ namespace Encore.BL.Facades
             int officeId = _officeManagement.GetOfficeIdByPersonId(originalClinician);
             AuditBL.LogAudit(UserAction.TransferPatientAway, companyId, officeId, originalClinician, patientID,
                              string.Empty);
-            AuditBL.LogAudit(UserAction.TransferPatientToUser, companyId, officeId, newClinician, patientID, string.Empty);
+            AuditBL.LogAudit(UserAction.TransferPatientToUser, companyId, _officeManagement.GetOfficeIdByPersonId(newClinician), newClinician, patientID, string.Empty);
 
         }
 
@@ -729,7 +729,7 @@ namespace Encore.BL.Facades
             bool result = _settingsDataAccess.DeleteGridView(gridViewID);
             if (result)
             {
-                AuditBL.LogAudit(UserAction.DeleteGridView, ((EncoreIdentity)Thread.CurrentPrincipal.Identity).UserId, 0, 0,0,"GridViewID: "+ gridViewID);
+                AuditBL.LogAudit(UserAction.DeleteGridView, ((EncoreIdentity)Thread.CurrentPrincipal.Identity).CompanyId, 0, ((EncoreIdentity)Thread.CurrentPrincipal.Identity).UserId, 0,"GridViewID: "+ gridViewID);
             }
           return result;
       }
@@ -741,11 +741,11 @@ namespace Encore.BL.Facades
 
             if (gridViewID > 0 && !isModification)
             {
-                AuditBL.LogAudit(UserAction.AddGridView, ((EncoreIdentity)Thread.CurrentPrincipal.Identity).UserId, 0, 0, 0, view.GridViewName);
+                AuditBL.LogAudit(UserAction.AddGridView, ((EncoreIdentity)Thread.CurrentPrincipal.Identity).CompanyId, 0, ((EncoreIdentity)Thread.CurrentPrincipal.Identity).UserId, 0, view.GridViewName);
             }      
             else if (gridViewID > 0 && isModification) // if gridViewId <= 0, then no update happened
             {
-                AuditBL.LogAudit(UserAction.EditGridView, ((EncoreIdentity)Thread.CurrentPrincipal.Identity).UserId, 0, 0, 0, view.GridViewName);
+                AuditBL.LogAudit(UserAction.EditGridView, ((EncoreIdentity)Thread.CurrentPrincipal.Identity).CompanyId, 0, ((EncoreIdentity)Thread.CurrentPrincipal.Identity).UserId, 0, view.GridViewName);
             }
             return gridViewID;
       }

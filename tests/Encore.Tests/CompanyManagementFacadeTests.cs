@@ -32,9 +32,12 @@ namespace Encore.Tests
             Assert.Equal(0, CompanyManagementFacade.GetCompanyIdByName(DatabaseFixture.UniqueName("Nobody ")));
 
             string newName = DatabaseFixture.UniqueName("Renamed ");
-            Assert.True(CompanyManagementFacade.SetCompanyName(newName, string.Empty).IsValid);
+            Assert.True(CompanyManagementFacade.SetCompanyName(newName, "Sleep services").IsValid);
             Assert.Equal(newName, CompanyManagementFacade.GetCompanyName());
-            Assert.Equal(1, AuditCount(UserAction.ChangeCompanyInfo, companyId));
+            Assert.Equal("Sleep services", DatabaseFixture.Sql<string>("SELECT Name2 FROM Company WHERE CompanyId = @companyId", new { companyId }));
+            // keeping the company's own name is no clash
+            Assert.True(CompanyManagementFacade.SetCompanyName(newName, string.Empty).IsValid);
+            Assert.Equal(2, AuditCount(UserAction.ChangeCompanyInfo, companyId));
 
             Assert.Equal(new[] { "errCompanyNameExists" },
                 CompanyManagementFacade.SetCompanyName("Encore Sleep Care", string.Empty).Select(r => r.Key));

@@ -212,6 +212,7 @@ namespace Encore.Tests
                 () => E.GetOfficeList(V2),
                 () => E.GetEntitySettings(Hours, EntityHierarchyLevel.Company, 1, false),
                 () => E.GetEntitySettingsInEffectForPatient(Hours, 1),
+                () => E.GetEntitySettingsInEffectForCompany(Hours, 1),
                 () => E.ResetEntitySettings(Hours, EntityHierarchyLevel.Company, 1),
                 () => E.SaveEntitySettings(settings)
             })

@@ -123,6 +123,8 @@ namespace Encore.Tests
             Assert.Throws<SecurityException>(() => L.AddEDIJobSet(ref set));
             Assert.Throws<SecurityException>(() => L.DoPatientImportWork(new XmlDocument(), 1));
             Assert.Throws<SecurityException>(() => L.MakeClientUploadReservation(new AuthToken(), "m"));
+            Assert.Throws<SecurityException>(() => L.GetEDIJobSetInfo(1, "m"));
+            Assert.Throws<SecurityException>(() => L.GetEDIJobStatus(1, "m", out EDIJobStatus status, out int setId));
         }
     }
 }

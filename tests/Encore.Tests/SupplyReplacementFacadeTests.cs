@@ -170,7 +170,7 @@ namespace Encore.Tests
             SecurityFacade.Authenticate(SupportName, SupportPassword);
             foreach (Action call in new Action[]
             {
-                () => GetCompanySettings(), () => GetOffices(), () => GetIneligiblePatients(All), () => GetOrdersByCompanyID(true, All, Now, Now),
+                () => GetCompanySettings(), () => GetOffices(), () => GetIneligiblePatients(All), () => GetOrdersByCompanyID(true, All, Now, Now), () => GetOrdersByCompanyID(true, All, Now),
                 () => GetOrderStatisticsByCompanyID(1), () => DeleteNotification(Guid.Empty), () => SaveMaskPrescriptionERS(new SRPatientMaskPrescription())
             })
             {

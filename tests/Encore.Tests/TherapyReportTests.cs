@@ -45,6 +45,7 @@ namespace Encore.Tests
             Assert.Equal(3, report.ReportSettings.View.Day.Count);
             Assert.Equal(4, report.ReportSettings.MinimumComplianceHours);
             Assert.Equal(Night.AddDays(3), report.ReportLogic.SelectionEndDate);
+            Assert.Null(((Patient)report.ReportSettings.Patient).CurrentMaskDescription);
 
             int interactionId = ComplianceAndRecalculationTests.Store(patientId, Night.AddDays(5), 2, 480, "SN-I");
             report = TherapyDataReportFacade.Factory("1.0", interactionId, false, 7);
@@ -53,8 +54,10 @@ namespace Encore.Tests
             Assert.Equal(2, TherapyDataReportFacade.Factory(report.ReportSettings).ReportLogic.Days.Count);
 
             var referral = new ReferralPatient { FirstName = "Ref", LastName = "Erred", DeviceSerialNumber = "SN-F" };
+            SecurityFacade.CurrentIdentity.OfficeCountry = Country.Canada;
             report = TherapyDataReportFacade.ProcessReferralPatientData("1.0", 0, DatabaseFixture.TherapyDownload("SN-F", Night, 4, 420), referral, 0);
             Assert.Equal("Ref", report.ReportSettings.Patient.FirstName);
+            Assert.False(report.ReportSettings.IsOfficeInternational);
             Assert.Equal(4, Statistic(report, StatisticType.DaysUsedOverMinimum));
             Assert.Equal(100, Statistic(report, StatisticType.PercentDaysOverMinimum));
             // a night whose only wave is SpO2 is an oximetry day only
@@ -152,17 +155,20 @@ namespace Encore.Tests
             var available = PatientTherapyDataManagementFacade.GetAvailableTherapyData(patientId);
             Assert.Equal(2, available.Count);
             Assert.Equal("REMstarAuto", PatientTherapyDataManagementFacade.GetDeviceTypeAndModel(available[0].InteractionID).DeviceModel);
-            Assert.True(PatientComplianceFacade.InsertAndValidatePhoneInData(new PhoneInComplianceInteractionData { PatientID = patientId, InteractionTime = DateTime.UtcNow, DaysInPeriod = 30, DaysUsed = 25, DaysOver4Hours = 20, Checksum = 5 }).IsValid);
+            Assert.True(PatientComplianceFacade.InsertAndValidatePhoneInData(new PhoneInComplianceInteractionData { PatientID = patientId, InteractionTime = DateTime.UtcNow, TherapyStartDate = Night, DaysInPeriod = 30, DaysUsed = 25, DaysOver4Hours = 20, Checksum = 5 }).IsValid);
             Assert.True(PatientComplianceFacade.InsertAndValidateComplianceVICData(new ComplianceVICInteractionData { PatientID = patientId, InteractionTime = DateTime.UtcNow, StartDateFromDevice = Night, DailyUsageMinutes = new[] { 300, 0, 420 }, Checkcode = 720 }).IsValid);
             Assert.Equal(25, PatientTherapyDataManagementFacade.GetPhoneInComplianceData(patientId).DaysUsed);
             Assert.Equal(new[] { 300, 0, 420 }, PatientTherapyDataManagementFacade.GetComplianceVICData(patientId).DailyUsageMinutes);
             Assert.Equal(4, PatientTherapyDataManagementFacade.GetComplianceDownloads(patientId).Count);
-            Assert.Equal(3, TherapyDataReportFacade.Factory(patientId, Night, Night.AddDays(2)).ReportSettings.PatientEnteredCompliance.Count);
+            DatabaseFixture.Sql<int>("UPDATE Patient SET TimeZoneOffset = -5 WHERE PatientId = @patientId", new { patientId });
+            var entered = TherapyDataReportFacade.Factory(patientId, Night, Night.AddDays(2)).ReportSettings.PatientEnteredCompliance;
+            Assert.Equal(3, entered.Count);
+            Assert.Equal(3, (entered.Last().EndDate - entered.Last().StartDate).TotalDays);
             PatientComplianceFacade.InsertAndValidateComplianceVICData(new ComplianceVICInteractionData { PatientID = patientId, DailyUsageMinutes = new[] { 0 } });
             Assert.Equal(5, PatientTherapyDataManagementFacade.GetComplianceDownloads(patientId).Count);
             Assert.Equal(EDIJobStatus.Complete, PatientTherapyDataManagementFacade.GetPatientEDIStatus(patientId));
 
-            Assert.Equal(0, PatientTherapyDataManagementFacade.GetTimeZoneOffsetByPatient(patientId));
+            Assert.Equal(-5, PatientTherapyDataManagementFacade.GetTimeZoneOffsetByPatient(patientId));
             Assert.Equal(TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).TotalHours, PatientTherapyDataManagementFacade.GetTimeZoneOffsetByUser());
             Assert.Equal(Night.AddHours(-5), PatientTherapyDataManagementFacade.ConvertToLocalTime(Night, -5));
         }
@@ -181,6 +187,7 @@ namespace Encore.Tests
             Assert.True(SecurityFacade.Authenticate(DatabaseFixture.SupportName, DatabaseFixture.SupportPassword) == Encore.DataContainers.Security.AuthenticationResult.Successful);
             Assert.Throws<Exception.SecurityException>(() => PatientTherapyDataManagementFacade.ExcludeDays(toId, new[] { Night }));
             Assert.Throws<Exception.SecurityException>(() => PatientTherapyDataManagementFacade.GetComplianceDownloads(toId));
+            Assert.Throws<Exception.SecurityException>(() => PatientTherapyDataManagementFacade.GetDeviceTypeAndModel(interactionId));
         }
     }
 }

@@ -233,7 +233,7 @@ namespace Encore.Tests
         [Fact]
         public void UserGridViewsAreTheUsersOwn()
         {
-            DatabaseFixture.SignInAsAdminOfNewCompany();
+            int companyId = DatabaseFixture.SignInAsAdminOfNewCompany();
             GridView view = new GridView { GridViewName = "My list", GridViewType = GridViewType.UserView, Settings = UserManagementFacade.GetGridSettings("UserSearch") };
             int viewId = UserManagementFacade.SaveGridView(view);
             int userId = SecurityFacade.CurrentIdentity.UserId;
@@ -246,10 +246,9 @@ namespace Encore.Tests
             Assert.Equal(viewId, UserManagementFacade.SaveGridView(view));
             Assert.True(UserManagementFacade.DeleteGridView(viewId));
             Assert.Empty(UserManagementFacade.GetUserUserGridViews("UserSearch", GridViewType.UserView));
-            // the facade writes the user id into the audit row's company column
             Assert.Equal(3, DatabaseFixture.Sql<int>(
-                "SELECT COUNT(*) FROM AuditLog WHERE CompanyId = @userId AND ((UserAction = @add AND Details = 'My list') OR (UserAction = @edit AND Details = 'Mine') OR (UserAction = @delete AND Details = @deleted))",
-                new { add = (int)UserAction.AddGridView, edit = (int)UserAction.EditGridView, delete = (int)UserAction.DeleteGridView, userId, deleted = "GridViewID: " + viewId }));
+                "SELECT COUNT(*) FROM AuditLog WHERE CompanyId = @companyId AND UserId = @userId AND ((UserAction = @add AND Details = 'My list') OR (UserAction = @edit AND Details = 'Mine') OR (UserAction = @delete AND Details = @deleted))",
+                new { add = (int)UserAction.AddGridView, edit = (int)UserAction.EditGridView, delete = (int)UserAction.DeleteGridView, companyId, userId, deleted = "GridViewID: " + viewId }));
         }
 
         [Fact]

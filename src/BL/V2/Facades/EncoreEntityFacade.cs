@@ -451,6 +451,11 @@ namespace Encore.BL.Facades
             IEnumerable<Encore.DataContainers.Entity.EntitySettingDefinition.SettingDefinition> settingDefinitionsToGet,
             int companyIDToGetSettingsFor)
         {
+            if (!SecurityFacade.IsAuthorized("EntitySettings.View"))
+            {
+                throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
+            }
+
             return _appConfigFacade.GetEntitySettingsInEffectForCompany(settingDefinitionsToGet, companyIDToGetSettingsFor);
         }
         

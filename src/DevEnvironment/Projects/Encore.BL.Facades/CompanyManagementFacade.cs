@@ -151,14 +151,14 @@ namespace Encore.BL.Facades
 
             int cid = _iacda.GetCompanyIdByName(companyName);
 
-            if (cid != 0)
+            if (cid != 0 && cid != SecurityFacade.CurrentUserCompanyID)
             {
                 results.AddResult(new ValidationResult("errCompanyNameExists",
                     companyName, "errCompanyNameExists", null, null));
             }
             else
             {
-                _iacda.SetCompanyName(companyName, string.Empty);
+                _iacda.SetCompanyName(companyName, companyName2);
             }
             if (results.IsValid)
             {

@@ -198,7 +198,7 @@ namespace Encore.BL.Facades
                 ? encoreIdentity.CompanyId
                 : 0;
 
-            return new DeviceDefinitionImporter(encoreIdentity.Name, companyId);
+            return new DeviceDefinitionImporter(Thread.CurrentPrincipal.Identity.Name, companyId);
         }
     }
 }

@@ -13,6 +13,7 @@ namespace Encore.DataContainers.People
         public string State { get; set; }
         public string HomePhone { get; set; }
         public string Email { get; set; }
+        public string SleepDoctorFirstName { get; set; }
         public string SleepDoctorLastName { get; set; }
         public string SleepLabName { get; set; }
         public string DeviceModelNumber { get; set; }

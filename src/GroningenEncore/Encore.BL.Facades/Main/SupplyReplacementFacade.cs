@@ -208,7 +208,7 @@ namespace Encore.BL.Facades
                     && !startDate.HasValue && !endDate.HasValue)
                     ||
                 (!SecurityFacade.IsAuthorized("Resupply.Reports")
-                    && startDate.HasValue && endDate.HasValue)
+                    && (startDate.HasValue || endDate.HasValue))
                )
                 throw new SecurityException(Thread.CurrentPrincipal.Identity.Name + " not authorized to access this method.", MethodBase.GetCurrentMethod().DeclaringType);
 
@@ -480,12 +480,13 @@ namespace Encore.BL.Facades
                 throw new SecurityException(Thread.CurrentPrincipal.Identity.Name + " not authorized to access this method.", MethodBase.GetCurrentMethod().DeclaringType);
 
             List<SRPatientMaskPrescription> ListMaskPrescription = GetQueueItems(0, OrderId);
+            isDeleted = ListMaskPrescription.Count > 0;
 
             //Delete all the items that are listed for a given OrderID
 
             foreach (SRPatientMaskPrescription prescription in ListMaskPrescription)
             {
-                isDeleted = SRDataAccess.DeleteQueueMask(prescription.QueueID);
+                isDeleted &= SRDataAccess.DeleteQueueMask(prescription.QueueID);
             }
 
             return isDeleted;

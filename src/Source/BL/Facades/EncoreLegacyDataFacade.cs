@@ -69,6 +69,10 @@ namespace Encore.BL.Facades
 
         public static EDIJobSet GetEDIJobSetInfo(int ediJobSetID, string machineID)
         {
+            if (!SecurityFacade.IsAuthorized(encoreLegacyDataImport))
+            {
+                throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
+            }
             return _bif.GetJobSetInfo(ediJobSetID, machineID);
         }
 
@@ -120,6 +124,10 @@ namespace Encore.BL.Facades
         public static void GetEDIJobStatus(int ediJobId, string machineId, out EDIJobStatus ediJobStatus,
                                            out int ediJobSetID)
         {
+            if (!SecurityFacade.IsAuthorized(encoreLegacyDataImport))
+            {
+                throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
+            }
             _bif.GetEDIJobStatus(ediJobId, machineId, out ediJobStatus, out ediJobSetID);
         }
 

@@ -36,10 +36,6 @@ namespace Encore.BL.Facades
         static OfficeManagement _officeMangement = new OfficeManagement();
         static UserFacade _UserBO = UserFacade.Factory();
         static AppConfigFacade _appConfig = AppConfigFacade.Factory();
-        static IFOSQ _fosqBO = (IFOSQ)DIContext.GetObject("FOSQ");
-        static IShortFOSQ _shortfosqBO = (IShortFOSQ)DIContext.GetObject("ShortFOSQ");
-        static IESS _essBO = (IESS)DIContext.GetObject("ESS");
-        static IMaskPrescription _maskPrescriptionBO = (IMaskPrescription)DIContext.GetObject("MaskPrescription");
         [ThreadStatic]
         static IDeviceRxBO _deviceRxBO;
         static IDeviceRxBO DeviceRxBO
@@ -75,9 +71,10 @@ namespace Encore.BL.Facades
                 throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
             }
 
-            _fosqBO.Data = questionnaire;
+            IFOSQ fosqBO = (IFOSQ)DIContext.GetObject("FOSQ");
+            fosqBO.Data = questionnaire;
             bool saveResult = false;
-            validationResults = _fosqBO.Save();
+            validationResults = fosqBO.Save();
             saveResult = validationResults.IsValid;
             if (saveResult)
             {
@@ -99,9 +96,10 @@ namespace Encore.BL.Facades
                 throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
             }
 
-            _shortfosqBO.Data = questionnaire;
+            IShortFOSQ shortfosqBO = (IShortFOSQ)DIContext.GetObject("ShortFOSQ");
+            shortfosqBO.Data = questionnaire;
             bool saveResult = false;
-            validationResults = _shortfosqBO.Save();
+            validationResults = shortfosqBO.Save();
             saveResult = validationResults.IsValid;
             if (saveResult)
             {
@@ -124,9 +122,10 @@ namespace Encore.BL.Facades
                 throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
             }
 
-            _essBO.Data = questionnaire;
+            IESS essBO = (IESS)DIContext.GetObject("ESS");
+            essBO.Data = questionnaire;
             bool saveResult = false;
-            validationResults = _essBO.Save();
+            validationResults = essBO.Save();
             saveResult = validationResults.IsValid;
             if (saveResult)
             {
@@ -164,8 +163,9 @@ namespace Encore.BL.Facades
                 throw new SecurityException(Thread.CurrentPrincipal.Identity.Name + " not authorized to access this method.");
             }
 
-            _maskPrescriptionBO.LoadByPatientID(patientID);
-            return (MaskPrescriptionData)_maskPrescriptionBO.Data;
+            IMaskPrescription maskPrescriptionBO = (IMaskPrescription)DIContext.GetObject("MaskPrescription");
+            maskPrescriptionBO.LoadByPatientID(patientID);
+            return (MaskPrescriptionData)maskPrescriptionBO.Data;
         }
 
         /// <summary>
