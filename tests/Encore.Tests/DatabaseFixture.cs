@@ -52,7 +52,7 @@ namespace Encore.Tests
                        INSERT INTO Users (UserId, UserName, PasswordHash, CompanyId, OfficeId, PasswordChanged)
                        VALUES (last_insert_rowid(), @userName, @hash, @companyId, @officeId, datetime('now'));
                        INSERT INTO UserRole (UserId, RoleId) VALUES (last_insert_rowid(), @roleId);",
-                new { userName, hash = Encore.Security.SecurityBase.HashPassword(password), roleId, companyId, officeId });
+                new { userName, hash = Encore.Security.SecurityBase.SaltPasswordHash(Encore.Security.SecurityBase.HashPassword(password)), roleId, companyId, officeId });
             return userName;
         }
 

@@ -136,11 +136,15 @@ namespace Encore.Tests
             NotificationsFacade.DeleteNotifications(new List<int> { first.NotificationId });
             Assert.Empty(NotificationsFacade.GetNotificationsByPatient(patientId, NotificationCategory.All));
 
-            // the notification of another company's patient is left out; a physician user may only view
+            // the notification of another company's patient is left out and left alone; a physician user may only view
+            var otherNote = new List<int> { NotificationsFacade.GetNotificationsByPatient(otherPatient, NotificationCategory.All).Single().Item.NotificationId };
             DatabaseFixture.SignInAsAdmin();
             Assert.Empty(NotificationsFacade.GetNotificationsByPatient(otherPatient, NotificationCategory.All));
+            NotificationsFacade.DeleteNotifications(otherNote);
+            NotificationsFacade.DeleteNotificationsByPatient(otherPatient, NotificationCategory.All);
             SecurityFacade.Authenticate(DatabaseFixture.AddUser("Doctor#2026", 4, companyId, 1), "Doctor#2026");
-            Assert.All(NotificationsFacade.GetNotificationsByPatient(otherPatient, NotificationCategory.All), n => Assert.Equal(AccessLevelTypes.View, n.AccessLevel));
+            Assert.Throws<Exception.SecurityException>(() => NotificationsFacade.AcknowledgeNotifications(otherNote));
+            Assert.Equal(AccessLevelTypes.View, NotificationsFacade.GetNotificationsByPatient(otherPatient, NotificationCategory.All).Single().AccessLevel);
         }
 
         [Fact]

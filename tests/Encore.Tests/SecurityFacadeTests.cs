@@ -141,6 +141,11 @@ namespace Encore.Tests
             Assert.True(results.IsValid);
             Assert.Equal(90, SecurityFacade.GetDaysUntilPasswordExpires(userName));
             Assert.Equal(AuthenticationResult.Successful, SecurityFacade.Authenticate(userName, "After#0202"));
+            // stored salted: two users of one password keep two hashes, neither the bare SHA-256
+            string second = DatabaseFixture.AddUser("Before#01");
+            Assert.True(SecurityFacade.ChangePassword(second, "Before#01", "After#0202", "After#0202", true).IsValid);
+            Assert.Equal(2, DatabaseFixture.Sql<int>("SELECT COUNT(DISTINCT PasswordHash) FROM Users WHERE UserName IN (@userName, @second) AND PasswordHash <> @bare",
+                new { userName, second, bare = SecurityBase.HashPassword("After#0202") }));
         }
 
         [Fact]

@@ -61,7 +61,7 @@ namespace Encore.Security
             {
                 return result;
             }
-            if (!CryptographicOperations.FixedTimeEquals(credential.PasswordHash, hashedPassword ?? new byte[0]))
+            if (!IsStoredPasswordHash(credential.PasswordHash, hashedPassword))
             {
                 int failedLogins = _securityDataAccess.IncrementFailedLogins(credential.UserName);
                 if (failedLogins >= int.Parse(_appConfigDataAccess.GetSystemSetting("MaxFailedLogins")))
@@ -114,7 +114,7 @@ namespace Encore.Security
         {
             ValidationResults results = new ValidationResults();
             UserCredential credential = _securityDataAccess.GetUserCredential(userName);
-            if (credential == null || !CryptographicOperations.FixedTimeEquals(credential.PasswordHash, HashPassword(oldPassword)))
+            if (credential == null || !IsStoredPasswordHash(credential.PasswordHash, HashPassword(oldPassword)))
             {
                 AddResult(results, "errOldPasswordInvalid", userName);
             }

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Principal;
 using System.Text;
@@ -64,10 +65,27 @@ namespace Encore.Security
             Thread.CurrentPrincipal = new GenericPrincipal(new GenericIdentity(string.Empty), new string[0]);
         }
 
-        /// <summary>The SHA-256 hash of a password's UTF-8 bytes, as passwords are stored.</summary>
+        /// <summary>The SHA-256 hash of a password's UTF-8 bytes, as a sign-in hands it over.</summary>
         public static byte[] HashPassword(string password)
         {
             return SHA256.HashData(Encoding.UTF8.GetBytes(password ?? string.Empty));
+        }
+
+        /// <summary>
+        /// A password hash as it is stored: a salt (random unless given) of 16 bytes and the 32-byte PBKDF2
+        /// (HMAC-SHA-256, 600,000 rounds) of the hash under it.
+        /// </summary>
+        public static byte[] SaltPasswordHash(byte[] passwordHash, byte[] salt = null)
+        {
+            salt = salt ?? RandomNumberGenerator.GetBytes(16);
+            return salt.Concat(Rfc2898DeriveBytes.Pbkdf2(passwordHash ?? new byte[0], salt, 600000, HashAlgorithmName.SHA256, 32)).ToArray();
+        }
+
+        /// <summary>True when the password hash matches the stored one; a stored hash of 32 bytes has no salt.</summary>
+        public static bool IsStoredPasswordHash(byte[] stored, byte[] passwordHash)
+        {
+            return CryptographicOperations.FixedTimeEquals(stored,
+                stored.Length == 32 ? passwordHash ?? new byte[0] : SaltPasswordHash(passwordHash, stored.Take(16).ToArray()));
         }
 
         #endregion

@@ -157,22 +157,35 @@ namespace Encore.BL.Notification
 
         public void AcknowledgeNotifications(IList<int> ids)
         {
+            DemandAttentionEdit(ids.Count > 0);
             _notificationDataAccess.AcknowledgeNotifications(ids);
         }
 
         public void DeleteNotifications(IList<int> ids)
         {
+            DemandAttentionEdit(ids.Count > 0);
             _notificationDataAccess.DeleteNotifications(ids);
         }
 
         public void DeleteNotificationsByPatient(int patientId, NotificationCategory notificationCategory)
         {
+            DemandAttentionEdit(true);
             _notificationDataAccess.DeleteNotificationsByPatient(patientId, notificationCategory);
         }
 
         public void MarkAsAcknowledged(IList<PriorityItem> priorityItems)
         {
+            DemandAttentionEdit(priorityItems.Count > 0);
             _notificationDataAccess.AcknowledgeNotifications(priorityItems.Select(i => i.NotificationId).ToList());
+        }
+
+        /// <summary>Refuses a user who acts on notifications without holding MyDay.Attention.Edit.</summary>
+        private static void DemandAttentionEdit(bool acting)
+        {
+            if (acting && !SecurityFactory.GetSecurityBaseInstance().IsAuthorized("MyDay.Attention.Edit"))
+            {
+                throw new Exception.SecurityException("Unauthorized access", typeof(Notifications));
+            }
         }
 
         public void SetCMSAchievedNotificationRequiredFlag(int patientId)

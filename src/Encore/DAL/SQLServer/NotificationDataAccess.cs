@@ -4,6 +4,7 @@ using Dapper;
 using Encore.DAL.Interface;
 using Encore.DataContainers;
 using Encore.DataContainers.Communications;
+using Encore.Security;
 using Microsoft.Data.Sqlite;
 
 namespace Encore.DAL.SQLServer
@@ -13,6 +14,14 @@ namespace Encore.DAL.SQLServer
     /// </summary>
     public class NotificationDataAccess : INotificationDataAccess
     {
+        /// <summary>The condition that a notification is of a patient of the signed-in user's company (@companyId).</summary>
+        private const string OwnPatient = " AND PatientId IN (SELECT PatientId FROM Patient WHERE CompanyId = @companyId)";
+
+        private static int CurrentCompanyId
+        {
+            get { return SecurityFactory.GetSecurityBaseInstance().CurrentUserCompanyID; }
+        }
+
         public IList<PriorityItem> GetPriorityItems(string userName, NotificationCategory category, PatientSearchType patientGroup)
         {
             using (SqliteConnection connection = EncoreDatabase.Open())
@@ -69,7 +78,7 @@ namespace Encore.DAL.SQLServer
         {
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
-                connection.Execute("UPDATE PatientNotification SET Acknowledged = 1 WHERE NotificationId IN @notificationIds", new { notificationIds });
+                connection.Execute("UPDATE PatientNotification SET Acknowledged = 1 WHERE NotificationId IN @notificationIds" + OwnPatient, new { notificationIds, companyId = CurrentCompanyId });
             }
         }
 
@@ -77,7 +86,7 @@ namespace Encore.DAL.SQLServer
         {
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
-                connection.Execute("UPDATE PatientNotification SET Deleted = 1 WHERE NotificationId IN @notificationIds", new { notificationIds });
+                connection.Execute("UPDATE PatientNotification SET Deleted = 1 WHERE NotificationId IN @notificationIds" + OwnPatient, new { notificationIds, companyId = CurrentCompanyId });
             }
         }
 
@@ -85,8 +94,8 @@ namespace Encore.DAL.SQLServer
         {
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
-                connection.Execute("UPDATE PatientNotification SET Deleted = 1 WHERE PatientId = @patientId AND (@category = 0 OR Category = @category)",
-                    new { patientId, category = (int)category });
+                connection.Execute("UPDATE PatientNotification SET Deleted = 1 WHERE PatientId = @patientId AND (@category = 0 OR Category = @category)" + OwnPatient,
+                    new { patientId, category = (int)category, companyId = CurrentCompanyId });
             }
         }
 

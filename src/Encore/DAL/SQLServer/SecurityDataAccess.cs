@@ -3,6 +3,7 @@ using System.Linq;
 using Dapper;
 using Encore.DAL.Interface;
 using Encore.DataContainers.Security;
+using Encore.Security;
 using Microsoft.Data.Sqlite;
 
 namespace Encore.DAL.SQLServer
@@ -56,7 +57,7 @@ namespace Encore.DAL.SQLServer
             {
                 connection.Execute(
                     "UPDATE Users SET PasswordHash = @passwordHash, PasswordChanged = datetime('now'), FailedLogins = 0 WHERE UserName = @userName",
-                    new { userName, passwordHash });
+                    new { userName, passwordHash = SecurityBase.SaltPasswordHash(passwordHash) });
             }
         }
 

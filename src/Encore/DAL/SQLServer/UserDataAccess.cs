@@ -170,7 +170,7 @@ namespace Encore.DAL.SQLServer
                 connection.Execute(
                     @"INSERT INTO Users (UserId, UserName, PasswordHash, CompanyId, OfficeId, IsActive, IsLocked, PasswordChanged)
                       VALUES (@id, @Username, @passwordHash, @companyId, @officeId, @IsActive, @IsLocked, datetime('now'))",
-                    new { id = profile.WhoAmI.Id, profile.Username, passwordHash, companyId, officeId = profile.WhoAmI.PersonsOffice.Id, profile.IsActive, profile.IsLocked });
+                    new { id = profile.WhoAmI.Id, profile.Username, passwordHash = SecurityBase.SaltPasswordHash(passwordHash), companyId, officeId = profile.WhoAmI.PersonsOffice.Id, profile.IsActive, profile.IsLocked });
                 SetRoles(connection, profile);
             }
         }
@@ -191,7 +191,8 @@ namespace Encore.DAL.SQLServer
                              PasswordChanged = CASE WHEN @passwordHash IS NULL THEN PasswordChanged ELSE datetime('now') END
                       WHERE UserId = @id;
                       UPDATE Person SET FirstName = @FirstName, LastName = @LastName WHERE PersonId = @id;",
-                    new { id, profile.Username, officeId = profile.WhoAmI.PersonsOffice.Id, profile.IsActive, profile.IsLocked, passwordHash,
+                    new { id, profile.Username, officeId = profile.WhoAmI.PersonsOffice.Id, profile.IsActive, profile.IsLocked,
+                          passwordHash = passwordHash == null ? null : SecurityBase.SaltPasswordHash(passwordHash),
                           profile.WhoAmI.FirstName, profile.WhoAmI.LastName });
                 SetRoles(connection, profile);
                 return true;

@@ -9,7 +9,7 @@ namespace Encore.DataContainers.Security
     {
         public string UserName { get; set; }
 
-        /// <summary>The SHA-256 hash of the password (UTF-8).</summary>
+        /// <summary>The password's hash as it is stored (SecurityBase.SaltPasswordHash).</summary>
         public byte[] PasswordHash { get; set; }
 
         /// <summary>False when the account has been deactivated.</summary>
