@@ -37,7 +37,6 @@ namespace Compression
             }
         }
 
-        /// <summary>Restores bytes compressed in the given format.</summary>
         public static byte[] Decompress(byte[] inputBytes, CompressionTypes compressionType)
         {
             if (compressionType == CompressionTypes.None)

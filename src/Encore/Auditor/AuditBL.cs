@@ -5,9 +5,6 @@ using Encore.DI;
 
 namespace Encore.Auditor
 {
-    /// <summary>
-    /// Writes the audit trail of user actions.
-    /// </summary>
     public static class AuditBL
     {
         /// <summary>

@@ -15,7 +15,6 @@ namespace Encore.BL
 
         private readonly ICustomQuestionnaireDataAccess _dataAccess = (ICustomQuestionnaireDataAccess)DIContext.GetObject("CustomQuestionnaireDataAccess");
 
-        /// <summary>The one business object of questionnaire templates.</summary>
         public static CustomQuestionnaireManagement GetInstance()
         {
             return _instance;

@@ -9,9 +9,6 @@ using Encore.Security;
 
 namespace Encore.BL
 {
-    /// <summary>
-    /// The business object of a company's lists.
-    /// </summary>
     public class ListFacade
     {
         public static ListFacade Factory()

@@ -19,7 +19,6 @@ namespace Encore.BL
     {
         private static readonly MyDayManagement _instance = new MyDayManagement();
 
-        /// <summary>The one My Day business object.</summary>
         public static MyDayManagement GetInstance()
         {
             return _instance;
@@ -129,7 +128,6 @@ namespace Encore.BL
                 .Where(r => r.Patient.PatientID == patientID).ToList();
         }
 
-        /// <summary>The patient's notifications of the kind.</summary>
         public IList<PatientNotification> GetNotificationsDetail(MyDayNavItemType navType, Status status, EncorePrincipal principal, int patientID)
         {
             return ((DAL.Interface.INotificationDataAccess)DIContext.GetObject("NotificationDataAccess"))

@@ -52,7 +52,6 @@ namespace Encore.BulkImport
             DataAccess.AddEntityMappings(userName, companyId, entityMappings, 0);
         }
 
-        /// <summary>The company's active job sets.</summary>
         public List<EDIJobSet> GetActiveEDIJobSetsForCompany(int companyId)
         {
             return DataAccess.GetActiveEDIJobSets(companyId);

@@ -1,8 +1,5 @@
 namespace Encore.DataContainers
 {
-    /// <summary>
-    /// The kinds of company an Encore installation serves.
-    /// </summary>
     public enum CompanyTypes
     {
         Unassigned = 0,

@@ -40,7 +40,6 @@ namespace Encore.DataContainers
         public DateTime EndDate { get; set; }
     }
 
-    /// <summary>The outcome of a best-30-days compliance search.</summary>
     public enum Best30in90ReturnCode
     {
         Success = 0,

@@ -44,7 +44,6 @@ namespace Encore.Security
 
         #region Authentication
 
-        /// <summary>True when users sign in with their Windows account.</summary>
         public abstract bool IsWindowsAuthentication();
 
         /// <summary>Signs in the Encore user mapped to the current Windows account.</summary>
@@ -53,13 +52,11 @@ namespace Encore.Security
         /// <summary>Signs a user in by name and the SHA-256 hash of the password.</summary>
         public abstract AuthenticationResult Authenticate(string userName, byte[] hashedPassword);
 
-        /// <summary>Signs a user in by name and password.</summary>
         public AuthenticationResult Authenticate(string userName, string password)
         {
             return Authenticate(userName, HashPassword(password));
         }
 
-        /// <summary>Signs the current user out.</summary>
         public void LogOff()
         {
             Thread.CurrentPrincipal = new GenericPrincipal(new GenericIdentity(string.Empty), new string[0]);
@@ -118,7 +115,6 @@ namespace Encore.Security
 
         public abstract bool IsUserAccountInactive(string userName);
 
-        /// <summary>The days left before the user's password expires.</summary>
         public abstract int GetDaysUntilPasswordExpires(string userName);
 
         #endregion

@@ -63,7 +63,6 @@ namespace Encore.BL.Entity
             }).ToList();
         }
 
-        /// <summary>Adds sleep labs to the company's list.</summary>
         public static List<ImportedEntity> CreateSleepLabs(List<SleepLab> sleepLabs)
         {
             AppConfigFacade appConfig = AppConfigFacade.Factory();
@@ -83,13 +82,11 @@ namespace Encore.BL.Entity
             }).ToList();
         }
 
-        /// <summary>Adds users in the role of clinician.</summary>
         public static List<ImportedUserEntity> CreateClinicians(List<Clinician> clinicians)
         {
             return AddUsers(clinicians, EncoreRoleType.Clinician);
         }
 
-        /// <summary>Adds users in the role of clinical assistant.</summary>
         public static List<ImportedUserEntity> CreateClinicalAssistants(List<ClinicalAssistant> clinicalAssistants)
         {
             return AddUsers(clinicalAssistants, EncoreRoleType.ClinicalAssistant);
@@ -121,7 +118,6 @@ namespace Encore.BL.Entity
             }).ToList();
         }
 
-        /// <summary>Adds physicians to the company's list.</summary>
         public static List<ImportedEntity> CreatePhysicians(List<Physician> physicians)
         {
             AppConfigFacade appConfig = AppConfigFacade.Factory();
@@ -135,7 +131,6 @@ namespace Encore.BL.Entity
             }).ToList();
         }
 
-        /// <summary>Adds insurance providers to the company's list.</summary>
         public static List<ImportedEntity> CreateInsuranceProviders(List<InsuranceProvider> insuranceProviders)
         {
             AppConfigFacade appConfig = AppConfigFacade.Factory();

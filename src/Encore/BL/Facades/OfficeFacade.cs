@@ -9,9 +9,6 @@ using Microsoft.Practices.EnterpriseLibrary.Validation;
 
 namespace Encore.BL.Facades
 {
-    /// <summary>
-    /// The business object of offices as other facades use it.
-    /// </summary>
     public class OfficeFacade
     {
         /// <summary>

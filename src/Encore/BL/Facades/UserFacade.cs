@@ -5,9 +5,6 @@ using Encore.DI;
 
 namespace Encore.BL.Facades
 {
-    /// <summary>
-    /// The business object of users as other facades use it.
-    /// </summary>
     public class UserFacade
     {
         private readonly IUserDataAccess _userDataAccess = (IUserDataAccess)DIContext.GetObject("UserDataAccess");

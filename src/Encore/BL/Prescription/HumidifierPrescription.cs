@@ -7,9 +7,6 @@ using Microsoft.Practices.EnterpriseLibrary.Validation;
 
 namespace Encore.BL.Prescription
 {
-    /// <summary>
-    /// The business object of a patient's humidifier prescription.
-    /// </summary>
     public class HumidifierPrescription : IHumidifierPrescription
     {
         private readonly IPrescriptionDataAccess _prescriptionDataAccess = (IPrescriptionDataAccess)DIContext.GetObject("PrescriptionDataAccess");

@@ -8,9 +8,6 @@ using Microsoft.Practices.EnterpriseLibrary.Validation;
 
 namespace Encore.BL.Prescription
 {
-    /// <summary>
-    /// The business object of a patient's mask prescription.
-    /// </summary>
     public class MaskPrescription : IMaskPrescription
     {
         private readonly IPrescriptionDataAccess _prescriptionDataAccess = (IPrescriptionDataAccess)DIContext.GetObject("PrescriptionDataAccess");

@@ -16,9 +16,6 @@ using Zentevik.Obtedex.TherapyParsing.Main;
 
 namespace Encore.BL.TherapyData
 {
-    /// <summary>
-    /// The business object of a patient's device prescription.
-    /// </summary>
     public class DeviceRxBO : IDeviceRxBO
     {
         /// <summary>The file a prescription is written to on a medium.</summary>

@@ -56,7 +56,6 @@ namespace Encore.DAL.Interface
         /// <summary>The serial number of the device of the patient's last download; null when there is none.</summary>
         string GetLastDeviceSNByPatient(int patientId);
 
-        /// <summary>Stores the patient's best 30 days of compliance.</summary>
         void SetBest30Compliance(int patientId, DateTime? start, DateTime? end, float percent);
 
         #endregion

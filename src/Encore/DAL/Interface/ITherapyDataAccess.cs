@@ -43,7 +43,6 @@ namespace Encore.DAL.Interface
         /// <summary>The patient's therapy-data interactions in the range (null: open), newest first.</summary>
         IList<InteractionsSearchResult> GetTherapyInteractions(int patientId, DateTime? startDate, DateTime? endDate);
 
-        /// <summary>Stores the properties a patient's device reports.</summary>
         void SetDeviceProperties(int patientId, string serialNumber, string modelNumber, string firmwareVersion, IDictionary<string, string> properties);
 
         /// <summary>Stores the performance-check codes as an interaction of the patient; returns its id.</summary>

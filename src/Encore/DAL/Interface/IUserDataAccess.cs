@@ -92,7 +92,6 @@ namespace Encore.DAL.Interface
 
         void ConfirmPhysicianInvitation(PhysicianInvitation physicianInvitation);
 
-        /// <summary>The physicians a user may see.</summary>
         IList<Physician> GetAuthorizedPhysicians(string username);
 
         /// <summary>Lets a user see a physician, or no longer.</summary>

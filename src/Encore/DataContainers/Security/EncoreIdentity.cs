@@ -15,7 +15,6 @@ namespace Encore.DataContainers.Security
         /// <summary>How the user was signed in ("Encore" or "Windows").</summary>
         public string AuthenticationType { get; set; }
 
-        /// <summary>True once the user has been signed in.</summary>
         public bool IsAuthenticated
         {
             get { return !string.IsNullOrEmpty(AuthenticationType); }

@@ -12,7 +12,6 @@ namespace Encore.DataContainers.Security
         /// <summary>The password's hash as it is stored (SecurityBase.SaltPasswordHash).</summary>
         public byte[] PasswordHash { get; set; }
 
-        /// <summary>False when the account has been deactivated.</summary>
         public bool IsActive { get; set; }
 
         public bool IsLocked { get; set; }

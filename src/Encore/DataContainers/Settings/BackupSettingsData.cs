@@ -17,7 +17,6 @@ namespace Encore.DataContainers.Settings
         /// <summary>The hour of the day (0-23) a backup starts.</summary>
         public int BackupHour { get; set; }
 
-        /// <summary>How many backups are kept.</summary>
         public int CopiesToKeep { get; set; }
     }
 }

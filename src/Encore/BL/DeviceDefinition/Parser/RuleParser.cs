@@ -22,9 +22,6 @@ namespace Encore.BL.DeviceDefinition.Parser
 
         #endregion
 
-        /// <summary>
-        /// Creates a parser of rules that run on objects of the type.
-        /// </summary>
         public RuleParser(Type type)
         {
             _type = type;

@@ -3,9 +3,6 @@ using Microsoft.Practices.EnterpriseLibrary.Validation;
 
 namespace Encore.BL.Interface.ESS
 {
-    /// <summary>
-    /// The business object of a patient's ESSData questionnaire.
-    /// </summary>
     public interface IESS
     {
         ESSData Data { get; set; }

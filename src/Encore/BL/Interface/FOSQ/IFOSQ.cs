@@ -3,9 +3,6 @@ using Microsoft.Practices.EnterpriseLibrary.Validation;
 
 namespace Encore.BL.Interface.FOSQ
 {
-    /// <summary>
-    /// The business object of a patient's FOSQData questionnaire.
-    /// </summary>
     public interface IFOSQ
     {
         FOSQData Data { get; set; }

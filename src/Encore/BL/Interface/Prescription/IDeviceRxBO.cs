@@ -6,9 +6,6 @@ using Microsoft.Practices.EnterpriseLibrary.Validation;
 
 namespace Encore.BL.Interface.Prescription
 {
-    /// <summary>
-    /// The business object of a patient's device prescription.
-    /// </summary>
     public interface IDeviceRxBO
     {
         /// <summary>

@@ -3,9 +3,6 @@ using Microsoft.Practices.EnterpriseLibrary.Validation;
 
 namespace Encore.BL.Interface.Prescription
 {
-    /// <summary>
-    /// The business object of a patient's mask prescription.
-    /// </summary>
     public interface IMaskPrescription
     {
         /// <summary>The prescription loaded or given; an empty one (ID 0) when there is none.</summary>

@@ -3,9 +3,6 @@ using Microsoft.Practices.EnterpriseLibrary.Validation;
 
 namespace Encore.BL.Interface.ShortFOSQ
 {
-    /// <summary>
-    /// The business object of a patient's ShortFOSQData questionnaire.
-    /// </summary>
     public interface IShortFOSQ
     {
         ShortFOSQData Data { get; set; }

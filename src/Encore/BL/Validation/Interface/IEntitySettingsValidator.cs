@@ -3,9 +3,6 @@ using Microsoft.Practices.EnterpriseLibrary.Validation;
 
 namespace Encore.BL.Validation.Interface
 {
-    /// <summary>
-    /// Checks settings before they are saved.
-    /// </summary>
     public interface IEntitySettingsValidator
     {
         /// <summary>The broken rules of the new and changed settings; null settings are valid.</summary>

@@ -71,10 +71,8 @@ namespace Encore.DAL.Interface.SupplyReplacement
         /// <summary>Stores (replaces) each patient's eligibility.</summary>
         void UpdatePatientEligibility(List<SREligibilityInfo> eligibilityInfoList);
 
-        /// <summary>The patients entered as not eligible.</summary>
         List<SRIneligiblePatient> GetIneligiblePatients(PatientSearchType patientFilter);
 
-        /// <summary>The company's patients of the guids.</summary>
         List<SRPatient> GetPatientIDsUsingGuids(List<Guid> patientGUIDs);
 
         /// <summary>The contacts (active only) of the last months (null: all), newest first.</summary>

@@ -13,7 +13,6 @@ namespace Microsoft.Practices.EnterpriseLibrary.Validation
             Key = key;
         }
 
-        /// <summary>The text that describes the broken rule.</summary>
         public string Message { get; private set; }
 
         /// <summary>The name of the rule or of the member that broke it.</summary>

@@ -23,7 +23,6 @@ namespace Microsoft.Practices.EnterpriseLibrary.Validation
             _results.Add(validationResult);
         }
 
-        /// <summary>Adds all broken rules of another validation.</summary>
         public void AddAllResults(IEnumerable<ValidationResult> sourceValidationResults)
         {
             _results.AddRange(sourceValidationResults);

@@ -7,9 +7,6 @@ namespace System.Workflow.Activities.Rules
     /// </summary>
     public class RuleAction
     {
-        /// <summary>
-        /// Creates an action from the statement run on the target.
-        /// </summary>
         public RuleAction(Action<object> statement)
         {
             Statement = statement;

@@ -20,7 +20,6 @@ namespace Zentevik.Obtedex.TherapyDataContainers.Base
         public int ApneaCount { get; set; }
         public int HypopneaCount { get; set; }
 
-        /// <summary>The waveform channels recorded during the session.</summary>
         public List<WaveformChannel> Waveforms { get; set; } = new List<WaveformChannel>();
     }
 }
