@@ -141,6 +141,10 @@ namespace Encore.Tests
             Assert.Equal("Compliance", stored.GridViewName);
             Assert.Equal(-1, stored.GridViewOwner);
             Assert.Equal(1, AuditCount(UserAction.UpdateGridView, companyId));
+            // made a user view, the view is the editing user's
+            stored.GridViewType = GridViewType.UserView;
+            CompanyManagementFacade.SaveGridView(stored);
+            Assert.Equal("Compliance", UserManagementFacade.GetUserUserGridViews("PatientSearch", GridViewType.UserView)[viewId]);
 
             Assert.True(CompanyManagementFacade.DeleteGridView(viewId));
             Assert.Null(CompanyManagementFacade.GetGridView(viewId));

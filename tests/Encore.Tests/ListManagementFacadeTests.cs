@@ -41,10 +41,11 @@ namespace Encore.Tests
                 Assert.Equal(1, AuditCount(list.Item2, companyId, added.DataID));
 
                 added.Name = "Renamed";
+                added.Model = "Edited";
                 added.IsActive = false;
                 ListManagementFacade.SaveList(new List<EncoreListItem> { added }, list.Item1);
                 Assert.Empty(ListManagementFacade.GetActiveListItems(list.Item1));
-                Assert.Equal("Renamed", ListManagementFacade.GetListItems(list.Item1).Single().Name);
+                Assert.Equal("Renamed Edited", ListManagementFacade.GetListItems(list.Item1).Select(i => i.Name + " " + i.Model).Single());
                 Assert.Equal(1, AuditCount(list.Item3, companyId, added.DataID));
             }
 

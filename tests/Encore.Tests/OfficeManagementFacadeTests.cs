@@ -109,8 +109,9 @@ namespace Encore.Tests
             EntitySettings invalid = new EntitySettings();
             invalid.AddOrUpdateEntitySetting("many", 0, EntitySettingDefinitions.BaseDaysCompliance, EntityHierarchyLevel.Office);
             invalid.AddOrUpdateEntitySetting("99999999999", 0, EntitySettingDefinitions.MinHoursPerDay, EntityHierarchyLevel.Office);
+            invalid.Add(new EntitySetting { Definition = EntitySettingDefinitions.UseNHSNumber, Level = EntityHierarchyLevel.Office, IsNew = true });
             OfficeDetail rejected = NewOffice();
-            Assert.Equal(new[] { "BaseDaysCompliance", "MinHoursPerDay" },
+            Assert.Equal(new[] { "BaseDaysCompliance", "MinHoursPerDay", "UseNHSNumber" },
                 OfficeManagementFacade.AddDMEOffice(rejected, invalid, logo, out officeId).Select(r => r.Key));
             Assert.Equal(0, OfficeManagementFacade.GetOfficeIdByName(rejected.Name));
         }

@@ -111,6 +111,7 @@ namespace Encore.Tests
             bool insertTimeOut;
             Assert.True(TherapyDataInsertionFacade.InsertEDITherapyDeviceData(companyId, first, out insertTimeOut));
             Assert.Equal(2, DatabaseFixture.Sql<int>("SELECT COUNT(*) FROM TherapySession WHERE PatientId = @patientId", new { patientId }));
+            Assert.Equal(1, DatabaseFixture.Sql<int>("SELECT COUNT(*) FROM Waveform JOIN Interaction USING (InteractionId) WHERE PatientId = @patientId", new { patientId }));
             DownloadInfo other = TherapyDataParsingFacade.ConvertIDeviceDataFormatToTherapyDeviceData(TherapyDataParsingFacade.ParseSmartCardData(DatabaseFixture.TherapyDownload("SN21", Night.AddDays(3), 1, 360)));
             other.PatientID = patientId;
             bool deviceReset;

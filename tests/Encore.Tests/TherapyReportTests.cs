@@ -154,7 +154,9 @@ namespace Encore.Tests
 
             var available = PatientTherapyDataManagementFacade.GetAvailableTherapyData(patientId);
             Assert.Equal(2, available.Count);
-            Assert.Equal("REMstarAuto", PatientTherapyDataManagementFacade.GetDeviceTypeAndModel(available[0].InteractionID).DeviceModel);
+            // the company's device list has no such model: the device is named by its model, not by another company's list
+            DeviceInfo device = PatientTherapyDataManagementFacade.GetDeviceTypeAndModel(available[0].InteractionID);
+            Assert.Equal("REMstarAuto REMstarAuto", device.DeviceModel + " " + device.DeviceName);
             Assert.True(PatientComplianceFacade.InsertAndValidatePhoneInData(new PhoneInComplianceInteractionData { PatientID = patientId, InteractionTime = DateTime.UtcNow, TherapyStartDate = Night, DaysInPeriod = 30, DaysUsed = 25, DaysOver4Hours = 20, Checksum = 5 }).IsValid);
             Assert.True(PatientComplianceFacade.InsertAndValidateComplianceVICData(new ComplianceVICInteractionData { PatientID = patientId, InteractionTime = DateTime.UtcNow, StartDateFromDevice = Night, DailyUsageMinutes = new[] { 300, 0, 420 }, Checkcode = 720 }).IsValid);
             Assert.Equal(25, PatientTherapyDataManagementFacade.GetPhoneInComplianceData(patientId).DaysUsed);

@@ -21,7 +21,7 @@ namespace Encore.BL.Validation
                 {
                     Convert.ChangeType(setting.Value, setting.Definition.ValueType, CultureInfo.InvariantCulture);
                 }
-                catch (SystemException e) when (e is FormatException or OverflowException)
+                catch (SystemException e) when (e is FormatException or OverflowException or InvalidCastException)
                 {
                     results.AddResult(new ValidationResult("errInvalidSettingValue", setting.Value, setting.Definition.Name, null, null));
                 }

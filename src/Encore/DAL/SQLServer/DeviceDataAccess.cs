@@ -163,13 +163,14 @@ namespace Encore.DAL.SQLServer
                               AND s.Start >= @startTime AND s.Start < @endTime)", new { patientID, startTime, endTime });
         }
 
-        /// <summary>The device of the latest interaction of the condition, named as the device list names its model.</summary>
+        /// <summary>The device of the latest interaction of the condition, named as the patient's company's device list names its model.</summary>
         private static DeviceData Device(string condition, object parameters)
         {
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 return connection.QueryFirstOrDefault<DeviceData>(
-                    @"SELECT i.ModelNumber AS Model, COALESCE((SELECT Name FROM ListItem WHERE ListType = 4 AND Model = i.ModelNumber LIMIT 1), i.ModelNumber) AS Description,
+                    @"SELECT i.ModelNumber AS Model, COALESCE((SELECT Name FROM ListItem WHERE ListType = " + (int)ListTypes.DeviceList + @" AND Model = i.ModelNumber
+                                       AND CompanyId = (SELECT CompanyId FROM Patient WHERE PatientId = i.PatientId) LIMIT 1), i.ModelNumber) AS Description,
                              i.SerialNumber, i.FirmwareVersion AS DeviceFirmwareVersion
                       FROM Interaction i " + condition + " ORDER BY i.InteractionTime DESC, i.InteractionId DESC", parameters) ?? new DeviceData();
             }

@@ -136,14 +136,14 @@ namespace Encore.DAL.SQLServer
         {
             string table, idColumn, nameExpression;
             GetListTable(listType, out table, out idColumn, out nameExpression);
-            string setName = table == "ListItem" ? "Name = @Name, " : string.Empty;
+            string setName = table == "ListItem" ? "Name = @Name, Model = @Model, " : string.Empty;
             string updated = table.Split(' ')[0];
             using (SqliteConnection connection = EncoreDatabase.Open())
             {
                 connection.Execute(
                     "UPDATE " + updated + " SET " + setName + "ExternalId = @ExternalID, IsActive = @IsActive, IsDeleted = @IsDeleted" +
                     " WHERE " + idColumn + " = @DataID AND " + ListCondition(listType),
-                    new { item.DataID, item.Name, item.ExternalID, item.IsActive, item.IsDeleted, companyId = CurrentCompanyId, listType = (int)listType });
+                    new { item.DataID, item.Name, item.ExternalID, item.IsActive, item.IsDeleted, item.Model, companyId = CurrentCompanyId, listType = (int)listType });
             }
         }
     }

@@ -58,17 +58,23 @@ namespace Encore.DAL.SQLServer
         public void AddPatient(Patient patient, int companyId)
         {
             patient.PatientGuid = Guid.NewGuid();
-            using (SqliteConnection connection = EncoreDatabase.Open())
+            // the person, the patient and its details are stored together or not at all
+            using (DALTransaction transaction = new DALTransaction())
             {
-                patient.PatientID = connection.ExecuteScalar<int>(
-                    "INSERT INTO Person (CompanyId, FirstName, MiddleName, LastName) VALUES (@companyId, @FirstName, @MiddleName, @LastName) RETURNING PersonId",
-                    new { companyId, patient.FirstName, patient.MiddleName, patient.LastName });
-                patient.AssociatedPerson.Id = patient.PatientID;
-                connection.Execute(
-                    @"INSERT INTO Patient (PatientId, PatientGuid, CompanyId, OfficeId, Created) VALUES (@PatientID, @PatientGuid, @companyId, @officeId, datetime('now'))",
-                    new { patient.PatientID, patient.PatientGuid, companyId, officeId = patient.Office.Id });
+                transaction.BeginTransaction();
+                using (SqliteConnection connection = EncoreDatabase.Open())
+                {
+                    patient.PatientID = connection.ExecuteScalar<int>(
+                        "INSERT INTO Person (CompanyId, FirstName, MiddleName, LastName) VALUES (@companyId, @FirstName, @MiddleName, @LastName) RETURNING PersonId",
+                        new { companyId, patient.FirstName, patient.MiddleName, patient.LastName });
+                    patient.AssociatedPerson.Id = patient.PatientID;
+                    connection.Execute(
+                        @"INSERT INTO Patient (PatientId, PatientGuid, CompanyId, OfficeId, Created) VALUES (@PatientID, @PatientGuid, @companyId, @officeId, datetime('now'))",
+                        new { patient.PatientID, patient.PatientGuid, companyId, officeId = patient.Office.Id });
+                }
+                UpdatePatient(patient);
+                transaction.CommitTransaction();
             }
-            UpdatePatient(patient);
         }
 
         public void UpdatePatient(Patient patient)

@@ -43,8 +43,10 @@ namespace Encore.DAL.SQLServer
                 List<RecalculationItem> items = connection.Query<RecalculationItem>(
                     "SELECT " + ItemColumns + @" FROM RecalculationQueue WHERE LockedAt IS NULL AND Priority >= @priority
                       ORDER BY Priority DESC, QueueItemId LIMIT @count", new { count, priority }).ToList();
-                connection.Execute("UPDATE RecalculationQueue SET LockedAt = datetime('now') WHERE QueueItemId IN @ids", new { ids = items.Select(i => i.QueueId) });
-                return items;
+                // another worker may have locked an item since it was read: only the items this update locks are returned
+                List<long> locked = connection.Query<long>("UPDATE RecalculationQueue SET LockedAt = datetime('now') WHERE QueueItemId IN @ids AND LockedAt IS NULL RETURNING QueueItemId",
+                    new { ids = items.Select(i => i.QueueId) }).ToList();
+                return items.Where(i => locked.Contains(i.QueueId)).ToList();
             }
         }
 

@@ -153,7 +153,7 @@ namespace Encore.DAL.SQLServer
                         parameters);
                 }
                 int changed = connection.Execute(
-                    @"UPDATE GridView SET GridViewName = @GridViewName, GridViewType = @GridViewType, GridViewOwner = @GridViewOwner,
+                    @"UPDATE GridView SET GridViewName = @GridViewName, GridViewType = @GridViewType, UserId = @UserId, GridViewOwner = @GridViewOwner,
                              Columns = @Columns, SortColumn = @SortColumn, SortDescending = @SortDescending
                       WHERE GridViewID = @GridViewID AND CompanyId = @CompanyId",
                     parameters);

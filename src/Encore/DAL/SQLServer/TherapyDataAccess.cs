@@ -32,11 +32,13 @@ namespace Encore.DAL.SQLServer
                       RETURNING InteractionId",
                     new { guid = Guid.NewGuid(), patientId, interactionType, userName, transportType = (int)transportType, therapyData.SerialNumber,
                           therapyData.ModelNumber, therapyData.FirmwareVersion, modemEncoreID });
+                List<TherapySession> skipped = new List<TherapySession>();
                 foreach (TherapySession session in therapyData.Sessions)
                 {
                     if (skipStoredSessions && connection.ExecuteScalar<bool>(
                         "SELECT EXISTS (SELECT 1 FROM TherapySession WHERE PatientId = @patientId AND Start = @Start)", new { patientId, session.Start }))
                     {
+                        skipped.Add(session);
                         continue;
                     }
                     connection.Execute(
@@ -45,7 +47,7 @@ namespace Encore.DAL.SQLServer
                         new { interactionId, patientId, session.Start, session.UsageMinutes, session.BlowerMinutes, session.AveragePressure, session.Pressure90,
                               session.AverageLeak, session.ApneaCount, session.HypopneaCount });
                 }
-                foreach (WaveformChannel waveform in therapyData.Waveforms.Concat(therapyData.Sessions.SelectMany(s => s.Waveforms)))
+                foreach (WaveformChannel waveform in therapyData.Waveforms.Concat(therapyData.Sessions.Except(skipped).SelectMany(s => s.Waveforms)))
                 {
                     connection.Execute(
                         "INSERT INTO Waveform (InteractionId, Name, Start, IntervalSeconds, Samples) VALUES (@interactionId, @Name, @Start, @IntervalSeconds, @samples)",
