@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Threading;
 using Encore.DAL.Interface;
 using Encore.DataContainers.Security;
