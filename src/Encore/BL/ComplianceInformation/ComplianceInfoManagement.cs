@@ -120,10 +120,10 @@ namespace Encore.BL.ComplianceInformation
 
         #region Card readers
 
-        public MediaControllerStatus WhatMediaReadersArePresent(out List<MediaDescriptor> currentAvaliableMedia)
+        public MediaControllerStatus WhatMediaReadersArePresent(out List<MediaDescriptor> currentAvailableMedia)
         {
-            currentAvaliableMedia = MediaReaders.List();
-            return currentAvaliableMedia.Count > 0 ? MediaControllerStatus.Success : MediaControllerStatus.NoMedia;
+            currentAvailableMedia = MediaReaders.List();
+            return currentAvailableMedia.Count > 0 ? MediaControllerStatus.Success : MediaControllerStatus.NoMedia;
         }
 
         public MediaControllerStatus IsMediaEmpty(MediaDescriptor mediaDescriptor, out bool isEmpty)

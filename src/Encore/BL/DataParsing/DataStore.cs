@@ -131,15 +131,15 @@ namespace Encore.BL.DataParsing
             return InsertTherapyDeviceData(companyID, dl, false, false, null, StoredTherapyDataTypes.EDI, ref deviceReset);
         }
 
-        public static bool InsertDeviceProperties(IDictionary<DevicePropertyNames, string> deviceState, int patientId, string deviceSN, string modelNumber, string deviceFirwareVersion)
+        public static bool InsertDeviceProperties(IDictionary<DevicePropertyNames, string> deviceState, int patientId, string deviceSN, string modelNumber, string deviceFirmwareVersion)
         {
-            TherapyData.SetDeviceProperties(patientId, deviceSN, modelNumber, deviceFirwareVersion, deviceState.ToDictionary(p => p.Key.ToString(), p => p.Value));
+            TherapyData.SetDeviceProperties(patientId, deviceSN, modelNumber, deviceFirmwareVersion, deviceState.ToDictionary(p => p.Key.ToString(), p => p.Value));
             return true;
         }
 
-        public static bool InsertDeviceProperties(IDictionary<MCDevicePropertyNames, string> deviceState, int patientId, string deviceSN, string modelNumber, string deviceFirwareVersion)
+        public static bool InsertDeviceProperties(IDictionary<MCDevicePropertyNames, string> deviceState, int patientId, string deviceSN, string modelNumber, string deviceFirmwareVersion)
         {
-            TherapyData.SetDeviceProperties(patientId, deviceSN, modelNumber, deviceFirwareVersion, deviceState.ToDictionary(p => p.Key.ToString(), p => p.Value));
+            TherapyData.SetDeviceProperties(patientId, deviceSN, modelNumber, deviceFirmwareVersion, deviceState.ToDictionary(p => p.Key.ToString(), p => p.Value));
             return true;
         }
 

@@ -40,8 +40,8 @@ namespace Encore.BL.Facades
                 throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
 
             int companyId;
-            if (System.Threading.Thread.CurrentPrincipal.Identity is EncoreIdentity eIdnetity)
-                companyId = eIdnetity.CompanyId;
+            if (System.Threading.Thread.CurrentPrincipal.Identity is EncoreIdentity eIdentity)
+                companyId = eIdentity.CompanyId;
             else
                 companyId = 0;
 
@@ -54,8 +54,8 @@ namespace Encore.BL.Facades
                 throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
 
             int companyId;
-            if (System.Threading.Thread.CurrentPrincipal.Identity is EncoreIdentity eIdnetity)
-                companyId = eIdnetity.CompanyId;
+            if (System.Threading.Thread.CurrentPrincipal.Identity is EncoreIdentity eIdentity)
+                companyId = eIdentity.CompanyId;
             else
                 companyId = 0;
 
@@ -68,8 +68,8 @@ namespace Encore.BL.Facades
                 throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
 
             int companyId;
-            if (System.Threading.Thread.CurrentPrincipal.Identity is EncoreIdentity eIdnetity)
-                companyId = eIdnetity.CompanyId;
+            if (System.Threading.Thread.CurrentPrincipal.Identity is EncoreIdentity eIdentity)
+                companyId = eIdentity.CompanyId;
             else
                 companyId = 0;
 
@@ -125,8 +125,8 @@ namespace Encore.BL.Facades
                 throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
 
             int companyId;
-            if (System.Threading.Thread.CurrentPrincipal.Identity is EncoreIdentity eIdnetity)
-                companyId = eIdnetity.CompanyId;
+            if (System.Threading.Thread.CurrentPrincipal.Identity is EncoreIdentity eIdentity)
+                companyId = eIdentity.CompanyId;
             else
                 companyId = 0;
 
@@ -151,8 +151,8 @@ namespace Encore.BL.Facades
                 throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
 
             int companyId;
-            if (System.Threading.Thread.CurrentPrincipal.Identity is EncoreIdentity eIdnetity)
-                companyId = eIdnetity.CompanyId;
+            if (System.Threading.Thread.CurrentPrincipal.Identity is EncoreIdentity eIdentity)
+                companyId = eIdentity.CompanyId;
             else
                 companyId = 0;
 
@@ -182,8 +182,8 @@ namespace Encore.BL.Facades
             if (validation.IsValid)
             {
                 int companyId;
-                if (System.Threading.Thread.CurrentPrincipal.Identity is EncoreIdentity eIdnetity)
-                    companyId = eIdnetity.CompanyId;
+                if (System.Threading.Thread.CurrentPrincipal.Identity is EncoreIdentity eIdentity)
+                    companyId = eIdentity.CompanyId;
                 else
                     companyId = 0;
 
@@ -204,8 +204,8 @@ namespace Encore.BL.Facades
             if (validation.IsValid)
             {
                 int companyId;
-                if (System.Threading.Thread.CurrentPrincipal.Identity is EncoreIdentity eIdnetity)
-                    companyId = eIdnetity.CompanyId;
+                if (System.Threading.Thread.CurrentPrincipal.Identity is EncoreIdentity eIdentity)
+                    companyId = eIdentity.CompanyId;
                 else
                     companyId = 0;
 
@@ -224,8 +224,8 @@ namespace Encore.BL.Facades
             _om.RemoveOffice(officeId);
 
             int companyId;
-            if (System.Threading.Thread.CurrentPrincipal.Identity is EncoreIdentity eIdnetity)
-                companyId = eIdnetity.CompanyId;
+            if (System.Threading.Thread.CurrentPrincipal.Identity is EncoreIdentity eIdentity)
+                companyId = eIdentity.CompanyId;
             else
                 companyId = 0;
 
@@ -248,8 +248,8 @@ namespace Encore.BL.Facades
             _om.SetOfficeLogo(officeId, logo);
 
             int companyId;
-            if (System.Threading.Thread.CurrentPrincipal.Identity is EncoreIdentity eIdnetity)
-                companyId = eIdnetity.CompanyId;
+            if (System.Threading.Thread.CurrentPrincipal.Identity is EncoreIdentity eIdentity)
+                companyId = eIdentity.CompanyId;
             else
                 companyId = 0;
             AuditBL.LogAudit(UserAction.ChangedOfficeInformation, companyId, officeId, 0, 0, string.Empty);
@@ -272,8 +272,8 @@ namespace Encore.BL.Facades
                 throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
 
             int companyId;
-            if (System.Threading.Thread.CurrentPrincipal.Identity is EncoreIdentity eIdnetity)
-                companyId = eIdnetity.CompanyId;
+            if (System.Threading.Thread.CurrentPrincipal.Identity is EncoreIdentity eIdentity)
+                companyId = eIdentity.CompanyId;
             else
                 companyId = 0;
 

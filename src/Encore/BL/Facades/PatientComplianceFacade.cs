@@ -233,15 +233,15 @@ namespace Encore.BL.Facades
                                                                 out DeviceDataUploadStatus scus,
                                                                 out int interactionId)
         {
-            bool properitiesFail = false;
+            bool propertiesFail = false;
 
-            MediaControllerStatus properitiesCall = _cim.DownloadOptionalProperties(mediaDescriptor, patientId, ref properitiesFail);
+            MediaControllerStatus propertiesCall = _cim.DownloadOptionalProperties(mediaDescriptor, patientId, ref propertiesFail);
 
-            if (properitiesCall != MediaControllerStatus.Success)
+            if (propertiesCall != MediaControllerStatus.Success)
             {
                 Log.LogError("Completely failed to read and upload the trial status", MethodBase.GetCurrentMethod().DeclaringType);
             }
-            else if (properitiesFail)
+            else if (propertiesFail)
             {
                 Log.LogError("Error encountered while uploading the trial status.", MethodBase.GetCurrentMethod().DeclaringType);
             }

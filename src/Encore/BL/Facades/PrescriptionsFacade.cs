@@ -110,7 +110,7 @@ namespace Encore.BL.Facades
         /// Converts a firmware string to it's decimal equivellent.
         /// Non numeric charactes are ignored.
         /// </summary>
-        private static decimal ParserFirmwareToDecimal(string firmware)
+        private static decimal ParseFirmwareToDecimal(string firmware)
         {
             decimal retVal = 0;
             StringBuilder sbFirmware = new StringBuilder();
@@ -153,7 +153,7 @@ namespace Encore.BL.Facades
             DeviceStatusDataContainer deviceStatus = idda.GetDeviceStatusBySerialNumber(deviceSerailNumber);
 
             if (deviceStatus != null)
-                return ParserFirmwareToDecimal(deviceStatus.DeviceFirmwareVersion);
+                return ParseFirmwareToDecimal(deviceStatus.DeviceFirmwareVersion);
 
             return 0.0m;
         }
@@ -276,12 +276,12 @@ namespace Encore.BL.Facades
 
             HumidifierPrescriptionBO.Data = humidifierPrescription;
 
-            bool saveSucessful = false;
+            bool saveSuccessful = false;
             //save here
             validationResults = HumidifierPrescriptionBO.Save();
-            saveSucessful = validationResults.IsValid;
+            saveSuccessful = validationResults.IsValid;
 
-            if (saveSucessful)
+            if (saveSuccessful)
             {
                 //AUDIT LOG HERE
                 if (update)
@@ -294,7 +294,7 @@ namespace Encore.BL.Facades
                 }
             }
 
-            return saveSucessful;
+            return saveSuccessful;
         }
 
         /// <summary>
@@ -364,12 +364,12 @@ namespace Encore.BL.Facades
 
             MaskPrescriptionBO.Data = maskPrescription;
 
-            bool saveSucessful = false;
+            bool saveSuccessful = false;
             //save here
             validationResults = MaskPrescriptionBO.Save();
-            saveSucessful = validationResults.IsValid;
+            saveSuccessful = validationResults.IsValid;
 
-            if (saveSucessful)
+            if (saveSuccessful)
             {
                 int currentDoctorID = GetCurrentUserID();
                 //AUDIT LOG HERE
@@ -383,7 +383,7 @@ namespace Encore.BL.Facades
                 }
             }
 
-            return saveSucessful;
+            return saveSuccessful;
         }
 
         /// <summary>
@@ -450,18 +450,18 @@ namespace Encore.BL.Facades
 
             AccessoryPrescriptionBO.Data = accessoryPrescription;
 
-            bool saveSucessful = false;
+            bool saveSuccessful = false;
             //save here
             validationResults = AccessoryPrescriptionBO.Save();
-            saveSucessful = validationResults.IsValid;
+            saveSuccessful = validationResults.IsValid;
 
-            if (saveSucessful)
+            if (saveSuccessful)
             {
                 //AUDIT LOG HERE
                 AuditBL.LogAudit(Encore.DataContainers.UserAction.SaveAccessoryRx, GetPatientCompanyID(accessoryPrescription.PatientID), GetOfficeIDFromPatient(accessoryPrescription.PatientID), 0, accessoryPrescription.PatientID, string.Empty);
             }
 
-            return saveSucessful;
+            return saveSuccessful;
 
         }
         /// <summary>
@@ -805,12 +805,12 @@ namespace Encore.BL.Facades
 
             DeviceRxBO.Data = devicePrescription;
 
-            bool saveSucessful = false;
+            bool saveSuccessful = false;
             //save here.
             validationResults = DeviceRxBO.Save(out resetModem, out clearTherapyDataWarning);
-            saveSucessful = validationResults.IsValid;
+            saveSuccessful = validationResults.IsValid;
 
-            if (saveSucessful)
+            if (saveSuccessful)
             {
                 //AUDIT LOG HERE
                 if (update)
@@ -823,7 +823,7 @@ namespace Encore.BL.Facades
                 }
             }
 
-            return saveSucessful;
+            return saveSuccessful;
         }
 
         /// <summary>
