@@ -163,8 +163,8 @@ namespace Encore.BL.Facades
             if (results.IsValid)
             {
                 // audit user action;
-                EncoreIdentity ctic = Thread.CurrentPrincipal.Identity as EncoreIdentity;
-                AuditBL.LogAudit(UserAction.ChangeCompanyInfo, ctic != null ? ctic.CompanyId : 0, 0, 0, 0, String.Empty);
+                EncoreIdentity identity = Thread.CurrentPrincipal.Identity as EncoreIdentity;
+                AuditBL.LogAudit(UserAction.ChangeCompanyInfo, identity != null ? identity.CompanyId : 0, 0, 0, 0, String.Empty);
             }
 
             return results;
@@ -182,8 +182,7 @@ namespace Encore.BL.Facades
                 throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
             }
 
-            BackupSettingsData results = _iacda.GetCompanyBackupSettings(companyId);
-            return results;
+            return _iacda.GetCompanyBackupSettings(companyId);
         }
 
         /// <summary>
@@ -455,9 +454,7 @@ namespace Encore.BL.Facades
         /// <returns></returns>
         public static IDictionary<string, UserFieldDefinition> GetUserFieldDefinitions(int companyID, UserFieldDefinitionEntity entity)
         {
-            IDictionary<string, UserFieldDefinition> ufds = _iacda.GetUserFieldDefinitions(companyID, entity);
-
-            return ufds;
+            return _iacda.GetUserFieldDefinitions(companyID, entity);
         }
 
         /// <summary>

@@ -43,7 +43,7 @@ namespace Encore.BL.Facades
             switch (listType)
             {
                 case ListTypes.AccessoryList:
-                    SaveAccesoryList(listItems);
+                    SaveAccessoryList(listItems);
                     break;
                 case ListTypes.ContactReasonList:
                     SaveContactReasonList(listItems);
@@ -72,7 +72,7 @@ namespace Encore.BL.Facades
             }
         }
 
-        private static void SaveAccesoryList(IList<EncoreListItem> listItems)
+        private static void SaveAccessoryList(IList<EncoreListItem> listItems)
         {
             EncoreIdentity ei = Thread.CurrentPrincipal.Identity as EncoreIdentity;
             int currentCompanyId = ei != null ? ei.CompanyId : 0;
@@ -116,14 +116,14 @@ namespace Encore.BL.Facades
             EncoreIdentity ei = Thread.CurrentPrincipal.Identity as EncoreIdentity;
             int currentCompanyId = ei != null ? ei.CompanyId : 0;
 
-            int companyID = -1;
+            int reasonID = -1;
             foreach (EncoreListItem item in listItems)
             {
                 if (item.DataID == 0)
                 {
                     try
                     {
-                        companyID = _appConfigManager.AddContactReason(item);
+                        reasonID = _appConfigManager.AddContactReason(item);
                     }
                     catch (Exception)
                     {
@@ -131,7 +131,7 @@ namespace Encore.BL.Facades
                     }
 
                     Encore.Auditor.AuditBL.LogAudit(UserAction.ContactReasonAdded, currentCompanyId,
-                        0, 0, 0, companyID.ToString());
+                        0, 0, 0, reasonID.ToString());
                 }
                 else
                 {
@@ -155,14 +155,14 @@ namespace Encore.BL.Facades
             EncoreIdentity ei = Thread.CurrentPrincipal.Identity as EncoreIdentity;
             int currentCompanyId = ei != null ? ei.CompanyId : 0;
 
-            int companyID = -1;
+            int typeID = -1;
             foreach (EncoreListItem item in listItems)
             {
                 if (item.DataID == 0)
                 {
                     try
                     {
-                        companyID = _appConfigManager.AddContactType(item);
+                        typeID = _appConfigManager.AddContactType(item);
                     }
                     catch (Exception)
                     {
@@ -170,7 +170,7 @@ namespace Encore.BL.Facades
                     }
 
                     Encore.Auditor.AuditBL.LogAudit(UserAction.ContactTypeAdded, currentCompanyId,
-                        0, 0, 0, companyID.ToString());
+                        0, 0, 0, typeID.ToString());
                 }
                 else
                 {
@@ -581,9 +581,7 @@ namespace Encore.BL.Facades
                 currentUserName = ei.Name;
             }
 
-            string externalID = _iacda.GetExternalId(listTypeID, recordId, currentUserName);
-
-            return externalID;
+            return _iacda.GetExternalId(listTypeID, recordId, currentUserName);
         }
         #endregion
     }

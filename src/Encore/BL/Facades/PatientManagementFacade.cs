@@ -20,7 +20,6 @@ using Encore.DAL.Interface;
 using Encore.Auditor;
 using Encore.Exception;
 using Microsoft.Practices.EnterpriseLibrary.Validation;
-using Obtedex.HL7.HL7Encore.DataContainers;
 using Obtedex.HL7.HL7Encore.DAL.Interface;
 using Encore.DataContainers.BusinessUnits;
 namespace Encore.BL.Facades
@@ -33,7 +32,7 @@ namespace Encore.BL.Facades
         static IListDataAccess _listDataAccess = (IListDataAccess)DIContext.GetObject("ListDataAccess");
         static ListFacade _listBO = ListFacade.Factory();
         static PatientFacade _patientBO = PatientFacade.Factory();
-        static OfficeManagement _officeMangement = new OfficeManagement();
+        static OfficeManagement _officeManagement = new OfficeManagement();
         static UserFacade _UserBO = UserFacade.Factory();
         static AppConfigFacade _appConfig = AppConfigFacade.Factory();
         [ThreadStatic]
@@ -148,7 +147,7 @@ namespace Encore.BL.Facades
 
             DeviceRxBO.LoadByPatientID(patientID);
 
-            return (DeviceRxData)DeviceRxBO.Data;
+            return DeviceRxBO.Data;
         }
 
         /// <summary>
@@ -165,7 +164,7 @@ namespace Encore.BL.Facades
 
             IMaskPrescription maskPrescriptionBO = (IMaskPrescription)DIContext.GetObject("MaskPrescription");
             maskPrescriptionBO.LoadByPatientID(patientID);
-            return (MaskPrescriptionData)maskPrescriptionBO.Data;
+            return maskPrescriptionBO.Data;
         }
 
         /// <summary>
@@ -247,8 +246,7 @@ namespace Encore.BL.Facades
                 throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
             }
 
-            IList<EncoreListItem> list = _listDataAccess.GetActiveListItems(ListTypes.Clinician);
-            return list;
+            return _listDataAccess.GetActiveListItems(ListTypes.Clinician);
         }
 
         /// <summary>
@@ -263,8 +261,7 @@ namespace Encore.BL.Facades
                 throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
             }
 
-            IList<EncoreListItem> list = _listDataAccess.GetActiveListItems(ListTypes.Clinician);
-            return list;
+            return _listDataAccess.GetActiveListItems(ListTypes.Clinician);
         }
 
         /// <summary>
@@ -279,8 +276,7 @@ namespace Encore.BL.Facades
                 throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
             }
 
-            IList<EncoreListItem> list = _listDataAccess.GetActiveListItems(ListTypes.SleepLab);
-            return list;
+            return _listDataAccess.GetActiveListItems(ListTypes.SleepLab);
         }
 
         /// <summary>
@@ -295,8 +291,7 @@ namespace Encore.BL.Facades
                 throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
             }
 
-            IList<GenericListItem> list = _listBO.GetDMEClinicians(clinicianFullNameTemplate);
-            return list;
+            return _listBO.GetDMEClinicians(clinicianFullNameTemplate);
         }
 
         /// <summary>
@@ -325,8 +320,7 @@ namespace Encore.BL.Facades
             {
                 throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
             }
-            IList<EncoreListItem> list = _listDataAccess.GetActiveListItems(ListTypes.InsuranceProvider);
-            return list;
+            return _listDataAccess.GetActiveListItems(ListTypes.InsuranceProvider);
         }
 
         /// <summary>
@@ -342,8 +336,7 @@ namespace Encore.BL.Facades
                 throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
             }
 
-            Office ofc = _officeMangement.GetOfficeInfo(officeId);
-            return ofc;
+            return _officeManagement.GetOfficeInfo(officeId);
         }
 
         /// <summary>
@@ -359,8 +352,7 @@ namespace Encore.BL.Facades
                 throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
             }
 
-            Office ofc = _officeBO.GetOfficeInfo(userName);
-            return ofc;
+            return _officeBO.GetOfficeInfo(userName);
         }
 
         public static int GetClinicianforUser(string userName)
@@ -370,8 +362,7 @@ namespace Encore.BL.Facades
                 throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
             }
 
-            int id = _UserBO.GetClinicianIDByUser(userName);
-            return id;
+            return _UserBO.GetClinicianIDByUser(userName);
         }
 
         public static Person GetPersonByUserId(int userId)
@@ -381,8 +372,7 @@ namespace Encore.BL.Facades
                 throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
             }
 
-            Person person = _UserBO.GetPersonByUserId(userId);
-            return person;
+            return _UserBO.GetPersonByUserId(userId);
         }
 
         /// <summary>
@@ -435,8 +425,7 @@ namespace Encore.BL.Facades
             {
                 throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
             }
-            object photo = _patientBO.GetPatientPhoto(patientId);
-            return photo;
+            return _patientBO.GetPatientPhoto(patientId);
         }
 
         /// <summary>
@@ -495,8 +484,7 @@ namespace Encore.BL.Facades
                 throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
             }
 
-            Patient patient = _patientBO.GetPatientDetail(patientID, null);
-            return patient;
+            return _patientBO.GetPatientDetail(patientID, null);
         }
 
         /// <summary>
@@ -511,8 +499,7 @@ namespace Encore.BL.Facades
                 throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
             }
 
-            int id = _patientBO.GetPatientIDByPatientUUID(patientUUID);
-            return id;
+            return _patientBO.GetPatientIDByPatientUUID(patientUUID);
         }
 
         /// <summary>
@@ -562,10 +549,7 @@ namespace Encore.BL.Facades
         /// <returns></returns>
         public static string GetPatientNameByGuid(Guid patientGuid)
         {
-            int patientId;
-
-            patientId = _patientDataAccess.GetPatientIDByGuid(patientGuid);
-            return GetPatientNameById(patientId);
+            return GetPatientNameById(_patientDataAccess.GetPatientIDByGuid(patientGuid));
         }
 
         /// <summary>
@@ -654,8 +638,7 @@ namespace Encore.BL.Facades
                 companyID = eIdentity.CompanyId;
             }
 
-            HL7Settings hl7settings = _hl7DataAccess.GetHL7Settings(companyID);
-            return hl7settings.HL7Enabled;
+            return _hl7DataAccess.GetHL7Settings(companyID).HL7Enabled;
         }
 
         /// <summary>

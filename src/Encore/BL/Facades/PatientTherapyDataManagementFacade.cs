@@ -215,9 +215,9 @@ namespace Encore.BL.Facades
             _patientTherapyDataFacade.ExcludeDays(patientId, dates);
 
             int officeId = PatientManagementFacade.GetOfficeIDFromPatient(patientId);
-            EncoreIdentity encIDent = Thread.CurrentPrincipal.Identity as EncoreIdentity;
+            EncoreIdentity identity = Thread.CurrentPrincipal.Identity as EncoreIdentity;
 
-            AuditBL.LogAudit(UserAction.PatientDataExclusionChanged, encIDent.CompanyId, officeId, 0, patientId, String.Empty);
+            AuditBL.LogAudit(UserAction.PatientDataExclusionChanged, identity.CompanyId, officeId, 0, patientId, String.Empty);
         }
 
         /// <summary>
@@ -235,9 +235,9 @@ namespace Encore.BL.Facades
             _patientTherapyDataFacade.IncludeDays(patientId, dates);
 
             int officeId = PatientManagementFacade.GetOfficeIDFromPatient(patientId);
-            EncoreIdentity encIDent = Thread.CurrentPrincipal.Identity as EncoreIdentity;
+            EncoreIdentity identity = Thread.CurrentPrincipal.Identity as EncoreIdentity;
 
-            AuditBL.LogAudit(UserAction.PatientDataExclusionChanged, encIDent.CompanyId, officeId, 0, patientId, String.Empty);
+            AuditBL.LogAudit(UserAction.PatientDataExclusionChanged, identity.CompanyId, officeId, 0, patientId, String.Empty);
 
         }
 
@@ -261,9 +261,9 @@ namespace Encore.BL.Facades
             _patientTherapyDataFacade.ExcludeDays(patientId, excludedDates); 
 
             int officeId = PatientManagementFacade.GetOfficeIDFromPatient(patientId);
-            EncoreIdentity encIDent = Thread.CurrentPrincipal.Identity as EncoreIdentity;
+            EncoreIdentity identity = Thread.CurrentPrincipal.Identity as EncoreIdentity;
 
-            AuditBL.LogAudit(UserAction.PatientDataExclusionChanged, encIDent.CompanyId, officeId, 0, patientId, String.Empty);
+            AuditBL.LogAudit(UserAction.PatientDataExclusionChanged, identity.CompanyId, officeId, 0, patientId, String.Empty);
         }
 
         /// <summary>
@@ -352,16 +352,16 @@ namespace Encore.BL.Facades
             ComplianceInfoManagement complianceInfoManagement = new ComplianceInfoManagement();
             complianceInfoManagement.ReassignPatientDownloadCompliance(toPatientId, fromPatientId, interactionId, unlocalizedInteractionDate);
 
-            EncoreIdentity encIDent = Thread.CurrentPrincipal.Identity as EncoreIdentity;
+            EncoreIdentity identity = Thread.CurrentPrincipal.Identity as EncoreIdentity;
 
-            int userOfficeId = OfficeManagementFacade.GetOfficeIdByUserId(encIDent.UserId);
-            AuditBL.LogAudit(UserAction.ReassignPatientDownload, encIDent.CompanyId, userOfficeId, 0,
+            int userOfficeId = OfficeManagementFacade.GetOfficeIdByUserId(identity.UserId);
+            AuditBL.LogAudit(UserAction.ReassignPatientDownload, identity.CompanyId, userOfficeId, 0,
                 toPatientId, interactionId.ToString());
-            AuditBL.LogAudit(UserAction.ReassignedOutPatientDownload, encIDent.CompanyId, userOfficeId, 0,
+            AuditBL.LogAudit(UserAction.ReassignedOutPatientDownload, identity.CompanyId, userOfficeId, 0,
                 fromPatientId, interactionId.ToString());
-            AuditBL.LogAudit(UserAction.ComplianceCalculationUpdated, encIDent.CompanyId, userOfficeId, 0,
+            AuditBL.LogAudit(UserAction.ComplianceCalculationUpdated, identity.CompanyId, userOfficeId, 0,
                 toPatientId, String.Empty);
-            AuditBL.LogAudit(UserAction.ComplianceCalculationUpdated, encIDent.CompanyId, userOfficeId, 0,
+            AuditBL.LogAudit(UserAction.ComplianceCalculationUpdated, identity.CompanyId, userOfficeId, 0,
                 fromPatientId, String.Empty);
         }
 
@@ -439,23 +439,20 @@ namespace Encore.BL.Facades
                 throw new SecurityException(Thread.CurrentPrincipal.Identity.Name + " not authorized to access this method.", MethodBase.GetCurrentMethod().DeclaringType);
             }
             ITherapyDeviceDataAccess therapyDeviceDataAccess = (ITherapyDeviceDataAccess)DIContext.GetObject("TherapyDeviceDataAccess");
-            DeviceInfo deviceInfo = new DeviceInfo();
             var deviceData = therapyDeviceDataAccess.GetDeviceModel(interactionID);
-            deviceInfo = MapDeviceDataToDevice(deviceData);
-            return deviceInfo;
+            return MapDeviceDataToDevice(deviceData);
         }
 
         public static DeviceInfo MapDeviceDataToDevice(DeviceData deviceData)
         {
 
-            DeviceInfo deviceInfo = new DeviceInfo()
+            return new DeviceInfo()
             {
                 DeviceName = deviceData.Description,
                 DeviceModel = deviceData.Model,
-                DeviceSerialNumber = ((EquipmentData)deviceData).SerialNumber,
+                DeviceSerialNumber = deviceData.SerialNumber,
                 DeviceFirmwareVersion = deviceData.DeviceFirmwareVersion
             };
-            return deviceInfo;
 
         }
     }

@@ -151,9 +151,9 @@ namespace Encore.BL.Facades
             if (!SecurityFacade.IsAuthorized("Resupply.Configuration"))
                 throw new SecurityException(Thread.CurrentPrincipal.Identity.Name + " not authorized to access this method.", MethodBase.GetCurrentMethod().DeclaringType);
 
-            List<Guid> offiesGUIDs = offices.Select(o => o.OfficeGUID).Distinct().ToList();
+            List<Guid> officeGUIDs = offices.Select(o => o.OfficeGUID).Distinct().ToList();
 
-            if ( !IsUserAuthorizedForOffices(offiesGUIDs) )
+            if ( !IsUserAuthorizedForOffices(officeGUIDs) )
                 throw new SecurityException("Unauthorized access to the requested offices.", MethodBase.GetCurrentMethod().DeclaringType);
 
             SRDataAccess.ModifyOfficesExtInfo(offices);
@@ -375,7 +375,7 @@ namespace Encore.BL.Facades
 
                 if (prescription.PrescriptionDate.ToString().IsSqlDateTime())
                 {
-                    maskPresc.Data.InteractionTime = prescription.PrescriptionDate.ToString().GetSafeDateTime().ToUTCTime(officeFacade.GetTzOffsetByPatient((int)maskPresc.Data.PatientID).TimeZoneOffset);    // Passed patientid into GetTzOffsetByPatient so that it returns right offset value irrespectiveof the Encore Header.
+                    maskPresc.Data.InteractionTime = prescription.PrescriptionDate.ToString().GetSafeDateTime().ToUTCTime(officeFacade.GetTzOffsetByPatient(maskPresc.Data.PatientID).TimeZoneOffset);    // Passed patientid into GetTzOffsetByPatient so that it returns right offset value irrespectiveof the Encore Header.
                 }
                 else
                 {

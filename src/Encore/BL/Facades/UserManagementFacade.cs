@@ -80,8 +80,8 @@ namespace Encore.BL.Facades
 
             if (results.IsValid)
             {
-                var thread = Thread.CurrentPrincipal.Identity as EncoreIdentity;
-                int companyId = (thread != null ? thread.CompanyId : 0);
+                var identity = Thread.CurrentPrincipal.Identity as EncoreIdentity;
+                int companyId = (identity != null ? identity.CompanyId : 0);
                 int officeId;
                 int userId;
                 try
@@ -109,8 +109,8 @@ namespace Encore.BL.Facades
                 switch (reasonCode)
                 {
                     case PasswordChangeReason.UserExpired:
-                        var thread = Thread.CurrentPrincipal.Identity as EncoreIdentity;
-                        int companyId = (thread != null ? thread.CompanyId : 0);
+                        var identity = Thread.CurrentPrincipal.Identity as EncoreIdentity;
+                        int companyId = (identity != null ? identity.CompanyId : 0);
                         int officeId;
                         int userId;
                         try
@@ -143,8 +143,8 @@ namespace Encore.BL.Facades
 
             string tempPassword = _userManagement.ResetPassword(userName);
 
-            var thread = Thread.CurrentPrincipal.Identity as EncoreIdentity;
-            int companyId = (thread != null ? thread.CompanyId : 0);
+            var identity = Thread.CurrentPrincipal.Identity as EncoreIdentity;
+            int companyId = (identity != null ? identity.CompanyId : 0);
             int officeId, userId;
             try
             {
@@ -197,8 +197,7 @@ namespace Encore.BL.Facades
 
             identityUser.MarkAuthenticated(identity.AuthenticationType);
 
-            IList<EncoreRoleType> roleType = GetUserRolesAsTypes(identityUser.Name);
-            return new EncorePrincipal(identityUser, roleType);
+            return new EncorePrincipal(identityUser, GetUserRolesAsTypes(identityUser.Name));
         }
 
         public static EncorePrincipal GetUserPrincipal(string userName)
@@ -238,14 +237,12 @@ namespace Encore.BL.Facades
 
         public static int GetCurrentUserId()
         {
-            EncoreIdentity identityUser = (EncoreIdentity)Thread.CurrentPrincipal.Identity;
-            return identityUser.UserId;
+            return ((EncoreIdentity)Thread.CurrentPrincipal.Identity).UserId;
         }
 
         public static EncoreIdentity GetCurrentUserIdentity()
         {
-            EncoreIdentity identityUser = (EncoreIdentity)Thread.CurrentPrincipal.Identity;
-            return identityUser;
+            return (EncoreIdentity)Thread.CurrentPrincipal.Identity;
         }
 
         public static IList<UserBrief> GetAllEncoreUsers()
@@ -477,39 +474,33 @@ namespace Encore.BL.Facades
 
         public static bool SetUserPreference(int prefKey, object prefValue)
         {
-            UserManagement userManagement = new UserManagement();
-            return userManagement.SaveUserPreference(prefKey, prefValue);
+            return new UserManagement().SaveUserPreference(prefKey, prefValue);
         }
 
         public static void SetUserPreference(int prefKey, object prefValue, int userID)
         {
-            UserManagement userManagement = new UserManagement();
-            userManagement.SaveUserPreference(userID, prefKey, prefValue);
+            new UserManagement().SaveUserPreference(userID, prefKey, prefValue);
         }
 
         //since this is done off the security context, don't need to pass a userID parameter
         public static IDictionary<int, Object> GetUserPreferences()
         {
-            UserManagement userManagement = new UserManagement();
-            return userManagement.GetUserPreferences();
+            return new UserManagement().GetUserPreferences();
         }
 
         public static IDictionary<int, Object> GetUserPreferences(int userID)
         {
-            UserManagement userManagement = new UserManagement();
-            return userManagement.GetUserPreferences(userID);
+            return new UserManagement().GetUserPreferences(userID);
         }
 
         public static object GetUserPreferenceValue(int preferenceKey)
         {
-            UserManagement userManagement = new UserManagement();
-            return userManagement.GetUserPreferenceValue(preferenceKey);
+            return new UserManagement().GetUserPreferenceValue(preferenceKey);
         }
 
         public static object GetUserPreferenceValue(int userPreference, object defaultValue)
         {
-            UserManagement userManagement = new UserManagement();
-            return userManagement.GetUserPreferenceValue(userPreference, defaultValue);
+            return new UserManagement().GetUserPreferenceValue(userPreference, defaultValue);
         }
 
         public static IList<Physician> GetAuthorizedPhysicians(string username)
@@ -542,8 +533,8 @@ namespace Encore.BL.Facades
                 throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
             }
             _ipda.TransferPatient(patientID, originalClinician, newClinician);
-            var thread = Thread.CurrentPrincipal.Identity as EncoreIdentity;
-            int companyId = (thread != null ? thread.CompanyId : 0);
+            var identity = Thread.CurrentPrincipal.Identity as EncoreIdentity;
+            int companyId = (identity != null ? identity.CompanyId : 0);
             int officeId = _officeManagement.GetOfficeIdByPersonId(originalClinician);
             AuditBL.LogAudit(UserAction.TransferPatientAway, companyId, officeId, originalClinician, patientID,
                              string.Empty);
@@ -576,8 +567,8 @@ namespace Encore.BL.Facades
 
             if (result.IsValid)
             {
-                var thread = Thread.CurrentPrincipal.Identity as EncoreIdentity;
-                int companyId = (thread != null ? thread.CompanyId : 0);
+                var identity = Thread.CurrentPrincipal.Identity as EncoreIdentity;
+                int companyId = (identity != null ? identity.CompanyId : 0);
                 AuditBL.LogAudit(UserAction.UpdateUser, companyId, userPersonProfile.WhoAmI.PersonsOffice.Id, userPersonProfile.WhoAmI.Id, 0,string.Empty);
             }
 
@@ -586,20 +577,20 @@ namespace Encore.BL.Facades
 
         public static IList<PatientGroup> GetPatientGroupsByCurrentUserCompany()
         {
-            var thread = Thread.CurrentPrincipal.Identity as EncoreIdentity;
-            return _iuda.GetPatientGroupsByCompany(thread.CompanyId);
+            var identity = Thread.CurrentPrincipal.Identity as EncoreIdentity;
+            return _iuda.GetPatientGroupsByCompany(identity.CompanyId);
         }
 
         public static IList<PatientGroup> GetPatientGroupsByCurrentUser()
         {
-            var thread = Thread.CurrentPrincipal.Identity as EncoreIdentity;
-            return _iuda.GetPatientGroupsAssignedToUser(thread.CompanyId, thread.UserId);
+            var identity = Thread.CurrentPrincipal.Identity as EncoreIdentity;
+            return _iuda.GetPatientGroupsAssignedToUser(identity.CompanyId, identity.UserId);
         }
 
         public static bool UpdatePatientGroupAssignedToUser(IList<int> groupIDs)
         {
-            var thread = Thread.CurrentPrincipal.Identity as EncoreIdentity;
-            return _iuda.UpdatePatientGroupAssignedToUser(thread.CompanyId, thread.UserId, groupIDs);
+            var identity = Thread.CurrentPrincipal.Identity as EncoreIdentity;
+            return _iuda.UpdatePatientGroupAssignedToUser(identity.CompanyId, identity.UserId, groupIDs);
         }
 
         public static ValidationResults UpdateUserAndLock(UserPersonProfile userPersonProfile, string originalUsername, string confirmPwd,
@@ -617,8 +608,8 @@ namespace Encore.BL.Facades
 
             if (result.IsValid)
             {
-                var thread = Thread.CurrentPrincipal.Identity as EncoreIdentity;
-                int companyId = (thread != null ? thread.CompanyId : 0);
+                var identity = Thread.CurrentPrincipal.Identity as EncoreIdentity;
+                int companyId = (identity != null ? identity.CompanyId : 0);
                 AuditBL.LogAudit(UserAction.UpdateUser, companyId, userPersonProfile.WhoAmI.PersonsOffice.Id, userPersonProfile.WhoAmI.Id, 0, string.Empty);
             }
 
@@ -640,8 +631,8 @@ namespace Encore.BL.Facades
 
             if (result.IsValid)
             {
-                var thread = Thread.CurrentPrincipal.Identity as EncoreIdentity;
-                int companyId = (thread != null ? thread.CompanyId : 0);
+                var identity = Thread.CurrentPrincipal.Identity as EncoreIdentity;
+                int companyId = (identity != null ? identity.CompanyId : 0);
                 AuditBL.LogAudit(UserAction.UpdateUser, companyId, userPersonProfile.WhoAmI.PersonsOffice.Id, userPersonProfile.WhoAmI.Id,0, string.Empty);
                 AuditBL.LogAudit(UserAction.ModifyEntitySettings, companyId, userPersonProfile.WhoAmI.PersonsOffice.Id, userPersonProfile.WhoAmI.Id, 0, string.Empty);
             }
@@ -663,8 +654,8 @@ namespace Encore.BL.Facades
 
             if (result.IsValid)
             {
-                var thread = Thread.CurrentPrincipal.Identity as EncoreIdentity;
-                int companyId = (thread != null ? thread.CompanyId : 0);
+                var identity = Thread.CurrentPrincipal.Identity as EncoreIdentity;
+                int companyId = (identity != null ? identity.CompanyId : 0);
                 AuditBL.LogAudit(UserAction.AddUser, companyId, userPersonProfile.WhoAmI.PersonsOffice.Id, userPersonProfile.WhoAmI.Id, 0, string.Empty);
             }
             return result;
@@ -709,8 +700,7 @@ namespace Encore.BL.Facades
 
         public static GridView GetGridView(int gridViewID)
         {
-            GridManager gridManager = new GridManager();
-            return gridManager.GetGridView(gridViewID);
+            return new GridManager().GetGridView(gridViewID);
         }
 
         public static GridView GetDefaultGridView(string gridName)
@@ -720,8 +710,7 @@ namespace Encore.BL.Facades
 
         public static GridSettings GetGridSettings(string gridName)
         {
-            GridManager gridManager = new GridManager();
-            return gridManager.GetGridSettings(gridName);
+            return new GridManager().GetGridSettings(gridName);
         }
 
         public static bool DeleteGridView(int gridViewID)
