@@ -13,8 +13,7 @@ namespace Encore.Auditor
         public static void LogAudit(UserAction action, int companyId, int officeId, int userId, int patientId, string details)
         {
             string userName = Thread.CurrentPrincipal != null ? Thread.CurrentPrincipal.Identity.Name : null;
-            IAuditLogDataAccess auditLog = (IAuditLogDataAccess)DIContext.GetObject("AuditLogDataAccess");
-            auditLog.InsertAudit(action, companyId, officeId, userId, patientId, userName, details);
+            ((IAuditLogDataAccess)DIContext.GetObject("AuditLogDataAccess")).InsertAudit(action, companyId, officeId, userId, patientId, userName, details);
         }
     }
 }

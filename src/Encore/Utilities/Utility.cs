@@ -19,13 +19,13 @@ namespace Encore.Utilities
             return DateTime.SpecifyKind(utcDateTime.AddHours(tzoffset), DateTimeKind.Unspecified);
         }
 
-        /// <summary>The UTC time of a local time in a time zone the offset (hours) from UTC.</summary>
         /// <summary>The name of an enum value.</summary>
         public static string ConvertEnumToString<T>(T value) where T : struct
         {
             return value.ToString();
         }
 
+        /// <summary>The UTC time of a local time in a time zone the offset (hours) from UTC.</summary>
         public static DateTime ToUTCTime(this DateTime localDateTime, double tzoffset)
         {
             return DateTime.SpecifyKind(localDateTime.AddHours(-tzoffset), DateTimeKind.Utc);

@@ -169,8 +169,7 @@ namespace Encore.BL.Entity
                 appConfig.AddExternalIdResult(results, (ListTypes)item.EquipmentType, 0, item.ExternalId);
                 int id = results.IsValid ? lists.AddListItem(new EncoreListItem { Name = item.Description, ExternalID = item.ExternalId, IsActive = true,
                     Model = item.EquipmentType == EquipmentType.Device ? item.Model : null }, (ListTypes)item.EquipmentType) : 0;
-                ImportedEquipment imported = new ImportedEquipment();
-                return Imported(imported, item, results, id, EntityType.Equipment, Guid.Empty);
+                return Imported(new ImportedEquipment(), item, results, id, EntityType.Equipment, Guid.Empty);
             }).ToList();
         }
 

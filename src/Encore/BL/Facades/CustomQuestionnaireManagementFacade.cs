@@ -15,20 +15,14 @@ namespace Encore.BL.Facades
 
         public static IList<Encore.DataContainers.CustomQuestionnaire.CustomQuestionnaire> GetActiveTemplates(int patientID)
         {
-            IList<Encore.DataContainers.CustomQuestionnaire.CustomQuestionnaire> list;
-
             // passes the result from the Encore.BL.CustomQuestionnaireManagement 
-            list = _custQuestBO.GetActiveTemplates(patientID);
-            return list;
+            return _custQuestBO.GetActiveTemplates(patientID);
         }
         
         public static IList<Encore.DataContainers.CustomQuestionnaire.CustomQuestionnaire> GetQuestionnaireTemplates()
         {
-            IList<Encore.DataContainers.CustomQuestionnaire.CustomQuestionnaire> list;
-
             // passes the result from the Encore.BL.CustomQuestionnaireManagement 
-            list = _custQuestBO.GetQuestionnaireTemplates();
-            return list;
+            return _custQuestBO.GetQuestionnaireTemplates();
         }
 
         public static void SaveQuestionnaireTemplate(Encore.DataContainers.CustomQuestionnaire.CustomQuestionnaire customQuestionnaire,

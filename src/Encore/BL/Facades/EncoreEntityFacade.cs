@@ -199,8 +199,7 @@ namespace Encore.BL.Facades
                 throw new SecurityException("Unauthorized access", MethodBase.GetCurrentMethod().DeclaringType);
             }
 
-            Encore.BulkImport.BulkImportFacade importFacade = Encore.BulkImport.BulkImportFacade.Factory();
-            importFacade.InsertEDIPatientCreationJob(jobSetID, patientsSerialized, compression);
+            Encore.BulkImport.BulkImportFacade.Factory().InsertEDIPatientCreationJob(jobSetID, patientsSerialized, compression);
         }
 
         #endregion
@@ -463,8 +462,7 @@ namespace Encore.BL.Facades
             IEnumerable<Encore.DataContainers.Entity.EntitySettingDefinition.SettingDefinition> settingDefinitionsToGet,
             string userName)
         {
-            int CompanyID = UserManagementFacade.GetCompanyIDByUsername(userName);
-            return GetEntitySettingsInEffectForCompany(settingDefinitionsToGet, CompanyID);
+            return GetEntitySettingsInEffectForCompany(settingDefinitionsToGet, UserManagementFacade.GetCompanyIDByUsername(userName));
         }
 
         public static EntitySettings GetEntitySettings(

@@ -249,9 +249,7 @@ namespace Encore.BL.Facades
 
             uploadResponse = null;
 
-            bool result = uploadScheduleManager.TryToInsertComplianceImportJob(authToken, sizeInBytes, out uploadResponse);
-
-            return result;
+            return uploadScheduleManager.TryToInsertComplianceImportJob(authToken, sizeInBytes, out uploadResponse);
         }
 
         // _____________________________________________________________________
@@ -268,9 +266,7 @@ namespace Encore.BL.Facades
 
             millisecondsUntilReservationStart = 0;
 
-            bool result = uploadScheduleManager.DoesClientHaveExistingReservation(authToken, out millisecondsUntilReservationStart);
-
-            return result;
+            return uploadScheduleManager.DoesClientHaveExistingReservation(authToken, out millisecondsUntilReservationStart);
         }
 
         // _____________________________________________________________________

@@ -22,11 +22,8 @@ namespace Encore.BL.Facades
         {
             // Get the principal
             EncorePrincipal principal = Thread.CurrentPrincipal as EncorePrincipal;
-            IList<MyDayNavDataItem> list;
-
             // passes the result from MyDayManagement
-            list = _myDayBO.CreateNavigationDataSource(searchType, principal, status);
-            return list;
+            return _myDayBO.CreateNavigationDataSource(searchType, principal, status);
         }
 
         public static IList<MyDayCompanyItem> GetCompanyItems(IList<MyDayNavItemType> itemTypes, PatientSearchType st, Status status, 
@@ -34,12 +31,8 @@ namespace Encore.BL.Facades
         {
             // Get the principal
             EncorePrincipal principal = Thread.CurrentPrincipal as EncorePrincipal;
-            IList<MyDayCompanyItem> list;
-
             // passes the result from MyDayManagement
-            list = _myDayBO.GetCompanyItems(itemTypes, st, principal, status, cultureLCID, page, pageSize, orderBy, sortOrder, out recordCount);
-
-            return list;
+            return _myDayBO.GetCompanyItems(itemTypes, st, principal, status, cultureLCID, page, pageSize, orderBy, sortOrder, out recordCount);
 
         }
 
@@ -48,12 +41,8 @@ namespace Encore.BL.Facades
         {
             // Get the principal
             EncorePrincipal principal = Thread.CurrentPrincipal as EncorePrincipal;
-            IList<MyDayPatientInfo> list;
-
             // passes the result from MyDayManagement
-            list = _myDayBO.GetPatientList(itemTypes, st, principal, status, page, pageSize, orderBy, sortOrder, out recordCount);
-
-            return list;
+            return _myDayBO.GetPatientList(itemTypes, st, principal, status, page, pageSize, orderBy, sortOrder, out recordCount);
 
         }
 
@@ -61,36 +50,24 @@ namespace Encore.BL.Facades
         {
             // Get the principal
             EncorePrincipal principal = Thread.CurrentPrincipal as EncorePrincipal;
-            IList<MyDayItemDetailCount> list;
-
             // passes the result from MyDayManagement
-            list = _myDayBO.GetDetailTotals(itemTypes, status, principal, patientID);
-
-            return list;
+            return _myDayBO.GetDetailTotals(itemTypes, status, principal, patientID);
         }
 
         public static IList<Reminder> GetRemindersDetail(Status status, int patientID)
         {
             // Get the principal
             EncorePrincipal principal = Thread.CurrentPrincipal as EncorePrincipal;
-            IList<Reminder> list;
-
             // passes the result from MyDayManagement
-            list = _myDayBO.GetRemindersDetail(status, principal, patientID);
-
-            return list;
+            return _myDayBO.GetRemindersDetail(status, principal, patientID);
         }
 
         public static IList<PatientNotification> GetNotificationsDetail(MyDayNavItemType navType, Status status, int patientID)
         {
             // Get the principal
             EncorePrincipal principal = Thread.CurrentPrincipal as EncorePrincipal;
-            IList<PatientNotification> list;
-
             // passes the result from MyDayManagement
-            list = _myDayBO.GetNotificationsDetail(navType, status, principal, patientID);
-
-            return list;
+            return _myDayBO.GetNotificationsDetail(navType, status, principal, patientID);
         }
 
         public static void AcknowledgeByPatient(IList<MyDayNavItemType> itemTypes, Status status, int patientID)

@@ -9,7 +9,6 @@ using Encore.BL.Security;
 using Encore.DAL.Interface;
 using Encore.DataContainers;
 using Encore.DataContainers.Security;
-using Obtedex.HL7.HL7Encore.DataContainers;
 using Encore.DI;
 using Encore.Exception;
 
@@ -131,8 +130,7 @@ namespace Encore.BL.Facades
             int companyId = 0;
             if (encoreIdentity != null) 
                 companyId = encoreIdentity.CompanyId;
-            HL7Settings hl7Settings = _hl7DataAccess.GetHL7Settings(companyId);
-            return hl7Settings.HL7Enabled;
+            return _hl7DataAccess.GetHL7Settings(companyId).HL7Enabled;
         }
 
         // --------------------------------------------------------------------

@@ -21,10 +21,7 @@ namespace Encore.BL.Facades
     {
         public static DevicePerformanceCheckParseResults ParseAndValidatePerformanceCheckCodes(List<string> obfuscatedCodes)
         {
-            DevicePerformanceCheckParseResults parseResults = ParseAndPopulatePerformanceCheckCodes(obfuscatedCodes);
-
-
-            return parseResults;
+            return ParseAndPopulatePerformanceCheckCodes(obfuscatedCodes);
         }
 
         public static PerformanceCheckBase ParsePerformanceCheckRaw(PerformanceCheckCodeRaw rawCode, PerformanceCheckVersion version = default(PerformanceCheckVersion))
@@ -41,7 +38,7 @@ namespace Encore.BL.Facades
             if (devicePerformanceCheckData != null)
             {
 
-                var version = Zentevik.Obtedex.TherapyParsing.Main.DataEncodeDecode.GetPerformanceCheckVersion((List<PerformanceCheckCodeRaw>)devicePerformanceCheckData.PerformanceCodes);
+                var version = Zentevik.Obtedex.TherapyParsing.Main.DataEncodeDecode.GetPerformanceCheckVersion(devicePerformanceCheckData.PerformanceCodes);
                 PerformanceCheckBase result;
                 foreach (PerformanceCheckCodeRaw code in devicePerformanceCheckData.PerformanceCodes)
                 {
@@ -61,8 +58,7 @@ namespace Encore.BL.Facades
         public static ValidationResults ValidateInteractionData(DevicePerformanceCheckInteractionData perfCheckInteractionData)
         {
             IDevicePerformanceCheckValidator perfCheckValidator = (IDevicePerformanceCheckValidator)DIContext.GetObject("DevicePerformanceCheckValidator");
-            ValidationResults validationResults = perfCheckValidator.Validate(perfCheckInteractionData);
-            return validationResults;
+            return perfCheckValidator.Validate(perfCheckInteractionData);
         }
     }
 }

@@ -468,8 +468,7 @@ namespace Encore.BL.Facades
             {
                 throw new SecurityException(Thread.CurrentPrincipal.Identity.Name + " not authorized to access this method.", typeof(ProductSupportFacade));
             }
-            UserManagement umo = new UserManagement();
-            return umo.SearchUsers(searchOptions, searchValue);
+            return new UserManagement().SearchUsers(searchOptions, searchValue);
         }
 
         /// <summary>
@@ -560,8 +559,7 @@ namespace Encore.BL.Facades
                 throw new SecurityException(Thread.CurrentPrincipal.Identity.Name + " not authorized to access this method.", typeof(ProductSupportFacade));
             }
 
-            UserManagement umo = new UserManagement();
-            string password = umo.ResetPassword(username);
+            string password = new UserManagement().ResetPassword(username);
 
             // Unlock the user
             SecurityDataAccess.LockUserAccount(username, 0);

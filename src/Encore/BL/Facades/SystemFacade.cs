@@ -13,8 +13,7 @@ namespace Encore.BL.Facades
         /// <returns></returns>
         public static string GetCurrectDatabaseVersion()
         {
-            AppConfigFacade appconfigfacade = AppConfigFacade.Factory();
-            return appconfigfacade.GetCurrentDatabaseVersion();
+            return AppConfigFacade.Factory().GetCurrentDatabaseVersion();
         }
         #endregion
     }

@@ -390,13 +390,12 @@ namespace Encore.BL.Facades
                                                       bool reportComplianceByBlowerTime,
                                                       int maxDetailDays)
         {
-            TherapyDataReportFacade reportFacade = new TherapyDataReportFacade(softwareVersion,
-                                                                               patientID,
-                                                                               startDate,
-                                                                               endDate,
-                                                                               reportComplianceByBlowerTime,
-                                                                               maxDetailDays);
-            return reportFacade;
+            return new TherapyDataReportFacade(softwareVersion,
+                                               patientID,
+                                               startDate,
+                                               endDate,
+                                               reportComplianceByBlowerTime,
+                                               maxDetailDays);
         }
 
         public static TherapyDataReportFacade Factory(int patientID,
@@ -404,23 +403,21 @@ namespace Encore.BL.Facades
                                                       DateTime endDate,
                                                       int maxDetailDays)
         {
-            TherapyDataReportFacade reportFacade = new TherapyDataReportFacade(string.Empty,
-                                                                               patientID,
-                                                                               startDate,
-                                                                               endDate,
-                                                                               maxDetailDays: maxDetailDays);
-            return reportFacade;
+            return new TherapyDataReportFacade(string.Empty,
+                                               patientID,
+                                               startDate,
+                                               endDate,
+                                               maxDetailDays: maxDetailDays);
         }
 
         public static TherapyDataReportFacade Factory(int patientID,
                                                       DateTime startDate,
                                                       DateTime endDate)
         {
-            TherapyDataReportFacade reportFacade = new TherapyDataReportFacade(string.Empty,
-                                                                               patientID,
-                                                                               startDate,
-                                                                               endDate);
-            return reportFacade;
+            return new TherapyDataReportFacade(string.Empty,
+                                               patientID,
+                                               startDate,
+                                               endDate);
         }
         
         /// <summary>
@@ -429,11 +426,10 @@ namespace Encore.BL.Facades
         /// </summary> 
         public static TherapyDataReportFacade Factory(string softwareVersion, int interactionID, bool reportComplianceByBlowerTime, int maxDetailDays)
         {
-            TherapyDataReportFacade reportFacade = new TherapyDataReportFacade(softwareVersion,
-                                                                               interactionID,
-                                                                               reportComplianceByBlowerTime,
-                                                                               maxDetailDays);
-            return reportFacade;
+            return new TherapyDataReportFacade(softwareVersion,
+                                               interactionID,
+                                               reportComplianceByBlowerTime,
+                                               maxDetailDays);
         }
 
         /// <summary>
@@ -525,16 +521,14 @@ namespace Encore.BL.Facades
                                                       bool reportComplianceByBlowerTime,
                                                       int maxDetailDays)
         {
-            TherapyDataReportFacade reportFacade = new TherapyDataReportFacade(softwareVersion,
-                                                                               patientID,
-                                                                               startDate,
-                                                                               endDate,
-                                                                               reportComplianceByBlowerTime,
-                                                                               maxDetailDays,
-                                                                               IncludeInActiveDays,
-                                                                               minimumHours);
-
-            return reportFacade;
+            return new TherapyDataReportFacade(softwareVersion,
+                                               patientID,
+                                               startDate,
+                                               endDate,
+                                               reportComplianceByBlowerTime,
+                                               maxDetailDays,
+                                               IncludeInActiveDays,
+                                               minimumHours);
         }
 
         /// <summary>
@@ -547,17 +541,15 @@ namespace Encore.BL.Facades
                                                     bool reportComplianceByBlowerTime,
                                                     int maxDetailDays, bool useUKFeatureNHSNumber)
         {
-            TherapyDataReportFacade reportFacade = new TherapyDataReportFacade(softwareVersion,
-                                                                               patientID,
-                                                                               startDate,
-                                                                               endDate,
-                                                                               reportComplianceByBlowerTime,
-                                                                               maxDetailDays,
-                                                                               includeInActiveDays,
-                                                                               minimumHours,
-                                                                               useUKFeatureNHSNumber);
-
-            return reportFacade;
+            return new TherapyDataReportFacade(softwareVersion,
+                                               patientID,
+                                               startDate,
+                                               endDate,
+                                               reportComplianceByBlowerTime,
+                                               maxDetailDays,
+                                               includeInActiveDays,
+                                               minimumHours,
+                                               useUKFeatureNHSNumber);
         }
 
         /// <summary>
@@ -570,15 +562,14 @@ namespace Encore.BL.Facades
                                                       int minimumHours,
                                                       int maxDetailDays)
         {
-            TherapyDataReportFacade reportFacade = new TherapyDataReportFacade(string.Empty,
-                                                                               patientID,
-                                                                               startDate,
-                                                                               endDate,
-                                                                               false,
-                                                                               maxDetailDays,
-                                                                               includeInActiveDays,
-                                                                               minimumHours);
-            return reportFacade;
+            return new TherapyDataReportFacade(string.Empty,
+                                               patientID,
+                                               startDate,
+                                               endDate,
+                                               false,
+                                               maxDetailDays,
+                                               includeInActiveDays,
+                                               minimumHours);
         }
 
         /// <summary>
@@ -593,15 +584,14 @@ namespace Encore.BL.Facades
                                                       bool reportComplianceByBlowerTime,
                                                       int maxDetailDays)
         {
-            TherapyDataReportFacade reportFacade = new TherapyDataReportFacade(string.Empty,
-                                                                               patientID,
-                                                                               startDate,
-                                                                               endDate,
-                                                                               reportComplianceByBlowerTime,
-                                                                               maxDetailDays,
-                                                                               IncludeInActiveDays,
-                                                                               minimumHours);
-            return reportFacade;
+            return new TherapyDataReportFacade(string.Empty,
+                                               patientID,
+                                               startDate,
+                                               endDate,
+                                               reportComplianceByBlowerTime,
+                                               maxDetailDays,
+                                               IncludeInActiveDays,
+                                               minimumHours);
         }
 
         /// <summary>
@@ -615,14 +605,13 @@ namespace Encore.BL.Facades
                                                       bool reportComplianceByBlowerTime,
                                                       int maxDetailDays)
         {
-            TherapyDataReportFacade reportFacade = new TherapyDataReportFacade(string.Empty,
-                                                                               patientID,
-                                                                               startDate,
-                                                                               endDate,
-                                                                               reportComplianceByBlowerTime,
-                                                                               maxDetailDays,
-                                                                               includeInActiveDays);
-            return reportFacade;
+            return new TherapyDataReportFacade(string.Empty,
+                                               patientID,
+                                               startDate,
+                                               endDate,
+                                               reportComplianceByBlowerTime,
+                                               maxDetailDays,
+                                               includeInActiveDays);
         }
 
         /// <summary>
@@ -637,14 +626,13 @@ namespace Encore.BL.Facades
                                                       int maxDetailDays,
                                                       bool useUKFeatureNHSNumber)
         {           
-            TherapyDataReportFacade reportFacade = new TherapyDataReportFacade(softwareVersion,
-                                                                               patientID,
-                                                                               startDate,
-                                                                               endDate,
-                                                                               reportComplianceByBlowerTime,
-                                                                               maxDetailDays,
-                                                                               useUKFeatureNHSNumber: useUKFeatureNHSNumber);
-            return reportFacade;
+            return new TherapyDataReportFacade(softwareVersion,
+                                               patientID,
+                                               startDate,
+                                               endDate,
+                                               reportComplianceByBlowerTime,
+                                               maxDetailDays,
+                                               useUKFeatureNHSNumber: useUKFeatureNHSNumber);
         }
 
         /// <summary>
@@ -905,7 +893,7 @@ namespace Encore.BL.Facades
                 officeCountry = identity == null ? new Country() : identity.OfficeCountry;
             }
 
-            return !((Country?)officeCountry == Country.US || (Country?)officeCountry == Country.NA);
+            return !(officeCountry == Country.US || officeCountry == Country.NA);
         }
 
         private void GetPatientData(int patientID)
@@ -1129,8 +1117,7 @@ namespace Encore.BL.Facades
                         therapyData.Add(therapyAggregateData);
                     }
 
-                    MemoryStream ms = FillMemoryStream(csvExport, therapyData, reportLogic.MinimumComplianceHours, columnNames);
-                    return ms;
+                    return FillMemoryStream(csvExport, therapyData, reportLogic.MinimumComplianceHours, columnNames);
                 }
                 else
                 {
@@ -1145,8 +1132,7 @@ namespace Encore.BL.Facades
         /// </summary>
         private PatientSummarizedTherapyData GetDailyData(int patientId, DateTime startDate, DateTime endDate)
         {
-            PatientSummarizedTherapyData pstd = SummarizedTherapyDataRetriever.GetPSTD(patientId, startDate, endDate, false);
-            return pstd;
+            return SummarizedTherapyDataRetriever.GetPSTD(patientId, startDate, endDate, false);
         }
 
         /// <summary>
@@ -1157,11 +1143,11 @@ namespace Encore.BL.Facades
             string exportData = exporter.GetHeadersString(columnNames, (int)Math.Round(minimumComplianceHours, 0));
             MemoryStream ms = new MemoryStream();
 
-            byte[] headerData;
+            byte[] bytes;
             if (!string.IsNullOrEmpty(exportData))
             {
-                headerData = Encoding.UTF8.GetBytes(exportData);
-                ms.Write(headerData, 0, headerData.Length); //Writing the headers to the stream
+                bytes = Encoding.UTF8.GetBytes(exportData);
+                ms.Write(bytes, 0, bytes.Length); //Writing the headers to the stream
             }
 
             foreach (TherapyCSVExport therapyRowData in therapyData)
@@ -1169,8 +1155,8 @@ namespace Encore.BL.Facades
                 exportData = exporter.GetRowString(columnNames, therapyRowData);
                 if (!string.IsNullOrEmpty(exportData))
                 {
-                    headerData = Encoding.UTF8.GetBytes(exportData);
-                    ms.Write(headerData, 0, headerData.Length); //Writing the data to the stream
+                    bytes = Encoding.UTF8.GetBytes(exportData);
+                    ms.Write(bytes, 0, bytes.Length); //Writing the data to the stream
                 }
             }
 

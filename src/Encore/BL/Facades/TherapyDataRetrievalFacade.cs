@@ -71,8 +71,7 @@ namespace Encore.BL.Facades
         public static bool GetPSTDForInteractionID(int interactionID, out PatientSummarizedTherapyData pstd)
         {
 
-            PatientFacade pf = PatientFacade.Factory();
-            int PatientID = pf.GetPatientIDByInteractionID(interactionID);
+            int PatientID = PatientFacade.Factory().GetPatientIDByInteractionID(interactionID);
 
             return DataStore.GetPSTDForInteractionID(PatientID, interactionID, out pstd);
         }

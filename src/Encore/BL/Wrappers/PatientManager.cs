@@ -19,8 +19,7 @@ namespace Encore.BL.Wrappers
             patient.SleepDoctor.AssociatedPerson.Id = sleepDocID > 0 ? sleepDocID : -1;
             patient.PrimaryCarePhysician.AssociatedPerson.Id = pcpID > 0 ? pcpID : -1;
             patient.ClinicianId = clinicianID;
-            PatientFacade patientFacade = PatientFacade.Factory();
-            validationResults = patientFacade.ValidatePatient(patient, patientSettings);
+            validationResults = PatientFacade.Factory().ValidatePatient(patient, patientSettings);
             if (!validationResults.IsValid)
             {
                 return false;
