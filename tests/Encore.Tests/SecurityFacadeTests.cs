@@ -26,7 +26,7 @@ namespace Encore.Tests
             Assert.Equal(1, SecurityFacade.CurrentUserCompanyID);
             Assert.Equal(CompanyTypes.DME, identity.CompanyType);
             Assert.Equal(OfficeTypes.DME, identity.OfficeType);
-            Assert.Equal(840, identity.CompanyCountry);
+            Assert.Equal((int)Country.US, identity.CompanyCountry);
             Assert.Equal(new[] { EncoreRoleType.SystemAdministrator }, SecurityFacade.CurrentPrincipal.Roles);
         }
 
