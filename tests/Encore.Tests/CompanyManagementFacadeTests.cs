@@ -174,13 +174,13 @@ namespace Encore.Tests
             int unassignedOffice;
             Assert.True(OfficeManagementFacade.AddOffice(new OfficeDetail { Name = "Unassigned", OfficeType = OfficeTypes.Unassigned }, out unassignedOffice).IsValid);
 
-            string production = DatabaseFixture.AddUser("Company#01", 1, companyId, productionOffice);
+            string production = DatabaseFixture.AddUser("Company#01", EncoreRoleType.SystemAdministrator, companyId, productionOffice);
             SecurityFacade.Authenticate(production, "Company#01");
             Assert.Equal(Enum.GetValues(typeof(UserFieldDefinitionEntity)).Cast<UserFieldDefinitionEntity>(),
                 CompanyManagementFacade.GetUserDefinedFieldsEntities(companyId));
 
             // an unassigned office of a DME company counts as the company's type
-            string unassigned = DatabaseFixture.AddUser("Company#01", 1, companyId, unassignedOffice);
+            string unassigned = DatabaseFixture.AddUser("Company#01", EncoreRoleType.SystemAdministrator, companyId, unassignedOffice);
             SecurityFacade.Authenticate(unassigned, "Company#01");
             Assert.Equal(new[] { UserFieldDefinitionEntity.Patient }, CompanyManagementFacade.GetUserDefinedFieldsEntities(companyId));
             DatabaseFixture.Sql<int>("UPDATE Company SET CompanyType = @type WHERE CompanyId = @companyId", new { type = (int)CompanyTypes.Trial, companyId });

@@ -3,6 +3,7 @@ using System.IO;
 using Dapper;
 using Encore.BL.Facades;
 using Encore.DAL.SQLServer;
+using Encore.DataContainers.Security;
 using Microsoft.Data.Sqlite;
 using Xunit;
 
@@ -45,14 +46,14 @@ namespace Encore.Tests
         }
 
         /// <summary>Adds a user of a company and office with the given role, as the user screens will.</summary>
-        public static string AddUser(string password, int roleId = 1, int companyId = 1, int officeId = 1)
+        public static string AddUser(string password, EncoreRoleType role = EncoreRoleType.SystemAdministrator, int companyId = 1, int officeId = 1)
         {
             string userName = UniqueName("user");
             Sql<int>(@"INSERT INTO Person (CompanyId, FirstName, LastName) VALUES (@companyId, 'Test', @userName);
                        INSERT INTO Users (UserId, UserName, PasswordHash, CompanyId, OfficeId, PasswordChanged)
                        VALUES (last_insert_rowid(), @userName, @hash, @companyId, @officeId, datetime('now'));
                        INSERT INTO UserRole (UserId, RoleId) VALUES (last_insert_rowid(), @roleId);",
-                new { userName, hash = Encore.Security.SecurityBase.SaltPasswordHash(Encore.Security.SecurityBase.HashPassword(password)), roleId, companyId, officeId });
+                new { userName, hash = Encore.Security.SecurityBase.SaltPasswordHash(Encore.Security.SecurityBase.HashPassword(password)), roleId = (int)role, companyId, officeId });
             return userName;
         }
 
@@ -65,7 +66,7 @@ namespace Encore.Tests
             int officeId = Sql<int>(
                 @"INSERT INTO Office (CompanyId, OfficeGuid, Name, OfficeType) VALUES (@companyId, @officeGuid, 'Head Office', 1) RETURNING OfficeId",
                 new { companyId, officeGuid = Guid.NewGuid().ToString() });
-            string userName = AddUser("Company#01", 1, companyId, officeId);
+            string userName = AddUser("Company#01", EncoreRoleType.SystemAdministrator, companyId, officeId);
             Assert.Equal(Encore.DataContainers.Security.AuthenticationResult.Successful, SecurityFacade.Authenticate(userName, "Company#01"));
             return companyId;
         }

@@ -202,7 +202,7 @@ namespace Encore.Tests
         [Fact]
         public void EDIIsRefusedWithoutItsContexts()
         {
-            Assert.Equal(AuthenticationResult.Successful, SecurityFacade.Authenticate(DatabaseFixture.AddUser("Clinician#1", 2), "Clinician#1"));
+            Assert.Equal(AuthenticationResult.Successful, SecurityFacade.Authenticate(DatabaseFixture.AddUser("Clinician#1", EncoreRoleType.Clinician), "Clinician#1"));
             EntitySettings settings = new EntitySettings();
             settings.AddOrUpdateEntitySetting(5, 1, Hours[0], EntityHierarchyLevel.Company);
             foreach (Action refused in new Action[]

@@ -156,7 +156,7 @@ namespace Encore.Tests
             int physician = AddPhysician("Primary");
             ListManagementFacade.AddSleepLab(new Office { FacilityName = "Night Lab" });
             ListManagementFacade.AddInsuranceProvider(new InsurancePlan { Name = "Blue Plan" });
-            string clinician = DatabaseFixture.AddUser("Clinic#2026", 2, companyId, SecurityFacade.CurrentIdentity.OfficeId);
+            string clinician = DatabaseFixture.AddUser("Clinic#2026", EncoreRoleType.Clinician, companyId, SecurityFacade.CurrentIdentity.OfficeId);
 
             Assert.Equal(physician, PatientManagementFacade.GetPrimaryCarePhysicianList().Single().DataID);
             Assert.Equal(physician, PatientManagementFacade.GetSleepDoctorsList().Single().DataID);
@@ -221,7 +221,7 @@ namespace Encore.Tests
             int id = DatabaseFixture.AddPatient().PatientID;
             ListManagementFacade.SaveList(new List<EncoreListItem> { new EncoreListItem { Name = "Phone", IsActive = true } }, ListTypes.ContactTypeList);
             ListManagementFacade.SaveList(new List<EncoreListItem> { new EncoreListItem { Name = "Resupply", IsActive = true } }, ListTypes.ContactReasonList);
-            DatabaseFixture.AddUser("Clinic#2026", 2, companyId, SecurityFacade.CurrentIdentity.OfficeId);
+            DatabaseFixture.AddUser("Clinic#2026", EncoreRoleType.Clinician, companyId, SecurityFacade.CurrentIdentity.OfficeId);
             int type = PatientHistoryFacade.GetContactTypes().Single().DataID;
             int reason = PatientHistoryFacade.GetContactReasons().Single().DataID;
 
@@ -251,7 +251,7 @@ namespace Encore.Tests
         {
             int companyId = DatabaseFixture.SignInAsAdminOfNewCompany();
             int userId = SecurityFacade.CurrentIdentity.UserId;
-            int other = DatabaseFixture.Sql<int>("SELECT UserId FROM Users WHERE UserName = @name", new { name = DatabaseFixture.AddUser("Clinic#2026", 2, companyId, SecurityFacade.CurrentIdentity.OfficeId) });
+            int other = DatabaseFixture.Sql<int>("SELECT UserId FROM Users WHERE UserName = @name", new { name = DatabaseFixture.AddUser("Clinic#2026", EncoreRoleType.Clinician, companyId, SecurityFacade.CurrentIdentity.OfficeId) });
             Patient patient = DatabaseFixture.AddPatient(userId);
             PatientManagementFacade.DeactivatePatient(DatabaseFixture.AddPatient(userId).PatientID);
 

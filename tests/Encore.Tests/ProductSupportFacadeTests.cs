@@ -49,7 +49,7 @@ namespace Encore.Tests
         public void Companies()
         {
             var c = NewCompany();
-            string user = D.AddUser("Pass#2026", 1, c.Id, c.Office);
+            string user = D.AddUser("Pass#2026", EncoreRoleType.SystemAdministrator, c.Id, c.Office);
             Company co = PS.GetCompany(c.Id);
             co.ShipToCompanyID = D.UniqueName("SH");
             co.SoldToCompanyID = D.UniqueName("SO");
@@ -114,8 +114,8 @@ namespace Encore.Tests
         public void Users()
         {
             var c = NewCompany();
-            string admin = D.AddUser("Admin#2026", 1, c.Id, c.Office);
-            string user = D.AddUser("Clin#2026", 2, c.Id, c.Office);
+            string admin = D.AddUser("Admin#2026", EncoreRoleType.SystemAdministrator, c.Id, c.Office);
+            string user = D.AddUser("Clin#2026", EncoreRoleType.Clinician, c.Id, c.Office);
 
             Assert.Single(PS.SearchUsers(UserSearchOptions.LastName, user));
             Assert.Contains(PS.SearchUsers(UserSearchOptions.FirstName, "Tes"), p => p.Username == user);

@@ -40,7 +40,7 @@ namespace Encore.Tests
             int companyId = DatabaseFixture.SignInAsAdminOfNewCompany();
             string admin = SecurityFacade.CurrentIdentity.Name;
             int patientId = DatabaseFixture.AddPatient().PatientID;
-            int colleague = DatabaseFixture.Sql<int>("SELECT UserId FROM Users WHERE UserName = @name", new { name = DatabaseFixture.AddUser("Clinic#2026", 2, companyId, SecurityFacade.CurrentIdentity.OfficeId) });
+            int colleague = DatabaseFixture.Sql<int>("SELECT UserId FROM Users WHERE UserName = @name", new { name = DatabaseFixture.AddUser("Clinic#2026", EncoreRoleType.Clinician, companyId, SecurityFacade.CurrentIdentity.OfficeId) });
 
             Assert.Equal(new[] { "errReminderTextRequired", "errReminderDueDateRequired", "errReminderPatientInvalid", "errReminderAssigneeRequired" },
                 RemindersFacade.SaveReminder(new Reminder()).Select(r => r.Key));
@@ -142,7 +142,7 @@ namespace Encore.Tests
             Assert.Empty(NotificationsFacade.GetNotificationsByPatient(otherPatient, NotificationCategory.All));
             NotificationsFacade.DeleteNotifications(otherNote);
             NotificationsFacade.DeleteNotificationsByPatient(otherPatient, NotificationCategory.All);
-            SecurityFacade.Authenticate(DatabaseFixture.AddUser("Doctor#2026", 4, companyId, 1), "Doctor#2026");
+            SecurityFacade.Authenticate(DatabaseFixture.AddUser("Doctor#2026", EncoreRoleType.Physician, companyId, 1), "Doctor#2026");
             Assert.Throws<Exception.SecurityException>(() => NotificationsFacade.AcknowledgeNotifications(otherNote));
             Assert.Equal(AccessLevelTypes.View, NotificationsFacade.GetNotificationsByPatient(otherPatient, NotificationCategory.All).Single().AccessLevel);
         }
@@ -179,7 +179,7 @@ namespace Encore.Tests
             Assert.Equal(new[] { 0, 0, 0 }, MyDayManagementFacade.GetDetailTotals(all, Status.All, patientId).Select(t => t.Count));
 
             // a clinical assistant may only view notifications
-            SecurityFacade.Authenticate(DatabaseFixture.AddUser("Assist#2026", 5, companyId, SecurityFacade.CurrentIdentity.OfficeId), "Assist#2026");
+            SecurityFacade.Authenticate(DatabaseFixture.AddUser("Assist#2026", EncoreRoleType.ClinicalAssistant, companyId, SecurityFacade.CurrentIdentity.OfficeId), "Assist#2026");
             MyDayManagementFacade.DeleteByPatient(all, Status.All, secondId);
             Assert.Single(MyDayManagementFacade.GetNotificationsDetail(MyDayNavItemType.Therapy, Status.Open, secondId));
         }
